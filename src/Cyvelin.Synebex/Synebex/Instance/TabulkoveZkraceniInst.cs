@@ -1,0 +1,9 @@
+using Noris.Srv;
+
+namespace Noris.Cyvelin.Synebex
+{
+  public class TabulkoveZkraceniInst : NrsInstance
+  {
+
+  }
+}

@@ -1,0 +1,8 @@
+using Noris.Srv;
+
+namespace Noris.Cyvelin.Synebex
+{
+  public class MinDotInst : NrsInstance
+  {
+  }
+}

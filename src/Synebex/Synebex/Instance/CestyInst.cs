@@ -1,0 +1,9 @@
+using Noris.Repo;
+using Noris.Srv;
+
+namespace Noris.Cyvelin.Synebex
+{
+  public class CestyInst : NrsInstance
+  {
+  }
+}

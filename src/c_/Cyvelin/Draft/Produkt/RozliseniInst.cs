@@ -1,0 +1,11 @@
+using Noris.Srv;
+
+namespace Noris.Cyvelin.Synebex
+{
+    /// <summary>
+    /// Instance RozliseniInst
+    /// </summary>
+    public class RozliseniInst : NrsInstance
+	{
+    }
+}

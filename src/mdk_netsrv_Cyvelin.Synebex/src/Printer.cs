@@ -1,0 +1,12 @@
+using Noris.Srv;
+
+namespace Noris.Cyvelin.Synebex
+{
+	internal class InkjetInst : NrsInstance
+	{
+	}
+	
+	internal class InkjetMediumInst : NrsInstance
+	{
+	}
+}

@@ -2,7 +2,7 @@ using System;
 using Noris.LCS.Base;
 using Noris.Srv;
 using Noris.Cyvelin.Srv;
-using Noris.UI.DataForm;
+using static Noris.UI.DataForm;
 
 namespace Noris.Cyvelin.Synebex
 {

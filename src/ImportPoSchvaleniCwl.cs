@@ -1,4 +1,4 @@
-using Noris.UI.DataForm;
+using static Noris.UI.DataForm;
 using Noris.Srv;
 using System;
 using System.IO;

@@ -4,7 +4,7 @@ using Noris.Srv;
 using static Noris.Repo.Classes;
 using Noris.UI;
 using Noris.UI.Window;
-using Noris.UI.DataForm;
+using static Noris.UI.DataForm;
 using Xal;
 using N = Noris.LCS.Base.Globals;
 using Noris.LCS.HumanResources;

@@ -1,5 +1,4 @@
 using System.Data;
-using System.Windows.Forms;
 using System.Xml;
 using ASOL.PlatformTools;
 using Noris.Clients;
@@ -12,7 +11,7 @@ using Noris.LCS.Base.Managers;
 using Noris.LCS.Base.WinControls;
 using Noris.LCS.Clients.Plugins;
 using Noris.Srv;
-using Noris.UI.DataForm;
+using static Noris.UI.DataForm;
 using Noris.Srv.Client;
 using Noris.Clients.Win.Components;
 using Noris.Srv.Reporting;

@@ -1,5 +1,4 @@
 using System.Reflection;
-using System.Windows.Forms;
 using ASOL.PlatformTools;
 using Noris.Clients;
 using Noris.Clients.Graphic;
@@ -11,7 +10,7 @@ using Noris.LCS.Base.Managers;
 using Noris.LCS.Base.WinControls;
 using Noris.LCS.Clients.Plugins;
 using Noris.Srv;
-using Noris.UI.DataForm;
+using static Noris.UI.DataForm;
 using Noris.Srv.Client;
 using Noris.Clients.Win.Components;
 using Noris.Srv.Reporting;

@@ -9,7 +9,7 @@ using Noris.Cyvelin.Srv;
 using Noris.LCS.Base.WinControls;
 using Noris.Repo;
 using Noris.Srv;
-using Noris.UI.DataForm;
+using static Noris.UI.DataForm;
 
 namespace Noris.Cyvelin.Synebex
 {

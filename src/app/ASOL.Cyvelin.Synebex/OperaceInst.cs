@@ -25,12 +25,12 @@ namespace Noris.Cyvelin.Synebex
             Master.SetItem(0, "obj_dopravy", "N");
         }
 
-        protected override void DuplicateAfter(Srv.DuplicateEventArgs e)
+        protected override void DuplicateAfter(Noris.Srv.DuplicateEventArgs e)
         {
             _DuplicateFilter(e);
         }
 
-        protected override void CheckBeforeUpdate(Srv.UpdateEventArgs ea)
+        protected override void CheckBeforeUpdate(Noris.Srv.UpdateEventArgs ea)
         {
             if (Master.GetItemString(0, "aktivni", "") == "A")
             {
@@ -47,31 +47,31 @@ namespace Noris.Cyvelin.Synebex
             }
         }
 
-        protected override void DeleteBefore(Srv.DeleteEventArgs e)
+        protected override void DeleteBefore(Noris.Srv.DeleteEventArgs e)
         {
             if (!IsForm) Retrieve();
             _DeleteFilter();
         }
 
-        protected override void Initialize(Srv.InitializeEventArgs e)
+        protected override void Initialize(Noris.Srv.InitializeEventArgs e)
         {
             OnClosingEvent += OperaceInst_OnClosingEvent;
         }
 
-        void OperaceInst_OnClosingEvent(object sender, Srv.OnClosingEventArgs e)
+        void OperaceInst_OnClosingEvent(object sender, Noris.Srv.OnClosingEventArgs e)
         {
-            if (OpenFor == Srv.OpenForType.Delete) _DeleteFilter();
+            if (OpenFor == Noris.Srv.OpenForType.Delete) _DeleteFilter();
         }
 
-        void _DuplicateFilter(Srv.DuplicateEventArgs e)
+        void _DuplicateFilter(Noris.Srv.DuplicateEventArgs e)
         {
-            int filtr_old = Srv.SqlSelect.GetAttributeInt32(CisloTridy, e.SourceRecordNumber, "filtr");
+            int filtr_old = Noris.Srv.SqlSelect.GetAttributeInt32(CisloTridy, e.SourceRecordNumber, "filtr");
             if (filtr_old > 0)
             {
                 int filtr_new;
-                Srv.BigFilter filter = new Srv.BigFilter(filtr_old);
-                string sql = "select nazev from lcs.filters where cislo_filtru = " + Srv.Format.ToSql(filtr_old);
-                string nazev = Srv.SqlSelect.GetString(sql);
+                Noris.Srv.BigFilter filter = new Noris.Srv.BigFilter(filtr_old);
+                string sql = "select nazev from lcs.filters where cislo_filtru = " + Noris.Srv.Format.ToSql(filtr_old);
+                string nazev = Noris.Srv.SqlSelect.GetString(sql);
                 filtr_new = filter.SaveAs(nazev);
                 Master.SetItem(0, "filtr", filtr_new);
                 Stores.Manager.ResetStores(@"lcs.filters");
@@ -84,7 +84,7 @@ namespace Noris.Cyvelin.Synebex
         {
             int filtr = Master.GetItemInt32(0, "filtr", 0);
             if (filtr > 0)
-                Srv.NrsInstance.Delete(575, filtr); // 575 je tridni cislo_tridy filtru
+                Noris.Srv.NrsInstance.Delete(575, filtr); // 575 je tridni cislo_tridy filtru
         }
     }
 }

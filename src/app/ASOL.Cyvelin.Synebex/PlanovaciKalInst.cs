@@ -23,7 +23,7 @@ namespace Noris.Cyvelin.Synebex
         ///  Událost vyvolaná po načtení záznamu
         /// </summary>
         /// <param name="e">Parametry předané z jádra</param>
-        protected override void RetrieveAfter(Srv.RetrieveEventArgs e)
+        protected override void RetrieveAfter(Noris.Srv.RetrieveEventArgs e)
 		{
             if (IsForm)
             {
@@ -39,7 +39,7 @@ namespace Noris.Cyvelin.Synebex
         /// Událost vyvolaná probu před uložením záznamu
         /// </summary>
         /// <param name="ea">Parametry předané z jádra</param>
-        protected override void UpdateBefore(Srv.UpdateEventArgs ea)
+        protected override void UpdateBefore(Noris.Srv.UpdateEventArgs ea)
 		{
 			if( IsForm )
 				UlozStaryMesic(datum_kalendar_kurzor .Month);
@@ -50,7 +50,7 @@ namespace Noris.Cyvelin.Synebex
         /// Událost vyvolaná při inicializaci dynamické stránky 
         /// </summary>
         /// <param name="e">Parametry předané z jádra</param>
-        public override void InitDynamicPage(Srv.InitDynamicPageEventArgs e)
+        public override void InitDynamicPage(Noris.Srv.InitDynamicPageEventArgs e)
 		{
 		    ChildControls.Get<UI.DataForm>("MasterTable").CalendarGroups += PlanovaciKalInst_CalendarGroups;
 		}
@@ -122,7 +122,7 @@ namespace Noris.Cyvelin.Synebex
 		   
 		}
 
-        protected override void ItemButtonClicked(Srv.ItemButtonClickedEventArgs e)
+        protected override void ItemButtonClicked(Noris.Srv.ItemButtonClickedEventArgs e)
         {
             var zmeneno = Master.HasChanges();
             var rok = Master.GetItemInt32(0, "rok", Globals.GetDate().Year);
@@ -187,7 +187,7 @@ namespace Noris.Cyvelin.Synebex
                 try
                 {
 
-                    Srv.DbTransaction.Current.Begin();
+                    Noris.Srv.DbTransaction.Current.Begin();
 
                     int cislo_kal;
                     var pocetradku = ds_mesic.Rows.Count;
@@ -206,7 +206,7 @@ namespace Noris.Cyvelin.Synebex
 
                     }
                     ds_mesic.AcceptChanges();
-                    Srv.DbTransaction.Current.SetComplete();
+                    Noris.Srv.DbTransaction.Current.SetComplete();
                 }
                 catch (Exception e)
                 {
@@ -214,12 +214,12 @@ namespace Noris.Cyvelin.Synebex
                 }
                 finally
                 {
-                    Srv.DbTransaction.Current.End();
+                    Noris.Srv.DbTransaction.Current.End();
                 }
             }
         }
 
-        protected override void ResetAfter(Srv.ResetEventArgs e)
+        protected override void ResetAfter(Noris.Srv.ResetEventArgs e)
         {
             if (IsForm)
             {
@@ -277,7 +277,7 @@ namespace Noris.Cyvelin.Synebex
             return count_mesic;
         }
 
-        protected override void ItemChangedAfter(Srv.ItemChangedEventArgs e)
+        protected override void ItemChangedAfter(Noris.Srv.ItemChangedEventArgs e)
 		{
 			switch( e.ActualItem )
 			{
@@ -490,8 +490,8 @@ namespace Noris.Cyvelin.Synebex
                         + " AND mesic =" + Format.ToSql(datum.Month) + " AND rok=" + Format.ToSql(datum.Year));
             if (result != null)
             {
-                var datum_od = Srv.Datastore.GetItemDateTime(result, "od", DateTime.MinValue);
-                var datum_do = Srv.Datastore.GetItemDateTime(result, "do", DateTime.MinValue);
+                var datum_od = Noris.Srv.Datastore.GetItemDateTime(result, "od", DateTime.MinValue);
+                var datum_do = Noris.Srv.Datastore.GetItemDateTime(result, "do", DateTime.MinValue);
 
                 time_od = datum_od.TimeOfDay;
                 time_do = datum_do.TimeOfDay;

@@ -13,7 +13,7 @@ namespace Noris.Cyvelin.Synebex
         public const int CisloTridy = 22016;
    
 
-        protected override void ResetAfter(Srv.ResetEventArgs e)
+        protected override void ResetAfter(Noris.Srv.ResetEventArgs e)
         {
             base.ResetAfter(e);
             Master.SetItem(0, "plati_do", new DateTime(2020, 1, 1));
@@ -25,7 +25,7 @@ namespace Noris.Cyvelin.Synebex
             Master.SetItem(0, "k_expedici", "N");
         }
 
-        protected override void RelationChangedAfter(Srv.RelationChangedEventArgs e)
+        protected override void RelationChangedAfter(Noris.Srv.RelationChangedEventArgs e)
         {
             switch (e.RelationData.RelationColumnName)
             {
@@ -44,7 +44,7 @@ namespace Noris.Cyvelin.Synebex
     {
         #region Event handlers
 
-        protected override void ResetAfter(Srv.ResetEventArgs e)
+        protected override void ResetAfter(Noris.Srv.ResetEventArgs e)
         {
             Master.SetItem(0, "obj_dopravu", "N");
 
@@ -61,7 +61,7 @@ namespace Noris.Cyvelin.Synebex
     public class PracovnikInst : Noris.Srv.NrsInstance
     {
         #region Event handlers
-        protected override void RelationChangedBefore(Srv.RelationChangedEventArgs e)
+        protected override void RelationChangedBefore(Noris.Srv.RelationChangedEventArgs e)
         {
             switch (e.RelationData.RelationColumnName)
             {
@@ -76,7 +76,7 @@ namespace Noris.Cyvelin.Synebex
             base.RelationChangedBefore(e);
         }
 
-            protected override void RelationChangedAfter(Srv.RelationChangedEventArgs e)
+            protected override void RelationChangedAfter(Noris.Srv.RelationChangedEventArgs e)
         {
             switch (e.RelationData.RelationColumnName)
             {
@@ -91,7 +91,7 @@ namespace Noris.Cyvelin.Synebex
         #region Helper methods
         public static bool JeKontrolor(int zamestnanec)
         {
-            return "A" == SqlSelect.GetString("select kontrolor from lcs.pracovnik where zamestnanec = "+Srv.Format.ToSql(zamestnanec), "N");
+            return "A" == SqlSelect.GetString("select kontrolor from lcs.pracovnik where zamestnanec = "+Noris.Srv.Format.ToSql(zamestnanec), "N");
         }
         public static bool JsemKontrolor()
         {

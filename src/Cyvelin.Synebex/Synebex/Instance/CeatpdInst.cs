@@ -1,5 +1,5 @@
 using Noris.Srv;
-using Noris.UI.DataForm;
+using static Noris.UI.DataForm;
 
 namespace Noris.Cyvelin.Synebex
 {

@@ -1,4 +1,4 @@
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using System.Collections.Generic;
 

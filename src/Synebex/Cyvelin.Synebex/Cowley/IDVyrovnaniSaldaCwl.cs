@@ -1,7 +1,7 @@
 using Noris.LCS.Accounting;
 using Noris.LCS.Base;
 using Noris.LCS.Base.WorkClasses;
-using Noris.Repo.Classes;
+using static Noris.Repo.Classes;
 using Noris.Srv;
 using System;
 

@@ -1,5 +1,5 @@
 using Noris.Srv;
-using Noris.UI.DataForm;
+using static Noris.UI.DataForm;
 using Noris.Repo;
 using Noris.Cyvelin.VD;
 

@@ -1,13 +1,12 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Windows.Forms;
 
 using Noris.Common;
 using Noris.Repo;
 using Noris.Srv;
 using Noris.UI;
-using Noris.UI.DataForm;
+using static Noris.UI.DataForm;
 using Noris.UI.Window;
 
 using Noris.LCS.Base;

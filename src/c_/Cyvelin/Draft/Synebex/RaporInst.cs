@@ -1,5 +1,5 @@
 using Noris.LCS;
-using Noris.UI.DataForm;
+using static Noris.UI.DataForm;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.Synebex

@@ -1,6 +1,6 @@
 using System;
 using Noris.LCS;
-using Noris.UI.DataForm;
+using static Noris.UI.DataForm;
 using Noris.Srv;
 using Noris.LCS.Base;
 

@@ -1,0 +1,59 @@
+-- The lcs.* tables the module reads and writes (the columns it uses only), SQLite.
+-- Record numbers: subjects in lcs.subjekty (cislo_subjektu), nonsubjects in their table (cislo_nonsubjektu).
+
+-- platform: subjects, folders and relations
+create table lcs.subjekty (cislo_subjektu integer primary key autoincrement, cislo_poradace int, cislo_tridy int, reference_subjektu varchar(40), nazev_subjektu varchar(200));
+create table lcs.poradace (cislo_poradace integer primary key, nazev varchar(100), cislo_tridy int);
+create table lcs.vztahysubjektu (cislo_vztahu int, cislo_subjektu int, cislo_vztaz_subjektu int);
+create table lcs.objektsubjekt (cislo_vztahu int, cislo_objektu int, cislo_subjektu int);
+create table lcs.organizace (cislo_subjektu integer primary key, ico varchar(20));
+create table lcs.zamestnanci (cislo_subjektu integer primary key, login_id varchar(60));
+create table lcs.template (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), cislo_tridy int, typ char(1));
+
+-- module: orders' configuration, customers, states
+create table lcs.zakazky_config (cislo_nonsubjektu integer primary key autoincrement, cislo_poradace int,
+  poradac_faktur int, poradac_faktur_v_mene int, poradac_predfaktur int, poradac_zaloh_faktur int, poradac_faktur_duflex int,
+  archiv_predkalkulace int, poradac_predkalkulaci int, archiv_zakazky int, adresar_pro_dtp_archiv varchar(255));
+create table lcs.zakaznik (cislo_nonsubjektu integer primary key autoincrement, organizace int, dobropisovat_slevy char(1), archivace char(1),
+  avizovat_dopravu char(1), dtp char(1), nazev_dtp varchar(60), tiskova_tabulka char(1), tiskova_tabulka_format varchar(10), tiskova_tabulka_pocet int,
+  priloha_dodacich_listu int, priloha_faktur_vydanych int, pdf_dodaci_list int, pdf_dodaci_list_nazev varchar(100), pdf_faktura_vydana int, pdf_faktura_vydana_nazev varchar(100));
+create table lcs.stav_zakazky (cislo_nonsubjektu integer primary key autoincrement, zakazka int, pracoviste int, stav varchar(2), datum datetime, zamestnanec int);
+
+-- module: stock items, delivery, workers, machines, production
+create table lcs.polozky_hlavicka (cislo_subjektu integer primary key, plati_do datetime, druh char(1), fakturovat char(1), plocha char(1), souctovat char(1),
+  je_soucet char(1), k_expedici char(1), merna_jednotka int, jednotka varchar(10));
+create table lcs.dodani (cislo_subjektu integer primary key, obj_dopravu char(1), fakturovat_dopravu char(1));
+create table lcs.pracovnik (cislo_subjektu integer primary key, zamestnanec int, kontrolor char(1));
+create table lcs.pstroje (cislo_subjektu integer primary key, pocet_barev int);
+create table lcs.ripovani (cislo_nonsubjektu integer primary key autoincrement, vyrobek int, pocet_barev int, pracoviste int, pridavek numeric(19,6));
+create table lcs.skupiny_fakt (cislo_subjektu integer primary key, soucet_na_fakture char(1));
+create table lcs.provize (cislo_nonsubjektu integer primary key autoincrement, organizace int, skupina_zbozi int, provize numeric(19,6));
+create table lcs.ceatpd (cislo_nonsubjektu integer primary key autoincrement, kalendar int, datum datetime, rok int, mesic int, den int, kod char(1), svatek char(1));
+create table lcs.kontrolni_list_22 (cislo_nonsubjektu integer primary key autoincrement, operace_postupu int, kontrola int, zamestnanec int, kontrolor char(1), datum_potvrzeni datetime);
+create table lcs.vyrobni_etapa (cislo_subjektu integer primary key, poradi int);
+
+-- module: code lists without handlers of their own
+create table lcs.prilohy (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.soutisk_znacky (cislo_subjektu integer primary key, nazev varchar(100));
+create table lcs.vzorce (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.tabulkove_zkraceni_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.mindot_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), mindot numeric(19,6));
+create table lcs.vystupni_zarizeni_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.lineatura_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), lineatura numeric(19,6));
+create table lcs.pcenik (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.barva_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.orez_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.cesty (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.typ_listy (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.utvar_vyrobni_etapy (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.polozky_ceniku (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.predkalkulace_config (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.rozliseni_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), rozliseni int);
+create table lcs.typ_desky (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.inkjet_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.inkjet_medium_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.gat_dealer_provize_synebex (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.vychozi_struktury_povrchu_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.struktura_povrchu_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.struktura_plochy_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.struktura_hrany_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));

@@ -1,0 +1,215 @@
+// Stand-in of the ERP platform (Helios Green / Noris), not the real one: the data layer.
+// The database file is attached to an in-memory SQLite connection as the schema "lcs";
+// the module's T-SQL is translated into SQLite before it runs (see Translate).
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Microsoft.Data.Sqlite;
+
+namespace Noris.Srv
+{
+    /// <summary>The stand-in's connection to the database file, shared by every call.</summary>
+    public static class Db
+    {
+        static SqliteConnection _conn;
+        internal const string DateFormat = "yyyy-MM-dd HH:mm:ss";
+
+        /// <summary>Folder with the module's schema and registration scripts.</summary>
+        public static string ScriptFolder = Path.Combine(AppContext.BaseDirectory, "db");
+
+        /// <summary>Opens (or creates) the database file; a new file gets the scripts of db/.</summary>
+        public static void Open(string file)
+        {
+            bool isNew = !File.Exists(file) || new FileInfo(file).Length == 0;
+            Close();
+            _conn = new SqliteConnection("Data Source=:memory:");
+            _conn.Open();
+            _RegisterFunctions(_conn);
+            ExecuteRaw("ATTACH DATABASE " + Format.ToSql(Path.GetFullPath(file)) + " AS lcs");
+            if (isNew)
+                foreach (string script in Directory.GetFiles(ScriptFolder, "*.sql").OrderBy(f => f, StringComparer.Ordinal))
+                    ExecuteRaw(File.ReadAllText(script));
+            DbTransaction.Reset();
+            Repository.Load();
+        }
+
+        public static void Close()
+        {
+            _conn?.Dispose();
+            _conn = null;
+        }
+
+        static SqliteConnection Conn => _conn ?? throw new InvalidOperationException("Databáze není otevřena.");
+
+        /// <summary>Runs SQLite text as it is (scripts of db/).</summary>
+        public static void ExecuteRaw(string sql)
+        {
+            using var cmd = Conn.CreateCommand();
+            cmd.CommandText = sql;
+            cmd.ExecuteNonQuery();
+        }
+
+        /// <summary>Runs a T-SQL statement that writes; returns the number of rows it changed.</summary>
+        public static int Execute(string sql, IDictionary<string, object> args = null)
+        {
+            using var cmd = _Command(sql, args);
+            return cmd.ExecuteNonQuery();
+        }
+
+        public static long LastInsertId()
+        {
+            using var cmd = Conn.CreateCommand();
+            cmd.CommandText = "select last_insert_rowid()";
+            return (long)cmd.ExecuteScalar();
+        }
+
+        /// <summary>Runs a T-SQL query into a table whose columns are typed by their declared types.</summary>
+        public static DataTable Query(string sql, IDictionary<string, object> args = null, DataTable into = null)
+        {
+            using var cmd = _Command(sql, args);
+            using var reader = cmd.ExecuteReader();
+            var table = into ?? new DataTable();
+            var rows = new List<object[]>();
+            while (reader.Read())
+            {
+                var values = new object[reader.FieldCount];
+                for (int i = 0; i < reader.FieldCount; i++) values[i] = reader.IsDBNull(i) ? null : reader.GetValue(i);
+                rows.Add(values);
+            }
+            if (table.Columns.Count == 0)
+                for (int i = 0; i < reader.FieldCount; i++)
+                {
+                    string name = reader.GetName(i);
+                    if (table.Columns.Contains(name)) name += "_" + i;
+                    table.Columns.Add(name, ClrType(reader.GetDataTypeName(i), rows.Select(r => r[i])));
+                }
+            foreach (var values in rows)
+            {
+                var row = table.NewRow();
+                for (int i = 0; i < values.Length && i < table.Columns.Count; i++)
+                    row[i] = ToColumn(values[i], table.Columns[i].DataType);
+                table.Rows.Add(row);
+            }
+            table.AcceptChanges();
+            return table;
+        }
+
+        /// <summary>Declared columns of a table of the schema lcs: name and .NET type.</summary>
+        public static List<(string Name, Type Type)> Columns(string table)
+        {
+            var list = new List<(string, Type)>();
+            using var cmd = Conn.CreateCommand();
+            cmd.CommandText = "PRAGMA lcs.table_info(" + Format.ToSql(table) + ")";
+            using var r = cmd.ExecuteReader();
+            while (r.Read()) list.Add((r.GetString(1), ClrType(r.GetString(2), Array.Empty<object>())));
+            return list;
+        }
+
+        internal static Type ClrType(string declared, IEnumerable<object> values)
+        {
+            string d = (declared ?? "").ToUpperInvariant();
+            if (d.Contains("INT")) return typeof(int);
+            if (d.Contains("DATE") || d.Contains("TIME")) return typeof(DateTime);
+            if (d.Contains("NUM") || d.Contains("DEC") || d.Contains("MONEY") || d.Contains("REAL") || d.Contains("FLOAT")) return typeof(decimal);
+            if (d.Length > 0) return typeof(string);
+            var seen = values.Where(v => v != null).ToList();
+            if (seen.Count == 0) return typeof(object);
+            if (seen.All(v => v is long l && l >= int.MinValue && l <= int.MaxValue)) return typeof(int);
+            if (seen.All(v => v is long || v is double)) return typeof(decimal);
+            if (seen.All(v => v is string)) return typeof(string);
+            return typeof(object);
+        }
+
+        internal static object ToColumn(object value, Type type)
+        {
+            if (value == null || value is DBNull) return DBNull.Value;
+            if (type == typeof(object)) return value;
+            if (type == typeof(DateTime))
+                return value is DateTime ? value : DateTime.Parse(Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+            if (type == typeof(string) && value is double dbl) return dbl.ToString(CultureInfo.InvariantCulture);
+            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+
+        static SqliteCommand _Command(string sql, IDictionary<string, object> args)
+        {
+            var cmd = Conn.CreateCommand();
+            cmd.CommandText = Translate(sql);
+            if (args != null)
+                foreach (var a in args) cmd.Parameters.AddWithValue(a.Key, ToDb(a.Value));
+            return cmd;
+        }
+
+        internal static object ToDb(object v)
+        {
+            switch (v)
+            {
+                case null: return DBNull.Value;
+                case DateTime d: return d.ToString(DateFormat, CultureInfo.InvariantCulture);
+                case decimal m: return (double)m;
+                case bool b: return b ? 1 : 0;
+                default: return v;
+            }
+        }
+
+        #region T-SQL → SQLite
+        static readonly Regex _Top = new Regex(@"\btop\s+\(?(\d+)\)?\s", RegexOptions.IgnoreCase);
+
+        /// <summary>Translates the T-SQL constructs the module uses into SQLite.</summary>
+        public static string Translate(string sql)
+        {
+            sql = _Concat(sql);
+            // select top n … → select … limit n, at the level of parentheses where the top stands
+            Match m;
+            while ((m = _Top.Match(sql)).Success)
+            {
+                int depth = 0, end = sql.Length;
+                bool inStr = false;
+                for (int i = m.Index; i < sql.Length; i++)
+                {
+                    char c = sql[i];
+                    if (c == '\'') inStr = !inStr;
+                    if (inStr) continue;
+                    if (c == '(') depth++;
+                    if (c == ')' && depth-- == 0) { end = i; break; }
+                    if (c == ';' && depth == 0) { end = i; break; }
+                }
+                sql = sql.Substring(0, m.Index) + sql.Substring(m.Index + m.Length, end - m.Index - m.Length)
+                      + " limit " + m.Groups[1].Value + " " + sql.Substring(end);
+            }
+            return sql;
+        }
+
+        /// <summary>A '+' next to a string literal joins strings: '||' in SQLite.</summary>
+        static string _Concat(string sql)
+        {
+            var sb = new StringBuilder();
+            bool inStr = false;
+            for (int i = 0; i < sql.Length; i++)
+            {
+                char c = sql[i];
+                if (c == '\'') inStr = !inStr;
+                if (!inStr && c == '+')
+                {
+                    int p = i - 1; while (p >= 0 && char.IsWhiteSpace(sql[p])) p--;
+                    int n = i + 1; while (n < sql.Length && char.IsWhiteSpace(sql[n])) n++;
+                    if ((p >= 0 && sql[p] == '\'') || (n < sql.Length && sql[n] == '\'')) { sb.Append("||"); continue; }
+                }
+                sb.Append(c);
+            }
+            return sb.ToString();
+        }
+
+        static void _RegisterFunctions(SqliteConnection c)
+        {
+            c.CreateFunction("isnull", (object a, object b) => a ?? b, isDeterministic: true);
+            c.CreateFunction("getdate", () => DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture));
+            c.CreateFunction("len", (string s) => s?.TrimEnd().Length, isDeterministic: true);
+        }
+        #endregion
+    }
+}

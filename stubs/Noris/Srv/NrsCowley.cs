@@ -1,0 +1,125 @@
+// Stand-in of the ERP platform (Helios Green / Noris), not the real one: functions over records
+// (NrsCowley) with their life cycle Init, SetParams, parameter dialog, CheckParams, action, Done.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+
+namespace Noris.Srv
+{
+    public class InitEventArgs : EventArgs { }
+    public class SetParamsEventArgs : EventArgs { }
+    public class CheckParamsEventArgs : EventArgs { }
+    public class DoneEventArgs : EventArgs { }
+
+    public class NrsCowley : IDisposable
+    {
+        public int ClassNumber { get; internal set; }
+        public int FolderNumber { get; internal set; }
+        public string Action { get; internal set; }
+        public Int32Array RecordNumbers { get; internal set; } = new Int32Array();
+        public int RecordNumbersClassNumber => ClassNumber;
+        /// <summary>The record of the form the function was started from.</summary>
+        public NrsInstance Instance { get; set; }
+        public Datastore Params { get; internal set; }
+        public Int32Array ResultSet { get; } = new Int32Array();
+        public Datastore OutputParams { get; set; }
+        public bool ParamsOK { get; set; }
+        public bool InnerCowley { get; internal set; }
+        /// <summary>The values the user typed into the parameter dialog (the start's param=value).</summary>
+        public Dictionary<string, string> DialogAnswers { get; } = new Dictionary<string, string>();
+
+        public static NrsCowley GetCowley(int classNumber, string action, int folderNumber)
+        {
+            var f = Repository.Function(classNumber, action) ?? throw new NrsException("Funkce " + action + " třídy " + classNumber + " není registrována.");
+            var c = (NrsCowley)Activator.CreateInstance(Repository.ResolveType(f.Type), true);
+            c.ClassNumber = classNumber;
+            c.FolderNumber = folderNumber;
+            c.Action = f.Action;
+            c.Params = new Datastore("params");
+            var p = (f.Parameters ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            for (int i = 0; i + 1 < p.Length; i += 2) c.Params.Columns.Add(p[i], TypeOf(p[i + 1]));
+            c.Params.InsertRow();
+            return c;
+        }
+
+        /// <summary>Type names of parameter and data store definitions ("name,type,…").</summary>
+        public static Type TypeOf(string name) => name.ToLowerInvariant() switch
+        {
+            "int" or "int32" or "integer" => typeof(int),
+            "decimal" or "numeric" => typeof(decimal),
+            "datetime" or "date" => typeof(DateTime),
+            _ => typeof(string)
+        };
+
+        public void Initialize(Int32Array records, NrsCowley caller)
+        {
+            RecordNumbers = new Int32Array(records);
+            InnerCowley = caller != null;
+        }
+
+        public void Initialize(int record, NrsCowley caller) => Initialize(new Int32Array { record }, caller);
+
+        /// <summary>Runs without the parameter dialog.</summary>
+        public void Run() => _Run(false);
+
+        /// <summary>Runs with the parameter dialog: the user's answers fill the parameters.</summary>
+        public void RunDialog() => _Run(true);
+
+        void _Run(bool dialog)
+        {
+            Init(new InitEventArgs());
+            SetParams(new SetParamsEventArgs());
+            if (dialog && !ParamsOK)
+            {
+                foreach (var a in DialogAnswers)
+                    Params.SetItem(0, a.Key, a.Value == "" ? null : (object)a.Value);
+                ParamsOK = true;
+            }
+            CheckParams(new CheckParamsEventArgs());
+            var m = GetType().GetMethod(Action, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase, Type.EmptyTypes)
+                ?? throw new NrsException("Funkce " + Action + " nemá metodu.");
+            try { m.Invoke(this, null); }
+            catch (TargetInvocationException ex) when (ex.InnerException != null)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+            }
+            Done(new DoneEventArgs());
+        }
+
+        protected virtual void Init(InitEventArgs e) { }
+        protected virtual void SetParams(SetParamsEventArgs e) { }
+        protected virtual void CheckParams(CheckParamsEventArgs e) { }
+        protected virtual void Done(DoneEventArgs e) { }
+
+        public void Dispose() { }
+    }
+
+    /// <summary>Class number a record class or function is for.</summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class ForDataTypeAttribute : Attribute
+    {
+        public ForDataTypeAttribute() { }
+        public ForDataTypeAttribute(int classNumber) { ClassNumber = classNumber; }
+        public int ClassNumber { get; }
+        public string Assignments { get; set; }
+        public string Description { get; set; }
+    }
+
+    public enum InstanceEvents { WindowParams }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class NrsInstanceEventsAttribute : Attribute
+    {
+        public NrsInstanceEventsAttribute(InstanceEvents events, bool enabled) { }
+    }
+
+    /// <summary>Text helpers.</summary>
+    public static class cString
+    {
+        /// <summary>The text without Czech diacritics.</summary>
+        public static string CutCSWin(string text) =>
+            new string(text.Normalize(System.Text.NormalizationForm.FormD).Where(ch => CharUnicodeInfo.GetUnicodeCategory(ch) != UnicodeCategory.NonSpacingMark).ToArray());
+    }
+}

@@ -1,0 +1,83 @@
+// Stand-in of the ERP platform (Helios Green / Noris), not the real one: the repository, i.e. the
+// module's registration read from the database (tables tridy, poradace, vztahy, funkce, hlasky of db/).
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace Noris.Srv
+{
+    public class ClassInfo
+    {
+        public int Number;
+        public string Name, Table, InstanceType;
+        public bool Subject;
+    }
+
+    public class RelationInfo
+    {
+        public int Number, FromClass, ToClass;
+        public string Column, Name;
+    }
+
+    public class FunctionInfo
+    {
+        public int Number, ClassNumber;
+        public string Action, Name, Type, Parameters;
+    }
+
+    public static class Repository
+    {
+        /// <summary>The assembly that holds the registered module types.</summary>
+        public static string ModuleAssembly = "Noris.Cyvelin.Synebex";
+
+        static Dictionary<int, ClassInfo> _classes = new();
+        static List<RelationInfo> _relations = new();
+        static List<FunctionInfo> _functions = new();
+        static Dictionary<string, string> _messages = new();
+        static List<(int Folder, int Class)> _folders = new();
+
+        internal static void Load()
+        {
+            _classes = Db.Query("select cislo_tridy, nazev, tabulka, subjektova, instance from lcs.tridy").Rows.Cast<DataRow>()
+                .ToDictionary(r => (int)r[0], r => new ClassInfo { Number = (int)r[0], Name = r[1] as string, Table = r[2] as string, Subject = "A".Equals(r[3]), InstanceType = r[4] as string });
+            _relations = Db.Query("select cislo_vztahu, nazev, trida_z, trida_do, sloupec from lcs.vztahy").Rows.Cast<DataRow>()
+                .Select(r => new RelationInfo { Number = (int)r[0], Name = r[1] as string, FromClass = r[2] as int? ?? 0, ToClass = r[3] as int? ?? 0, Column = r[4] as string }).ToList();
+            _functions = Db.Query("select cislo_funkce, cislo_tridy, akce, nazev, typ, parametry from lcs.funkce").Rows.Cast<DataRow>()
+                .Select(r => new FunctionInfo { Number = (int)r[0], ClassNumber = (int)r[1], Action = r[2] as string, Name = r[3] as string, Type = r[4] as string, Parameters = r[5] as string }).ToList();
+            _messages = Db.Query("select kod, text from lcs.hlasky").Rows.Cast<DataRow>().ToDictionary(r => (string)r[0], r => (string)r[1]);
+            _folders = Db.Query("select cislo_poradace, cislo_tridy from lcs.poradace").Rows.Cast<DataRow>().Select(r => ((int)r[0], (int)r[1])).ToList();
+        }
+
+        public static ClassInfo Class(int number) => _classes.TryGetValue(number, out var c) ? c : null;
+
+        public static ClassInfo ClassOfFolder(int folder) => Class(_folders.FirstOrDefault(f => f.Folder == folder).Class);
+
+        public static int FirstFolder(int classNumber) => _folders.Where(f => f.Class == classNumber).Select(f => f.Folder).DefaultIfEmpty(0).Min();
+
+        /// <summary>The static relation of a class that is held in one of its columns.</summary>
+        public static RelationInfo Relation(int classNumber, string column) =>
+            _relations.FirstOrDefault(r => r.FromClass == classNumber && string.Equals(r.Column, column, StringComparison.OrdinalIgnoreCase));
+
+        public static FunctionInfo Function(int classNumber, string action) =>
+            _functions.FirstOrDefault(f => f.ClassNumber == classNumber && string.Equals(f.Action, action, StringComparison.OrdinalIgnoreCase));
+
+        public static string MessageText(string code) => code != null && _messages.TryGetValue(code, out var t) ? t : null;
+
+        /// <summary>A registered type name of the module (or of the stand-in) resolved to a type.</summary>
+        public static Type ResolveType(string name)
+        {
+            if (string.IsNullOrEmpty(name)) return null;
+            return Type.GetType(name) ?? Type.GetType(name + ", " + ModuleAssembly)
+                ?? throw new NrsException("Typ " + name + " není k dispozici.");
+        }
+    }
+}
+
+namespace Noris.Repo
+{
+    public class Classes
+    {
+        public static int GetClassFirstFolder(int classNumber) => Noris.Srv.Repository.FirstFolder(classNumber);
+    }
+}

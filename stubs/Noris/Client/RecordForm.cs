@@ -125,7 +125,7 @@ namespace Noris.Clients
             _out.WriteLine("Třída " + _inst.ClassNumber + ", pořadač " + _inst.FolderNumber + ", záznam " + (_inst.IsNew ? "nový" : _inst.RecordNumber.ToString())
                            + (_inst.FormProtected ? " (chráněný)" : ""));
             foreach (DataColumn c in _inst.Master.Columns)
-                if (!_inst.Master.IsNull(0, c.ColumnName)) _out.WriteLine("  " + c.ColumnName + " = " + _inst.Master.GetItemString(0, c.ColumnName, ""));
+                if (!_inst.Master.IsNull(0, c.ColumnName)) _out.WriteLine("  " + c.ColumnName + " = " + Format.ToText(_inst.Master.GetItem(0, c.ColumnName)));
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Noris.Srv
     }
 
     /// <summary>Values written into SQL text.</summary>
-    public static class Format
+    public static partial class Format
     {
         public static string ToSql(object value)
         {
@@ -39,6 +39,18 @@ namespace Noris.Srv
                 default: return ToSql(value.ToString());
             }
         }
+    }
+
+    public static partial class Format
+    {
+        /// <summary>A value as the client shows it.</summary>
+        public static string ToText(object v) => v switch
+        {
+            null or DBNull => null,
+            DateTime d => d.ToString(Db.DateFormat, CultureInfo.InvariantCulture),
+            IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
+            _ => v.ToString()
+        };
     }
 
     /// <summary>Typed reading of one value from SQL.</summary>

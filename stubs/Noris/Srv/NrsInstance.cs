@@ -288,17 +288,9 @@ namespace Noris.Srv
         #endregion
 
         #region Edits (DataContainer and the form)
-        static string _Text(object v) => v switch
-        {
-            null => null,
-            DateTime d => d.ToString(Db.DateFormat, CultureInfo.InvariantCulture),
-            IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
-            _ => v.ToString()
-        };
-
         internal void ChangeItem(Datastore ds, int row, string column, object value)
         {
-            var e = new ItemChangedEventArgs { ActualItem = column, NewValue = _Text(value) ?? "", OldValue = _Text(ds.GetItem(row, column)) ?? "", ActualDs = ds, ActualRow = row };
+            var e = new ItemChangedEventArgs { ActualItem = column, NewValue = Format.ToText(value) ?? "", OldValue = Format.ToText(ds.GetItem(row, column)) ?? "", ActualDs = ds, ActualRow = row };
             ItemChangedBefore(e);
             ds.SetItem(row, column, value);
             ItemChangedAfter(e);

@@ -1,0 +1,101 @@
+using System;
+using Noris.Srv;
+using Xunit;
+
+namespace Synebex.Tests
+{
+    /// <summary>The record classes of issue 2: defaults, checks, code tables and relation handlers in a form.</summary>
+    public class RecordClassTests
+    {
+        [Fact]
+        public void StavZakazkyAndKontrolniList_NewGetDefaults_WindowOffersNoNewOrChange()
+        {
+            using var h = new Host("insert into subjekty values (2,39,39,'KOS','Petr Kos');");
+            h.Open(user: 2);
+            var inst = NrsInstance.GetInstance(22020, 22019);
+            inst.Reset();
+            Assert.Equal(DateTime.Today, inst.Master.GetItemDateTime(0, "datum", DateTime.MinValue));
+            Assert.Equal(2, inst.Master.GetItemInt32(0, "zamestnanec", 0));
+            inst.Update();
+            Db.Close();
+
+            string output = h.Start("form 22020 1", "set stav 20", "save");
+            Assert.Contains("(chráněný)", output);
+            Assert.Contains("CHYBA: Záznam je chráněn proti změnám.", output);
+            Assert.Contains("CHYBA: V tomto okně nelze založit nový záznam.", h.Start("form 22020 new"));
+
+            h.Open();
+            var list = NrsInstance.GetInstance(22299);
+            list.Reset();
+            Assert.Equal(DateTime.Today, list.Master.GetItemDateTime(0, "datum_potvrzeni", DateTime.MinValue));
+            Db.Close();
+            Assert.Contains("CHYBA: V tomto okně nelze založit nový záznam.", h.Start("form 22299 new"));
+        }
+
+        [Fact]
+        public void Defaults_OfNewRecords()
+        {
+            using var h = new Host();
+            Assert.Contains("soucet_na_fakture = S", h.Start("form 22039 new"));
+            Assert.Contains("obj_dopravu = N", h.Start("form 22038 new"));
+            string polozka = h.Start("form 22016 new");
+            Assert.Contains("plati_do = 2020-01-01", polozka);
+            Assert.Contains("druh = M", polozka);
+            Assert.Contains("k_expedici = N", polozka);
+        }
+
+        [Fact]
+        public void Checks_BeforeSave()
+        {
+            using var h = new Host();
+            Assert.Contains("CHYBA: Musí být zadána organizace nebo skupina zboží.", h.Start("form 22040 new", "save"));
+            Assert.Contains("Zapsán záznam", h.Start("form 22040 new", "set skupina_zbozi 7", "save"));
+            Assert.Contains("CHYBA: Stroj může mít nejvýše 10 barev.", h.Start("form 22034 new", "set pocet_barev 11", "save"));
+            Assert.Contains("Zapsán záznam", h.Start("form 22034 new", "set pocet_barev 10", "save"));
+            Assert.Contains("CHYBA: Pořadí může nabývat pouze hodnot z rozmezí 10-99.", h.Start("form 22269 new", "set poradi 100", "save"));
+            Assert.Contains("Zapsán záznam", h.Start("form 22269 new", "set poradi 10", "save"));
+            Assert.Equal("1", h.Value("select count(*) from provize"));
+            Assert.Equal("0", h.Value("select count(*) from pstroje where pocet_barev=11"));
+        }
+
+        [Fact]
+        public void CodeTables_OfItems()
+        {
+            using var h = new Host("insert into poradace values (22006,'Tašky',22019),(22007,'Pytle',22019);");
+            string ripovani = h.Start("form 22041 new", "codes vyrobek");
+            Assert.Contains("22006 = Tašky", ripovani);
+            Assert.Contains("22007 = Pytle", ripovani);
+            Assert.DoesNotContain("Stavy zakázek", ripovani);
+            string den = h.Start("form 22036 new", "codes kod");
+            Assert.Contains("P = Pracovní", den);
+            Assert.Contains("N = Nepracovni", den);
+        }
+
+        [Fact]
+        public void RelationHandlers_FillUnitAndWorkerName_AndRefuseSecondWorker()
+        {
+            using var h = new Host("insert into subjekty values (3,null,null,'KS','kus'),(4,22037,22037,'P1','x'); insert into pracovnik values (4,1,'A');");
+            Assert.Contains("jednotka = KS", h.Start("form 22016 new", "rel merna_jednotka 3", "show"));
+            Assert.Contains("CHYBA: Tento zaměstnanec již má vytvořen záznam pracovníka!", h.Start("form 22037 new", "rel zamestnanec 1"));
+            h.Sql("insert into subjekty values (2,39,39,'KOS','Petr Kos')");
+            Assert.Contains("nazev_subjektu = Petr Kos", h.Start("form 22037 new", "rel zamestnanec 2", "save"));
+        }
+
+        [Fact]
+        public void ClassesWithoutHandlers_OpenSaveAndReopenThroughTheirClass()
+        {
+            using var h = new Host();
+            foreach (int cls in new[] { 22901, 22902, 22903, 22904, 22905, 22906, 22907, 22908, 22279, 22909, 22910, 22911, 22326, 22912, 22913,
+                                        22914, 22915, 22916, 22917, 22918, 22919, 22411, 22640, 22641 })
+            {
+                h.Open();
+                var inst = NrsInstance.GetInstance(cls);
+                Assert.StartsWith("Noris.Cyvelin.Synebex.", inst.GetType().FullName);
+                Db.Close();
+                string saved = h.Start("form " + cls + " new", "set nazev Záznam " + cls, "save");
+                string record = System.Text.RegularExpressions.Regex.Match(saved, @"Zapsán záznam (\d+)").Groups[1].Value;
+                Assert.Contains("nazev = Záznam " + cls, h.Start("form " + cls + " " + record));
+            }
+        }
+    }
+}

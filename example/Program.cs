@@ -13,13 +13,15 @@ public static class Start
     const string Usage =
         "synebex <databáze> [--user <číslo>] <příkaz>\n" +
         "  run <třída> <akce> <záznamy|-> [folder=<pořadač>] [parametr=hodnota …]\n" +
-        "  form <třída> <záznam|new> [folder=<pořadač>]   (příkazy formuláře ze vstupu:)\n" + RecordForm.Help;
+        "  form <třída> <záznam|new> [folder=<pořadač>]   (příkazy okna ze vstupu:)\n" + PageForm.Help + "\n" +
+        "  print <třída> <záznamy>";
 
     public static int Main(string[] args) => Run(args, Console.In, Console.Out);
 
     public static int Run(string[] args, TextReader input, TextWriter output)
     {
         Message.Output = output;
+        Client.Input = input;
         int i = 1;
         if (args.Length > 2 && args[1] == "--user") i = 3;
         if (args.Length < i + 3) { output.WriteLine(Usage); return 2; }
@@ -28,7 +30,7 @@ public static class Start
         try
         {
             int cls = int.Parse(args[i + 1]);
-            var named = args.Skip(args[i] == "run" ? i + 4 : i + 3).Select(a => a.Split('=', 2)).ToDictionary(a => a[0], a => a.Length > 1 ? a[1] : "");
+            var named = args.Skip(args[i] == "form" || args[i] == "print" ? i + 3 : i + 4).Select(a => a.Split('=', 2)).ToDictionary(a => a[0], a => a.Length > 1 ? a[1] : "");
             int folder = named.Remove("folder", out var f) ? int.Parse(f) : Repository.FirstFolder(cls);
             switch (args[i])
             {
@@ -42,9 +44,12 @@ public static class Start
                         foreach (System.Data.DataRow r in c.OutputParams.Rows) output.WriteLine("Výstup: " + string.Join(" | ", r.ItemArray));
                     break;
                 case "form":
-                    var form = new RecordForm(NrsInstance.GetInstance(cls, folder), output);
-                    form.Open(args[i + 2] == "new" ? 0 : int.Parse(args[i + 2]));
-                    form.Run(input);
+                    new PageForm(NrsInstance.GetInstance(cls, folder)).Open(args[i + 2] == "new" ? 0 : int.Parse(args[i + 2]));
+                    break;
+                case "print":
+                    var printed = new PrintRecordArgs { RecordNumbers = new Int32Array(args[i + 2].Split(',').Select(int.Parse)) };
+                    foreach (var feature in Repository.Extenders('P', cls)) ((NrsPrintRecordFeature)feature).SetPrintNumber(printed);
+                    output.WriteLine("Vytištěno: " + string.Join(",", printed.RecordNumbers));
                     break;
                 default: output.WriteLine(Usage); return 2;
             }

@@ -19,8 +19,18 @@ namespace Noris.UI
 {
     public class MenuItem
     {
-        public enum ItemTypes { FunctionKey, Function }
+        public enum ItemTypes { FunctionKey, Function, Link, User, Button }
+
+        public MenuItem() { }
+        public MenuItem(string text, string action, ItemTypes type, string icon, bool separator, Menu.HotKey hotKey, bool enable)
+        {
+            Text = text; Action = action; ItemType = type; Enable = enable;
+        }
+
         public string Name { get; set; }
+        public string Text { get; set; }
+        /// <summary>What ExecuteMenuAction receives.</summary>
+        public string Action { get; set; }
         public ItemTypes ItemType { get; set; }
         public bool Enable { get; set; } = true;
         public List<MenuItem> Items { get; } = new List<MenuItem>();
@@ -31,13 +41,32 @@ namespace Noris.UI
 
     public class Menu
     {
-        /// <summary>The form's menu bar: [0] holds the function keys NEW, UPDATE, DELETE.</summary>
+        public class HotKey { public HotKey(string key, bool ctrl, bool shift) { } }
+
+        /// <summary>The window's menu bar: [0] holds the commands NEW, UPDATE, DELETE as function keys and NEW, DELETE in the user menu.</summary>
         public List<MenuItem> MenuBar { get; } = new List<MenuItem>
         {
-            new MenuItem { Items = { new MenuItem { Name = "NEW" }, new MenuItem { Name = "UPDATE" }, new MenuItem { Name = "DELETE" } } }
+            new MenuItem { Items = {
+                new MenuItem { Name = "NEW" }, new MenuItem { Name = "UPDATE" }, new MenuItem { Name = "DELETE" },
+                new MenuItem { Name = "NEW", ItemType = MenuItem.ItemTypes.User }, new MenuItem { Name = "DELETE", ItemType = MenuItem.ItemTypes.User } } }
         };
 
-        public bool Enabled(string key) => MenuBar[0].Find(key, MenuItem.ItemTypes.FunctionKey)?.Enable != false;
+        public void AddMenu(MenuItem item) => MenuBar.Add(item);
+
+        /// <summary>Every item of the menu, nested ones included.</summary>
+        public IEnumerable<MenuItem> All()
+        {
+            var stack = new Stack<MenuItem>(MenuBar);
+            while (stack.Count > 0)
+            {
+                var i = stack.Pop();
+                yield return i;
+                foreach (var c in i.Items) stack.Push(c);
+            }
+        }
+
+        /// <summary>No item of the command is disabled.</summary>
+        public bool Enabled(string key) => MenuBar[0].Items.Where(i => i.Name == key).All(i => i.Enable);
     }
 }
 

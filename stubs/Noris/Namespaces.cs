@@ -23,3 +23,8 @@ namespace Noris.Schedule { internal static class NamespaceMarker { } }
 namespace Noris.Kernel { internal static class NamespaceMarker { } }
 namespace Noris.LCS.Base.WorkTypes { public class HelpParams { } }
 namespace Noris.Srv { public class c { } }
+namespace Noris.Clients.Win { internal static class NamespaceMarker { } }
+namespace Noris.Clients.Win.Components.AppForms { internal static class NamespaceMarker { } }
+namespace Noris.UI.DynPage { internal static class NamespaceMarker { } }
+namespace LCS.Repo { internal static class NamespaceMarker { } }
+namespace LCS.Repo.Attachments { internal static class NamespaceMarker { } }

@@ -1,4 +1,5 @@
 using System.Text;
+using Noris.Srv;
 
 namespace Noris.Cyvelin.Synebex
 {

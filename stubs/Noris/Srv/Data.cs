@@ -66,14 +66,14 @@ namespace Noris.Srv
         public static int GetInt32(string sql, int def)
         {
             var v = _First(sql);
-            return v == null ? def : Convert.ToInt32(v, CultureInfo.InvariantCulture);
+            return v == null ? def : System.Convert.ToInt32(v, CultureInfo.InvariantCulture);
         }
 
         public static string GetString(string sql) => GetString(sql, null);
         public static string GetString(string sql, string def)
         {
             var v = _First(sql);
-            return v == null ? def : Convert.ToString(v, CultureInfo.InvariantCulture);
+            return v == null ? def : System.Convert.ToString(v, CultureInfo.InvariantCulture);
         }
 
         /// <summary>Name of a subject (lcs.subjekty).</summary>
@@ -90,6 +90,73 @@ namespace Noris.Srv
 
         public static string GetReference(int recordNumber) =>
             GetString("select reference_subjektu from lcs.subjekty where cislo_subjektu=" + Format.ToSql(recordNumber), "");
+
+        /// <summary>Reference of a record of the class: a subject's reference, a nonsubject's column "reference" if it has one.</summary>
+        public static string GetReference(int recordNumber, int classNumber)
+        {
+            var cls = Repository.Class(classNumber);
+            if (cls == null || cls.Subject) return GetReference(recordNumber);
+            return Db.Columns(cls.Table).Any(c => c.Name == "reference") ? GetString("select reference from lcs." + cls.Table + " where cislo_nonsubjektu=" + recordNumber, "") : "";
+        }
+
+        public static void GetRefName(int recordNumber, out string reference, out string name)
+        {
+            reference = GetReference(recordNumber);
+            name = GetName(recordNumber);
+        }
+
+        public static int GetFolderNumber(int recordNumber) => GetInt32("select cislo_poradace from lcs.subjekty where cislo_subjektu=" + Format.ToSql(recordNumber), 0);
+        public static int GetClassNumber(int recordNumber) => GetInt32("select cislo_tridy from lcs.subjekty where cislo_subjektu=" + Format.ToSql(recordNumber), 0);
+
+        public static T GetValue<T>(string sql) => Convert<T>(_First(sql));
+
+        internal static T Convert<T>(object v)
+        {
+            if (v == null || v is DBNull) return default;
+            var t = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+            if (t == typeof(DateTime) && v is string s) return (T)(object)DateTime.Parse(s, CultureInfo.InvariantCulture);
+            return (T)System.Convert.ChangeType(v, t, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Runs a T-SQL statement that writes; returns the number of rows.</summary>
+        public static int ExecuteNonQuery(string sql) => Db.Execute(sql);
+
+        public static int GetInt32Array(string sql, out Int32Array values)
+        {
+            values = new Int32Array(Db.Query(sql).Rows.Cast<DataRow>().Where(r => !(r[0] is DBNull)).Select(r => System.Convert.ToInt32(r[0], CultureInfo.InvariantCulture)));
+            return values.Count;
+        }
+
+        #region Attributes of a record: a column of its class's table
+        static string _AttributeSql(int classNumber, int recordNumber, string attribute)
+        {
+            var cls = Repository.Class(classNumber) ?? throw new NrsException("Třída " + classNumber + " není registrována.");
+            string key = cls.Subject ? "cislo_subjektu" : "cislo_nonsubjektu";
+            string table = cls.Table == null || (cls.Subject && attribute.EndsWith("_subjektu")) ? "subjekty" : cls.Table;
+            return "select " + attribute + " from lcs." + table + " where " + key + "=" + Format.ToSql(recordNumber);
+        }
+
+        public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute) => GetInt32(_AttributeSql(classNumber, recordNumber, attribute), 0);
+        public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute, bool noCache) => GetAttributeInt32(classNumber, recordNumber, attribute);
+        public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute, bool noCache, int def) => GetInt32(_AttributeSql(classNumber, recordNumber, attribute), def);
+        public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, int def) => GetInt32(_AttributeSql(classNumber, recordNumber, attribute), def);
+        public static string GetAttributeString(int classNumber, int recordNumber, string attribute, bool noCache) => GetString(_AttributeSql(classNumber, recordNumber, attribute), "");
+        public static T GetAttribute<T>(RecordId record, string attribute, Noris.Repo.Classes.AttributeTypes type) => GetValue<T>(_AttributeSql(record.ClassNumber, record.RecordNumber, attribute));
+
+        public static void SetAttribute(int classNumber, int recordNumber, string attribute, bool noCache, object value)
+        {
+            var cls = Repository.Class(classNumber);
+            Db.Execute("update lcs." + cls.Table + " set " + attribute + "=@v where " + (cls.Subject ? "cislo_subjektu" : "cislo_nonsubjektu") + "=" + Format.ToSql(recordNumber),
+                new Dictionary<string, object> { ["@v"] = value });
+        }
+        #endregion
+    }
+
+    public struct RecordId
+    {
+        public RecordId(int classNumber, int recordNumber) { ClassNumber = classNumber; RecordNumber = recordNumber; }
+        public int ClassNumber { get; }
+        public int RecordNumber { get; }
     }
 
     /// <summary>A data store: a DataTable with the ERP's typed item access.</summary>
@@ -98,9 +165,37 @@ namespace Noris.Srv
         public Datastore() { }
         public Datastore(string name) : base(name) { }
 
-        public int RowCount => Rows.Count;
+        public int RowCount() => Rows.Count;
+        /// <summary>The page the datastore belongs to.</summary>
+        public NrsDynamicPage Owner { get; set; }
+        public DataContainer DataContainer { get; set; }
+        Noris.UI.DataForm _form;
+        /// <summary>The data form that shows the datastore in the client.</summary>
+        public Noris.UI.DataForm Form => _form ??= new Noris.UI.DataForm { Ds = this, ControlId = TableName };
+        public List<DataRow> Deleted { get; } = new List<DataRow>();
 
         public object GetItem(int row, string column) => Rows[row][column] is DBNull ? null : Rows[row][column];
+        public T GetItem<T>(int row, string column) => SqlSelect.Convert<T>(GetItem(row, column));
+        public int GetItemInt32(int row, string column) => GetItemInt32(row, column, 0);
+        public string GetItemString(int row, string column) => GetItemString(row, column, null);
+        public decimal GetItemDecimal(int row, string column) => GetItemDecimal(row, column, 0m);
+        public DateTime GetItemDateTime(int row, string column) => GetItemDateTime(row, column, DateTime.MinValue);
+        public void SetItem<T>(int row, string column, T value) => SetItem(row, column, (object)value);
+        public bool IsModified(int row, string column) =>
+            Rows[row].RowState == DataRowState.Added || (Rows[row].RowState == DataRowState.Modified && !Equals(Rows[row][column, DataRowVersion.Original], Rows[row][column]));
+        /// <summary>Removes every row.</summary>
+        public void Reset() => Rows.Clear();
+        public void DeleteRow(int row)
+        {
+            Deleted.Add(Rows[row]);
+            Rows.RemoveAt(row);
+        }
+
+        public static object GetItem(DataRow row, string column) => row[column] is DBNull ? null : row[column];
+        public static T GetItem<T>(DataRow row, string column) => SqlSelect.Convert<T>(GetItem(row, column));
+        public static int GetItemInt32(DataRow row, string column) => GetItem<int>(row, column);
+        public static decimal GetItemDecimal(DataRow row, string column) => GetItem<decimal>(row, column);
+        public static DateTime GetItemDateTime(DataRow row, string column, DateTime def) => GetItem(row, column) == null ? def : GetItem<DateTime>(row, column);
         public bool IsNull(int row, string column) => GetItem(row, column) == null;
 
         public string GetItemString(int row, string column, string def)
@@ -158,6 +253,61 @@ namespace Noris.Srv
         {
             Rows.Add(NewRow());
             return Rows.Count - 1;
+        }
+    }
+}
+
+namespace Noris.Srv
+{
+    /// <summary>A filter: conditions in plain SQL over the class's table, joined by "and";
+    /// a stored filter is a row of lcs.filters.</summary>
+    public class BigFilter
+    {
+        public readonly List<string> Conditions = new List<string>();
+        public int FilterNumber { get; private set; }
+        public int ClassNumber { get; private set; }
+
+        public BigFilter() { }
+
+        public BigFilter(int filterNumber)
+        {
+            if (filterNumber <= 0) return;
+            var t = Db.Query("select cislo_tridy, podminka from lcs.filters where cislo_filtru=" + filterNumber);
+            if (t.Rows.Count == 0) throw new NrsException("Filtr " + filterNumber + " neexistuje.");
+            FilterNumber = filterNumber;
+            ClassNumber = t.Rows[0][0] is DBNull ? 0 : Convert.ToInt32(t.Rows[0][0]);
+            if (!string.IsNullOrWhiteSpace(t.Rows[0][1] as string)) Conditions.Add((string)t.Rows[0][1]);
+        }
+
+        public void AddFilterAttribute(int relationNumber, string column, string op, object value) => Conditions.Add(column + " " + op + " " + Format.ToSql(value));
+        public void AddFilterRelation(int relationNumber, int relation, string column, string op, object value) => Conditions.Add(column + " " + op + " " + Format.ToSql(value));
+
+        public string Where => Conditions.Count == 0 ? "1=1" : string.Join(" and ", Conditions.Select(c => "(" + c + ")"));
+
+        /// <summary>Stores the filter as a new row of lcs.filters; returns its number.</summary>
+        public int SaveAs(string name)
+        {
+            Db.Execute("insert into lcs.filters (nazev, cislo_tridy, podminka) values (@n, @c, @p)",
+                new Dictionary<string, object> { ["@n"] = name, ["@c"] = ClassNumber, ["@p"] = Conditions.Count == 0 ? null : Where });
+            return (int)Db.LastInsertId();
+        }
+
+        public void Apply(SqlParser parser) { if (ClassNumber == 0) ClassNumber = parser.ClassNumber; }
+        public bool WholeClass => true;
+        /// <summary>The filter's condition as text.</summary>
+        public string SnapShot(bool wholeClass) => Conditions.Count == 0 ? "" : Where;
+    }
+
+    public class SqlParser
+    {
+        public SqlParser(string sql, int classNumber, int folderNumber) { ClassNumber = classNumber; }
+        public int ClassNumber { get; }
+
+        /// <summary>Adds the filters' conditions to the select's where clause.</summary>
+        public static void ApplyFiltersToSelect(ref string sql, int classNumber, int folderNumber, params BigFilter[] filters)
+        {
+            foreach (var f in filters.Where(f => f != null && f.Conditions.Count > 0))
+                sql += (System.Text.RegularExpressions.Regex.IsMatch(sql, @"\bwhere\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase) ? " and " : " where ") + f.Where;
         }
     }
 }

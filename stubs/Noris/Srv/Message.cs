@@ -12,6 +12,12 @@ namespace Noris.Srv
         public NrsException(string message) : base(message) { }
     }
 
+    /// <summary>Messages gathered to be shown together.</summary>
+    public class MessageContainer : List<string>
+    {
+        public override string ToString() => string.Join("\n", this.Select(m => m.TrimEnd()));
+    }
+
     /// <summary>Messages for the user: Error and StopProcess throw; Info and Warning are collected and shown.</summary>
     public static class Message
     {
@@ -58,6 +64,14 @@ namespace Noris.Srv
             throw new NrsException(text);
         }
 
+        public static void Error(MessageContainer mc) => Error(mc.ToString());
+        public static void ErrorWithContext(int classNumber, int folderNumber, int recordNumber, MessageContainer mc) => ErrorWithContext(classNumber, folderNumber, recordNumber, mc.ToString());
+        public static void InfoWithContext(int classNumber, int folderNumber, int recordNumber, string textOrCode, params object[] args) => Show("INFO", _Context(classNumber, recordNumber) + Text(textOrCode, args));
+        public static void InfoWithContext(int classNumber, int folderNumber, int recordNumber, MessageContainer mc) => InfoWithContext(classNumber, folderNumber, recordNumber, mc.ToString());
+        public static void WarningWithContext(int classNumber, int folderNumber, int recordNumber, string textOrCode, params object[] args) => Show("VAROVÁNÍ", _Context(classNumber, recordNumber) + Text(textOrCode, args));
+        public static MessageContainer GetContainer() => new MessageContainer();
+        public static string GetMessage(string code, params object[] args) => Text(code, args);
+        public static string GetMenuMessage(string code) => Text(code);
         public static void Info(string textOrCode, params object[] args) => Show("INFO", Text(textOrCode, args));
         public static void Warning(string textOrCode, params object[] args) => Show("VAROVÁNÍ", Text(textOrCode, args));
 
@@ -74,6 +88,7 @@ namespace Noris.Srv
         internal static void Reset() => Current = new DbTransaction();
 
         public bool IsNested => _complete.Count > 1;
+        public static bool IsTransaction => Current._complete.Count > 0;
 
         public void Begin()
         {

@@ -8,13 +8,38 @@ using System.Reflection;
 
 namespace Noris.Srv
 {
-    public class InitEventArgs : EventArgs { }
-    public class SetParamsEventArgs : EventArgs { }
-    public class CheckParamsEventArgs : EventArgs { }
-    public class DoneEventArgs : EventArgs { }
-
-    public class NrsCowley : IDisposable
+    public interface INrsCowley : IDisposable
     {
+        bool ParamsOK { get; set; }
+        Datastore Params { get; }
+        Int32Array ResultSet { get; }
+        void Initialize(Int32Array records, object caller);
+        void Initialize(int record, object caller);
+        void Run();
+        void RunDialog();
+    }
+
+    public enum AuditResult { Yes, YesButNotActed, No }
+
+    /// <summary>The progress bar of a function.</summary>
+    public class Progress
+    {
+        public int Position { get; private set; }
+        public void Init(int from, int to) => Position = from;
+        public void DoProgressRelative(int step) => Position += step;
+    }
+
+    public class NrsCowley : INrsCowley
+    {
+        public class InitEventArgs : EventArgs { }
+        public class SetParamsEventArgs : EventArgs { }
+        public class CheckParamsEventArgs : EventArgs { }
+        public class DoneEventArgs : EventArgs { public AuditResult AuditResult { get; internal set; } = AuditResult.Yes; }
+
+        public Progress Progress { get; } = new Progress();
+        public UserData UserData { get; } = new UserData();
+        /// <summary>The function runs for a user at the client (RunDialog), not in the background.</summary>
+        public bool IsClient { get; private set; }
         public int ClassNumber { get; internal set; }
         public int FolderNumber { get; internal set; }
         public string Action { get; internal set; }
@@ -30,6 +55,8 @@ namespace Noris.Srv
         /// <summary>The values the user typed into the parameter dialog (the start's param=value).</summary>
         public Dictionary<string, string> DialogAnswers { get; } = new Dictionary<string, string>();
 
+        public static NrsCowley GetCowley(int classNumber, string action, int folderNumber, bool innerCowley) => GetCowley(classNumber, action, folderNumber);
+
         public static NrsCowley GetCowley(int classNumber, string action, int folderNumber)
         {
             var f = Repository.Function(classNumber, action) ?? throw new NrsException("Funkce " + action + " třídy " + classNumber + " není registrována.");
@@ -40,6 +67,8 @@ namespace Noris.Srv
             c.Params = new Datastore("params");
             var p = (f.Parameters ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             for (int i = 0; i + 1 < p.Length; i += 2) c.Params.Columns.Add(p[i], TypeOf(p[i + 1]));
+            var attr = (NrsCowleyParamsAttribute)Attribute.GetCustomAttribute(c.GetType(), typeof(NrsCowleyParamsAttribute));
+            for (int i = 0; attr != null && i + 2 < attr.Definition.Length; i += 3) c.Params.Columns.Add(attr.Definition[i], TypeOf(attr.Definition[i + 1]));
             c.Params.InsertRow();
             return c;
         }
@@ -53,13 +82,14 @@ namespace Noris.Srv
             _ => typeof(string)
         };
 
-        public void Initialize(Int32Array records, NrsCowley caller)
+        public void Initialize(Int32Array records, object caller)
         {
             RecordNumbers = new Int32Array(records);
-            InnerCowley = caller != null;
+            InnerCowley = caller is NrsCowley;
+            if (caller is NrsCowley c) foreach (var a in c.DialogAnswers) DialogAnswers[a.Key] = a.Value;
         }
 
-        public void Initialize(int record, NrsCowley caller) => Initialize(new Int32Array { record }, caller);
+        public void Initialize(int record, object caller) => Initialize(new Int32Array { record }, caller);
 
         /// <summary>Runs without the parameter dialog.</summary>
         public void Run() => _Run(false);
@@ -69,11 +99,12 @@ namespace Noris.Srv
 
         void _Run(bool dialog)
         {
+            IsClient = dialog;
             Init(new InitEventArgs());
             SetParams(new SetParamsEventArgs());
             if (dialog && !ParamsOK)
             {
-                foreach (var a in DialogAnswers)
+                foreach (var a in DialogAnswers.Where(a => Params.Columns.Contains(a.Key)))
                     Params.SetItem(0, a.Key, a.Value == "" ? null : (object)a.Value);
                 ParamsOK = true;
             }
@@ -92,6 +123,7 @@ namespace Noris.Srv
         protected virtual void SetParams(SetParamsEventArgs e) { }
         protected virtual void CheckParams(CheckParamsEventArgs e) { }
         protected virtual void Done(DoneEventArgs e) { }
+        protected virtual void FormCodeTable(object dataForm, Noris.UI.DataForm.CodeTableEventArgs e) { }
 
         public void Dispose() { }
     }
@@ -108,6 +140,35 @@ namespace Noris.Srv
     }
 
     public enum InstanceEvents { WindowParams }
+    public enum NrsCowleyOptions { MustHaveAssignmentToDatastore, MustHaveDataDefinition }
+    public enum NrsCowleyContextOptions { SingleRecord }
+    public enum OpenMode { ModalFixed, Modal }
+
+    /// <summary>Type names of parameter definitions.</summary>
+    public static class DataType
+    {
+        public const string String = "string";
+        public const string Int32 = "int";
+    }
+
+    /// <summary>The function's parameters: triples of name, type and a flag.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class NrsCowleyParamsAttribute : Attribute
+    {
+        public NrsCowleyParamsAttribute(string[] definition) { Definition = definition; }
+        public string[] Definition { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class NrsCowleyOptionAttribute : Attribute { public NrsCowleyOptionAttribute(NrsCowleyOptions option, bool value) { } }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class NrsCowleyContextAttribute : Attribute { public NrsCowleyContextAttribute(NrsCowleyContextOptions option, bool value) { } }
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ForRecordTableAttribute : Attribute { public ForRecordTableAttribute(int classNumber) { } }
+    [AttributeUsage(AttributeTargets.Class)]
+    public class NrsDynamicPageFormAttribute : Attribute { public NrsDynamicPageFormAttribute(OpenMode mode) { } }
+    [AttributeUsage(AttributeTargets.Class)]
+    public class NrofClassTreeAttribute : Attribute { public NrofClassTreeAttribute(int tree, int folder, bool a, bool b, int level) { } }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class NrsInstanceEventsAttribute : Attribute

@@ -3,85 +3,28 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.Linq;
-using System.Reflection;
-using static Noris.UI.DataForm;
 
 namespace Noris.Srv
 {
     public class ResetEventArgs : EventArgs { }
     public class RetrieveEventArgs : EventArgs { }
     public class UpdateEventArgs : EventArgs { }
-    public class DeleteEventArgs : EventArgs { }
+    public class InitializeEventArgs : EventArgs { }
+    public class OnClosingEventArgs : EventArgs { }
+    public delegate void OnClosingEventHandler(object sender, OnClosingEventArgs e);
+    public class DeleteEventArgs : EventArgs { public UserData UserData { get; } = new UserData(); }
     public class DuplicateEventArgs : EventArgs { public int SourceRecordNumber { get; internal set; } }
-    public class ItemButtonClickedEventArgs : EventArgs { public string ActualItem { get; internal set; } }
+    public enum OpenForType { Edit, New, Delete }
 
-    public class ItemChangedEventArgs : EventArgs
+    /// <summary>Values handed between events.</summary>
+    public class UserData : Dictionary<string, object>
     {
-        public string ActualItem { get; internal set; }
-        public string NewValue { get; internal set; }
-        public string OldValue { get; internal set; }
-        public Datastore ActualDs { get; internal set; }
-        public int ActualRow { get; internal set; }
+        public int GetInt32(string key, int def) => TryGetValue(key, out var v) && v != null ? Convert.ToInt32(v) : def;
+        public bool GetBoolean(string key, bool def) => TryGetValue(key, out var v) && v != null ? Convert.ToBoolean(v) : def;
     }
 
-    /// <summary>A relation column and the class it points to.</summary>
-    public class RelationData
-    {
-        public string RelationColumnName { get; internal set; }
-        public int ClassNumber { get; internal set; }
-    }
-
-    public class RelationChangedEventArgs : EventArgs
-    {
-        public RelationData RelationData { get; internal set; }
-        public int NewValue { get; internal set; }
-        public int OldValue { get; internal set; }
-        /// <summary>A record is being related (not removed).</summary>
-        public bool InsertMode { get; internal set; }
-        public string Name { get; internal set; }
-        public string Reference { get; internal set; }
-        public Datastore ActualDs { get; internal set; }
-        public int ActualRow { get; internal set; }
-    }
-
-    /// <summary>Asks the instance which class a relation column points to.</summary>
-    public class RelationDataEventArgs : EventArgs
-    {
-        public string RelationColumnName { get; internal set; }
-        public int ClassNumber { get; set; }
-    }
-
-    /// <summary>A lookup of a relation column: its filter can be narrowed.</summary>
-    public class RelationFillEventArgs : EventArgs
-    {
-        public RelationData RelationData { get; internal set; }
-        public OpenModalData Omd { get; } = new OpenModalData();
-    }
-
-    public class OpenModalData
-    {
-        public BrowseData BrowseData { get; } = new BrowseData();
-    }
-
-    public class BrowseData
-    {
-        public BigFilter BigFilter { get; } = new BigFilter();
-    }
-
-    /// <summary>A filter: conditions in plain SQL over the class's table, joined by "and".</summary>
-    public class BigFilter
-    {
-        public readonly List<string> Conditions = new List<string>();
-
-        public void AddFilterAttribute(int relationNumber, string column, string op, object value) => Conditions.Add(column + " " + op + " " + Format.ToSql(value));
-        public void AddFilterRelation(int relationNumber, int relation, string column, string op, object value) => Conditions.Add(column + " " + op + " " + Format.ToSql(value));
-
-        public string Where => Conditions.Count == 0 ? "1=1" : string.Join(" and ", Conditions);
-    }
-
-    public enum RelationSide { SubjektLeft, SubjektRight }
+    public enum RelationSide { SubjektLeft, SubjektRight, Left, Right }
 
     /// <summary>Dynamic relations of the master record, written on Update (lcs.vztahysubjektu).</summary>
     public class InstanceRelations
@@ -90,36 +33,43 @@ namespace Noris.Srv
         public void AddRelation(int relationNumber, int recordNumber, RelationSide side) => Added.Add((relationNumber, recordNumber, side));
     }
 
-    public class DataContainer
+    /// <summary>Relations of the entries to subjects, written on Update (lcs.objektsubjekt).</summary>
+    public class EntriesRelations
     {
-        readonly NrsInstance _owner;
-        internal DataContainer(NrsInstance owner) { _owner = owner; }
-
-        public Datastore Master { get; internal set; }
-        public Dictionary<string, Datastore> Datastores { get; } = new Dictionary<string, Datastore>();
-
-        /// <summary>Sets an item as an edit does: ItemChangedBefore, the value, ItemChangedAfter.</summary>
-        public void SetItem(Datastore ds, int row, string column, object value) => _owner.ChangeItem(ds, row, column, value);
-
-        /// <summary>Sets a relation as an edit does: RelationChangedBefore, the value, RelationChangedAfter.</summary>
-        public void SetRelation(Datastore ds, int row, string column, int recordNumber) => _owner.ChangeRelation(ds, row, column, recordNumber);
+        internal readonly List<(int Relation, int Record, int Row)> Added = new();
+        public void AddRelation(int relationNumber, int recordNumber, int entryRow) => Added.Add((relationNumber, recordNumber, entryRow));
     }
 
-    public class NrsInstance : IDisposable
+    public interface INrsInstance : IDisposable
+    {
+        int ClassNumber { get; }
+        int FolderNumber { get; }
+        int RecordNumber { get; }
+        Datastore Master { get; }
+        DataContainer DataContainer { get; }
+        void Retrieve(int recordNumber);
+        void Update();
+    }
+
+    public class NrsInstance : FormPageDP, INrsInstance
     {
         public int ClassNumber { get; internal set; }
         public int FolderNumber { get; internal set; }
         public int RecordNumber { get; internal set; }
         public bool IsNew { get; private set; }
-        public DataContainer DataContainer { get; }
         public Datastore Master => DataContainer.Master;
+        public Datastore Entries => DataContainer.Entries;
         public InstanceRelations MasterRelations { get; private set; } = new InstanceRelations();
+        public EntriesRelations EntriesRelations { get; private set; } = new EntriesRelations();
         /// <summary>The form shows the record read-only.</summary>
         public bool FormProtected { get; internal set; }
+        /// <summary>The instance is shown in a form.</summary>
+        public bool IsForm { get; internal set; }
+        public OpenForType OpenFor { get; internal set; }
+        public event OnClosingEventHandler OnClosingEvent;
 
         internal ClassInfo Info;
-
-        public NrsInstance() { DataContainer = new DataContainer(this); }
+        internal int OpenRecord;
 
         /// <summary>Creates the type registered for the class (a plain NrsInstance where none is).</summary>
         public static NrsInstance GetInstance(int classNumber) => GetInstance(classNumber, Repository.FirstFolder(classNumber));
@@ -132,8 +82,18 @@ namespace Noris.Srv
             inst.ClassNumber = classNumber;
             inst.FolderNumber = folderNumber;
             inst.Info = info;
-            inst.DataContainer.Master = inst._EmptyMaster();
+            inst._Empty();
+            inst.Initialize(new InitializeEventArgs());
             return inst;
+        }
+
+        /// <summary>Deletes a record of the class through its instance.</summary>
+        public static void Delete(int classNumber, int recordNumber)
+        {
+            var inst = GetInstance(classNumber);
+            inst.OpenFor = OpenForType.Delete;
+            inst.Retrieve(recordNumber);
+            inst.Delete();
         }
 
         public string Name
@@ -149,27 +109,31 @@ namespace Noris.Srv
         }
 
         string _Key => Info.Subject ? "cislo_subjektu" : "cislo_nonsubjektu";
+        static readonly string[] _SubjectColumns = { "cislo_subjektu", "cislo_poradace", "reference_subjektu", "nazev_subjektu" };
 
-        Datastore _EmptyMaster()
+        void _Empty()
         {
-            var ds = new Datastore(Info.Table ?? "subjekty");
+            var ds = new Datastore(Info.Table ?? "subjekty") { Owner = this };
             if (Info.Subject)
-                foreach (var c in new[] { ("cislo_subjektu", typeof(int)), ("cislo_poradace", typeof(int)), ("reference_subjektu", typeof(string)), ("nazev_subjektu", typeof(string)) })
-                    ds.Columns.Add(c.Item1, c.Item2);
+                foreach (var c in _SubjectColumns) ds.Columns.Add(c, c.StartsWith("cislo") ? typeof(int) : typeof(string));
             if (Info.Table != null)
                 foreach (var c in Db.Columns(Info.Table).Where(c => !ds.Columns.Contains(c.Name)))
                     ds.Columns.Add(c.Name, c.Type);
-            return ds;
+            DataContainer.Master = ds;
+            DataContainer.Datastores.Clear();
+            DataContainer.Datastores.Add(ds);
+            if (Info.EntriesTable != null)
+            {
+                var en = new Datastore(Info.EntriesTable) { Owner = this };
+                foreach (var c in Db.Columns(Info.EntriesTable)) en.Columns.Add(c.Name, c.Type);
+                DataContainer.Entries = en;
+                DataContainer.Datastores.Add(en);
+            }
+            MasterRelations = new InstanceRelations();
+            EntriesRelations = new EntriesRelations();
         }
 
-        string _Select(int recordNumber)
-        {
-            var own = Master.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(c => !Info.Subject || !new[] { "cislo_poradace", "reference_subjektu", "nazev_subjektu", "cislo_subjektu" }.Contains(c));
-            if (!Info.Subject) return "select " + string.Join(",", own) + " from lcs." + Info.Table + " where cislo_nonsubjektu=" + recordNumber;
-            string cols = "s.cislo_subjektu,s.cislo_poradace,s.reference_subjektu,s.nazev_subjektu" + string.Concat(own.Select(c => ",t." + c));
-            string join = Info.Table == null ? "" : " left join lcs." + Info.Table + " t on t.cislo_subjektu=s.cislo_subjektu";
-            return "select " + cols + " from lcs.subjekty s" + join + " where s.cislo_subjektu=" + recordNumber;
-        }
+        IEnumerable<string> _OwnColumns() => Info.Table == null ? Enumerable.Empty<string>() : Db.Columns(Info.Table).Select(c => c.Name).Where(c => c != _Key);
 
         #region Life cycle
         public void Reset()
@@ -177,26 +141,42 @@ namespace Noris.Srv
             IsNew = true;
             RecordNumber = 0;
             FormProtected = false;
-            MasterRelations = new InstanceRelations();
-            DataContainer.Master = _EmptyMaster();
+            _Empty();
             Master.InsertRow();
             if (Info.Subject) Master.SetItem(0, "cislo_poradace", FolderNumber);
             ResetAfter(new ResetEventArgs());
         }
 
+        /// <summary>Reads the current record again.</summary>
+        public void Retrieve() => Retrieve(RecordNumber);
+
         public void Retrieve(int recordNumber)
         {
-            var ds = _EmptyMaster();
-            Db.Query(_Select(recordNumber), null, ds);
-            if (ds.Rows.Count == 0) Message.Error("Záznam %0 třídy %1 neexistuje.", recordNumber, ClassNumber);
-            DataContainer.Master = ds;
+            _Empty();
+            string own = string.Concat(_OwnColumns().Where(c => !_SubjectColumns.Contains(c)).Select(c => ",t." + c));
+            string sql = !Info.Subject
+                ? "select t.cislo_nonsubjektu" + own + " from lcs." + Info.Table + " t where t.cislo_nonsubjektu=" + recordNumber
+                : "select s.cislo_subjektu,s.cislo_poradace,s.reference_subjektu,s.nazev_subjektu" + own + " from lcs.subjekty s"
+                  + (Info.Table == null ? "" : " left join lcs." + Info.Table + " t on t.cislo_subjektu=s.cislo_subjektu") + " where s.cislo_subjektu=" + recordNumber;
+            var ds = Master;
+            var t = Db.Query(sql);
+            if (t.Rows.Count == 0) Message.Error("Záznam %0 třídy %1 neexistuje.", recordNumber, ClassNumber);
+            ds.Rows.Add(ds.NewRow());
+            foreach (DataColumn c in t.Columns) ds.SetItem(0, c.ColumnName, t.Rows[0][c]);
+            ds.AcceptChanges();
+            if (Entries != null)
+            {
+                Db.Query("select * from lcs." + Info.EntriesTable + " where " + _Key + "=" + recordNumber + " order by cislo_objektu", null, Entries);
+            }
             IsNew = false;
             FormProtected = false;
             RecordNumber = recordNumber;
-            MasterRelations = new InstanceRelations();
             if (Info.Subject) FolderNumber = Master.GetItemInt32(0, "cislo_poradace", FolderNumber);
             RetrieveAfter(new RetrieveEventArgs());
         }
+
+        /// <summary>A new entry row; returns its index.</summary>
+        public int NewEntry() => Entries.InsertRow();
 
         public void Update()
         {
@@ -216,9 +196,6 @@ namespace Noris.Srv
 
         void _Write()
         {
-            var own = Master.Columns.Cast<DataColumn>().Select(c => c.ColumnName)
-                .Where(c => c != _Key && !(Info.Subject && new[] { "cislo_poradace", "reference_subjektu", "nazev_subjektu" }.Contains(c))).ToList();
-            var args = own.ToDictionary(c => "@" + c, c => Master.GetItem(0, c));
             if (Info.Subject)
             {
                 var s = new Dictionary<string, object> { ["@p"] = FolderNumber, ["@r"] = Master.GetItem(0, "reference_subjektu"), ["@n"] = Master.GetItem(0, "nazev_subjektu"), ["@k"] = RecordNumber };
@@ -231,6 +208,8 @@ namespace Noris.Srv
             }
             if (Info.Table != null)
             {
+                var own = _OwnColumns().ToList();
+                var args = own.ToDictionary(c => "@" + c, c => Master.GetItem(0, c));
                 if (IsNew && Info.Subject) { own.Insert(0, _Key); args["@" + _Key] = RecordNumber; }
                 if (IsNew)
                 {
@@ -241,15 +220,42 @@ namespace Noris.Srv
                     Db.Execute("update lcs." + Info.Table + " set " + string.Join(",", own.Select(c => c + "=@" + c)) + " where " + _Key + "=" + RecordNumber, args);
             }
             Master.SetItem(0, _Key, RecordNumber);
+            if (Entries != null) _WriteEntries();
             foreach (var r in MasterRelations.Added)
             {
-                int left = r.Side == RelationSide.SubjektLeft ? RecordNumber : r.Record, right = r.Side == RelationSide.SubjektLeft ? r.Record : RecordNumber;
-                Db.Execute("insert into lcs.vztahysubjektu (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) values (" + r.Relation + "," + left + "," + right + ")");
+                bool left = r.Side == RelationSide.SubjektLeft || r.Side == RelationSide.Left;
+                Db.Execute("insert into lcs.vztahysubjektu (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) values (" + r.Relation + "," + (left ? RecordNumber : r.Record) + "," + (left ? r.Record : RecordNumber) + ")");
             }
             MasterRelations.Added.Clear();
             Message.Output?.WriteLine("Zapsán záznam " + RecordNumber + " třídy " + ClassNumber + (Info.Table == null ? "" : " (lcs." + Info.Table + ")") + ".");
             IsNew = false;
             Master.AcceptChanges();
+        }
+
+        void _WriteEntries()
+        {
+            var cols = Entries.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(c => c != "cislo_objektu").ToList();
+            var kept = new List<int>();
+            for (int i = 0; i < Entries.Rows.Count; i++)
+            {
+                if (Entries.Rows[i].RowState == DataRowState.Deleted) continue;
+                Entries.SetItem(i, _Key, RecordNumber);
+                var args = cols.ToDictionary(c => "@" + c, c => Entries.GetItem(i, c));
+                int obj = Entries.GetItemInt32(i, "cislo_objektu", 0);
+                if (obj == 0)
+                {
+                    Db.Execute("insert into lcs." + Info.EntriesTable + " (" + string.Join(",", cols) + ") values (" + string.Join(",", cols.Select(c => "@" + c)) + ")", args);
+                    obj = (int)Db.LastInsertId();
+                    Entries.SetItem(i, "cislo_objektu", obj);
+                }
+                else Db.Execute("update lcs." + Info.EntriesTable + " set " + string.Join(",", cols.Select(c => c + "=@" + c)) + " where cislo_objektu=" + obj, args);
+                kept.Add(obj);
+            }
+            Db.Execute("delete from lcs." + Info.EntriesTable + " where " + _Key + "=" + RecordNumber + (kept.Count > 0 ? " and cislo_objektu not in (" + Format.ToSql(kept) + ")" : ""));
+            foreach (var r in EntriesRelations.Added)
+                Db.Execute("insert into lcs.objektsubjekt (cislo_vztahu, cislo_dokladu, cislo_objektu, cislo_subjektu) values (" + r.Relation + "," + RecordNumber + "," + Entries.GetItemInt32(r.Row, "cislo_objektu", 0) + "," + r.Record + ")");
+            EntriesRelations.Added.Clear();
+            Entries.AcceptChanges();
         }
 
         public void Delete()
@@ -261,6 +267,7 @@ namespace Noris.Srv
                 CheckBeforeDelete(ea);
                 DeleteBefore(ea);
                 if (Info.Table != null) Db.Execute("delete from lcs." + Info.Table + " where " + _Key + "=" + RecordNumber);
+                if (Info.EntriesTable != null) Db.Execute("delete from lcs." + Info.EntriesTable + " where " + _Key + "=" + RecordNumber);
                 if (Info.Subject)
                 {
                     Db.Execute("delete from lcs.subjekty where cislo_subjektu=" + RecordNumber);
@@ -270,6 +277,7 @@ namespace Noris.Srv
                 DbTransaction.Current.SetComplete();
             }
             finally { DbTransaction.Current.End(); }
+            Message.Output?.WriteLine("Smazán záznam " + RecordNumber + " třídy " + ClassNumber + ".");
             RecordNumber = 0;
         }
 
@@ -281,64 +289,28 @@ namespace Noris.Srv
             RecordNumber = 0;
             Master.SetNull(0, _Key);
             if (Info.Subject) Master.SetNull(0, "reference_subjektu");
+            if (Entries != null) for (int i = 0; i < Entries.Rows.Count; i++) Entries.SetNull(i, "cislo_objektu");
             DuplicateAfter(new DuplicateEventArgs { SourceRecordNumber = sourceRecordNumber });
         }
 
         public void Dispose() { }
+
+        /// <summary>Opens the record form on the console client.</summary>
+        public override void OpenDialog() => new Noris.Clients.PageForm(this).Open(OpenRecord);
+
+        internal void Closing() => OnClosingEvent?.Invoke(this, new OnClosingEventArgs());
         #endregion
 
-        #region Edits (DataContainer and the form)
-        internal void ChangeItem(Datastore ds, int row, string column, object value)
-        {
-            var e = new ItemChangedEventArgs { ActualItem = column, NewValue = Format.ToText(value) ?? "", OldValue = Format.ToText(ds.GetItem(row, column)) ?? "", ActualDs = ds, ActualRow = row };
-            ItemChangedBefore(e);
-            ds.SetItem(row, column, value);
-            ItemChangedAfter(e);
-        }
-
         /// <summary>The class a relation column points to: the registration, else the instance's RelationData.</summary>
-        internal int RelationClass(string column)
+        internal override int RelationClass(string column)
         {
             var e = new RelationDataEventArgs { RelationColumnName = column, ClassNumber = Repository.Relation(ClassNumber, column)?.ToClass ?? 0 };
             RelationData(e);
             return e.ClassNumber;
         }
 
-        internal void ChangeRelation(Datastore ds, int row, string column, int recordNumber)
-        {
-            int cls = RelationClass(column);
-            var e = new RelationChangedEventArgs
-            {
-                RelationData = new RelationData { RelationColumnName = column, ClassNumber = cls },
-                NewValue = recordNumber, OldValue = ds.GetItemInt32(row, column, 0), InsertMode = recordNumber != 0,
-                Name = recordNumber == 0 ? null : SqlSelect.GetName(recordNumber, cls),
-                Reference = recordNumber == 0 ? null : SqlSelect.GetReference(recordNumber),
-                ActualDs = ds, ActualRow = row
-            };
-            RelationChangedBefore(e);
-            ds.SetItem(row, column, recordNumber == 0 ? null : recordNumber);
-            RelationChangedAfter(e);
-        }
-
-        internal void ClickButton(string item) => ItemButtonClicked(new ItemButtonClickedEventArgs { ActualItem = item });
-
-        internal CodeTable GetCodeTable(object form, string item)
-        {
-            var e = new CodeTableEventArgs { ActualItem = item };
-            FormCodeTable(form, e);
-            return e.CodeTable;
-        }
-
-        /// <summary>The lookup of a relation column: the filter the instance sets on it.</summary>
-        internal BigFilter GetRelationFilter(string column)
-        {
-            var e = new RelationFillEventArgs { RelationData = new RelationData { RelationColumnName = column, ClassNumber = RelationClass(column) } };
-            RelationFill(e);
-            return e.Omd.BrowseData.BigFilter;
-        }
-        #endregion
-
         #region Overridable events
+        protected virtual void Initialize(InitializeEventArgs e) { }
         protected virtual void ResetAfter(ResetEventArgs e) { }
         protected virtual void RetrieveAfter(RetrieveEventArgs e) { }
         protected virtual void CheckBeforeUpdate(UpdateEventArgs ea) { }
@@ -349,14 +321,6 @@ namespace Noris.Srv
         protected virtual void DeleteBefore(DeleteEventArgs e) { }
         protected virtual void DeleteAfter(DeleteEventArgs e) { }
         protected virtual void DuplicateAfter(DuplicateEventArgs e) { }
-        protected virtual void ItemChangedBefore(ItemChangedEventArgs e) { }
-        protected virtual void ItemChangedAfter(ItemChangedEventArgs e) { }
-        protected virtual void RelationChangedBefore(RelationChangedEventArgs e) { }
-        protected virtual void RelationChangedAfter(RelationChangedEventArgs e) { }
-        protected virtual void RelationData(RelationDataEventArgs e) { }
-        protected virtual void RelationFill(RelationFillEventArgs e) { }
-        protected virtual void ItemButtonClicked(ItemButtonClickedEventArgs e) { }
-        protected virtual void FormCodeTable(object dataForm, CodeTableEventArgs e) { }
         #endregion
     }
 
@@ -365,12 +329,13 @@ namespace Noris.Srv
     {
         public static int UserNumber { get; set; }
         public static string UserName => SqlSelect.GetName(UserNumber);
+        public static string PicSchemaPath => "/pic";
     }
 }
 
 namespace Noris.UI
 {
-    public class DataForm
+    public partial class DataForm
     {
         public class CodeTable
         {
@@ -378,10 +343,11 @@ namespace Noris.UI
             /// <summary>SQL whose first column is the code and the second the text.</summary>
             public string Select { get; set; }
             public void AddCodeTableItem(string code, string text, bool visible) => Items.Add((code, text));
+            public void AddCodeTableItem(int code, string text) => Items.Add((code.ToString(), text));
 
             /// <summary>The items, those of Select included.</summary>
             public List<(string Code, string Text)> All() => Select == null ? Items
-                : Items.Concat(Noris.Srv.Db.Query(Select).Rows.Cast<System.Data.DataRow>().Select(r => (Convert.ToString(r[0], CultureInfo.InvariantCulture), Convert.ToString(r[1], CultureInfo.InvariantCulture)))).ToList();
+                : Items.Concat(Noris.Srv.Db.Query(Select).Rows.Cast<DataRow>().Select(r => (Noris.Srv.Format.ToText(r[0]), Noris.Srv.Format.ToText(r[1])))).ToList();
         }
 
         public class CodeTableEventArgs : EventArgs

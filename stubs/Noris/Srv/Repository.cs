@@ -10,7 +10,7 @@ namespace Noris.Srv
     public class ClassInfo
     {
         public int Number;
-        public string Name, Table, InstanceType;
+        public string Name, Table, InstanceType, EntriesTable;
         public bool Subject;
     }
 
@@ -36,16 +36,18 @@ namespace Noris.Srv
         static List<FunctionInfo> _functions = new();
         static Dictionary<string, string> _messages = new();
         static List<(int Folder, int Class)> _folders = new();
+        static List<(string Kind, int Number, string Type)> _extenders = new();
 
         internal static void Load()
         {
-            _classes = Db.Query("select cislo_tridy, nazev, tabulka, subjektova, instance from lcs.tridy").Rows.Cast<DataRow>()
-                .ToDictionary(r => (int)r[0], r => new ClassInfo { Number = (int)r[0], Name = r[1] as string, Table = r[2] as string, Subject = "A".Equals(r[3]), InstanceType = r[4] as string });
+            _classes = Db.Query("select cislo_tridy, nazev, tabulka, subjektova, instance, polozky from lcs.tridy").Rows.Cast<DataRow>()
+                .ToDictionary(r => (int)r[0], r => new ClassInfo { Number = (int)r[0], Name = r[1] as string, Table = r[2] as string, Subject = "A".Equals(r[3]), InstanceType = r[4] as string, EntriesTable = r[5] as string });
             _relations = Db.Query("select cislo_vztahu, nazev, trida_z, trida_do, sloupec from lcs.vztahy").Rows.Cast<DataRow>()
                 .Select(r => new RelationInfo { Number = (int)r[0], Name = r[1] as string, FromClass = r[2] as int? ?? 0, ToClass = r[3] as int? ?? 0, Column = r[4] as string }).ToList();
             _functions = Db.Query("select cislo_funkce, cislo_tridy, akce, nazev, typ, parametry from lcs.funkce").Rows.Cast<DataRow>()
                 .Select(r => new FunctionInfo { Number = (int)r[0], ClassNumber = (int)r[1], Action = r[2] as string, Name = r[3] as string, Type = r[4] as string, Parameters = r[5] as string }).ToList();
             _messages = Db.Query("select kod, text from lcs.hlasky").Rows.Cast<DataRow>().ToDictionary(r => (string)r[0], r => (string)r[1]);
+            _extenders = Db.Query("select druh, cislo, typ from lcs.rozsireni").Rows.Cast<DataRow>().Select(r => ((string)r[0], (int)r[1], (string)r[2])).ToList();
             _folders = Db.Query("select cislo_poradace, cislo_tridy from lcs.poradace").Rows.Cast<DataRow>().Select(r => ((int)r[0], (int)r[1])).ToList();
         }
 
@@ -61,6 +63,12 @@ namespace Noris.Srv
 
         public static FunctionInfo Function(int classNumber, string action) =>
             _functions.FirstOrDefault(f => f.ClassNumber == classNumber && string.Equals(f.Action, action, StringComparison.OrdinalIgnoreCase));
+
+        /// <summary>New objects of the extenders registered for a class ('T'), a function ('F') or a class's print ('P').</summary>
+        public static IEnumerable<object> Extenders(char kind, int number) =>
+            _extenders.Where(e => e.Kind == kind.ToString() && e.Number == number).Select(e => Activator.CreateInstance(ResolveType(e.Type), true)).ToList();
+
+        public static FunctionInfo Function(int number) => _functions.FirstOrDefault(f => f.Number == number);
 
         public static string MessageText(string code) => code != null && _messages.TryGetValue(code, out var t) ? t : null;
 
@@ -78,6 +86,16 @@ namespace Noris.Repo
 {
     public class Classes
     {
+        public enum AttributeTypes { Master, Value }
         public static int GetClassFirstFolder(int classNumber) => Noris.Srv.Repository.FirstFolder(classNumber);
+        public static bool IsSubject(int classNumber) => Noris.Srv.Repository.Class(classNumber)?.Subject == true;
+        public static string GetName(int classNumber) => Noris.Srv.Repository.Class(classNumber)?.Name ?? classNumber.ToString();
+    }
+
+    /// <summary>Edit styles: codes and their texts (lcs.editstyly of the registration).</summary>
+    public static class EditStyles
+    {
+        public static string GetCode(string editStyle, string text) =>
+            Noris.Srv.SqlSelect.GetString("select kod from lcs.editstyly where nazev=" + Noris.Srv.Format.ToSql(editStyle) + " and text=" + Noris.Srv.Format.ToSql(text));
     }
 }

@@ -1,0 +1,248 @@
+// Stand-in of the ERP client (Helios Green / Noris), not the real one: dialogs, record forms and
+// questions on the console. The user's commands and answers are read line by line from Client.Input.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Noris.Srv;
+using Noris.UI;
+using Noris.UI.Window;
+
+namespace Noris.Clients
+{
+    /// <summary>The console the client reads the user's commands and answers from.</summary>
+    public static class Client
+    {
+        public static TextReader Input = Console.In;
+        public static TextWriter Output => Message.Output ?? Console.Out;
+
+        /// <summary>The user's next line, null at the end of the input.</summary>
+        public static string ReadLine() => Input.ReadLine();
+    }
+
+    /// <summary>A page (dialog) or a record form on the console.</summary>
+    public class PageForm
+    {
+        public const string Help =
+            "  show | set [<datastore> <řádek>] <sloupec> [hodnota] | rel [<datastore> <řádek>] <sloupec> <záznam|0>\n" +
+            "  button <položka> | codes <položka> | lookup <sloupec> | menu <akce> | dblclick [<datastore> <řádek>] <sloupec>\n" +
+            "  select <datastore> <řádek,…> | run <akce> [parametr=hodnota …] | save | delete | duplicate | close";
+
+        readonly NrsDynamicPage _page;
+        readonly NrsInstance _inst;
+        readonly WindowParamsEventArgs _window = new WindowParamsEventArgs();
+        readonly Menu _menu = new Menu();
+        TextWriter _out => Client.Output;
+
+        public PageForm(NrsDynamicPage page)
+        {
+            _page = page;
+            _inst = page as NrsInstance;
+            var setWindowParams = page.GetType().GetMethod("SetWindowParams", BindingFlags.Public | BindingFlags.Static, new[] { typeof(WindowParamsEventArgs) });
+            setWindowParams?.Invoke(null, new object[] { _window });
+        }
+
+        /// <summary>Opens the page (a record form: a new record for 0) and takes commands until "close".</summary>
+        public void Open(int recordNumber = 0)
+        {
+            if (_inst != null)
+            {
+                if (recordNumber == 0)
+                {
+                    if (!_window.Menu.Enabled("NEW")) Message.Error("V tomto okně nelze založit nový záznam.");
+                    _inst.Reset();
+                }
+                else _inst.Retrieve(recordNumber);
+                _inst.IsForm = true;
+            }
+            else
+            {
+                _page.LoadTemplate();
+                foreach (var ds in _page.DataContainer.Datastores) _page.Control(ds.Form);
+                _page.Init();
+                _page.Menu(_menu);
+                _out.WriteLine("Okno: " + _page.GetTitle());
+                foreach (var item in _menu.All().Where(i => i.Enable && !string.IsNullOrEmpty(i.Action)))
+                    _out.WriteLine("  menu " + item.Action + " (" + item.Text + ")");
+            }
+            Show();
+            try { _Loop(); }
+            finally { _inst?.Closing(); }
+        }
+
+        void _Loop()
+        {
+            string line;
+            while ((line = Client.ReadLine()) != null)
+            {
+                var t = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
+                if (t.Count == 0) continue;
+                if (t[0] == "close") return;
+                try { _Command(t[0], t.Skip(1).ToList()); }
+                catch (NrsException) { }
+            }
+        }
+
+        /// <summary>[datastore row] column value…: the datastore and row, else the master's row 0.</summary>
+        (Datastore Ds, int Row, string Column, string Value) _Address(List<string> a)
+        {
+            int row = 0;
+            var ds = a.Count >= 3 && int.TryParse(a[1], out row) ? _page.DataContainer.Datastores.FirstOrDefault(d => d.TableName == a[0]) : null;
+            if (ds != null) a = a.Skip(2).ToList();
+            else { ds = _page.DataContainer.Datastores[0]; row = 0; }
+            return (ds, row, a[0], a.Count > 1 ? string.Join(" ", a.Skip(1)) : null);
+        }
+
+        void _Editable()
+        {
+            if (_inst != null && (_inst.FormProtected || (!_inst.IsNew && !_window.Menu.Enabled("UPDATE"))))
+                Message.Error("Záznam je chráněn proti změnám.");
+        }
+
+        void _Command(string cmd, List<string> a)
+        {
+            switch (cmd)
+            {
+                case "show": Show(); break;
+                case "set":
+                    _Editable();
+                    var s = _Address(a);
+                    _page.DataContainer.SetItem(s.Ds, s.Row, s.Column, s.Value);
+                    break;
+                case "rel":
+                    _Editable();
+                    var r = _Address(a);
+                    _page.DataContainer.SetRelation(r.Ds, r.Row, r.Column, int.Parse(r.Value ?? "0"));
+                    break;
+                case "button": _page.ClickButton(a[0]); break;
+                case "codes":
+                    foreach (var i in _page.GetCodeTable(this, a[0]).All()) _out.WriteLine("  " + i.Code + " = " + i.Text);
+                    break;
+                case "lookup": Lookup(a[0]); break;
+                case "menu":
+                    if (_menu.All().Any(i => i.Action == a[0] && !i.Enable)) Message.Error("Akce " + a[0] + " není dostupná.");
+                    _page.MenuAction(a[0]);
+                    break;
+                case "dblclick":
+                    var d = _Address(a);
+                    _page.DoubleClick(d.Ds, d.Row, d.Column);
+                    break;
+                case "select":
+                    var form = _page.DataContainer.Datastores[a[0]].Form;
+                    form.UnselectAllRows();
+                    foreach (var row in a[1].Split(',')) form.SelectRow(int.Parse(row), true);
+                    break;
+                case "run":
+                    var c = NrsCowley.GetCowley(_inst.ClassNumber, a[0], _inst.FolderNumber);
+                    c.Initialize(_inst.RecordNumber, null);
+                    c.Instance = _inst;
+                    foreach (var p in a.Skip(1).Select(x => x.Split('=', 2)))
+                        c.DialogAnswers[p[0]] = p.Length > 1 ? p[1].Replace("\\n", "\r\n") : "";
+                    c.RunDialog();
+                    break;
+                case "save":
+                    _Editable();
+                    _inst.Update();
+                    _out.WriteLine("Uloženo: záznam " + _inst.RecordNumber + " třídy " + _inst.ClassNumber + ".");
+                    Show();
+                    break;
+                case "delete":
+                    if (!_window.Menu.Enabled("DELETE") || _inst.FormProtected) Message.Error("Záznam nelze smazat.");
+                    _inst.OpenFor = OpenForType.Delete;
+                    _inst.Delete();
+                    break;
+                case "duplicate":
+                    if (!_window.Menu.Enabled("NEW")) Message.Error("V tomto okně nelze založit nový záznam.");
+                    _inst.Duplicate(_inst.RecordNumber);
+                    Show();
+                    break;
+                default: _out.WriteLine("Neznámý příkaz. Příkazy okna:\n" + Help); break;
+            }
+        }
+
+        /// <summary>The records a relation column offers: its class's table under the page's filter.</summary>
+        public void Lookup(string column)
+        {
+            var filter = _page.GetRelationFilter(column);
+            int target = _page.RelationClass(column);
+            _out.WriteLine("Vztah na třídu " + target + ", filtr: " + filter.Where);
+            var cls = Repository.Class(target);
+            if (cls == null) return;
+            string sql = cls.Table == null
+                ? "select cislo_subjektu, reference_subjektu, nazev_subjektu from lcs.subjekty where cislo_tridy=" + cls.Number + " and " + filter.Where
+                : cls.Subject ? "select s.reference_subjektu, s.nazev_subjektu, lcs." + cls.Table + ".* from lcs." + cls.Table + " join lcs.subjekty s on s.cislo_subjektu=lcs." + cls.Table + ".cislo_subjektu where " + filter.Where
+                : "select * from lcs." + cls.Table + " where " + filter.Where;
+            foreach (DataRow r in Db.Query(sql).Rows) _out.WriteLine("  " + string.Join(" | ", r.ItemArray.Select(Format.ToText)));
+        }
+
+        public void Show()
+        {
+            if (_inst != null)
+                _out.WriteLine("Třída " + _inst.ClassNumber + ", pořadač " + _inst.FolderNumber + ", záznam " + (_inst.IsNew ? "nový" : _inst.RecordNumber.ToString())
+                               + (_inst.FormProtected ? " (chráněný)" : ""));
+            foreach (var ds in _page.DataContainer.Datastores)
+                for (int i = 0; i < ds.Rows.Count; i++)
+                {
+                    if (_inst == null || i > 0 || ds != _inst.Master) _out.WriteLine("  [" + ds.TableName + " " + i + "]");
+                    foreach (DataColumn c in ds.Columns)
+                        if (!ds.IsNull(i, c.ColumnName)) _out.WriteLine("    " + c.ColumnName + " = " + Format.ToText(ds.GetItem(i, c.ColumnName)));
+                }
+        }
+    }
+}
+
+namespace Noris.Srv
+{
+    /// <summary>Questions to the user, answered on the console: "a" (ano) is 0, anything else 1.</summary>
+    public static class ModalWindows
+    {
+        public enum ButtonTypes { YesNo, OkCancel }
+
+        public class AskData
+        {
+            public ButtonTypes ButtonType { get; set; }
+            public string Text { get; set; }
+            public string Title { get; set; }
+        }
+
+        public static int Ask(AskData data) => YesNo(1, data.Text);
+
+        public static int YesNo(int defaultButton, string text, params object[] args)
+        {
+            Noris.Clients.Client.Output.WriteLine("OTÁZKA: " + Message.Text(text, args) + " [a/n]");
+            string answer = Noris.Clients.Client.ReadLine();
+            if (answer == null) return defaultButton;
+            return answer.Trim().ToLowerInvariant() is "a" or "ano" or "0" ? 0 : 1;
+        }
+    }
+}
+
+namespace Noris.UI
+{
+    /// <summary>The filter editor: shows the filter's condition and takes a new one (plain SQL over the
+    /// class's table) on the console; an empty line keeps the filter, "-" removes it.</summary>
+    public class BrowseFilterDP
+    {
+        public enum ButtonType { Empty, SQL }
+        public BrowseFilterDP(int filterNumber, int classNumber) { BrowseFilterNumber = filterNumber; _class = classNumber; }
+        readonly int _class;
+        public string PresetFilterName { get; set; }
+        public List<ButtonType> AvailableButtons { get; } = new List<ButtonType>();
+        public int BrowseFilterNumber { get; private set; }
+
+        public void OpenDialog()
+        {
+            var current = new Noris.Srv.BigFilter(BrowseFilterNumber);
+            Noris.Clients.Client.Output.WriteLine("FILTR " + PresetFilterName + " nad třídou " + _class + ": " + current.SnapShot(true) + " (nová podmínka SQL, prázdný řádek ponechá, - zruší)");
+            string line = Noris.Clients.Client.ReadLine()?.Trim();
+            if (string.IsNullOrEmpty(line)) return;
+            if (line == "-") { BrowseFilterNumber = 0; return; }
+            var filter = new Noris.Srv.BigFilter();
+            filter.Apply(new Noris.Srv.SqlParser("", _class, 0));
+            filter.Conditions.Add(line);
+            BrowseFilterNumber = filter.SaveAs(PresetFilterName);
+        }
+    }
+}

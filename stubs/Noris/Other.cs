@@ -1,0 +1,133 @@
+// Stand-in of the ERP platform (Helios Green / Noris), not the real one: helpers of the platform
+// libraries (Xal, the payroll period, the print feature of record classes, the store cache).
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Noris.Srv;
+
+namespace Xal
+{
+    /// <summary>Walks a datastore's rows in groups of equal values of a column (sorted by it).</summary>
+    public class DsGroupVisitor
+    {
+        public class DsGroupEventArgs : EventArgs
+        {
+            public DataView View { get; internal set; }
+            public int StartGroup { get; internal set; }
+            public int EndGroup { get; internal set; }
+        }
+
+        readonly DataView _view;
+        readonly Action<DsGroupEventArgs> _handler;
+        readonly string _column;
+
+        public DsGroupVisitor(DataTable table, Action<DsGroupEventArgs> handler, string column)
+        {
+            _view = new DataView(table) { Sort = column };
+            _handler = handler;
+            _column = column;
+        }
+
+        public void Grouping()
+        {
+            for (int start = 0; start < _view.Count;)
+            {
+                int end = start;
+                while (end + 1 < _view.Count && Equals(_view[end + 1][_column], _view[start][_column])) end++;
+                _handler(new DsGroupEventArgs { View = _view, StartGroup = start, EndGroup = end });
+                start = end + 1;
+            }
+        }
+    }
+}
+
+namespace Noris.LCS.HumanResources
+{
+    public static class Globals
+    {
+        /// <summary>The payroll period (a setting of the start): its month.</summary>
+        public static DateTime PaymentPeriod { get; set; } = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+    }
+}
+
+namespace Noris.Stores
+{
+    public static class Manager
+    {
+        /// <summary>The stand-in reads every store from the database: nothing is cached.</summary>
+        public static void ResetStores(string store) { }
+    }
+}
+
+namespace Noris.Srv
+{
+    public class PrintRecordArgs
+    {
+        public Int32Array RecordNumbers { get; set; } = new Int32Array();
+    }
+
+    /// <summary>The print feature of a record class: the client's print command calls it for the printed records.</summary>
+    public class NrsPrintRecordFeature
+    {
+        public virtual void SetPrintNumber(PrintRecordArgs pra) { }
+        public virtual bool WantDoAll => false;
+    }
+}
+
+namespace Noris.Srv
+{
+    public class ExternalDocumentItem
+    {
+        public string Name { get; internal set; }
+        public byte[] Content { get; internal set; }
+    }
+
+    /// <summary>Documents kept as rows of lcs.externi_soubor with their content.</summary>
+    public static class ExternalDocument
+    {
+        public static ExternalDocumentItem GetContent(int document)
+        {
+            var t = Db.Query("select nazev_souboru, obsah from lcs.externi_soubor where cislo_subjektu=" + document);
+            if (t.Rows.Count == 0) Message.Error("Dokument %0 neexistuje.", document);
+            return new ExternalDocumentItem { Name = t.Rows[0][0] as string, Content = t.Rows[0][1] as byte[] ?? Array.Empty<byte>() };
+        }
+    }
+}
+
+namespace Noris.Repo
+{
+    /// <summary>The registered functions.</summary>
+    public static class Functions
+    {
+        public static string GetAction(int functionNumber) => Noris.Srv.Repository.Function(functionNumber)?.Action;
+        public static string GetName(int functionNumber) => Noris.Srv.Repository.Function(functionNumber)?.Name;
+    }
+}
+
+namespace Noris.LCS.Invoice
+{
+    public interface ICreditNoteOutInst { void RecalcDocument(); }
+
+    /// <summary>Stand-in of the ERP's invoicing documents: entries with base, VAT rate and total; the document's totals.</summary>
+    public class InvoiceDocumentInst : NrsInstance
+    {
+        public void RecalcDocument()
+        {
+            decimal zaklad = 0, celkem = 0;
+            for (int i = 0; i < Entries.Rows.Count; i++)
+            {
+                decimal z = Math.Round(Entries.GetItemDecimal(i, "cena_zaklad", 0m), 2);
+                decimal c = z + Math.Round(z * Entries.GetItemDecimal(i, "sazba_dph", 0m) / 100m, 2);
+                Entries.SetItem(i, "cena_zaklad", z);
+                Entries.SetItem(i, "cena_celkem", c);
+                zaklad += z;
+                celkem += c;
+            }
+            Master.SetItem(0, "castka_zaklad", zaklad);
+            Master.SetItem(0, "castka_celkem", celkem);
+        }
+    }
+
+    /// <summary>Issued credit note (class 70).</summary>
+    public class CreditNoteOutInst : InvoiceDocumentInst, ICreditNoteOutInst { }
+}

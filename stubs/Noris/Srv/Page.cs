@@ -1,0 +1,238 @@
+// Stand-in of the ERP platform (Helios Green / Noris), not the real one: dynamic pages (dialogs and
+// record forms), their data container, events and menus. The console client (Noris.Clients.PageForm)
+// shows them and takes the user's commands.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using static Noris.UI.DataForm;
+
+namespace Noris.Srv
+{
+    public class ItemButtonClickedEventArgs : EventArgs { public string ActualItem { get; internal set; } }
+    public class InitDynamicPageEventArgs : EventArgs { public bool OnCloseQuery { get; set; } }
+    public class ExecuteMenuActionEventArgs : EventArgs { public string Action { get; internal set; } }
+
+    public class ItemChangedEventArgs : EventArgs
+    {
+        public string ActualItem { get; internal set; }
+        public string NewValue { get; internal set; }
+        public string OldValue { get; internal set; }
+        public Datastore ActualDs { get; internal set; }
+        public int ActualRow { get; internal set; }
+    }
+
+    public class ItemDoubleClickedEventArgs : EventArgs
+    {
+        public string ActualItem { get; internal set; }
+        public Datastore ActualDs { get; internal set; }
+        public int ActualRow { get; internal set; }
+    }
+
+    /// <summary>A relation column and the class it points to.</summary>
+    public class RelationData
+    {
+        public string RelationColumnName { get; internal set; }
+        public int ClassNumber { get; internal set; }
+    }
+
+    public class RelationChangedEventArgs : EventArgs
+    {
+        public RelationData RelationData { get; internal set; }
+        public int NewValue { get; internal set; }
+        public int OldValue { get; internal set; }
+        /// <summary>A record is being related (not removed).</summary>
+        public bool InsertMode { get; internal set; }
+        public string Name { get; internal set; }
+        public string Reference { get; internal set; }
+        public Datastore ActualDs { get; internal set; }
+        public int ActualRow { get; internal set; }
+    }
+
+    /// <summary>Asks the page which class a relation column points to.</summary>
+    public class RelationDataEventArgs : EventArgs
+    {
+        public string RelationColumnName { get; internal set; }
+        public int ClassNumber { get; set; }
+    }
+
+    /// <summary>A lookup of a relation column: its filter can be narrowed.</summary>
+    public class RelationFillEventArgs : EventArgs
+    {
+        public RelationData RelationData { get; internal set; }
+        public OpenModalData Omd { get; } = new OpenModalData();
+    }
+
+    public class OpenModalData { public BrowseData BrowseData { get; } = new BrowseData(); }
+    public class BrowseData { public BigFilter BigFilter { get; } = new BigFilter(); }
+
+    /// <summary>A control of a page's template (a data form for each datastore).</summary>
+    public class NrsDynPageControl
+    {
+        public string ControlId { get; internal set; }
+    }
+
+    public static class Window
+    {
+        public enum ActionType { Open, New, Edit }
+    }
+
+    public enum NrsFontColor { Black, Gray, Red, Green, Blue }
+
+    /// <summary>The datastores of a page; edits through it fire the page's events.</summary>
+    public class DataContainer
+    {
+        readonly NrsDynamicPage _owner;
+        internal DataContainer(NrsDynamicPage owner) { _owner = owner; }
+
+        public Datastore Master { get; internal set; }
+        public DatastoreList Datastores { get; } = new DatastoreList();
+        public Datastore Entries { get; internal set; }
+
+        /// <summary>Sets an item as an edit does: ItemChangedBefore, the value, ItemChangedAfter.</summary>
+        public void SetItem(Datastore ds, int row, string column, object value) => _owner.ChangeItem(ds, row, column, value);
+
+        /// <summary>Sets a relation as an edit does: RelationChangedBefore, the value, RelationChangedAfter.</summary>
+        public void SetRelation(Datastore ds, int row, string column, int? recordNumber) => _owner.ChangeRelation(ds, row, column, recordNumber ?? 0);
+    }
+
+    public class DatastoreList : List<Datastore>
+    {
+        public Datastore this[string name] => this.FirstOrDefault(d => d.TableName == name) ?? throw new NrsException("Datastore " + name + " neexistuje.");
+    }
+
+    /// <summary>A dialog page: its template (db/, lcs.formulare) gives the datastores.</summary>
+    public class NrsDynamicPage
+    {
+        public DataContainer DataContainer { get; }
+        public string Template { get; set; }
+
+        public NrsDynamicPage()
+        {
+            DataContainer = new DataContainer(this);
+        }
+
+        /// <summary>Creates the template's datastores (name and columns "name,type,…").</summary>
+        internal void LoadTemplate()
+        {
+            if (Template == null || DataContainer.Datastores.Count > 0) return;
+            foreach (DataRow r in Db.Query("select datastore, sloupce from lcs.formulare where sablona=" + Format.ToSql(Template) + " order by poradi").Rows)
+            {
+                var ds = new Datastore((string)r[0]);
+                var p = (r[1] as string ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                for (int i = 0; i + 1 < p.Length; i += 2) ds.Columns.Add(p[i], NrsCowley.TypeOf(p[i + 1]));
+                ds.Owner = this;
+                DataContainer.Datastores.Add(ds);
+            }
+        }
+
+        /// <summary>Opens the page on the console client, modal: returns when the user closes it.</summary>
+        public virtual void OpenDialog() => new Noris.Clients.PageForm(this).Open();
+
+        #region Events fired by edits
+        internal void ChangeItem(Datastore ds, int row, string column, object value)
+        {
+            var e = new ItemChangedEventArgs { ActualItem = column, NewValue = Format.ToText(value) ?? "", OldValue = Format.ToText(ds.GetItem(row, column)) ?? "", ActualDs = ds, ActualRow = row };
+            ItemChangedBefore(e);
+            ds.SetItem(row, column, value);
+            ItemChangedAfter(e);
+        }
+
+        internal virtual int RelationClass(string column)
+        {
+            var e = new RelationDataEventArgs { RelationColumnName = column };
+            RelationData(e);
+            return e.ClassNumber;
+        }
+
+        internal void ChangeRelation(Datastore ds, int row, string column, int recordNumber)
+        {
+            int cls = RelationClass(column);
+            var e = new RelationChangedEventArgs
+            {
+                RelationData = new RelationData { RelationColumnName = column, ClassNumber = cls },
+                NewValue = recordNumber, OldValue = ds.GetItemInt32(row, column, 0), InsertMode = recordNumber != 0,
+                Name = recordNumber == 0 ? null : SqlSelect.GetName(recordNumber, cls),
+                Reference = recordNumber == 0 ? null : SqlSelect.GetReference(recordNumber, cls),
+                ActualDs = ds, ActualRow = row
+            };
+            RelationChangedBefore(e);
+            ds.SetItem(row, column, recordNumber == 0 ? null : recordNumber);
+            RelationChangedAfter(e);
+        }
+
+        internal void Init() => InitDynamicPage(new InitDynamicPageEventArgs());
+        internal void ClickButton(string item) => ItemButtonClicked(new ItemButtonClickedEventArgs { ActualItem = item });
+        internal void DoubleClick(Datastore ds, int row, string item) => ItemDoubleClicked(new ItemDoubleClickedEventArgs { ActualItem = item, ActualDs = ds, ActualRow = row });
+        internal void MenuAction(string action) => ExecuteMenuAction(new ExecuteMenuActionEventArgs { Action = action });
+        internal void Menu(Noris.UI.Menu windowMenu) => SetMenuParams(windowMenu, new Noris.UI.Menu(), Window.ActionType.Open);
+        internal void Control(NrsDynPageControl c) => SetControlParams(c);
+
+        internal CodeTable GetCodeTable(object form, string item)
+        {
+            var e = new CodeTableEventArgs { ActualItem = item };
+            FormCodeTable(form, e);
+            return e.CodeTable;
+        }
+
+        /// <summary>The lookup of a relation column: the filter the page sets on it.</summary>
+        internal BigFilter GetRelationFilter(string column)
+        {
+            var e = new RelationFillEventArgs { RelationData = new RelationData { RelationColumnName = column, ClassNumber = RelationClass(column) } };
+            RelationFill(e);
+            return e.Omd.BrowseData.BigFilter;
+        }
+        #endregion
+
+        #region Overridable events
+        public virtual void InitDynamicPage(InitDynamicPageEventArgs e) { }
+        public virtual string GetTitle() => Template;
+        public virtual void SetControlParams(NrsDynPageControl control) { }
+        public virtual void SetMenuParams(Noris.UI.Menu windowMenu, Noris.UI.Menu popMenu, Window.ActionType actionType) { }
+        public virtual void ExecuteMenuAction(ExecuteMenuActionEventArgs e) { }
+        protected virtual void ItemDoubleClicked(ItemDoubleClickedEventArgs e) { }
+        protected virtual void ItemChangedBefore(ItemChangedEventArgs e) { }
+        protected virtual void ItemChangedAfter(ItemChangedEventArgs e) { }
+        protected virtual void RelationChangedBefore(RelationChangedEventArgs e) { }
+        protected virtual void RelationChangedAfter(RelationChangedEventArgs e) { }
+        protected virtual void RelationData(RelationDataEventArgs e) { }
+        protected virtual void RelationFill(RelationFillEventArgs e) { }
+        protected virtual void ItemButtonClicked(ItemButtonClickedEventArgs e) { }
+        protected virtual void FormCodeTable(object dataForm, CodeTableEventArgs e) { }
+        #endregion
+    }
+
+    /// <summary>A record's form as a page.</summary>
+    public class FormPageDP : NrsDynamicPage
+    {
+        /// <summary>The record's instance (a new record for 0), ready to be opened as a form.</summary>
+        public static FormPageDP GetFormPageDP(int classNumber, int folderNumber, int recordNumber, int mode)
+        {
+            var inst = NrsInstance.GetInstance(classNumber, folderNumber);
+            inst.OpenRecord = recordNumber;
+            return inst;
+        }
+    }
+}
+
+namespace Noris.UI
+{
+    public partial class DataForm : Noris.Srv.NrsDynPageControl
+    {
+        internal Noris.Srv.Datastore Ds;
+        public bool IsClientRowFilter { get; set; }
+        public bool IsClientRowFilterVisible { get; set; }
+        public bool ReadOnly { get; set; }
+        public bool RowSelectStandard { get; set; }
+        /// <summary>Rows the user selected; the first is the current one.</summary>
+        public List<int> Selected { get; } = new List<int>();
+
+        public void UnselectAllRows() => Selected.Clear();
+        public void SelectRow(int row, bool select) { Selected.Remove(row); if (select) Selected.Add(row); }
+        public void GetSelectedRowNumbers(out Noris.Srv.Int32Array rows) => rows = new Noris.Srv.Int32Array(Selected);
+        public int GetCurrentRowNumber() => Selected.Count > 0 ? Selected[0] : 0;
+        public void CellFontAndColor(int row, string column, Noris.Srv.NrsFontColor color) { }
+    }
+}
+
+

@@ -5,15 +5,17 @@
 create table lcs.subjekty (cislo_subjektu integer primary key autoincrement, cislo_poradace int, cislo_tridy int, reference_subjektu varchar(40), nazev_subjektu varchar(200));
 create table lcs.poradace (cislo_poradace integer primary key, nazev varchar(100), cislo_tridy int);
 create table lcs.vztahysubjektu (cislo_vztahu int, cislo_subjektu int, cislo_vztaz_subjektu int);
-create table lcs.objektsubjekt (cislo_vztahu int, cislo_objektu int, cislo_subjektu int);
-create table lcs.organizace (cislo_subjektu integer primary key, ico varchar(20));
+create table lcs.objektsubjekt (cislo_vztahu int, cislo_dokladu int, cislo_objektu int, cislo_subjektu int);
+create table lcs.organizace (cislo_subjektu integer primary key, ico varchar(20), faktor_splatno_zav int);
+create table lcs.filters (cislo_nonsubjektu integer primary key autoincrement, cislo_filtru int generated always as (cislo_nonsubjektu) virtual, nazev varchar(100), cislo_tridy int, podminka varchar(4000));
+create table lcs.externi_soubor (cislo_subjektu integer primary key, nazev_souboru varchar(255), obsah blob);
 create table lcs.zamestnanci (cislo_subjektu integer primary key, login_id varchar(60));
 create table lcs.template (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), cislo_tridy int, typ char(1));
 
 -- module: orders' configuration, customers, states
 create table lcs.zakazky_config (cislo_nonsubjektu integer primary key autoincrement, cislo_poradace int,
   poradac_faktur int, poradac_faktur_v_mene int, poradac_predfaktur int, poradac_zaloh_faktur int, poradac_faktur_duflex int,
-  archiv_predkalkulace int, poradac_predkalkulaci int, archiv_zakazky int, adresar_pro_dtp_archiv varchar(255));
+  archiv_predkalkulace int, poradac_predkalkulaci int, archiv_zakazky int, adresar_pro_dtp_archiv varchar(255), dms_mnozstvi int, dms_duflex int);
 create table lcs.zakaznik (cislo_nonsubjektu integer primary key autoincrement, organizace int, dobropisovat_slevy char(1), archivace char(1),
   avizovat_dopravu char(1), dtp char(1), nazev_dtp varchar(60), tiskova_tabulka char(1), tiskova_tabulka_format varchar(10), tiskova_tabulka_pocet int,
   priloha_dodacich_listu int, priloha_faktur_vydanych int, pdf_dodaci_list int, pdf_dodaci_list_nazev varchar(100), pdf_faktura_vydana int, pdf_faktura_vydana_nazev varchar(100));
@@ -30,7 +32,7 @@ create table lcs.skupiny_fakt (cislo_subjektu integer primary key, soucet_na_fak
 create table lcs.provize (cislo_nonsubjektu integer primary key autoincrement, organizace int, skupina_zbozi int, provize numeric(19,6));
 create table lcs.ceatpd (cislo_nonsubjektu integer primary key autoincrement, kalendar int, datum datetime, rok int, mesic int, den int, kod char(1), svatek char(1));
 create table lcs.kontrolni_list_22 (cislo_nonsubjektu integer primary key autoincrement, operace_postupu int, kontrola int, zamestnanec int, kontrolor char(1), datum_potvrzeni datetime);
-create table lcs.vyrobni_etapa (cislo_subjektu integer primary key, poradi int);
+create table lcs.planovaci_skupina_22 (cislo_subjektu integer primary key, poradi int);
 
 -- module: code lists without handlers of their own
 create table lcs.prilohy (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
@@ -45,15 +47,36 @@ create table lcs.barva_22 (cislo_nonsubjektu integer primary key autoincrement, 
 create table lcs.orez_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.cesty (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.typ_listy (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.utvar_vyrobni_etapy (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.utvar_vyrobni_etapy (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), expozitura int, vyrobni_etapa int, utvar int);
 create table lcs.polozky_ceniku (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.predkalkulace_config (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.rozliseni_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), rozliseni int);
 create table lcs.typ_desky (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.inkjet_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.inkjet_medium_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.gat_dealer_provize_synebex (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.provize_synebex (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), duflex char(1), zamestnanec int, kalendar int,
+  castka numeric(19,6), snizeny_podil numeric(19,6), datum_uhrady datetime);
+create view lcs.gat_dealer_provize_synebex as select * from provize_synebex where ifnull(duflex,'N')='N';
+create view lcs.gat_dealer_provize_duflex as select * from provize_synebex where duflex='A';
 create table lcs.vychozi_struktury_povrchu_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.struktura_povrchu_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.struktura_plochy_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.struktura_hrany_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+
+-- orders through production
+create table lcs.zakazky (cislo_subjektu integer primary key, stav_zakazky varchar(2), aktualni_operace int, stav_plan char(1), zac_plan datetime, konec_plan datetime,
+  delka_planu numeric(19,6), datum_etapa datetime, leader int, pracovnik int, zamek char(1), dodaci_list int, utvar_vynosu int, sleva numeric(19,6));
+create table lcs.etapa_zakazky (cislo_nonsubjektu integer primary key autoincrement, zakazka int, vyrobni_etapa int, expozitura int, utvar int, poradi int,
+  termin_etapy datetime, datum_ukonceni datetime, kolo_etapy int, oprava char(1), pocet_oprav int, opakovani int);
+create table lcs.operace_postupu (cislo_nonsubjektu integer primary key autoincrement, reference varchar(40), nazev varchar(200), zakazka int, etapa int, operace int,
+  expozitura int, vyrobni_etapa int, poradi int, datum_zahajeni datetime, zahajil int, rucni_modifikace char(1), tisk int default 0);
+create table lcs.pracoviste (cislo_subjektu integer primary key, aktivni char(1), skupina int, poradi int, filtr int, koncovy_typ char(1), planovani char(1), obj_dopravy char(1));
+create table lcs.sledovani_22 (cislo_nonsubjektu integer primary key autoincrement, operace_postupu int, zakazka int, datum_zahajeni datetime, datum_ukonceni datetime);
+create table lcs.kontrola_operace_22 (cislo_subjektu integer primary key, reference_subjektu varchar(40), nazev_subjektu varchar(200),
+  potvrzuje_operator char(1), potvrzuje_kontrolor char(1), podminka_kontroly int);
+create table lcs.evidence (cislo_nonsubjektu integer primary key autoincrement, operace_postupu int, zakazka int);
+create table lcs.faktura_vydana_hlavicka (cislo_subjektu integer primary key, cislo_poradace int, organizace int, datum_porizeni datetime, datum_splatnosti datetime,
+  castka_zaklad numeric(19,6), castka_celkem numeric(19,6));
+create table lcs.faktura_vydana_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, nazev varchar(200), obchodni_pripad int,
+  pocet numeric(19,6), cena_jedn numeric(19,6), cena_zaklad numeric(19,6), kod_dph varchar(10), sazba_dph numeric(19,6), cena_celkem numeric(19,6));
+create table lcs.mzdove_slozky (cislo_nonsubjektu integer primary key autoincrement, zamestnanec int, kalendar int, cms int, koruny numeric(19,6));

@@ -11,7 +11,7 @@ using Noris.Srv;
 public static class Start
 {
     const string Usage =
-        "synebex <databáze> [--user <číslo>] <příkaz>\n" +
+        "synebex <databáze> [--user <číslo>] [--period <rok-měsíc>] <příkaz>\n" +
         "  run <třída> <akce> <záznamy|-> [folder=<pořadač>] [parametr=hodnota …]\n" +
         "  form <třída> <záznam|new> [folder=<pořadač>]   (příkazy okna ze vstupu:)\n" + PageForm.Help + "\n" +
         "  print <třída> <záznamy>";
@@ -23,10 +23,12 @@ public static class Start
         Message.Output = output;
         Client.Input = input;
         int i = 1;
-        if (args.Length > 2 && args[1] == "--user") i = 3;
+        gCache.UserNumber = 1;
+        for (; i + 1 < args.Length && args[i].StartsWith("--"); i += 2)
+            if (args[i] == "--user") gCache.UserNumber = int.Parse(args[i + 1]);
+            else if (args[i] == "--period") Noris.LCS.HumanResources.Globals.PaymentPeriod = DateTime.Parse(args[i + 1] + "-01");
         if (args.Length < i + 3) { output.WriteLine(Usage); return 2; }
         Db.Open(args[0]);
-        gCache.UserNumber = i == 3 ? int.Parse(args[2]) : 1;
         try
         {
             int cls = int.Parse(args[i + 1]);

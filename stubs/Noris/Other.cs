@@ -111,6 +111,8 @@ namespace Noris.LCS.Invoice
     /// <summary>Stand-in of the ERP's invoicing documents: entries with base, VAT rate and total; the document's totals.</summary>
     public class InvoiceDocumentInst : NrsInstance
     {
+        protected override void ResetAfter(ResetEventArgs e) => Master.SetItem(0, "datum_porizeni", Noris.LCS.Base.Globals.GetDate());
+
         public void RecalcDocument()
         {
             decimal zaklad = 0, celkem = 0;

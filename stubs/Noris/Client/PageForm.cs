@@ -59,7 +59,6 @@ namespace Noris.Clients
             }
             else
             {
-                _page.LoadTemplate();
                 foreach (var ds in _page.DataContainer.Datastores) _page.Control(ds.Form);
                 _page.Init();
                 _page.Menu(_menu);
@@ -150,7 +149,6 @@ namespace Noris.Clients
                     break;
                 case "delete":
                     if (!_window.Menu.Enabled("DELETE") || _inst.FormProtected) Message.Error("Záznam nelze smazat.");
-                    _inst.OpenFor = OpenForType.Delete;
                     _inst.Delete();
                     break;
                 case "duplicate":

@@ -85,7 +85,7 @@ namespace Noris.Srv
         {
             var cls = Repository.Class(classNumber);
             if (cls == null || cls.Subject) return GetName(recordNumber);
-            return GetString("select nazev from lcs." + cls.Table + " where cislo_nonsubjektu=" + Format.ToSql(recordNumber), "");
+            return Db.Columns(cls.Table).Any(c => c.Name == "nazev") ? GetString("select nazev from lcs." + cls.Table + " where cislo_nonsubjektu=" + Format.ToSql(recordNumber), "") : "";
         }
 
         public static string GetReference(int recordNumber) =>
@@ -184,7 +184,7 @@ namespace Noris.Srv
         public bool IsModified(int row, string column) =>
             Rows[row].RowState == DataRowState.Added || (Rows[row].RowState == DataRowState.Modified && !Equals(Rows[row][column, DataRowVersion.Original], Rows[row][column]));
         /// <summary>Removes every row.</summary>
-        public void Reset() => Rows.Clear();
+        public new void Reset() => Rows.Clear();
         public void DeleteRow(int row)
         {
             Deleted.Add(Rows[row]);
@@ -288,14 +288,14 @@ namespace Noris.Srv
         public int SaveAs(string name)
         {
             Db.Execute("insert into lcs.filters (nazev, cislo_tridy, podminka) values (@n, @c, @p)",
-                new Dictionary<string, object> { ["@n"] = name, ["@c"] = ClassNumber, ["@p"] = Conditions.Count == 0 ? null : Where });
+                new Dictionary<string, object> { ["@n"] = name, ["@c"] = ClassNumber, ["@p"] = SnapShot(true) });
             return (int)Db.LastInsertId();
         }
 
         public void Apply(SqlParser parser) { if (ClassNumber == 0) ClassNumber = parser.ClassNumber; }
         public bool WholeClass => true;
         /// <summary>The filter's condition as text.</summary>
-        public string SnapShot(bool wholeClass) => Conditions.Count == 0 ? "" : Where;
+        public string SnapShot(bool wholeClass) => Conditions.Count == 1 ? Conditions[0] : Conditions.Count == 0 ? "" : Where;
     }
 
     public class SqlParser

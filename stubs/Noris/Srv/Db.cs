@@ -58,7 +58,7 @@ namespace Noris.Srv
         public static int Execute(string sql, IDictionary<string, object> args = null)
         {
             using var cmd = _Command(sql, args);
-            return cmd.ExecuteNonQuery();
+            return _Run(cmd.ExecuteNonQuery, cmd.CommandText);
         }
 
         public static long LastInsertId()
@@ -72,8 +72,11 @@ namespace Noris.Srv
         public static DataTable Query(string sql, IDictionary<string, object> args = null, DataTable into = null)
         {
             using var cmd = _Command(sql, args);
-            using var reader = cmd.ExecuteReader();
+            using var reader = _Run(cmd.ExecuteReader, cmd.CommandText);
             var table = into ?? new DataTable();
+            var declared = new string[reader.FieldCount];
+            if (table.Columns.Count == 0)
+                foreach (DataRow c in reader.GetSchemaTable().Rows) declared[(int)c["ColumnOrdinal"]] = c["DataTypeName"] as string;
             var rows = new List<object[]>();
             while (reader.Read())
             {
@@ -86,7 +89,7 @@ namespace Noris.Srv
                 {
                     string name = reader.GetName(i);
                     if (table.Columns.Contains(name)) name += "_" + i;
-                    table.Columns.Add(name, ClrType(reader.GetDataTypeName(i), rows.Select(r => r[i])));
+                    table.Columns.Add(name, ClrType(declared[i], rows.Select(r => r[i])));
                 }
             foreach (var values in rows)
             {
@@ -99,14 +102,14 @@ namespace Noris.Srv
             return table;
         }
 
-        /// <summary>Declared columns of a table of the schema lcs: name and .NET type.</summary>
-        public static List<(string Name, Type Type)> Columns(string table)
+        /// <summary>Declared columns of a table of the schema lcs: name, .NET type and default value.</summary>
+        public static List<(string Name, Type Type, string Default)> Columns(string table)
         {
-            var list = new List<(string, Type)>();
+            var list = new List<(string, Type, string)>();
             using var cmd = Conn.CreateCommand();
             cmd.CommandText = "PRAGMA lcs.table_info(" + Format.ToSql(table) + ")";
             using var r = cmd.ExecuteReader();
-            while (r.Read()) list.Add((r.GetString(1), ClrType(r.GetString(2), Array.Empty<object>())));
+            while (r.Read()) list.Add((r.GetString(1), ClrType(r.GetString(2), Array.Empty<object>()), r.IsDBNull(4) ? null : r.GetString(4).Trim('\'')));
             return list;
         }
 
@@ -114,6 +117,7 @@ namespace Noris.Srv
         {
             string d = (declared ?? "").ToUpperInvariant();
             if (d.Contains("INT")) return typeof(int);
+            if (d.Contains("BLOB")) return typeof(byte[]);
             if (d.Contains("DATE") || d.Contains("TIME")) return typeof(DateTime);
             if (d.Contains("NUM") || d.Contains("DEC") || d.Contains("MONEY") || d.Contains("REAL") || d.Contains("FLOAT")) return typeof(decimal);
             if (d.Length > 0) return typeof(string);
@@ -128,11 +132,22 @@ namespace Noris.Srv
         internal static object ToColumn(object value, Type type)
         {
             if (value == null || value is DBNull) return DBNull.Value;
-            if (type == typeof(object)) return value;
+            if (type == typeof(object) || type == typeof(byte[])) return value;
             if (type == typeof(DateTime))
                 return value is DateTime ? value : DateTime.Parse(Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             if (type == typeof(string) && value is double dbl) return dbl.ToString(CultureInfo.InvariantCulture);
             return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>An SQL error is the ERP's error message.</summary>
+        static T _Run<T>(Func<T> run, string sql)
+        {
+            try { return run(); }
+            catch (SqliteException ex)
+            {
+                Message.Show("CHYBA", "Chyba SQL: " + ex.Message + " (" + sql + ")");
+                throw new NrsException("Chyba SQL: " + ex.Message);
+            }
         }
 
         static SqliteCommand _Command(string sql, IDictionary<string, object> args)
@@ -157,12 +172,21 @@ namespace Noris.Srv
         }
 
         #region T-SQL → SQLite
+        static readonly Regex _DatePart = new Regex(@"\b(datepart|dateadd|datediff)\s*\(\s*(day|month|year)\s*,", RegexOptions.IgnoreCase);
+        static readonly Regex _UpdateFrom = new Regex(@"^\s*update\s+(\S+)\s+set\s+(.*?)\s+from\s+(\S+)\s+(\w+)\s+(join\s.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         static readonly Regex _Top = new Regex(@"\btop\s+\(?(\d+)\)?\s", RegexOptions.IgnoreCase);
 
         /// <summary>Translates the T-SQL constructs the module uses into SQLite.</summary>
         public static string Translate(string sql)
         {
             sql = _Concat(sql);
+            sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", RegexOptions.IgnoreCase);
+            sql = _DatePart.Replace(sql, m => m.Groups[1].Value + "('" + m.Groups[2].Value.ToLowerInvariant() + "',");
+            // update t set … from t alias join … where … → update t set … where rowid in (select alias.rowid from t alias join … where …)
+            var u = _UpdateFrom.Match(sql);
+            if (u.Success && string.Equals(u.Groups[1].Value, u.Groups[3].Value, StringComparison.OrdinalIgnoreCase))
+                sql = "update " + u.Groups[1].Value + " set " + u.Groups[2].Value + " where rowid in (select " + u.Groups[4].Value + ".rowid from "
+                      + u.Groups[3].Value + " " + u.Groups[4].Value + " " + u.Groups[5].Value + ")";
             // select top n … → select … limit n, at the level of parentheses where the top stands
             Match m;
             while ((m = _Top.Match(sql)).Success)
@@ -206,10 +230,15 @@ namespace Noris.Srv
 
         static void _RegisterFunctions(SqliteConnection c)
         {
-            c.CreateFunction("isnull", (object a, object b) => a ?? b, isDeterministic: true);
             c.CreateFunction("getdate", () => DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture));
             c.CreateFunction("len", (string s) => s?.TrimEnd().Length, isDeterministic: true);
+            c.CreateFunction("right", (string s, int n) => s == null ? null : s.Length <= n ? s : s.Substring(s.Length - n), isDeterministic: true);
+            c.CreateFunction("year", (string d) => _Date(d)?.Year, isDeterministic: true);
+            c.CreateFunction("month", (string d) => _Date(d)?.Month, isDeterministic: true);
+            c.CreateFunction("day", (string d) => _Date(d)?.Day, isDeterministic: true);
+            c.CreateFunction("datepart", (string unit, string d) => unit switch { "year" => _Date(d)?.Year, "month" => _Date(d)?.Month, _ => _Date(d)?.Day }, isDeterministic: true);
         }
+        static DateTime? _Date(string d) => d == null ? null : DateTime.Parse(d, CultureInfo.InvariantCulture);
         #endregion
     }
 }

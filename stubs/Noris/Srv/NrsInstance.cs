@@ -96,17 +96,22 @@ namespace Noris.Srv
             inst.Delete();
         }
 
+        /// <summary>A subject's name; a nonsubject's column "nazev".</summary>
         public string Name
         {
-            get => Master.Columns.Contains("nazev_subjektu") && Master.Rows.Count > 0 ? Master.GetItemString(0, "nazev_subjektu", "") : "";
-            set => Master.SetItem(0, "nazev_subjektu", value);
+            get => Master.Columns.Contains(_NameColumn) && Master.Rows.Count > 0 ? Master.GetItemString(0, _NameColumn, "") : "";
+            set => Master.SetItem(0, _NameColumn, value);
         }
 
+        /// <summary>A subject's reference; a nonsubject's column "reference".</summary>
         public string Reference
         {
-            get => Master.Columns.Contains("reference_subjektu") && Master.Rows.Count > 0 ? Master.GetItemString(0, "reference_subjektu", "") : "";
-            set => Master.SetItem(0, "reference_subjektu", value);
+            get => Master.Columns.Contains(_ReferenceColumn) && Master.Rows.Count > 0 ? Master.GetItemString(0, _ReferenceColumn, "") : "";
+            set => Master.SetItem(0, _ReferenceColumn, value);
         }
+
+        string _NameColumn => Info.Subject ? "nazev_subjektu" : "nazev";
+        string _ReferenceColumn => Info.Subject ? "reference_subjektu" : "reference";
 
         string _Key => Info.Subject ? "cislo_subjektu" : "cislo_nonsubjektu";
         static readonly string[] _SubjectColumns = { "cislo_subjektu", "cislo_poradace", "reference_subjektu", "nazev_subjektu" };
@@ -143,6 +148,8 @@ namespace Noris.Srv
             FormProtected = false;
             _Empty();
             Master.InsertRow();
+            if (Info.Table != null)
+                foreach (var c in Db.Columns(Info.Table).Where(c => c.Default != null)) Master.SetItem(0, c.Name, c.Default);
             if (Info.Subject) Master.SetItem(0, "cislo_poradace", FolderNumber);
             ResetAfter(new ResetEventArgs());
         }

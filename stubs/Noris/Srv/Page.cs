@@ -105,7 +105,13 @@ namespace Noris.Srv
     public class NrsDynamicPage
     {
         public DataContainer DataContainer { get; }
-        public string Template { get; set; }
+        string _template;
+        /// <summary>The page's template: setting it creates the template's datastores.</summary>
+        public string Template
+        {
+            get => _template;
+            set { _template = value; LoadTemplate(); }
+        }
 
         public NrsDynamicPage()
         {
@@ -115,7 +121,8 @@ namespace Noris.Srv
         /// <summary>Creates the template's datastores (name and columns "name,type,…").</summary>
         internal void LoadTemplate()
         {
-            if (Template == null || DataContainer.Datastores.Count > 0) return;
+            if (Template == null) return;
+            DataContainer.Datastores.Clear();
             foreach (DataRow r in Db.Query("select datastore, sloupce from lcs.formulare where sablona=" + Format.ToSql(Template) + " order by poradi").Rows)
             {
                 var ds = new Datastore((string)r[0]);

@@ -1,6 +1,8 @@
 using System;
 using Noris.LCS.Base;
 using Noris.Srv;
+using Xal;
+using static Noris.UI.DataForm;
 
 namespace Noris.Cyvelin.Synebex
 {

@@ -45,3 +45,13 @@ namespace Noris.Cyvelin.VD
         }
     }
 }
+
+namespace Noris.Cyvelin.VD
+{
+    /// <summary>Čísla tříd.</summary>
+    public static class CislaTrid
+    {
+        public const int Zakazky = 22017;
+        public const int polozky = 22016;
+    }
+}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Noris.Srv;
 
@@ -27,6 +28,108 @@ namespace Noris.Cyvelin.Synebex
             if (!povolene.Any(p => StavValue(p) == stav))
                 Message.ErrorWithContext(CisloTridy, SqlSelect.GetFolderNumber(zakazka), zakazka, "Zakázka je ve stavu %0, funkce je povolena jen ve stavu %1.",
                     stav, string.Join(", ", povolene.Select(StavValue)));
+        }
+
+        /// <summary>Operace postupu a paušální položka, která na ní nebyla odvedena.</summary>
+        public class pair
+        {
+            public int operace_postupu;
+            public int polozka;
+        }
+
+        /// <summary>Paušální položky, jejichž podmínka platí pro operaci zakázky a které na ní nejsou odvedeny; vrací jejich počet.</summary>
+        public static int NeodvedenePausaly(int zakazka, out List<pair> neodvedene)
+        {
+            neodvedene = new List<pair>();
+            Datastore pausaly = Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDatastore("select cislo_subjektu, podminka_pausalu from lcs.polozky_hlavicka where druh = 'L' and podminka_pausalu > 0 order by cislo_subjektu");
+            for (int i = 0; i < pausaly.RowCount(); i++)
+            {
+                int polozka = pausaly.GetItemInt32(i, "cislo_subjektu");
+                string sql = "select lcs.operace_postupu.cislo_nonsubjektu from lcs.operace_postupu where lcs.operace_postupu.zakazka = " + Format.ToSql(zakazka);
+                SqlParser.ApplyFiltersToSelect(ref sql, OperacePostupuInst.CisloTridy, 0, new BigFilter(pausaly.GetItemInt32(i, "podminka_pausalu")));
+                SqlSelect.GetInt32Array(sql + " and not exists (select 1 from lcs.evidence e where e.zakazka = " + Format.ToSql(zakazka) +
+                    " and e.operace_postupu = lcs.operace_postupu.cislo_nonsubjektu and e.polozka = " + Format.ToSql(polozka) + ") order by 1", out Int32Array operace);
+                foreach (int op in operace) neodvedene.Add(new pair { operace_postupu = op, polozka = polozka });
+            }
+            return neodvedene.Count;
+        }
+
+        /// <summary>Přepočet prodejních a/nebo kalkulačních cen odvedení zakázky.</summary>
+        public static void PrepocetCen(int zakazka, bool prodejni, bool kalkulacni)
+        {
+            SqlSelect.GetInt32Array("select cislo_nonsubjektu from lcs.evidence where zakazka = " + Format.ToSql(zakazka), out Int32Array odvedeni);
+            OdvedeniOperaceInst inst = (OdvedeniOperaceInst)NrsInstance.GetInstance(OdvedeniOperaceInst.CisloTridy);
+            foreach (int odvedeni1 in odvedeni)
+            {
+                inst.Retrieve(odvedeni1);
+                inst.PrepocetCeny(prodejni, kalkulacni);
+                inst.Update();
+            }
+        }
+
+        /// <summary>Žádné odvedení zakázky nezůstalo nezkalkulované.</summary>
+        public static bool Zkalkulovano(int zakazka)
+        {
+            return SqlSelect.GetInt32("select count(*) from lcs.evidence where vyuc_fak = 'N' and zakazka = " + Format.ToSql(zakazka)) == 0;
+        }
+
+        /// <summary>Zkalkulovaná odvedení jsou zkontrolovaná, zakázka to má v kontrole evidence.</summary>
+        public static void OznacOdvedeniZaZkontrolovane(int zakazka)
+        {
+            SqlSelect.ExecuteNonQuery("update lcs.evidence set vyuc_fak = 'C' where vyuc_fak = 'K' and zakazka = " + Format.ToSql(zakazka));
+            SqlSelect.ExecuteNonQuery("update lcs.zakazky set kontrola_evidence = 'A' where cislo_subjektu = " + Format.ToSql(zakazka));
+        }
+
+        /// <summary>Odvedení zakázky byla zkontrolována.</summary>
+        public static bool Zkontrolovano(int zakazka)
+        {
+            return SqlSelect.GetAttributeString(CisloTridy, zakazka, "kontrola_evidence", false) == "A";
+        }
+
+        /// <summary>1 nad tolerancí předkalkulace, -1 pod ní, 0 v toleranci (procento z konfigurace zakázek).</summary>
+        public static int PorovnejCeny(decimal cenaZakazky, decimal cenaPredkalkulace)
+        {
+            decimal tolerance = Math.Abs(cenaPredkalkulace) * Noris.Cyvelin.Srv.Globals.GetConfigurationItem<decimal>(CisloTridy, "tolerance_predkalkulace", 0m) / 100m;
+            if (cenaZakazky - cenaPredkalkulace > tolerance) return 1;
+            if (cenaPredkalkulace - cenaZakazky > tolerance) return -1;
+            return 0;
+        }
+
+        /// <summary>Cena zakázky je v toleranci ceny její předkalkulace.</summary>
+        public static bool OdvedeniVToleranci(int zakazka)
+        {
+            decimal cenaZakazky = SqlSelect.GetDecimal("select sum(e.cena_var) from lcs.evidence e join lcs.polozky_hlavicka ph on ph.cislo_subjektu = e.polozka " +
+                "where ph.kontrola = 'A' and e.zakazka = " + Format.ToSql(zakazka));
+            decimal cenaPredkalkulace = SqlSelect.GetDecimal("select sum(pp.cena) from lcs.zakazky z join lcs.predkalkulace_polozka pp on pp.cislo_subjektu = z.predkalkulace " +
+                "join lcs.polozky_hlavicka ph on ph.cislo_subjektu = pp.polozka where ph.kontrola = 'A' and z.cislo_subjektu = " + Format.ToSql(zakazka))
+                - SqlSelect.GetDecimal("select 0.01 * ifnull(ph.sleva, 0) * ph.cena_celk from lcs.zakazky z join lcs.predkalkulace_hlavicka ph on ph.cislo_subjektu = z.predkalkulace " +
+                "where z.cislo_subjektu = " + Format.ToSql(zakazka));
+            return PorovnejCeny(cenaZakazky, cenaPredkalkulace) == 0;
+        }
+
+        /// <summary>Kontaktní osoby organizace.</summary>
+        public static Int32Array GetKontaktOsoba(int organizace)
+        {
+            SqlSelect.GetInt32Array("select cislo_subjektu from lcs.kontaktni_osoby where cislo_organizace = " + Format.ToSql(organizace) + " order by cislo_subjektu", out Int32Array osoby);
+            return osoby;
+        }
+
+        /// <summary>Tiskárna zákazníka (vztah 22007), jinak 0.</summary>
+        public static int GetTiskarna(int zakaznik)
+        {
+            return SqlSelect.GetInt32("select min(cislo_vztaz_subjektu) from lcs.vztahysubjektu where cislo_vztahu = 22007 and cislo_subjektu = " + Format.ToSql(zakaznik), 0);
+        }
+
+        /// <summary>Filtr výběru tiskárny: tiskárny zákazníka a zákazník sám, jen organizace ze skupiny tiskáren 22002.</summary>
+        public static void TiskarnaRelationFillParams(RelationFillEventArgs e, int zakaznik)
+        {
+            if (zakaznik > 0)
+            {
+                SqlSelect.GetInt32Array("select cislo_vztaz_subjektu from lcs.vztahysubjektu where cislo_vztahu = 22007 and cislo_subjektu = " + Format.ToSql(zakaznik), out Int32Array subjekty);
+                subjekty.Add(zakaznik);
+                e.Omd.BrowseData.BigFilter.AddFilterExpression(0, "lcs.organizace.cislo_subjektu", "lcs.organizace.cislo_subjektu in (" + Format.ToSql(subjekty) + ")");
+            }
+            e.Omd.BrowseData.BigFilter.AddFilterExpression(0, "lcs.organizace.cislo_subjektu", "lcs.organizace.cislo_subjektu in ( select cislo_subjektu from lcs.subjekt_hledspec where cislo_selected = 22002)");
         }
 
         /// <summary>Nastaví stav zakázky.</summary>

@@ -19,7 +19,7 @@ namespace Noris.UI
 {
     public class MenuItem
     {
-        public enum ItemTypes { FunctionKey, Function, Link, User, Button }
+        public enum ItemTypes { FunctionKey, Function, Link, User, Button, Normal }
 
         public MenuItem() { }
         public MenuItem(string text, string action, ItemTypes type, string icon, bool separator, Menu.HotKey hotKey, bool enable)

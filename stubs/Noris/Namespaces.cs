@@ -20,7 +20,6 @@ namespace Noris.Srv.Extensions { internal static class NamespaceMarker { } }
 namespace Noris.Srv.Subjekt { internal static class NamespaceMarker { } }
 namespace Noris.Srv.Application { internal static class NamespaceMarker { } }
 namespace Noris.Schedule { internal static class NamespaceMarker { } }
-namespace Noris.Kernel { internal static class NamespaceMarker { } }
 namespace Noris.LCS.Base.WorkTypes { public class HelpParams { } }
 namespace Noris.Srv { public class c { } }
 namespace Noris.Clients.Win { internal static class NamespaceMarker { } }
@@ -28,3 +27,13 @@ namespace Noris.Clients.Win.Components.AppForms { internal static class Namespac
 namespace Noris.UI.DynPage { internal static class NamespaceMarker { } }
 namespace LCS.Repo { internal static class NamespaceMarker { } }
 namespace LCS.Repo.Attachments { internal static class NamespaceMarker { } }
+namespace Noris.Modules.AppGlobals { internal static class NamespaceMarker { } }
+namespace Noris.Modules.Dictionary { internal static class NamespaceMarker { } }
+namespace Noris.Modules.WorkFlow { internal static class NamespaceMarker { } }
+namespace ASOL.Framework.Shared.Data { internal static class NamespaceMarker { } }
+namespace Noris.LCS.Base.ExtContract { internal static class NamespaceMarker { } }
+namespace Noris.LCS.Base.Macros { internal static class NamespaceMarker { } }
+namespace Noris.LCS.Base.WorkflowObjects { internal static class NamespaceMarker { } }
+namespace Noris.LCS.Base.CowleyObjects { internal static class NamespaceMarker { } }
+namespace Noris.LCS.Base.UtilityObjects { internal static class NamespaceMarker { } }
+namespace Noris.LCS.Interface { internal static class NamespaceMarker { } }

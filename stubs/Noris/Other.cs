@@ -3,11 +3,14 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using Noris.Srv;
 
 namespace Xal
 {
-    /// <summary>Walks a datastore's rows in groups of equal values of a column (sorted by it).</summary>
+    public delegate void DsGroupEventHandler(DsGroupVisitor.DsGroupEventArgs e);
+
+    /// <summary>Walks a datastore's rows in groups of equal values of a column (sorted by it, then by the further columns).</summary>
     public class DsGroupVisitor
     {
         public class DsGroupEventArgs : EventArgs
@@ -18,12 +21,12 @@ namespace Xal
         }
 
         readonly DataView _view;
-        readonly Action<DsGroupEventArgs> _handler;
+        readonly DsGroupEventHandler _handler;
         readonly string _column;
 
-        public DsGroupVisitor(DataTable table, Action<DsGroupEventArgs> handler, string column)
+        public DsGroupVisitor(DataTable table, DsGroupEventHandler handler, string column, params string[] sortColumns)
         {
-            _view = new DataView(table) { Sort = column };
+            _view = new DataView(table) { Sort = string.Join(",", new[] { column }.Concat(sortColumns)) };
             _handler = handler;
             _column = column;
         }
@@ -132,4 +135,71 @@ namespace Noris.LCS.Invoice
 
     /// <summary>Issued credit note (class 70).</summary>
     public class CreditNoteOutInst : InvoiceDocumentInst, ICreditNoteOutInst { }
+}
+
+namespace Noris.Kernel
+{
+    public class OpenBrowseData
+    {
+        public int ClassNumber { get; set; }
+        public string TitleText { get; set; }
+        public int TemplateNumber { get; set; }
+        public bool MultiSelect { get; set; } = true;
+        public BigFilter BigFilter { get; set; }
+    }
+}
+
+namespace Noris.Base
+{
+    public enum RelationType { Child = 7, Parent = 8 }
+}
+
+namespace Noris.Srv
+{
+    public enum NrsDialogResultType { OK, Cancel }
+}
+
+namespace Noris.Server.UI
+{
+    public interface IBrowsePageDP
+    {
+        BrowsePageDP.PageParams Params { get; }
+        BrowsePageDP.BrowseControl Browse { get; }
+    }
+
+    /// <summary>A browse page: shows the records of the class under the filter (with a template, one line per
+    /// entry) and takes the chosen numbers on the console; an empty line cancels.</summary>
+    public class BrowsePageDP : NrsDynamicPage, IBrowsePageDP
+    {
+        public class DialogResultData { public NrsDialogResultType Click { get; internal set; } = NrsDialogResultType.Cancel; }
+        public class PageParams { public DialogResultData DialogResult { get; } = new DialogResultData(); }
+
+        public class BrowseControl
+        {
+            internal Int32Array Selected = new Int32Array();
+            internal DataTable Rows;
+            public int TemplateNumber { get; internal set; }
+            public Int32Array GetSelectedObjectNumbers() => Selected;
+            public DataRow[] GetSelectedRows() => Rows == null ? new DataRow[0] : Rows.Rows.Cast<DataRow>().Where(r => Selected.Contains(Convert.ToInt32(r[0]))).ToArray();
+        }
+
+        readonly Noris.Kernel.OpenBrowseData _data;
+        public PageParams Params { get; } = new PageParams();
+        public BrowseControl Browse { get; } = new BrowseControl();
+
+        BrowsePageDP(Noris.Kernel.OpenBrowseData data) { _data = data; Browse.TemplateNumber = data.TemplateNumber; }
+
+        public static NrsDynamicPage Create(Noris.Kernel.OpenBrowseData data, bool modal) => new BrowsePageDP(data);
+
+        public override void OpenDialog()
+        {
+            var cls = Repository.Class(_data.ClassNumber);
+            Noris.Clients.Client.Output.WriteLine("VÝBĚR: " + cls.Name);
+            Browse.Rows = Noris.Clients.PageForm.PrintBrowse(cls, _data.BigFilter ?? new BigFilter(), _data.TemplateNumber > 0 && cls.EntriesTable != null);
+            string line = Noris.Clients.Client.ReadLine()?.Trim();
+            if (string.IsNullOrEmpty(line)) return;
+            Browse.Selected = new Int32Array(line.Split(',').Select(int.Parse));
+            Params.DialogResult.Click = NrsDialogResultType.OK;
+        }
+    }
 }

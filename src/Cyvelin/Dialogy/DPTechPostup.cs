@@ -127,7 +127,7 @@ namespace Noris.Cyvelin.Synebex
             Browse.Form.CellFontAndColor(row, "datum_zahajeni", Browse.IsNull(row, "datum_zahajeni") ? NrsFontColor.Gray : NrsFontColor.Black);
         }
 
-        public override void SetMenuParams(Menu windowMenu, Menu popMenu, Window.ActionType actionType)
+        public override void SetMenuParams(Menu windowMenu, Menu popMenu, Noris.UI.Window.ActionType actionType)
         {
             bool enable = true;
 

@@ -7,6 +7,28 @@ namespace Noris.Cyvelin.Srv
     /// <summary>Společné pomocné metody modulu.</summary>
     public static class Globals
     {
+        /// <summary>Měna zákazníka (lcs.org_odberatel.kod_meny), jinak hlavní měna.</summary>
+        public static string GetKodMenyZakaznika(int organizace)
+        {
+            return SqlSelect.GetString("select kod_meny from lcs.org_odberatel where organizace = " + Format.ToSql(organizace), null)
+                ?? SystemConfig.CurrentInfo.MainCurrencyCode;
+        }
+
+        /// <summary>Uvedené sloupce řádku dostanou ochranu protect, ostatní opačnou.</summary>
+        public static void ProtectRow(Datastore ds, int row, StringArray sloupce, bool protect)
+        {
+            foreach (System.Data.DataColumn c in ds.Columns)
+                ds.Form.CellProtect(row, c.ColumnName, sloupce.Contains(c.ColumnName) ? protect : !protect);
+        }
+
+        /// <summary>Položka konfigurace zakázek pořadače, jinak výchozí hodnota.</summary>
+        public static T GetConfigurationItem<T>(int poradac, string polozka, T vychozi)
+        {
+            var radek = Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDataRow("select * from lcs.zakazky_config where cislo_poradace = " + Format.ToSql(poradac));
+            if (radek == null || !radek.Table.Columns.Contains(polozka) || radek[polozka] is System.DBNull) return vychozi;
+            return Datastore.GetItem<T>(radek, polozka);
+        }
+
         /// <summary>Okno nenabízí nový záznam, změnu ani smazání.</summary>
         public static void DisableMenu(WindowParamsEventArgs e)
         {
@@ -28,4 +50,10 @@ namespace Noris.Cyvelin.Srv
             }
         }
     }
+}
+
+namespace Noris.Cyvelin.Srv.Attributes
+{
+    /// <summary>Jmenný prostor atributů modulu (zatím bez vlastních typů).</summary>
+    internal static class NamespaceMarker { }
 }

@@ -28,7 +28,8 @@ namespace Noris.Clients
         public const string Help =
             "  show | set [<datastore> <řádek>] <sloupec> [hodnota] | rel [<datastore> <řádek>] <sloupec> <záznam|0>\n" +
             "  button <položka> | codes <položka> | lookup <sloupec> | menu <akce> | dblclick [<datastore> <řádek>] <sloupec>\n" +
-            "  select <datastore> <řádek,…> | run <akce> [parametr=hodnota …] | save | delete | duplicate | close";
+            "  select <datastore> <řádek,…> | newrow [<datastore>] | delrow <datastore> <řádek> | run <akce> [parametr=hodnota …]\n" +
+            "  save | delete | duplicate | close";
 
         readonly NrsDynamicPage _page;
         readonly NrsInstance _inst;
@@ -61,6 +62,7 @@ namespace Noris.Clients
             {
                 foreach (var ds in _page.DataContainer.Datastores) _page.Control(ds.Form);
                 _page.Init();
+                _page.PageRetrieveAfter();
                 _page.Menu(_menu);
                 _out.WriteLine("Okno: " + _page.GetTitle());
                 foreach (var item in _menu.All().Where(i => i.Enable && !string.IsNullOrEmpty(i.Action)))
@@ -81,6 +83,7 @@ namespace Noris.Clients
                 if (t[0] == "close") return;
                 try { _Command(t[0], t.Skip(1).ToList()); }
                 catch (NrsException) { }
+                if (_page.CloseRequested) return;
             }
         }
 
@@ -108,18 +111,30 @@ namespace Noris.Clients
                 case "set":
                     _Editable();
                     var s = _Address(a);
-                    _page.DataContainer.SetItem(s.Ds, s.Row, s.Column, s.Value);
+                    if (s.Ds.Form.IsCellProtected(s.Row, s.Column)) Message.Error("Položka " + s.Column + " je chráněna.");
+                    _page.ChangeItem(s.Ds, s.Row, s.Column, s.Value, true);
                     break;
                 case "rel":
                     _Editable();
                     var r = _Address(a);
-                    _page.DataContainer.SetRelation(r.Ds, r.Row, r.Column, int.Parse(r.Value ?? "0"));
+                    _page.ChangeRelation(r.Ds, r.Row, r.Column, int.Parse(r.Value ?? "0"), true);
                     break;
                 case "button": _page.ClickButton(a[0]); break;
                 case "codes":
                     foreach (var i in _page.GetCodeTable(this, a[0]).All()) _out.WriteLine("  " + i.Code + " = " + i.Text);
                     break;
-                case "lookup": Lookup(a[0]); break;
+                case "lookup":
+                    var l = _Address(a);
+                    Lookup(l.Ds, l.Row, l.Column);
+                    break;
+                case "newrow":
+                    if (_inst?.Entries != null && (a.Count == 0 || a[0] == _inst.Entries.TableName)) _inst.NewEntry();
+                    else _page.DataContainer.Datastores[a[0]].InsertRow();
+                    break;
+                case "delrow":
+                    if (_inst?.Entries != null && a[0] == _inst.Entries.TableName) _inst.DeleteEntry(int.Parse(a[1]));
+                    else _page.DataContainer.Datastores[a[0]].DeleteRow(int.Parse(a[1]));
+                    break;
                 case "menu":
                     if (_menu.All().Any(i => i.Action == a[0] && !i.Enable)) Message.Error("Akce " + a[0] + " není dostupná.");
                     _page.MenuAction(a[0]);
@@ -142,6 +157,7 @@ namespace Noris.Clients
                     c.RunDialog();
                     break;
                 case "save":
+                    if (_inst == null) { _page.PageUpdate(); break; }
                     _Editable();
                     _inst.Update();
                     _out.WriteLine("Uloženo: záznam " + _inst.RecordNumber + " třídy " + _inst.ClassNumber + ".");
@@ -161,18 +177,27 @@ namespace Noris.Clients
         }
 
         /// <summary>The records a relation column offers: its class's table under the page's filter.</summary>
-        public void Lookup(string column)
+        public void Lookup(Datastore ds, int row, string column)
         {
-            var filter = _page.GetRelationFilter(column);
-            int target = _page.RelationClass(column);
-            _out.WriteLine("Vztah na třídu " + target + ", filtr: " + filter.Where);
-            var cls = Repository.Class(target);
-            if (cls == null) return;
+            var browse = _page.GetRelationFilter(ds, row, column);
+            var cls = Repository.Class(browse.ClassNumber);
+            _out.WriteLine("Vztah na třídu " + browse.ClassNumber + ", filtr: " + browse.BigFilter.Sql(cls?.Table));
+            if (cls != null) PrintBrowse(cls, browse.BigFilter, false);
+        }
+
+        /// <summary>Prints the records of the class under the filter (with entries: one line per entry).</summary>
+        public static DataTable PrintBrowse(ClassInfo cls, BigFilter filter, bool entries)
+        {
+            string where = filter.Sql(cls.Table);
             string sql = cls.Table == null
-                ? "select cislo_subjektu, reference_subjektu, nazev_subjektu from lcs.subjekty where cislo_tridy=" + cls.Number + " and " + filter.Where
-                : cls.Subject ? "select s.reference_subjektu, s.nazev_subjektu, lcs." + cls.Table + ".* from lcs." + cls.Table + " join lcs.subjekty s on s.cislo_subjektu=lcs." + cls.Table + ".cislo_subjektu where " + filter.Where
-                : "select * from lcs." + cls.Table + " where " + filter.Where;
-            foreach (DataRow r in Db.Query(sql).Rows) _out.WriteLine("  " + string.Join(" | ", r.ItemArray.Select(Format.ToText)));
+                ? "select cislo_subjektu, reference_subjektu, nazev_subjektu from lcs.subjekty where cislo_tridy=" + cls.Number + " and " + where
+                : cls.Subject ? "select " + (entries ? "p.cislo_objektu, " : "") + "s.reference_subjektu, s.nazev_subjektu, lcs." + cls.Table + ".* from lcs." + cls.Table
+                  + " join lcs.subjekty s on s.cislo_subjektu=lcs." + cls.Table + ".cislo_subjektu"
+                  + (entries ? " join lcs." + cls.EntriesTable + " p on p.cislo_subjektu=lcs." + cls.Table + ".cislo_subjektu" : "") + " where " + where
+                : "select * from lcs." + cls.Table + " where " + where;
+            var t = Db.Query(sql);
+            foreach (DataRow r in t.Rows) Client.Output.WriteLine("  " + string.Join(" | ", r.ItemArray.Select(Format.ToText)));
+            return t;
         }
 
         public void Show()
@@ -196,7 +221,9 @@ namespace Noris.Srv
     /// <summary>Questions to the user, answered on the console: "a" (ano) is 0, anything else 1.</summary>
     public static class ModalWindows
     {
-        public enum ButtonTypes { YesNo, OkCancel }
+        public enum ButtonTypes { YesNo, OkCancel, YesNoCancel }
+        /// <summary>The answers Ask returns.</summary>
+        public static class AskResult { public const int Yes = 0, No = 1, Cancel = 2; }
 
         public class AskData
         {
@@ -205,14 +232,39 @@ namespace Noris.Srv
             public string Title { get; set; }
         }
 
-        public static int Ask(AskData data) => YesNo(1, data.Text);
+        /// <summary>"a" is 0 (yes), "z" (zrušit) 2 where the question offers cancel, anything else 1 (no).</summary>
+        public static int Ask(AskData data)
+        {
+            int answer = YesNo(data.ButtonType == ButtonTypes.YesNoCancel ? 2 : 1, data.Text + (data.ButtonType == ButtonTypes.YesNoCancel ? " (z = zrušit)" : ""));
+            return answer == 2 && data.ButtonType != ButtonTypes.YesNoCancel ? 1 : answer;
+        }
 
         public static int YesNo(int defaultButton, string text, params object[] args)
         {
             Noris.Clients.Client.Output.WriteLine("OTÁZKA: " + Message.Text(text, args) + " [a/n]");
-            string answer = Noris.Clients.Client.ReadLine();
+            string answer = Noris.Clients.Client.ReadLine()?.Trim().ToLowerInvariant();
             if (answer == null) return defaultButton;
-            return answer.Trim().ToLowerInvariant() is "a" or "ano" or "0" ? 0 : 1;
+            return answer is "a" or "ano" or "0" ? 0 : answer is "z" ? 2 : 1;
+        }
+
+        /// <summary>A browse of the class: shows its records and takes the chosen numbers ("5,6"; empty: none).</summary>
+        public static Int32Array OpenBrowse(Noris.Kernel.OpenBrowseData data)
+        {
+            Noris.Clients.Client.Output.WriteLine("VÝBĚR: " + (data.TitleText ?? Repository.Class(data.ClassNumber)?.Name));
+            Noris.Clients.PageForm.PrintBrowse(Repository.Class(data.ClassNumber), data.BigFilter ?? new BigFilter(), false);
+            string line = Noris.Clients.Client.ReadLine()?.Trim();
+            return new Int32Array(string.IsNullOrEmpty(line) ? new int[0] : line.Split(',').Select(int.Parse));
+        }
+    }
+
+    /// <summary>Browse windows of the client.</summary>
+    public static class Windows
+    {
+        /// <summary>Shows the records of the class under the filter.</summary>
+        public static void OpenBrowse(Noris.Kernel.OpenBrowseData data)
+        {
+            Noris.Clients.Client.Output.WriteLine("PŘEHLED: třída " + data.ClassNumber);
+            Noris.Clients.PageForm.PrintBrowse(Repository.Class(data.ClassNumber), data.BigFilter ?? new BigFilter(), false);
         }
     }
 }
@@ -238,8 +290,8 @@ namespace Noris.UI
             if (string.IsNullOrEmpty(line)) return;
             if (line == "-") { BrowseFilterNumber = 0; return; }
             var filter = new Noris.Srv.BigFilter();
-            filter.Apply(new Noris.Srv.SqlParser("", _class, 0));
-            filter.Conditions.Add(line);
+            filter.Reset(_class);
+            filter.Add(0, line);
             BrowseFilterNumber = filter.SaveAs(PresetFilterName);
         }
     }

@@ -121,6 +121,20 @@ namespace Noris.Srv
         /// <summary>Runs a T-SQL statement that writes; returns the number of rows.</summary>
         public static int ExecuteNonQuery(string sql) => Db.Execute(sql);
 
+        public static decimal GetDecimal(string sql) => GetValue<decimal?>(sql) ?? 0m;
+
+        public static void GetRefName(int recordNumber, int classNumber, out string reference, out string name)
+        {
+            reference = GetReference(recordNumber, classNumber);
+            name = GetName(recordNumber, classNumber);
+        }
+
+        public static int GetStringArray(string sql, out StringArray values)
+        {
+            values = new StringArray(Db.Query(sql).Rows.Cast<DataRow>().Select(r => r[0] is DBNull ? null : System.Convert.ToString(r[0], CultureInfo.InvariantCulture)));
+            return values.Count;
+        }
+
         public static int GetInt32Array(string sql, out Int32Array values)
         {
             values = new Int32Array(Db.Query(sql).Rows.Cast<DataRow>().Where(r => !(r[0] is DBNull)).Select(r => System.Convert.ToInt32(r[0], CultureInfo.InvariantCulture)));
@@ -136,6 +150,13 @@ namespace Noris.Srv
             return "select " + attribute + " from lcs." + table + " where " + key + "=" + Format.ToSql(recordNumber);
         }
 
+        /// <summary>The name of the attribute at the position among the columns of the class's table.</summary>
+        static string _Attribute(int classNumber, int position) => Db.Columns(Repository.Class(classNumber).Table)[position].Name;
+
+        public static int GetAttributeInt32(int classNumber, int recordNumber, int position, bool noCache) => GetAttributeInt32(classNumber, recordNumber, _Attribute(classNumber, position));
+        public static DateTime GetAttributeDateTime(int classNumber, int recordNumber, int position, bool noCache) =>
+            GetValue<DateTime?>(_AttributeSql(classNumber, recordNumber, _Attribute(classNumber, position))) ?? DateTime.MinValue;
+        public static string GetAttributeString(int classNumber, int recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type) => GetString(_AttributeSql(classNumber, recordNumber, attribute), "");
         public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute) => GetInt32(_AttributeSql(classNumber, recordNumber, attribute), 0);
         public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute, bool noCache) => GetAttributeInt32(classNumber, recordNumber, attribute);
         public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute, bool noCache, int def) => GetInt32(_AttributeSql(classNumber, recordNumber, attribute), def);
@@ -172,7 +193,9 @@ namespace Noris.Srv
         Noris.UI.DataForm _form;
         /// <summary>The data form that shows the datastore in the client.</summary>
         public Noris.UI.DataForm Form => _form ??= new Noris.UI.DataForm { Ds = this, ControlId = TableName };
-        public List<DataRow> Deleted { get; } = new List<DataRow>();
+        Datastore _deleted;
+        /// <summary>The rows DeleteRow removed, until the changes are saved.</summary>
+        public Datastore Deleted => _deleted ??= (Datastore)Clone();
 
         public object GetItem(int row, string column) => Rows[row][column] is DBNull ? null : Rows[row][column];
         public T GetItem<T>(int row, string column) => SqlSelect.Convert<T>(GetItem(row, column));
@@ -187,13 +210,38 @@ namespace Noris.Srv
         public new void Reset() => Rows.Clear();
         public void DeleteRow(int row)
         {
-            Deleted.Add(Rows[row]);
+            if (Rows[row].RowState != DataRowState.Added) Deleted.ImportRow(Rows[row]);
             Rows.RemoveAt(row);
+        }
+
+        public bool HasChanges() => Rows.Cast<DataRow>().Any(r => r.RowState != DataRowState.Unchanged) || (_deleted != null && _deleted.Rows.Count > 0);
+        public bool IsRowModified(int row) => Rows[row].RowState == DataRowState.Modified;
+        public bool IsRowNew(int row) => Rows[row].RowState == DataRowState.Added;
+        /// <summary>The first row matching the filter expression ("column=value"), else -1.</summary>
+        public int Find(string expression)
+        {
+            var found = Select(expression);
+            return found.Length == 0 ? -1 : Rows.IndexOf(found[0]);
+        }
+
+        public int GetItemInt32(int row, int column, int def) => GetItemInt32(row, Columns[column].ColumnName, def);
+        public decimal GetItemDecimal(int row, int column) => GetItemDecimal(row, Columns[column].ColumnName, 0m);
+        public decimal GetItemDecimal(int row, int column, decimal def) => GetItemDecimal(row, Columns[column].ColumnName, def);
+        public string GetItemString(int row, int column, string def) => GetItemString(row, Columns[column].ColumnName, def);
+
+        /// <summary>Copies the values of the columns both rows have, but the excepted ones.</summary>
+        public static void CopyValues(DataRow from, DataRow to, bool onlyNotNull, StringArray except)
+        {
+            foreach (DataColumn c in from.Table.Columns)
+                if (to.Table.Columns.Contains(c.ColumnName) && !except.Contains(c.ColumnName) && !(onlyNotNull && from[c] is DBNull))
+                    to[c.ColumnName] = from[c] is DBNull ? DBNull.Value : Db.ToColumn(from[c], to.Table.Columns[c.ColumnName].DataType);
         }
 
         public static object GetItem(DataRow row, string column) => row[column] is DBNull ? null : row[column];
         public static T GetItem<T>(DataRow row, string column) => SqlSelect.Convert<T>(GetItem(row, column));
         public static int GetItemInt32(DataRow row, string column) => GetItem<int>(row, column);
+        public static int GetItemInt32(DataRow row, string column, int def) => GetItem(row, column) == null ? def : GetItem<int>(row, column);
+        public static string GetItemString(DataRow row, string column, string def) => GetItem(row, column) == null ? def : GetItem<string>(row, column);
         public static decimal GetItemDecimal(DataRow row, string column) => GetItem<decimal>(row, column);
         public static DateTime GetItemDateTime(DataRow row, string column, DateTime def) => GetItem(row, column) == null ? def : GetItem<DateTime>(row, column);
         public bool IsNull(int row, string column) => GetItem(row, column) == null;
@@ -259,13 +307,22 @@ namespace Noris.Srv
 
 namespace Noris.Srv
 {
-    /// <summary>A filter: conditions in plain SQL over the class's table, joined by "and";
-    /// a stored filter is a row of lcs.filters.</summary>
+    /// <summary>A filter: conditions in plain SQL over the class's table; a stored filter is a row of
+    /// lcs.filters. Conditions stand in groups: the groups are joined by "and", a group's conditions
+    /// by its operator; a group made by NewRelation holds conditions over a related table.</summary>
     public class BigFilter
     {
-        public readonly List<string> Conditions = new List<string>();
+        class Group
+        {
+            public string Link;
+            public string Operator = "and";
+            public readonly List<string> Conditions = new List<string>();
+        }
+
+        readonly List<Group> _groups = new List<Group>();
         public int FilterNumber { get; private set; }
         public int ClassNumber { get; private set; }
+        public IEnumerable<string> Conditions => _groups.SelectMany(g => g.Conditions);
 
         public BigFilter() { }
 
@@ -276,13 +333,64 @@ namespace Noris.Srv
             if (t.Rows.Count == 0) throw new NrsException("Filtr " + filterNumber + " neexistuje.");
             FilterNumber = filterNumber;
             ClassNumber = t.Rows[0][0] is DBNull ? 0 : Convert.ToInt32(t.Rows[0][0]);
-            if (!string.IsNullOrWhiteSpace(t.Rows[0][1] as string)) Conditions.Add((string)t.Rows[0][1]);
+            if (!string.IsNullOrWhiteSpace(t.Rows[0][1] as string)) Add(0, (string)t.Rows[0][1]);
         }
 
-        public void AddFilterAttribute(int relationNumber, string column, string op, object value) => Conditions.Add(column + " " + op + " " + Format.ToSql(value));
-        public void AddFilterRelation(int relationNumber, int relation, string column, string op, object value) => Conditions.Add(column + " " + op + " " + Format.ToSql(value));
+        /// <summary>Empties the filter and sets its class.</summary>
+        public void Reset(int classNumber)
+        {
+            _groups.Clear();
+            ClassNumber = classNumber;
+        }
 
-        public string Where => Conditions.Count == 0 ? "1=1" : string.Join(" and ", Conditions.Select(c => "(" + c + ")"));
+        /// <summary>A condition into the group (0: a new group); returns the group.</summary>
+        public int Add(int group, string condition)
+        {
+            if (group <= 0 || group > _groups.Count) { _groups.Add(new Group()); group = _groups.Count; }
+            _groups[group - 1].Conditions.Add(condition);
+            return group;
+        }
+
+        public int AddFilterAttribute(int group, string column, string op, object value) => Add(group, column + " " + op + " " + Format.ToSql(value));
+        public int AddFilterRelation(int group, int relation, string column, string op, object value) =>
+            column.StartsWith("lcs.vztahysubjektu.", StringComparison.OrdinalIgnoreCase)
+                ? Add(group, "exists (select 1 from lcs.vztahysubjektu where cislo_vztahu=" + relation + " and cislo_subjektu={key} and " + column + " " + op + " " + Format.ToSql(value) + ")")
+                : Add(group, column + " " + op + " " + Format.ToSql(value));
+        /// <summary>A dynamic relation of the filtered record (its left side) to the value.</summary>
+        public int AddFilterRelation(int group, int relation, RelationSide side, string op, object value) =>
+            Add(group, "exists (select 1 from lcs.vztahysubjektu where cislo_vztahu=" + relation + " and cislo_subjektu={key} and cislo_vztaz_subjektu " + op + " " + Format.ToSql(value) + ")");
+        public int AddFilterExpression(int group, string column, string expression) => Add(group, expression);
+
+        /// <summary>A group of conditions over the table joined by the relation column "lcs.table.column".</summary>
+        public int NewRelation(int classNumber, int relation, string column, RelationSide side)
+        {
+            _groups.Add(new Group { Link = column });
+            return _groups.Count;
+        }
+
+        public void SetLogicalOperator(int group, string op) => _groups[group - 1].Operator = op.ToLowerInvariant();
+
+        /// <summary>The condition over the main table (its rows are lcs.table).</summary>
+        public string Sql(string mainTable)
+        {
+            if (!Conditions.Any()) return "1=1";
+            string main = "lcs." + mainTable;
+            string key = mainTable == null ? "" : main + "." + (Db.Columns(mainTable).Any(c => c.Name == "cislo_subjektu") ? "cislo_subjektu" : "cislo_nonsubjektu");
+            return string.Join(" and ", _groups.Where(g => g.Conditions.Count > 0).Select(g =>
+            {
+                string cond = "(" + string.Join(" " + g.Operator + " ", g.Conditions.Select(c => "(" + c.Replace("{key}", key) + ")")) + ")";
+                if (g.Link == null) return cond;
+                var parts = g.Link.Split('.');
+                string linkTable = parts[0] + "." + parts[1];
+                if (!string.Equals(linkTable, main, StringComparison.OrdinalIgnoreCase))
+                    return "exists (select 1 from " + linkTable + " where " + g.Link + " = " + key + " and " + cond + ")";
+                string other = g.Conditions.Select(c => System.Text.RegularExpressions.Regex.Match(c, @"lcs\.(\w+)\.").Groups[1].Value).First(t => t != mainTable);
+                string otherKey = Db.Columns(other).Any(c => c.Name == "cislo_subjektu") ? "cislo_subjektu" : "cislo_nonsubjektu";
+                return "exists (select 1 from lcs." + other + " where lcs." + other + "." + otherKey + " = " + g.Link + " and " + cond + ")";
+            }));
+        }
+
+        public string Where => Sql(Repository.Class(ClassNumber)?.Table);
 
         /// <summary>Stores the filter as a new row of lcs.filters; returns its number.</summary>
         public int SaveAs(string name)
@@ -295,7 +403,7 @@ namespace Noris.Srv
         public void Apply(SqlParser parser) { if (ClassNumber == 0) ClassNumber = parser.ClassNumber; }
         public bool WholeClass => true;
         /// <summary>The filter's condition as text.</summary>
-        public string SnapShot(bool wholeClass) => Conditions.Count == 1 ? Conditions[0] : Conditions.Count == 0 ? "" : Where;
+        public string SnapShot(bool wholeClass) => Conditions.Count() == 1 ? Conditions.First() : Conditions.Any() ? Where : "";
     }
 
     public class SqlParser
@@ -303,11 +411,21 @@ namespace Noris.Srv
         public SqlParser(string sql, int classNumber, int folderNumber) { ClassNumber = classNumber; }
         public int ClassNumber { get; }
 
-        /// <summary>Adds the filters' conditions to the select's where clause.</summary>
+        /// <summary>Adds the filters' conditions (over the class's table) to the select's where clause.</summary>
         public static void ApplyFiltersToSelect(ref string sql, int classNumber, int folderNumber, params BigFilter[] filters)
         {
-            foreach (var f in filters.Where(f => f != null && f.Conditions.Count > 0))
-                sql += (System.Text.RegularExpressions.Regex.IsMatch(sql, @"\bwhere\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase) ? " and " : " where ") + f.Where;
+            foreach (var f in filters.Where(f => f != null && f.Conditions.Any()))
+                sql += (System.Text.RegularExpressions.Regex.IsMatch(sql, @"\bwhere\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase) ? " and " : " where ") + f.Sql(Repository.Class(classNumber)?.Table);
         }
+    }
+}
+
+namespace Noris.Srv
+{
+    /// <summary>The system's settings.</summary>
+    public class SystemConfig
+    {
+        public static SystemConfig CurrentInfo { get; } = new SystemConfig();
+        public string MainCurrencyCode => "CZK";
     }
 }

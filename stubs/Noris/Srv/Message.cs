@@ -15,6 +15,7 @@ namespace Noris.Srv
     /// <summary>Messages gathered to be shown together.</summary>
     public class MessageContainer : List<string>
     {
+        public void Add(string textOrCode, params object[] args) => base.Add(Message.Text(textOrCode, args));
         public override string ToString() => string.Join("\n", this.Select(m => m.TrimEnd()));
     }
 

@@ -52,6 +52,9 @@ namespace Noris.Srv
         public Datastore OutputParams { get; set; }
         public bool ParamsOK { get; set; }
         public bool InnerCowley { get; internal set; }
+        /// <summary>The user selected every row of the browse (the stand-in's start always names the records).</summary>
+        public bool SelectedAllRows => false;
+        public string RecordNumbersSelect => "select " + string.Join(" union select ", RecordNumbers.DefaultIfEmpty(0));
         /// <summary>The values the user typed into the parameter dialog (the start's param=value).</summary>
         public Dictionary<string, string> DialogAnswers { get; } = new Dictionary<string, string>();
 
@@ -141,7 +144,7 @@ namespace Noris.Srv
 
     public enum InstanceEvents { WindowParams }
     public enum NrsCowleyOptions { MustHaveAssignmentToDatastore, MustHaveDataDefinition }
-    public enum NrsCowleyContextOptions { SingleRecord }
+    public enum NrsCowleyContextOptions { SingleRecord, MultipleRecord }
     public enum OpenMode { ModalFixed, Modal }
 
     /// <summary>Type names of parameter definitions.</summary>

@@ -15,6 +15,30 @@ namespace Noris.Srv
     public delegate void OnClosingEventHandler(object sender, OnClosingEventArgs e);
     public class DeleteEventArgs : EventArgs { public UserData UserData { get; } = new UserData(); }
     public class DuplicateEventArgs : EventArgs { public int SourceRecordNumber { get; internal set; } }
+    public enum ResetEntryType { InsertRow, AppendRow }
+    public class ResetEntryEventArgs : EventArgs { public ResetEntryType Type { get; internal set; } public int ActualRow { get; internal set; } }
+    public class DeleteEntryEventArgs : EventArgs { public int ActualRow { get; internal set; } }
+    public class RegisterItemChangeEventArgs : EventArgs
+    {
+        internal readonly List<string> Names = new();
+        public void AddItemNames(StringArray names) => Names.AddRange(names);
+    }
+
+    /// <summary>Configuration items of an instance's folder (the class's configuration table, lcs.konfigurace_trid).</summary>
+    public class InstanceConfiguration
+    {
+        readonly int _class, _folder;
+        internal InstanceConfiguration(int classNumber, int folderNumber) { _class = classNumber; _folder = folderNumber; }
+
+        public T GetItem<T>(string key) => GetItem<T>(key, default);
+        public T GetItem<T>(string key, T def)
+        {
+            string table = SqlSelect.GetString("select tabulka from lcs.konfigurace_trid where cislo_tridy=" + _class);
+            if (table == null || !Db.Columns(table).Any(c => c.Name == key)) return def;
+            var v = SqlSelect.GetValue<object>("select " + key + " from lcs." + table + " where cislo_poradace=" + _folder);
+            return v == null ? def : SqlSelect.Convert<T>(v);
+        }
+    }
     public enum OpenForType { Edit, New, Delete }
 
     /// <summary>Values handed between events.</summary>
@@ -24,13 +48,15 @@ namespace Noris.Srv
         public bool GetBoolean(string key, bool def) => TryGetValue(key, out var v) && v != null ? Convert.ToBoolean(v) : def;
     }
 
-    public enum RelationSide { SubjektLeft, SubjektRight, Left, Right }
+    public enum RelationSide { SubjektLeft, SubjektRight, Left, Right, Detail, Child = 7 }
 
     /// <summary>Dynamic relations of the master record, written on Update (lcs.vztahysubjektu).</summary>
     public class InstanceRelations
     {
         internal readonly List<(int Relation, int Record, RelationSide Side)> Added = new();
+        internal readonly List<(int Relation, RelationSide Side)> Deleted = new();
         public void AddRelation(int relationNumber, int recordNumber, RelationSide side) => Added.Add((relationNumber, recordNumber, side));
+        public void DeleteRelations(int relationNumber, RelationSide side) => Deleted.Add((relationNumber, side));
     }
 
     /// <summary>Relations of the entries to subjects, written on Update (lcs.objektsubjekt).</summary>
@@ -47,7 +73,11 @@ namespace Noris.Srv
         int RecordNumber { get; }
         Datastore Master { get; }
         DataContainer DataContainer { get; }
+        Datastore Entries { get; }
+        InstanceConfiguration Configuration { get; }
+        string Name { get; set; }
         void Retrieve(int recordNumber);
+        void Reset();
         void Update();
     }
 
@@ -66,6 +96,11 @@ namespace Noris.Srv
         /// <summary>The instance is shown in a form.</summary>
         public bool IsForm { get; internal set; }
         public OpenForType OpenFor { get; internal set; }
+        /// <summary>A user works with the instance in a form.</summary>
+        public bool Interactive => IsForm;
+        public InstanceConfiguration Configuration => new InstanceConfiguration(ClassNumber, FolderNumber);
+        /// <summary>The record has changes not yet saved.</summary>
+        public bool HasChanges => IsNew || Master.HasChanges() || (Entries != null && Entries.HasChanges());
         public event OnClosingEventHandler OnClosingEvent;
 
         internal ClassInfo Info;
@@ -118,18 +153,17 @@ namespace Noris.Srv
 
         void _Empty()
         {
-            var ds = new Datastore(Info.Table ?? "subjekty") { Owner = this };
-            if (Info.Subject)
-                foreach (var c in _SubjectColumns) ds.Columns.Add(c, c.StartsWith("cislo") ? typeof(int) : typeof(string));
+            var ds = new Datastore(Info.Table ?? "subjekty") { Owner = this, DataContainer = DataContainer };
             if (Info.Table != null)
-                foreach (var c in Db.Columns(Info.Table).Where(c => !ds.Columns.Contains(c.Name)))
-                    ds.Columns.Add(c.Name, c.Type);
+                foreach (var c in Db.Columns(Info.Table)) ds.Columns.Add(c.Name, c.Type);
+            if (Info.Subject)
+                foreach (var c in _SubjectColumns.Where(c => !ds.Columns.Contains(c))) ds.Columns.Add(c, c.StartsWith("cislo") ? typeof(int) : typeof(string));
             DataContainer.Master = ds;
             DataContainer.Datastores.Clear();
             DataContainer.Datastores.Add(ds);
             if (Info.EntriesTable != null)
             {
-                var en = new Datastore(Info.EntriesTable) { Owner = this };
+                var en = new Datastore(Info.EntriesTable) { Owner = this, DataContainer = DataContainer };
                 foreach (var c in Db.Columns(Info.EntriesTable)) en.Columns.Add(c.Name, c.Type);
                 DataContainer.Entries = en;
                 DataContainer.Datastores.Add(en);
@@ -183,7 +217,19 @@ namespace Noris.Srv
         }
 
         /// <summary>A new entry row; returns its index.</summary>
-        public int NewEntry() => Entries.InsertRow();
+        public int NewEntry()
+        {
+            int row = Entries.InsertRow();
+            ResetEntryAfter(new ResetEntryEventArgs { Type = ResetEntryType.InsertRow, ActualRow = row });
+            return row;
+        }
+
+        /// <summary>Removes an entry row.</summary>
+        public void DeleteEntry(int row)
+        {
+            Entries.DeleteRow(row);
+            DeleteEntryAfter(new DeleteEntryEventArgs { ActualRow = row });
+        }
 
         public void Update()
         {
@@ -203,6 +249,7 @@ namespace Noris.Srv
 
         void _Write()
         {
+            if (Info.Subject && IsNew && string.IsNullOrEmpty(Reference)) Reference = GenerateReference();
             if (Info.Subject)
             {
                 var s = new Dictionary<string, object> { ["@p"] = FolderNumber, ["@r"] = Master.GetItem(0, "reference_subjektu"), ["@n"] = Master.GetItem(0, "nazev_subjektu"), ["@k"] = RecordNumber };
@@ -233,7 +280,10 @@ namespace Noris.Srv
                 bool left = r.Side == RelationSide.SubjektLeft || r.Side == RelationSide.Left;
                 Db.Execute("insert into lcs.vztahysubjektu (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) values (" + r.Relation + "," + (left ? RecordNumber : r.Record) + "," + (left ? r.Record : RecordNumber) + ")");
             }
+            foreach (var r in MasterRelations.Deleted)
+                Db.Execute("delete from lcs.vztahysubjektu where cislo_vztahu=" + r.Relation + " and " + (r.Side == RelationSide.Left ? "cislo_subjektu" : "cislo_vztaz_subjektu") + "=" + RecordNumber);
             MasterRelations.Added.Clear();
+            MasterRelations.Deleted.Clear();
             Message.Output?.WriteLine("Zapsán záznam " + RecordNumber + " třídy " + ClassNumber + (Info.Table == null ? "" : " (lcs." + Info.Table + ")") + ".");
             IsNew = false;
             Master.AcceptChanges();
@@ -259,6 +309,7 @@ namespace Noris.Srv
                 kept.Add(obj);
             }
             Db.Execute("delete from lcs." + Info.EntriesTable + " where " + _Key + "=" + RecordNumber + (kept.Count > 0 ? " and cislo_objektu not in (" + Format.ToSql(kept) + ")" : ""));
+            Entries.Deleted.Clear();
             foreach (var r in EntriesRelations.Added)
                 Db.Execute("insert into lcs.objektsubjekt (cislo_vztahu, cislo_dokladu, cislo_objektu, cislo_subjektu) values (" + r.Relation + "," + RecordNumber + "," + Entries.GetItemInt32(r.Row, "cislo_objektu", 0) + "," + r.Record + ")");
             EntriesRelations.Added.Clear();
@@ -308,19 +359,18 @@ namespace Noris.Srv
         internal void Closing() => OnClosingEvent?.Invoke(this, new OnClosingEventArgs());
         #endregion
 
-        /// <summary>The class a relation column points to: the registration, else the instance's RelationData.</summary>
-        internal override int RelationClass(string column)
-        {
-            var e = new RelationDataEventArgs { RelationColumnName = column, ClassNumber = Repository.Relation(ClassNumber, column)?.ToClass ?? 0 };
-            RelationData(e);
-            return e.ClassNumber;
-        }
+        /// <summary>The registered relation of a column: the master's "column", an entry's "entries table.column".</summary>
+        internal override RelationInfo RegisteredRelation(Datastore ds, string column) =>
+            Repository.Relation(ClassNumber, ds != null && ds == Entries ? Info.EntriesTable + "." + column : column);
 
         #region Overridable events
         protected virtual void Initialize(InitializeEventArgs e) { }
         protected virtual void ResetAfter(ResetEventArgs e) { }
-        protected virtual void RetrieveAfter(RetrieveEventArgs e) { }
-        protected virtual void CheckBeforeUpdate(UpdateEventArgs ea) { }
+        /// <summary>The reference of a new subject saved without one.</summary>
+        protected virtual string GenerateReference() => null;
+        protected virtual void ResetEntryAfter(ResetEntryEventArgs e) { }
+        protected virtual void DeleteEntryAfter(DeleteEntryEventArgs e) { }
+        protected virtual void RegisterItemChange(RegisterItemChangeEventArgs e) { }
         protected virtual void UpdateBefore(UpdateEventArgs ea) { }
         protected virtual void UpdateAfter(UpdateEventArgs ea) { }
         protected virtual void UpdateAfterAccept(UpdateEventArgs ea) { }

@@ -12,72 +12,68 @@ namespace Noris.Srv
     public class ItemButtonClickedEventArgs : EventArgs { public string ActualItem { get; internal set; } }
     public class InitDynamicPageEventArgs : EventArgs { public bool OnCloseQuery { get; set; } }
     public class ExecuteMenuActionEventArgs : EventArgs { public string Action { get; internal set; } }
+    public enum RelationActionType { Assign, Remove }
 
-    public class ItemChangedEventArgs : EventArgs
+    /// <summary>An event of a page's data: where it happened and whether the user did it in the client.</summary>
+    public class DataContainerEventArgs : EventArgs
     {
+        public Datastore ActualDs { get; internal set; }
+        public int ActualRow { get; internal set; }
         public string ActualItem { get; internal set; }
+        /// <summary>The user made the change in the client (not the code).</summary>
+        public bool IsCalledFromClient { get; internal set; }
+        public object NewDbValue { get; internal set; } = DBNull.Value;
+        public RelationData RelationData { get; internal set; }
+        public OpenModalData Omd { get; } = new OpenModalData();
+    }
+
+    public class ItemChangedEventArgs : DataContainerEventArgs
+    {
         public string NewValue { get; internal set; }
         public string OldValue { get; internal set; }
-        public Datastore ActualDs { get; internal set; }
-        public int ActualRow { get; internal set; }
     }
 
-    public class ItemDoubleClickedEventArgs : EventArgs
-    {
-        public string ActualItem { get; internal set; }
-        public Datastore ActualDs { get; internal set; }
-        public int ActualRow { get; internal set; }
-    }
+    public class ItemDoubleClickedEventArgs : DataContainerEventArgs { }
 
     /// <summary>A relation column and the class it points to.</summary>
     public class RelationData
     {
         public string RelationColumnName { get; internal set; }
         public int ClassNumber { get; internal set; }
+        public int RelationNumber { get; internal set; }
     }
 
-    public class RelationChangedEventArgs : EventArgs
+    public class RelationChangedEventArgs : DataContainerEventArgs
     {
-        public RelationData RelationData { get; internal set; }
         public int NewValue { get; internal set; }
         public int OldValue { get; internal set; }
         /// <summary>A record is being related (not removed).</summary>
         public bool InsertMode { get; internal set; }
         public string Name { get; internal set; }
         public string Reference { get; internal set; }
-        public Datastore ActualDs { get; internal set; }
-        public int ActualRow { get; internal set; }
     }
 
-    /// <summary>Asks the page which class a relation column points to.</summary>
-    public class RelationDataEventArgs : EventArgs
+    /// <summary>Asks the page which class (and folder) a relation column points to.</summary>
+    public class RelationDataEventArgs : DataContainerEventArgs
     {
         public string RelationColumnName { get; internal set; }
         public int ClassNumber { get; set; }
+        public int FolderNumber { get; set; }
+        public RelationActionType ActionType { get; internal set; }
     }
 
     /// <summary>A lookup of a relation column: its filter can be narrowed.</summary>
-    public class RelationFillEventArgs : EventArgs
-    {
-        public RelationData RelationData { get; internal set; }
-        public OpenModalData Omd { get; } = new OpenModalData();
-    }
+    public class RelationFillEventArgs : DataContainerEventArgs { }
 
     public class OpenModalData { public BrowseData BrowseData { get; } = new BrowseData(); }
-    public class BrowseData { public BigFilter BigFilter { get; } = new BigFilter(); }
 
-    /// <summary>A control of a page's template (a data form for each datastore).</summary>
-    public class NrsDynPageControl
+    public class BrowseData
     {
-        public string ControlId { get; internal set; }
+        public BigFilter BigFilter { get; } = new BigFilter();
+        public int TemplateNumber { get; set; }
+        public int ClassNumber { get; set; }
     }
 
-    public static class Window
-    {
-        public enum ActionType { Open, New, Edit }
-    }
-
-    public enum NrsFontColor { Black, Gray, Red, Green, Blue }
 
     /// <summary>The datastores of a page; edits through it fire the page's events.</summary>
     public class DataContainer
@@ -90,10 +86,10 @@ namespace Noris.Srv
         public Datastore Entries { get; internal set; }
 
         /// <summary>Sets an item as an edit does: ItemChangedBefore, the value, ItemChangedAfter.</summary>
-        public void SetItem(Datastore ds, int row, string column, object value) => _owner.ChangeItem(ds, row, column, value);
+        public void SetItem(Datastore ds, int row, string column, object value) => _owner.ChangeItem(ds, row, column, value, false);
 
         /// <summary>Sets a relation as an edit does: RelationChangedBefore, the value, RelationChangedAfter.</summary>
-        public void SetRelation(Datastore ds, int row, string column, int? recordNumber) => _owner.ChangeRelation(ds, row, column, recordNumber ?? 0);
+        public void SetRelation(Datastore ds, int row, string column, int? recordNumber) => _owner.ChangeRelation(ds, row, column, recordNumber ?? 0, false);
     }
 
     public class DatastoreList : List<Datastore>
@@ -102,7 +98,7 @@ namespace Noris.Srv
     }
 
     /// <summary>A dialog page: its template (db/, lcs.formulare) gives the datastores.</summary>
-    public class NrsDynamicPage
+    public class NrsDynamicPage : IDisposable
     {
         public DataContainer DataContainer { get; }
         string _template;
@@ -137,27 +133,34 @@ namespace Noris.Srv
         public virtual void OpenDialog() => new Noris.Clients.PageForm(this).Open();
 
         #region Events fired by edits
-        internal void ChangeItem(Datastore ds, int row, string column, object value)
+        internal void ChangeItem(Datastore ds, int row, string column, object value, bool fromClient)
         {
-            var e = new ItemChangedEventArgs { ActualItem = column, NewValue = Format.ToText(value) ?? "", OldValue = Format.ToText(ds.GetItem(row, column)) ?? "", ActualDs = ds, ActualRow = row };
+            if (value is DBNull) value = null;
+            var e = new ItemChangedEventArgs { ActualItem = column, NewValue = Format.ToText(value) ?? "", OldValue = Format.ToText(ds.GetItem(row, column)) ?? "", ActualDs = ds, ActualRow = row,
+                IsCalledFromClient = fromClient, NewDbValue = value == null ? DBNull.Value : Db.ToColumn(value, ds.Columns[column].DataType) };
             ItemChangedBefore(e);
             ds.SetItem(row, column, value);
             ItemChangedAfter(e);
         }
 
-        internal virtual int RelationClass(string column)
+        /// <summary>The class a relation column of a datastore points to: the registration, else the page's RelationData.</summary>
+        internal int RelationClass(Datastore ds, int row, string column, bool fromClient = false)
         {
-            var e = new RelationDataEventArgs { RelationColumnName = column };
+            var e = new RelationDataEventArgs { RelationColumnName = column, ActualDs = ds, ActualRow = row, IsCalledFromClient = fromClient,
+                ClassNumber = RegisteredRelation(ds, column)?.ToClass ?? 0 };
             RelationData(e);
             return e.ClassNumber;
         }
 
-        internal void ChangeRelation(Datastore ds, int row, string column, int recordNumber)
+        internal virtual RelationInfo RegisteredRelation(Datastore ds, string column) => null;
+
+        internal void ChangeRelation(Datastore ds, int row, string column, int recordNumber, bool fromClient)
         {
-            int cls = RelationClass(column);
+            int cls = RelationClass(ds, row, column, fromClient);
             var e = new RelationChangedEventArgs
             {
-                RelationData = new RelationData { RelationColumnName = column, ClassNumber = cls },
+                RelationData = new RelationData { RelationColumnName = column, ClassNumber = cls, RelationNumber = RegisteredRelation(ds, column)?.Number ?? 0 },
+                IsCalledFromClient = fromClient, ActualItem = column,
                 NewValue = recordNumber, OldValue = ds.GetItemInt32(row, column, 0), InsertMode = recordNumber != 0,
                 Name = recordNumber == 0 ? null : SqlSelect.GetName(recordNumber, cls),
                 Reference = recordNumber == 0 ? null : SqlSelect.GetReference(recordNumber, cls),
@@ -170,10 +173,12 @@ namespace Noris.Srv
 
         internal void Init() => InitDynamicPage(new InitDynamicPageEventArgs());
         internal void ClickButton(string item) => ItemButtonClicked(new ItemButtonClickedEventArgs { ActualItem = item });
-        internal void DoubleClick(Datastore ds, int row, string item) => ItemDoubleClicked(new ItemDoubleClickedEventArgs { ActualItem = item, ActualDs = ds, ActualRow = row });
+        internal void DoubleClick(Datastore ds, int row, string item) => ItemDoubleClicked(new ItemDoubleClickedEventArgs { ActualItem = item, ActualDs = ds, ActualRow = row, IsCalledFromClient = true });
         internal void MenuAction(string action) => ExecuteMenuAction(new ExecuteMenuActionEventArgs { Action = action });
-        internal void Menu(Noris.UI.Menu windowMenu) => SetMenuParams(windowMenu, new Noris.UI.Menu(), Window.ActionType.Open);
-        internal void Control(NrsDynPageControl c) => SetControlParams(c);
+        internal void Menu(Noris.UI.Menu windowMenu) => SetMenuParams(windowMenu, new Noris.UI.Menu(), Noris.UI.Window.ActionType.Open);
+        internal void Control(Noris.UI.NrsDynPageControl c) => SetControlParams(c);
+        internal void PageRetrieveAfter() => RetrieveAfter(new RetrieveEventArgs());
+        internal void PageUpdate() => CheckBeforeUpdate(new UpdateEventArgs());
 
         internal CodeTable GetCodeTable(object form, string item)
         {
@@ -182,20 +187,45 @@ namespace Noris.Srv
             return e.CodeTable;
         }
 
-        /// <summary>The lookup of a relation column: the filter the page sets on it.</summary>
-        internal BigFilter GetRelationFilter(string column)
+        /// <summary>The lookup of a relation column: the class and the filter the page sets on it.</summary>
+        internal BrowseData GetRelationFilter(Datastore ds, int row, string column)
         {
-            var e = new RelationFillEventArgs { RelationData = new RelationData { RelationColumnName = column, ClassNumber = RelationClass(column) } };
+            int cls = RelationClass(ds, row, column, true);
+            var e = new RelationFillEventArgs { ActualDs = ds, ActualRow = row, ActualItem = column, IsCalledFromClient = true,
+                RelationData = new RelationData { RelationColumnName = column, ClassNumber = cls, RelationNumber = RegisteredRelation(ds, column)?.Number ?? 0 } };
+            e.Omd.BrowseData.ClassNumber = cls;
+            e.Omd.BrowseData.BigFilter.Reset(cls);
             RelationFill(e);
-            return e.Omd.BrowseData.BigFilter;
+            return e.Omd.BrowseData;
         }
         #endregion
 
         #region Overridable events
+        /// <summary>The function the page was opened by ("" when none).</summary>
+        public string SenderAction { get; private set; } = "";
+        public object Caller { get; private set; }
+        /// <summary>The page's own form in the client.</summary>
+        public Noris.UI.PageFormControl Form { get; } = new Noris.UI.PageFormControl();
+        internal bool CloseRequested;
+
+        public void OpenDialog(object caller, string senderAction)
+        {
+            Caller = caller;
+            SenderAction = senderAction ?? "";
+            OpenDialog();
+        }
+
+        /// <summary>Closes the page (the client leaves it after the current command).</summary>
+        public void Close() => CloseRequested = true;
+
+        public void Dispose() { }
+
         public virtual void InitDynamicPage(InitDynamicPageEventArgs e) { }
+        protected virtual void RetrieveAfter(RetrieveEventArgs e) { }
+        protected virtual void CheckBeforeUpdate(UpdateEventArgs ea) { }
         public virtual string GetTitle() => Template;
-        public virtual void SetControlParams(NrsDynPageControl control) { }
-        public virtual void SetMenuParams(Noris.UI.Menu windowMenu, Noris.UI.Menu popMenu, Window.ActionType actionType) { }
+        public virtual void SetControlParams(Noris.UI.NrsDynPageControl control) { }
+        public virtual void SetMenuParams(Noris.UI.Menu windowMenu, Noris.UI.Menu popMenu, Noris.UI.Window.ActionType actionType) { }
         public virtual void ExecuteMenuAction(ExecuteMenuActionEventArgs e) { }
         protected virtual void ItemDoubleClicked(ItemDoubleClickedEventArgs e) { }
         protected virtual void ItemChangedBefore(ItemChangedEventArgs e) { }
@@ -224,8 +254,23 @@ namespace Noris.Srv
 
 namespace Noris.UI
 {
-    public partial class DataForm : Noris.Srv.NrsDynPageControl
+    public enum NrsFontColor { Black, Gray, Red, Green, Blue }
+
+    /// <summary>A control of a page's template (a data form for each datastore).</summary>
+    public class NrsDynPageControl
     {
+        public string ControlId { get; internal set; }
+    }
+
+    /// <summary>The page's form in the client: the console shows the data again on its next "show".</summary>
+    public class PageFormControl
+    {
+        public void RefreshImmediate() { }
+    }
+
+    public partial class DataForm : NrsDynPageControl
+    {
+        readonly HashSet<(int, string)> _protected = new();
         internal Noris.Srv.Datastore Ds;
         public bool IsClientRowFilter { get; set; }
         public bool IsClientRowFilterVisible { get; set; }
@@ -238,8 +283,20 @@ namespace Noris.UI
         public void SelectRow(int row, bool select) { Selected.Remove(row); if (select) Selected.Add(row); }
         public void GetSelectedRowNumbers(out Noris.Srv.Int32Array rows) => rows = new Noris.Srv.Int32Array(Selected);
         public int GetCurrentRowNumber() => Selected.Count > 0 ? Selected[0] : 0;
-        public void CellFontAndColor(int row, string column, Noris.Srv.NrsFontColor color) { }
+        public void CellFontAndColor(int row, string column, NrsFontColor color) { if (color != NrsFontColor.Black && color != NrsFontColor.Gray) Noris.Clients.Client.Output.WriteLine("  barva [" + ControlId + " " + row + "] " + column + ": " + color); }
+        /// <summary>A protected cell cannot be edited in the client.</summary>
+        public void CellProtect(int row, string column, bool protect) { if (protect) _protected.Add((row, column)); else _protected.Remove((row, column)); }
+        public bool IsCellProtected(int row, string column) => _protected.Contains((row, column));
+        public bool IsCellInvisible(int row, string column) => Ds == null || !Ds.Columns.Contains(column);
+        public void ItemFocus(int row, string column) { }
+        public void Refresh() { }
+        public System.Data.DataRow GetCurrentRow() => Ds != null && Ds.Rows.Count > GetCurrentRowNumber() ? Ds.Rows[GetCurrentRowNumber()] : null;
     }
 }
 
 
+
+namespace Noris.UI.Window
+{
+    public enum ActionType { Open, New, Edit }
+}

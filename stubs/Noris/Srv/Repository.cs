@@ -86,7 +86,7 @@ namespace Noris.Repo
 {
     public class Classes
     {
-        public enum AttributeTypes { Master, Value }
+        public enum AttributeTypes { Master, Value, Text }
         public static int GetClassFirstFolder(int classNumber) => Noris.Srv.Repository.FirstFolder(classNumber);
         public static bool IsSubject(int classNumber) => Noris.Srv.Repository.Class(classNumber)?.Subject == true;
         public static string GetName(int classNumber) => Noris.Srv.Repository.Class(classNumber)?.Name ?? classNumber.ToString();
@@ -95,6 +95,8 @@ namespace Noris.Repo
     /// <summary>Edit styles: codes and their texts (lcs.editstyly of the registration).</summary>
     public static class EditStyles
     {
+        public static string GetDisplayValue(string editStyle, string code) =>
+            Noris.Srv.SqlSelect.GetString("select text from lcs.editstyly where nazev=" + Noris.Srv.Format.ToSql(editStyle) + " and kod=" + Noris.Srv.Format.ToSql(code), code);
         public static string GetCode(string editStyle, string text) =>
             Noris.Srv.SqlSelect.GetString("select kod from lcs.editstyly where nazev=" + Noris.Srv.Format.ToSql(editStyle) + " and text=" + Noris.Srv.Format.ToSql(text));
     }

@@ -15,15 +15,18 @@ create table lcs.template (cislo_nonsubjektu integer primary key autoincrement, 
 -- module: orders' configuration, customers, states
 create table lcs.zakazky_config (cislo_nonsubjektu integer primary key autoincrement, cislo_poradace int,
   poradac_faktur int, poradac_faktur_v_mene int, poradac_predfaktur int, poradac_zaloh_faktur int, poradac_faktur_duflex int,
-  archiv_predkalkulace int, poradac_predkalkulaci int, archiv_zakazky int, adresar_pro_dtp_archiv varchar(255), dms_mnozstvi int, dms_duflex int);
+  archiv_predkalkulace int, poradac_predkalkulaci int, archiv_zakazky int, adresar_pro_dtp_archiv varchar(255), dms_mnozstvi int, dms_duflex int,
+  tolerance_predkalkulace numeric(19,6));
 create table lcs.zakaznik (cislo_nonsubjektu integer primary key autoincrement, organizace int, dobropisovat_slevy char(1), archivace char(1),
   avizovat_dopravu char(1), dtp char(1), nazev_dtp varchar(60), tiskova_tabulka char(1), tiskova_tabulka_format varchar(10), tiskova_tabulka_pocet int,
-  priloha_dodacich_listu int, priloha_faktur_vydanych int, pdf_dodaci_list int, pdf_dodaci_list_nazev varchar(100), pdf_faktura_vydana int, pdf_faktura_vydana_nazev varchar(100));
+  priloha_dodacich_listu int, priloha_faktur_vydanych int, pdf_dodaci_list int, pdf_dodaci_list_nazev varchar(100), pdf_faktura_vydana int, pdf_faktura_vydana_nazev varchar(100),
+  sleva numeric(19,6));
 create table lcs.stav_zakazky (cislo_nonsubjektu integer primary key autoincrement, zakazka int, pracoviste int, stav varchar(2), datum datetime, zamestnanec int);
 
 -- module: stock items, delivery, workers, machines, production
 create table lcs.polozky_hlavicka (cislo_subjektu integer primary key, plati_do datetime, druh char(1), fakturovat char(1), plocha char(1), souctovat char(1),
-  je_soucet char(1), k_expedici char(1), merna_jednotka int, jednotka varchar(10));
+  je_soucet char(1), k_expedici char(1), merna_jednotka int, jednotka varchar(10), stav char(1), cena_merna numeric(19,6), cena_kusova numeric(19,6),
+  mzdova_slozka int, kontrola char(1), skupina_fakturace int, podminka_pausalu int);
 create table lcs.dodani (cislo_subjektu integer primary key, obj_dopravu char(1), fakturovat_dopravu char(1));
 create table lcs.pracovnik (cislo_subjektu integer primary key, zamestnanec int, kontrolor char(1));
 create table lcs.pstroje (cislo_subjektu integer primary key, pocet_barev int);
@@ -64,8 +67,11 @@ create table lcs.struktura_plochy_22 (cislo_nonsubjektu integer primary key auto
 create table lcs.struktura_hrany_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 
 -- orders through production
-create table lcs.zakazky (cislo_subjektu integer primary key, stav_zakazky varchar(2), aktualni_operace int, stav_plan char(1), zac_plan datetime, konec_plan datetime,
-  delka_planu numeric(19,6), datum_etapa datetime, leader int, pracovnik int, zamek char(1), dodaci_list int, utvar_vynosu int, sleva numeric(19,6));
+-- positions 3 (datum_prijeti) and 22 (zakaznik) are read by position (OdvedeniOperaceInst)
+create table lcs.zakazky (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), datum_prijeti datetime, nazev_subjektu varchar(200),
+  stav_zakazky varchar(2), aktualni_operace int, stav_plan char(1), zac_plan datetime, konec_plan datetime, delka_planu numeric(19,6), datum_etapa datetime,
+  leader int, pracovnik int, zamek char(1), dodaci_list int, utvar_vynosu int, sleva numeric(19,6), predkalkulace int, kontrola_evidence char(1),
+  vyrobek int, c_objednavky varchar(40), zakaznik int);
 create table lcs.etapa_zakazky (cislo_nonsubjektu integer primary key autoincrement, zakazka int, vyrobni_etapa int, expozitura int, utvar int, poradi int,
   termin_etapy datetime, datum_ukonceni datetime, kolo_etapy int, oprava char(1), pocet_oprav int, opakovani int);
 create table lcs.operace_postupu (cislo_nonsubjektu integer primary key autoincrement, reference varchar(40), nazev varchar(200), zakazka int, etapa int, operace int,
@@ -74,9 +80,34 @@ create table lcs.pracoviste (cislo_subjektu integer primary key, aktivni char(1)
 create table lcs.sledovani_22 (cislo_nonsubjektu integer primary key autoincrement, operace_postupu int, zakazka int, datum_zahajeni datetime, datum_ukonceni datetime);
 create table lcs.kontrola_operace_22 (cislo_subjektu integer primary key, reference_subjektu varchar(40), nazev_subjektu varchar(200),
   potvrzuje_operator char(1), potvrzuje_kontrolor char(1), podminka_kontroly int);
-create table lcs.evidence (cislo_nonsubjektu integer primary key autoincrement, operace_postupu int, zakazka int);
+-- positions 0 (zakazka), 6 (polozka), 12 (mnozstvi), 38 (pocet) and 40 (oprava) are read by position (OdvedeniOperaceInst)
+create table lcs.evidence (zakazka int, datum datetime, zamestnanec int, operace_postupu int, pracoviste int, separace int, polozka int,
+  sirka numeric(19,6), delka numeric(19,6), jednotka varchar(10), plocha char(1), souctovat char(1), mnozstvi numeric(19,6), je_soucet char(1),
+  cena_merna_kalk numeric(19,6), cena_kusova_kalk numeric(19,6), cena_kalk numeric(19,6), cena_var numeric(19,6), cena_jednotkova numeric(19,6),
+  zamek_ceny char(1), vyuc_fak char(1), vyuc_mzdy char(1), mzdova_slozka int, fakturovat char(1), expedice char(1), kolo_etapy int, opakovani int,
+  fakturacni_podminka int, merna_hmotnost numeric(19,6), poznamka varchar(255), cislo_nonsubjektu integer primary key autoincrement,
+  faktura int, datum_fakturace datetime, mzdovy_doklad int, datum_mzdy datetime, pocet_bodu numeric(19,6), koeficient numeric(19,6), kategorie int,
+  pocet numeric(19,6), utvar int, oprava char(1));
 create table lcs.faktura_vydana_hlavicka (cislo_subjektu integer primary key, cislo_poradace int, organizace int, datum_porizeni datetime, datum_splatnosti datetime,
   castka_zaklad numeric(19,6), castka_celkem numeric(19,6));
 create table lcs.faktura_vydana_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, nazev varchar(200), obchodni_pripad int,
   pocet numeric(19,6), cena_jedn numeric(19,6), cena_zaklad numeric(19,6), kod_dph varchar(10), sazba_dph numeric(19,6), cena_celkem numeric(19,6));
 create table lcs.mzdove_slozky (cislo_nonsubjektu integer primary key autoincrement, zamestnanec int, kalendar int, cms int, koruny numeric(19,6));
+
+-- work recording and pricing
+create table lcs.org_odberatel (organizace int, kod_meny varchar(3));
+create table lcs.kontaktni_osoby (cislo_subjektu integer primary key, cislo_organizace int);
+create table lcs.subjekt_hledspec (cislo_subjektu int, cislo_selected int);
+create table lcs.produkt_hlavicka (cislo_subjektu integer primary key, pocet_barev int, separace_1 int, separace_2 int, separace_3 int, separace_4 int,
+  separace_5 int, separace_6 int, separace_7 int, separace_8 int, separace_9 int, separace_10 int);
+create table lcs.separace_22 (cislo_nonsubjektu integer primary key autoincrement, nazev_barvy varchar(100));
+create table lcs.zakazkovy_cenik_hlavicka_22 (cislo_subjektu integer primary key, zakaznik int, polozka int, jednotka varchar(10), kod_meny varchar(3));
+create table lcs.zakazkovy_cenik_polozka_22 (cislo_objektu integer primary key autoincrement, cislo_subjektu int, cislo_radky int, podminka int,
+  cena_merna numeric(19,6), cena_kusova numeric(19,6), datum_nove_ceny datetime, nova_cena_merna numeric(19,6), nova_cena_kusova numeric(19,6));
+create table lcs.predkalkulace_hlavicka (cislo_subjektu integer primary key, zakaznik int, kod_meny varchar(3), tiskarna int, predano int, predano_kdy datetime,
+  predano_jak char(1), objednavka varchar(40), datum datetime, datum_ceny datetime, sleva numeric(19,6), pocet_barev int, pocet_uzitku int,
+  nabid_vec varchar(255), nabid_text varchar(2000), stav_fakturace varchar(2), cena_celk numeric(19,6));
+create table lcs.predkalkulace_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, pracoviste int, polozka int, podminka int,
+  podminka_nazev varchar(100), cenik varchar(100), sirka numeric(19,6), delka numeric(19,6), mnozstvi numeric(19,6), pocet numeric(19,6), jednotka varchar(10),
+  plocha char(1), souctovat char(1), je_soucet char(1), cena_merna_kalk numeric(19,6), cena_kusova_kalk numeric(19,6), cena_merna numeric(19,6),
+  cena_kusova numeric(19,6), cena numeric(19,6));

@@ -4,6 +4,7 @@ create table lcs.tridy (cislo_tridy integer primary key, nazev varchar(100), tab
 create table lcs.vztahy (cislo_vztahu integer primary key, nazev varchar(100), trida_z int, trida_do int, sloupec varchar(60));
 create table lcs.funkce (cislo_funkce integer primary key, cislo_tridy int, akce varchar(60), nazev varchar(100), typ varchar(200), parametry varchar(400));
 create table lcs.hlasky (kod varchar(20) primary key, text varchar(400));
+create table lcs.konfigurace_trid (cislo_tridy int, tabulka varchar(60)); -- the configuration table of a class's folders (cislo_poradace)
 create table lcs.rozsireni (druh char(1), cislo int, typ varchar(200)); -- T class extender, F function extender, P print feature of a class
 create table lcs.editstyly (nazev varchar(60), kod varchar(10), text varchar(100));
 create table lcs.formulare (sablona varchar(200), datastore varchar(60), poradi int, sloupce varchar(1000));
@@ -20,6 +21,12 @@ insert into lcs.tridy values
  (575, 'Filtr', 'filters', 'N', null, null),
  (22015, 'Operace (pracoviště)', 'pracoviste', 'A', 'Noris.Cyvelin.Synebex.OperaceInst', null),
  (22017, 'Zakázky', 'zakazky', 'A', 'Noris.Cyvelin.Synebex.ZakazkyInst', null),
+ (22005, 'Předkalkulace', 'predkalkulace_hlavicka', 'A', 'Noris.Cyvelin.Synebex.PredkalkulaceInst', 'predkalkulace_polozka'),
+ (22018, 'Odvedení operace', 'evidence', 'N', 'Noris.Cyvelin.Synebex.OdvedeniOperaceInst', null),
+ (22019, 'Produkt', 'produkt_hlavicka', 'A', null, null),
+ (22280, 'Separace', 'separace_22', 'N', null, null),
+ (22301, 'Zakázkový ceník', 'zakazkovy_cenik_hlavicka_22', 'A', 'Noris.Cyvelin.Synebex.ZakazkovyCenikInst', 'zakazkovy_cenik_polozka_22'),
+ (1440, 'Kontaktní osoba', 'kontaktni_osoby', 'A', null, null),
  (22295, 'Etapa zakázky', 'etapa_zakazky', 'N', 'Noris.Cyvelin.Synebex.EtapaZakazkyInst', null),
  (22296, 'Operace postupu', 'operace_postupu', 'N', 'Noris.Cyvelin.Synebex.OperacePostupuInst', null),
  (22298, 'Kontrola operace', 'kontrola_operace_22', 'A', 'Noris.Cyvelin.Synebex.KontrolaOperaceInst', null),
@@ -69,7 +76,8 @@ insert into lcs.poradace values
  (22039, 'Skupiny fakturace', 22039), (22229, 'Kontrolní listy', 22299), (22269, 'Výrobní etapy', 22269),
  (22032, 'Soutisk co', 22902), (22033, 'Soutisk kde', 22902),
  (41, 'Expozitury', 41), (65, 'Faktury vydané', 65), (70, 'Dobropisy vydané', 70), (483, 'Mzdové složky', 483), (22015, 'Operace', 22015),
- (22017, 'Zakázky', 22017), (22222, 'Etapy zakázek', 22295), (22224, 'Operace postupu', 22296), (22303, 'Kontroly operací', 22298), (22230, 'Sledování', 22302);
+ (22017, 'Zakázky', 22017), (22005, 'Předkalkulace', 22005), (22006, 'Předkalkulace 2', 22005), (22012, 'Odvedení operací', 22018),
+ (22230, 'Zakázkové ceníky', 22301), (1440, 'Kontaktní osoby', 1440), (22280, 'Separace', 22280), (22222, 'Etapy zakázek', 22295), (22224, 'Operace postupu', 22296), (22303, 'Kontroly operací', 22298), (22231, 'Sledování', 22302);
 
 insert into lcs.vztahy values
  (22501, 'Zákazník - organizace', 22031, 12, 'organizace'),
@@ -94,7 +102,25 @@ insert into lcs.vztahy values
  (22935, 'Kontrolní list - operace postupu', 22299, 22296, 'operace_postupu'),
  (22938, 'Kontrola - operace', 22298, 22015, null),
  (22939, 'Dobropis - organizace', 70, 12, 'organizace'),
- (22940, 'Mzdová složka - zaměstnanec', 483, 39, 'zamestnanec');
+ (22940, 'Mzdová složka - zaměstnanec', 483, 39, 'zamestnanec'),
+ (22053, 'Odvedení - zakázka', 22018, 22017, 'zakazka'),
+ (22054, 'Odvedení - operace postupu', 22018, 22296, 'operace_postupu'),
+ (22055, 'Odvedení - zaměstnanec', 22018, 39, 'zamestnanec'),
+ (22060, 'Odvedení - položka', 22018, 22016, 'polozka'),
+ (22061, 'Odvedení - pracoviště', 22018, 22015, 'pracoviste'),
+ (22062, 'Odvedení - separace', 22018, 22280, 'separace'),
+ (22063, 'Odvedení - fakturační podmínka', 22018, 575, 'fakturacni_podminka'),
+ (22041, 'Položka - pracoviště', 22016, 22015, null),
+ (22948, 'Zakázkový ceník - zákazník', 22301, 12, 'zakaznik'),
+ (22949, 'Zakázkový ceník - položka', 22301, 22016, 'polozka'),
+ (22950, 'Zakázkový ceník řádek - podmínka', 22301, 575, 'zakazkovy_cenik_polozka_22.podminka'),
+ (22101, 'Předkalkulace - zákazník', 22005, 12, 'zakaznik'),
+ (22102, 'Předkalkulace - tiskárna', 22005, 12, 'tiskarna'),
+ (22103, 'Předkalkulace - předáno', 22005, 1440, 'predano'),
+ (22105, 'Předkalkulace řádek - pracoviště', 22005, 22015, 'predkalkulace_polozka.pracoviste'),
+ (22106, 'Předkalkulace řádek - položka', 22005, 22016, 'predkalkulace_polozka.polozka'),
+ (22107, 'Zakázka - předkalkulace', 22017, 22005, 'predkalkulace'),
+ (22108, 'Zakázka - zákazník', 22017, 12, 'zakaznik');
 
 insert into lcs.funkce values
  (22601, 12, 'create_zakaznika', 'Vytvořit zákazníka', 'Noris.Cyvelin.Synebex.CreateZakaznikaCwl', null),
@@ -116,16 +142,30 @@ insert into lcs.funkce values
  (22749, 22017, 'DownloadFaktury', 'PDF faktury', 'Noris.Cyvelin.Synebex.DownloadFakturyCwl', null),
  (22750, 483, 'dealer_premie', 'Dealerské prémie', 'Noris.Cyvelin.Synebex.DealerPremieCwl', null),
  (22751, 483, 'duflex_premie', 'Duflex prémie', 'Noris.Cyvelin.Synebex.DuflexPremieCwl', null),
- (22752, 65, 'dobropis_slevy', 'Dobropisování slev', 'Noris.Cyvelin.Synebex.DobropisovaniSlevCwl', null);
+ (22752, 65, 'dobropis_slevy', 'Dobropisování slev', 'Noris.Cyvelin.Synebex.DobropisovaniSlevCwl', null),
+ (22753, 22017, 'odvadeni_operaci', 'Odvádění operací', 'Noris.Cyvelin.Synebex.OdvadeniOperaciCwl', null),
+ (22754, 22017, 'OdvedeniPausalnichPolozek', 'Odvedení paušálních položek', 'Noris.Cyvelin.Synebex.OdvedeniPausalnichPolozekCwl', null),
+ (22755, 22017, 'generuj_predkalkulaci', 'Generovat předkalkulaci', 'Noris.Cyvelin.Synebex.GenerujPredkalkulaciCwl', null),
+ (22756, 22017, 'kontrola_predkalkulace', 'Kontrola s předkalkulací', 'Noris.Cyvelin.Synebex.KontrolaPredkalkulaceCwl', null),
+ (22757, 22017, 'prepocet_kalkulaci', 'Přepočet kalkulací', 'Noris.Cyvelin.Synebex.PrepocetKalkulaciCwl', null),
+ (22758, 22301, 'NastaveniNoveCeny', 'Nastavení nové ceny', 'Noris.Cyvelin.Synebex.NastaveniNoveCenyCwl', 'datum_nove_ceny,datetime,zpusob_nastaveni,string,nova_cena_merna,decimal,nova_cena_kusova,decimal'),
+ (22759, 22301, 'HromadneKopirovaniCen', 'Hromadné kopírování cen', 'Noris.Cyvelin.Synebex.HromadneKopirovaniCenCwl', null);
+
+insert into lcs.konfigurace_trid values (22017, 'zakazky_config');
 
 insert into lcs.rozsireni values ('P', 22017, 'Noris.Cyvelin.Synebex.PrintRecordFtr');
 
-insert into lcs.editstyly values ('typ_kontroly_22', 'N', 'Operátor'), ('typ_kontroly_22', 'A', 'Kontrolor'), ('typ_kontroly_22', 'Z', 'Zrušeno');
+insert into lcs.editstyly values ('typ_kontroly_22', 'N', 'Operátor'), ('typ_kontroly_22', 'A', 'Kontrolor'), ('typ_kontroly_22', 'Z', 'Zrušeno'),
+ ('stav_fakturace_odvedeni_22', 'N', 'Nový'), ('stav_fakturace_odvedeni_22', 'K', 'Zkalkulováno'), ('stav_fakturace_odvedeni_22', 'C', 'Zkontrolováno'),
+ ('stav_fakturace_odvedeni_22', 'S', 'Stornováno'), ('stav_fakturace_odvedeni_22', 'A', 'Fakturováno');
 
 insert into lcs.formulare values
  ('/app/cyvelin/synebex/forms/w_technologicky_postup', 'hlavicka', 0, 'zakazka,int'),
  ('/app/cyvelin/synebex/forms/w_technologicky_postup', 'myDataForm', 1, null),
- ('/app/cyvelin/synebex/forms/w_kontrolni_list', 'myDataForm', 0, null);
+ ('/app/cyvelin/synebex/forms/w_kontrolni_list', 'myDataForm', 0, null),
+ ('/app/cyvelin/synebex/forms/w_odvadeni_operaci', 'hlavicka', 0, 'zakazka,int,zamestnanec,int,zamestnanec_nazev,string,operace_postupu,int,vyrobni_etapa,int,expozitura,int,pausal,string=N,zamestnanec_filtr,string=A,operace_postupu_filtr,string=A,expozitura_filtr,string=N,vyrobni_etapa_filtr,string=N'),
+ ('/app/cyvelin/synebex/forms/w_odvadeni_operaci', 'polozky', 1, null),
+ ('/app/cyvelin/synebex/forms/w_kontrola_predkalkulace', 'browse', 0, null);
 
 insert into lcs.hlasky values
  ('GatSynebex000008', 'Organizace již má vytvořen záznam zákazníka.'),

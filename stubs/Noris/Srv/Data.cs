@@ -415,7 +415,13 @@ namespace Noris.Srv
         public static void ApplyFiltersToSelect(ref string sql, int classNumber, int folderNumber, params BigFilter[] filters)
         {
             foreach (var f in filters.Where(f => f != null && f.Conditions.Any()))
-                sql += (System.Text.RegularExpressions.Regex.IsMatch(sql, @"\bwhere\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase) ? " and " : " where ") + f.Sql(Repository.Class(classNumber)?.Table);
+            {
+                string where = f.Sql(Repository.Class(classNumber)?.Table);
+                // a table the select names by an alias: its columns are the alias's
+                foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(sql, @"\blcs\.(\w+)\s+(?:as\s+)?(?!on\b|join\b|where\b|left\b|inner\b|order\b|group\b)(\w+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+                    where = System.Text.RegularExpressions.Regex.Replace(where, @"\blcs\." + m.Groups[1].Value + @"\.", m.Groups[2].Value + ".");
+                sql += (System.Text.RegularExpressions.Regex.IsMatch(sql, @"\bwhere\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase) ? " and " : " where ") + where;
+            }
         }
     }
 }

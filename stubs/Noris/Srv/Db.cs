@@ -76,7 +76,8 @@ namespace Noris.Srv
             var table = into ?? new DataTable();
             var declared = new string[reader.FieldCount];
             if (table.Columns.Count == 0)
-                foreach (DataRow c in reader.GetSchemaTable().Rows) declared[(int)c["ColumnOrdinal"]] = c["DataTypeName"] as string;
+                foreach (DataRow c in reader.GetSchemaTable().Rows)   // a table's column has its declared type, an expression its values'
+                    if (!string.IsNullOrEmpty(c["BaseTableName"] as string)) declared[(int)c["ColumnOrdinal"]] = c["DataTypeName"] as string;
             var rows = new List<object[]>();
             while (reader.Read())
             {

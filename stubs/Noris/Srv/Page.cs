@@ -97,7 +97,7 @@ namespace Noris.Srv
         public Datastore this[string name] => this.FirstOrDefault(d => d.TableName == name) ?? throw new NrsException("Datastore " + name + " neexistuje.");
     }
 
-    /// <summary>A dialog page: its template (db/, lcs.formulare) gives the datastores.</summary>
+    /// <summary>A dialog page: its template (db/, lcs.formulare: "column,type[=default],…") gives the datastores.</summary>
     public class NrsDynamicPage : IDisposable
     {
         public DataContainer DataContainer { get; }
@@ -123,7 +123,12 @@ namespace Noris.Srv
             {
                 var ds = new Datastore((string)r[0]);
                 var p = (r[1] as string ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-                for (int i = 0; i + 1 < p.Length; i += 2) ds.Columns.Add(p[i], NrsCowley.TypeOf(p[i + 1]));
+                for (int i = 0; i + 1 < p.Length; i += 2)
+                {
+                    var type = p[i + 1].Split('=');
+                    var c = ds.Columns.Add(p[i], NrsCowley.TypeOf(type[0]));
+                    if (type.Length > 1) c.DefaultValue = type[1];
+                }
                 ds.Owner = this;
                 DataContainer.Datastores.Add(ds);
             }

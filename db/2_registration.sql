@@ -76,7 +76,7 @@ insert into lcs.poradace values
  (22039, 'Skupiny fakturace', 22039), (22229, 'Kontrolní listy', 22299), (22269, 'Výrobní etapy', 22269),
  (22032, 'Soutisk co', 22902), (22033, 'Soutisk kde', 22902),
  (41, 'Expozitury', 41), (65, 'Faktury vydané', 65), (70, 'Dobropisy vydané', 70), (483, 'Mzdové složky', 483), (22015, 'Operace', 22015),
- (22017, 'Zakázky', 22017), (22005, 'Předkalkulace', 22005), (22006, 'Předkalkulace 2', 22005), (22012, 'Odvedení operací', 22018),
+ (22017, 'Zakázky', 22017), (22005, 'Předkalkulace', 22005), (22012, 'Odvedení operací', 22018),
  (22230, 'Zakázkové ceníky', 22301), (1440, 'Kontaktní osoby', 1440), (22280, 'Separace', 22280), (22222, 'Etapy zakázek', 22295), (22224, 'Operace postupu', 22296), (22303, 'Kontroly operací', 22298), (22231, 'Sledování', 22302);
 
 insert into lcs.vztahy values

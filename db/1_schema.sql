@@ -101,13 +101,13 @@ create table lcs.subjekt_hledspec (cislo_subjektu int, cislo_selected int);
 create table lcs.produkt_hlavicka (cislo_subjektu integer primary key, pocet_barev int, separace_1 int, separace_2 int, separace_3 int, separace_4 int,
   separace_5 int, separace_6 int, separace_7 int, separace_8 int, separace_9 int, separace_10 int);
 create table lcs.separace_22 (cislo_nonsubjektu integer primary key autoincrement, nazev_barvy varchar(100));
-create table lcs.zakazkovy_cenik_hlavicka_22 (cislo_subjektu integer primary key, zakaznik int, polozka int, jednotka varchar(10), kod_meny varchar(3));
+create table lcs.zakazkovy_cenik_hlavicka_22 (cislo_subjektu integer primary key, zakaznik int, polozka int, jednotka varchar(10));
 create table lcs.zakazkovy_cenik_polozka_22 (cislo_objektu integer primary key autoincrement, cislo_subjektu int, cislo_radky int, podminka int,
   cena_merna numeric(19,6), cena_kusova numeric(19,6), datum_nove_ceny datetime, nova_cena_merna numeric(19,6), nova_cena_kusova numeric(19,6));
 create table lcs.predkalkulace_hlavicka (cislo_subjektu integer primary key, zakaznik int, kod_meny varchar(3), tiskarna int, predano int, predano_kdy datetime,
   predano_jak char(1), objednavka varchar(40), datum datetime, datum_ceny datetime, sleva numeric(19,6), pocet_barev int, pocet_uzitku int,
   nabid_vec varchar(255), nabid_text varchar(2000), stav_fakturace varchar(2), cena_celk numeric(19,6));
 create table lcs.predkalkulace_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, pracoviste int, polozka int, podminka int,
-  podminka_nazev varchar(100), cenik varchar(100), sirka numeric(19,6), delka numeric(19,6), mnozstvi numeric(19,6), pocet numeric(19,6), jednotka varchar(10),
+  sirka numeric(19,6), delka numeric(19,6), mnozstvi numeric(19,6), pocet numeric(19,6), jednotka varchar(10),
   plocha char(1), souctovat char(1), je_soucet char(1), cena_merna_kalk numeric(19,6), cena_kusova_kalk numeric(19,6), cena_merna numeric(19,6),
   cena_kusova numeric(19,6), cena numeric(19,6));

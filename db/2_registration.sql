@@ -165,7 +165,9 @@ insert into lcs.formulare values
  ('/app/cyvelin/synebex/forms/w_kontrolni_list', 'myDataForm', 0, null),
  ('/app/cyvelin/synebex/forms/w_odvadeni_operaci', 'hlavicka', 0, 'zakazka,int,zamestnanec,int,zamestnanec_nazev,string,operace_postupu,int,vyrobni_etapa,int,expozitura,int,pausal,string=N,zamestnanec_filtr,string=A,operace_postupu_filtr,string=A,expozitura_filtr,string=N,vyrobni_etapa_filtr,string=N'),
  ('/app/cyvelin/synebex/forms/w_odvadeni_operaci', 'polozky', 1, null),
- ('/app/cyvelin/synebex/forms/w_kontrola_predkalkulace', 'browse', 0, null);
+ ('/app/cyvelin/synebex/forms/w_kontrola_predkalkulace', 'browse', 0, null),
+ ('trida 22301', 'zakazkovy_cenik_hlavicka_22', 0, 'kod_meny,string'),
+ ('trida 22005', 'predkalkulace_polozka', 0, 'podminka_nazev,string,cenik,string');
 
 insert into lcs.hlasky values
  ('GatSynebex000008', 'Organizace již má vytvořen záznam zákazníka.'),

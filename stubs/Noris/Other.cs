@@ -196,6 +196,7 @@ namespace Noris.Server.UI
             var cls = Repository.Class(_data.ClassNumber);
             Noris.Clients.Client.Output.WriteLine("VÝBĚR: " + cls.Name);
             Browse.Rows = Noris.Clients.PageForm.PrintBrowse(cls, _data.BigFilter ?? new BigFilter(), _data.TemplateNumber > 0 && cls.EntriesTable != null);
+            if (Browse.Rows.Rows.Count == 0) return;
             string line = Noris.Clients.Client.ReadLine()?.Trim();
             if (string.IsNullOrEmpty(line)) return;
             Browse.Selected = new Int32Array(line.Split(',').Select(int.Parse));

@@ -96,8 +96,8 @@ namespace Noris.Cyvelin.Synebex
           }
           else
           { 
-            if (e.ActualDs.Columns.Contains("jednotka"))
-              e.ActualDs.SetNull(e.ActualRow, "jednotka");
+            if (e.ActualDs.Columns.Contains("kod_meny"))
+              e.ActualDs.SetNull(e.ActualRow, "kod_meny");
           }
           break;
 

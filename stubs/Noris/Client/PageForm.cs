@@ -191,7 +191,7 @@ namespace Noris.Clients
             string where = filter.Sql(cls.Table);
             string sql = cls.Table == null
                 ? "select cislo_subjektu, reference_subjektu, nazev_subjektu from lcs.subjekty where cislo_tridy=" + cls.Number + " and " + where
-                : cls.Subject ? "select " + (entries ? "p.cislo_objektu, " : "") + "s.reference_subjektu, s.nazev_subjektu, lcs." + cls.Table + ".* from lcs." + cls.Table
+                : cls.Subject ? "select " + (entries ? "p.cislo_objektu, " : "") + "s.reference_subjektu, s.nazev_subjektu, " + cls.Table + ".* from lcs." + cls.Table
                   + " join lcs.subjekty s on s.cislo_subjektu=lcs." + cls.Table + ".cislo_subjektu"
                   + (entries ? " join lcs." + cls.EntriesTable + " p on p.cislo_subjektu=lcs." + cls.Table + ".cislo_subjektu" : "") + " where " + where
                 : "select * from lcs." + cls.Table + " where " + where;
@@ -251,7 +251,7 @@ namespace Noris.Srv
         public static Int32Array OpenBrowse(Noris.Kernel.OpenBrowseData data)
         {
             Noris.Clients.Client.Output.WriteLine("VÝBĚR: " + (data.TitleText ?? Repository.Class(data.ClassNumber)?.Name));
-            Noris.Clients.PageForm.PrintBrowse(Repository.Class(data.ClassNumber), data.BigFilter ?? new BigFilter(), false);
+            if (Noris.Clients.PageForm.PrintBrowse(Repository.Class(data.ClassNumber), data.BigFilter ?? new BigFilter(), false).Rows.Count == 0) return new Int32Array();
             string line = Noris.Clients.Client.ReadLine()?.Trim();
             return new Int32Array(string.IsNullOrEmpty(line) ? new int[0] : line.Split(',').Select(int.Parse));
         }

@@ -123,7 +123,7 @@ namespace Noris.Srv
             if (d.Contains("NUM") || d.Contains("DEC") || d.Contains("MONEY") || d.Contains("REAL") || d.Contains("FLOAT")) return typeof(decimal);
             if (d.Length > 0) return typeof(string);
             var seen = values.Where(v => v != null).ToList();
-            if (seen.Count == 0) return typeof(object);
+            if (seen.Count == 0) return typeof(decimal);   // a computed column of no row: mostly a number
             if (seen.All(v => v is long l && l >= int.MinValue && l <= int.MaxValue)) return typeof(int);
             if (seen.All(v => v is long || v is double)) return typeof(decimal);
             if (seen.All(v => v is string)) return typeof(string);

@@ -158,6 +158,7 @@ namespace Noris.Srv
                 foreach (var c in Db.Columns(Info.Table)) ds.Columns.Add(c.Name, c.Type);
             if (Info.Subject)
                 foreach (var c in _SubjectColumns.Where(c => !ds.Columns.Contains(c))) ds.Columns.Add(c, c.StartsWith("cislo") ? typeof(int) : typeof(string));
+            _FormColumns(ds);
             DataContainer.Master = ds;
             DataContainer.Datastores.Clear();
             DataContainer.Datastores.Add(ds);
@@ -165,11 +166,22 @@ namespace Noris.Srv
             {
                 var en = new Datastore(Info.EntriesTable) { Owner = this, DataContainer = DataContainer };
                 foreach (var c in Db.Columns(Info.EntriesTable)) en.Columns.Add(c.Name, c.Type);
+                _FormColumns(en);
                 DataContainer.Entries = en;
                 DataContainer.Datastores.Add(en);
             }
             MasterRelations = new InstanceRelations();
             EntriesRelations = new EntriesRelations();
+        }
+
+        /// <summary>The class form's own columns of the datastore (lcs.formulare, template "trida N"), not saved.</summary>
+        void _FormColumns(Datastore ds)
+        {
+            foreach (System.Data.DataRow r in Db.Query("select sloupce from lcs.formulare where sablona='trida " + ClassNumber + "' and datastore=" + Format.ToSql(ds.TableName)).Rows)
+            {
+                var p = ((string)r[0]).Split(',');
+                for (int i = 0; i + 1 < p.Length; i += 2) ds.Columns.Add(p[i], NrsCowley.TypeOf(p[i + 1]));
+            }
         }
 
         IEnumerable<string> _OwnColumns() => Info.Table == null ? Enumerable.Empty<string>() : Db.Columns(Info.Table).Select(c => c.Name).Where(c => c != _Key);
@@ -291,7 +303,7 @@ namespace Noris.Srv
 
         void _WriteEntries()
         {
-            var cols = Entries.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(c => c != "cislo_objektu").ToList();
+            var cols = Db.Columns(Info.EntriesTable).Select(c => c.Name).Where(c => c != "cislo_objektu").ToList();
             var kept = new List<int>();
             for (int i = 0; i < Entries.Rows.Count; i++)
             {

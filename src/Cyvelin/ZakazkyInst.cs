@@ -132,6 +132,32 @@ namespace Noris.Cyvelin.Synebex
             e.Omd.BrowseData.BigFilter.AddFilterExpression(0, "lcs.organizace.cislo_subjektu", "lcs.organizace.cislo_subjektu in ( select cislo_subjektu from lcs.subjekt_hledspec where cislo_selected = 22002)");
         }
 
+        /// <summary>Stav fakturace zakázky dovoluje fakturaci ("1", k fakturaci).</summary>
+        public bool Je_k_fakturaci()
+        {
+            return Master.GetItemString(0, "stav_fakturace", "") == "1";
+        }
+
+        /// <summary>Přesune zakázku a její předkalkulaci do archivních pořadačů z konfigurace zakázek.</summary>
+        public static void Archivace(int zakazka, NrsCowley caller)
+        {
+            int poradac = SqlSelect.GetFolderNumber(zakazka);
+            int archivZakazky = Noris.Cyvelin.Srv.Globals.GetConfigurationItem<int>(poradac, "archiv_zakazky", 0);
+            if (archivZakazky == 0)
+                Message.ErrorWithContext(CisloTridy, poradac, zakazka, "V konfiguraci zakázek není zadán archiv zakázek.");
+            _Presun(zakazka, archivZakazky);
+            int predkalkulace = SqlSelect.GetAttributeInt32(CisloTridy, zakazka, "predkalkulace", false, 0);
+            int archivPredkalkulace = Noris.Cyvelin.Srv.Globals.GetConfigurationItem<int>(poradac, "archiv_predkalkulace", 0);
+            if (predkalkulace > 0 && archivPredkalkulace > 0) _Presun(predkalkulace, archivPredkalkulace);
+            Message.InfoWithContext(CisloTridy, archivZakazky, zakazka, "Zakázka archivována.");
+        }
+
+        static void _Presun(int subjekt, int poradac)
+        {
+            SqlSelect.ExecuteNonQuery("update lcs.subjekty set cislo_poradace = " + Format.ToSql(poradac) + " where cislo_subjektu = " + Format.ToSql(subjekt));
+            SqlSelect.ExecuteNonQuery("update lcs.zakazky set cislo_poradace = " + Format.ToSql(poradac) + " where cislo_subjektu = " + Format.ToSql(subjekt));
+        }
+
         /// <summary>Nastaví stav zakázky.</summary>
         public void SetStavZakazky(StavZakazky stav)
         {

@@ -72,8 +72,19 @@ namespace Noris.UI
 
 namespace Noris.UI.Window
 {
+    public enum WindowType { Detail, Browse }
+
+    public class FormDataParams
+    {
+        public Noris.Srv.NrsInstance Instance { get; internal set; }
+        /// <summary>The form's tab of the records related by this relation.</summary>
+        public Noris.Srv.RelationInstanceId TabPageRelationInstanceId { get; set; }
+    }
+
     public class WindowParamsEventArgs : EventArgs
     {
         public Noris.UI.Menu Menu { get; } = new Noris.UI.Menu();
+        public WindowType Type { get; internal set; } = WindowType.Detail;
+        public FormDataParams FormData { get; } = new FormDataParams();
     }
 }

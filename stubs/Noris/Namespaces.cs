@@ -37,3 +37,13 @@ namespace Noris.LCS.Base.WorkflowObjects { internal static class NamespaceMarker
 namespace Noris.LCS.Base.CowleyObjects { internal static class NamespaceMarker { } }
 namespace Noris.LCS.Base.UtilityObjects { internal static class NamespaceMarker { } }
 namespace Noris.LCS.Interface { internal static class NamespaceMarker { } }
+namespace ASOL.Framework.Shared { internal static class NamespaceMarker { } }
+namespace LCS.Accounting { internal static class NamespaceMarker { } }
+namespace LCS.MIS { internal static class NamespaceMarker { } }
+namespace Noris.LCS.Accounting.Asol { internal static class NamespaceMarker { } }
+namespace Noris.LCS.Accounting.Interfaces { internal static class NamespaceMarker { } }
+namespace Noris.Srv.Text { internal static class NamespaceMarker { } }
+namespace Noris.Util.OutputInterface { internal static class NamespaceMarker { } }
+namespace Noris.LCS.Base.WorkClasses { internal static class NamespaceMarker { } }
+namespace Noris.LCS.Base.WorkflowTasks { internal static class NamespaceMarker { } }
+namespace Noris.Srv.DataAccess { internal static class NamespaceMarker { } }

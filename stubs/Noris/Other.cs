@@ -86,7 +86,7 @@ namespace Noris.Srv
     }
 
     /// <summary>Documents kept as rows of lcs.externi_soubor with their content.</summary>
-    public static class ExternalDocument
+    public partial class ExternalDocument
     {
         public static ExternalDocumentItem GetContent(int document)
         {
@@ -102,9 +102,28 @@ namespace Noris.Repo
     /// <summary>The registered functions.</summary>
     public static class Functions
     {
+        public class Info
+        {
+            public int ClassNumber { get; internal set; }
+            public string Action { get; internal set; }
+            public bool HasParameters { get; internal set; }
+        }
+
+        public static Info GetInfo(int functionNumber)
+        {
+            var f = Noris.Srv.Repository.Function(functionNumber) ?? throw new Noris.Srv.NrsException("Funkce " + functionNumber + " není registrována.");
+            return new Info { ClassNumber = f.ClassNumber, Action = f.Action, HasParameters = !string.IsNullOrEmpty(f.Parameters) };
+        }
+
         public static string GetAction(int functionNumber) => Noris.Srv.Repository.Function(functionNumber)?.Action;
         public static string GetName(int functionNumber) => Noris.Srv.Repository.Function(functionNumber)?.Name;
     }
+}
+
+namespace Noris.LCS.PrimaryVATDocument
+{
+    /// <summary>A primary VAT document (the issued invoice).</summary>
+    public interface IPvdInst : IDisposable { void RecalcDocument(); }
 }
 
 namespace Noris.LCS.Invoice
@@ -112,15 +131,22 @@ namespace Noris.LCS.Invoice
     public interface ICreditNoteOutInst { void RecalcDocument(); }
 
     /// <summary>Stand-in of the ERP's invoicing documents: entries with base, VAT rate and total; the document's totals.</summary>
-    public class InvoiceDocumentInst : NrsInstance
+    public class InvoiceDocumentInst : NrsInstance, Noris.LCS.PrimaryVATDocument.IPvdInst
     {
-        protected override void ResetAfter(ResetEventArgs e) => Master.SetItem(0, "datum_porizeni", Noris.LCS.Base.Globals.GetDate());
+        protected override void ResetAfter(ResetEventArgs e)
+        {
+            Master.SetItem(0, "datum_porizeni", Noris.LCS.Base.Globals.GetDate());
+            Master.SetItem(0, "datum_duzp", Noris.LCS.Base.Globals.GetDate());
+        }
 
+        /// <summary>Line base = count × unit price (in the currency where the document has one), VAT, line total; the document's totals.</summary>
         public void RecalcDocument()
         {
             decimal zaklad = 0, celkem = 0;
+            string unit = Master.GetItemString(0, "switch_mena", "N") == "A" ? "cena_jedn_mena" : "cena_jedn";
             for (int i = 0; i < Entries.Rows.Count; i++)
             {
+                if (!Entries.IsNull(i, unit)) Entries.SetItem(i, "cena_zaklad", Entries.GetItemDecimal(i, "pocet", 1m) * Entries.GetItemDecimal(i, unit, 0m));
                 decimal z = Math.Round(Entries.GetItemDecimal(i, "cena_zaklad", 0m), 2);
                 decimal c = z + Math.Round(z * Entries.GetItemDecimal(i, "sazba_dph", 0m) / 100m, 2);
                 Entries.SetItem(i, "cena_zaklad", z);

@@ -215,7 +215,7 @@ AND z.cislo_subjektu not in (" + Format.ToSql(_Zakazky) + ")";
 
                         values = SqlSelect.GetDecimal(Select, 0);
 
-                        using (ZakazkyInst Zakazka = (ZakazkyInst)Noris.Srv.NrsInstance.GetInstance(Noris.Srv.SqlSelect.GetClassNumber(_Zakazky[i]), Noris.Srv.SqlSelect.GetFolderNumber(_Zakazky[i])))
+                        using (ZakazkyInst Zakazka = (ZakazkyInst)Noris.Srv.NrsInstance.GetInstance(Noris.Srv.SqlSelect.GetClassNumber(zakazkaNum), Noris.Srv.SqlSelect.GetFolderNumber(zakazkaNum)))
                         {
                             Zakazka.Retrieve(zakazkaNum);
                             int vyrobek = Noris.Srv.SqlSelect.GetFolderNumber(Zakazka.Master.GetItemInt32(0, "vyrobek"));

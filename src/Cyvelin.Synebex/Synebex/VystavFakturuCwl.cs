@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using DbTransaction = Noris.Srv.DbTransaction;
 using System.Linq;
 
 namespace Noris.Cyvelin.Synebex

@@ -11,7 +11,7 @@ namespace Noris.Cyvelin.Srv
         public static string GetKodMenyZakaznika(int organizace)
         {
             return SqlSelect.GetString("select kod_meny from lcs.org_odberatel where organizace = " + Format.ToSql(organizace), null)
-                ?? SystemConfig.CurrentInfo.MainCurrencyCode;
+                ?? Noris.Repo.SystemConfig.CurrentInfo.MainCurrencyCode;
         }
 
         /// <summary>Uvedené sloupce řádku dostanou ochranu protect, ostatní opačnou.</summary>
@@ -19,6 +19,12 @@ namespace Noris.Cyvelin.Srv
         {
             foreach (System.Data.DataColumn c in ds.Columns)
                 ds.Form.CellProtect(row, c.ColumnName, sloupce.Contains(c.ColumnName) ? protect : !protect);
+        }
+
+        /// <summary>Smaže soubor na serveru, pokud existuje.</summary>
+        public static void RemoveFileOnServer(string soubor)
+        {
+            if (System.IO.File.Exists(soubor)) System.IO.File.Delete(soubor);
         }
 
         /// <summary>Položka konfigurace zakázek pořadače, jinak výchozí hodnota.</summary>

@@ -41,6 +41,7 @@ namespace Noris.Clients
         {
             _page = page;
             _inst = page as NrsInstance;
+            _window.FormData.Instance = _inst;
             var setWindowParams = page.GetType().GetMethod("SetWindowParams", BindingFlags.Public | BindingFlags.Static, new[] { typeof(WindowParamsEventArgs) });
             setWindowParams?.Invoke(null, new object[] { _window });
         }
@@ -202,6 +203,12 @@ namespace Noris.Clients
 
         public void Show()
         {
+            var tab = _window.FormData.TabPageRelationInstanceId;
+            if (_inst != null && tab != null && _inst.RecordNumber > 0)
+            {
+                SqlSelect.GetRecordsForRelation(tab.Relation, _inst.RecordNumber, tab.Side, out Int32Array related);
+                _out.WriteLine("  záložka vztahu " + tab.Relation + ": " + string.Join(", ", related.Select(r => SqlSelect.GetReference(r))));
+            }
             if (_inst != null)
                 _out.WriteLine("Třída " + _inst.ClassNumber + ", pořadač " + _inst.FolderNumber + ", záznam " + (_inst.IsNew ? "nový" : _inst.RecordNumber.ToString())
                                + (_inst.FormProtected ? " (chráněný)" : ""));
@@ -245,6 +252,15 @@ namespace Noris.Srv
             string answer = Noris.Clients.Client.ReadLine()?.Trim().ToLowerInvariant();
             if (answer == null) return defaultButton;
             return answer is "a" or "ano" or "0" ? 0 : answer is "z" ? 2 : 1;
+        }
+
+        /// <summary>Offers the folders of the class; returns the chosen one (0: none).</summary>
+        public static int SelectFolderClass(int classNumber)
+        {
+            Noris.Clients.Client.Output.WriteLine("POŘADAČ třídy " + classNumber + ":");
+            foreach (System.Data.DataRow r in Db.Query("select cislo_poradace, nazev from lcs.poradace where cislo_tridy=" + classNumber).Rows)
+                Noris.Clients.Client.Output.WriteLine("  " + r[0] + " | " + r[1]);
+            return int.TryParse(Noris.Clients.Client.ReadLine()?.Trim(), out int folder) ? folder : 0;
         }
 
         /// <summary>A browse of the class: shows its records and takes the chosen numbers ("5,6"; empty: none).</summary>

@@ -13,6 +13,12 @@ namespace Noris.Srv
         public Int32Array() { }
         public Int32Array(IEnumerable<int> items) : base(items) { }
         public int Length => Count;
+        public void RemoveDuplicity()
+        {
+            var distinct = this.Distinct().ToList();
+            Clear();
+            AddRange(distinct);
+        }
     }
 
     public class StringArray : List<string>
@@ -25,6 +31,14 @@ namespace Noris.Srv
     /// <summary>Values written into SQL text.</summary>
     public static partial class Format
     {
+        /// <summary>A number as text by the format "L(length);D(decimals);T(thousands);Z(zero)": up to D decimals.</summary>
+        public static string NumberToString(decimal value, string format)
+        {
+            var d = System.Text.RegularExpressions.Regex.Match(format, @"D(\d+)");
+            int decimals = d.Success ? int.Parse(d.Groups[1].Value) : 2;
+            return value.ToString("0." + new string('#', decimals), CultureInfo.InvariantCulture);
+        }
+
         public static string ToSql(object value)
         {
             switch (value)
@@ -43,6 +57,7 @@ namespace Noris.Srv
 
     public static partial class Format
     {
+
         /// <summary>A value as the client shows it.</summary>
         public static string ToText(object v) => v switch
         {
@@ -122,6 +137,16 @@ namespace Noris.Srv
         public static int ExecuteNonQuery(string sql) => Db.Execute(sql);
 
         public static decimal GetDecimal(string sql) => GetValue<decimal?>(sql) ?? 0m;
+        public static decimal GetDecimal(string sql, decimal def) => GetValue<decimal?>(sql) ?? def;
+        public static string GetCurrentUserEmailAddress() => GetString("select exchange_address from lcs.zamestnanci where cislo_subjektu=" + gCache.UserNumber, "");
+
+        /// <summary>Records related to the record by a dynamic relation: its right sides where it stands left (Left, Side1, Minus), else its left sides.</summary>
+        public static int GetRecordsForRelation(int relation, int recordNumber, RelationSide side, out Int32Array records)
+        {
+            bool left = side == RelationSide.Left || side == RelationSide.SubjektLeft || side == RelationSide.Side1 || side == RelationSide.Minus;
+            return GetInt32Array("select " + (left ? "cislo_vztaz_subjektu" : "cislo_subjektu") + " from lcs.vztahysubjektu where cislo_vztahu=" + relation
+                + " and " + (left ? "cislo_subjektu" : "cislo_vztaz_subjektu") + "=" + Format.ToSql(recordNumber) + " order by 1", out records);
+        }
 
         public static void GetRefName(int recordNumber, int classNumber, out string reference, out string name)
         {
@@ -142,9 +167,11 @@ namespace Noris.Srv
         }
 
         #region Attributes of a record: a column of its class's table
+        /// <summary>The select of an attribute of a record ("select null" for a class that is not registered, such as of record 0).</summary>
         static string _AttributeSql(int classNumber, int recordNumber, string attribute)
         {
-            var cls = Repository.Class(classNumber) ?? throw new NrsException("Třída " + classNumber + " není registrována.");
+            var cls = Repository.Class(classNumber);
+            if (cls == null) return "select null";
             string key = cls.Subject ? "cislo_subjektu" : "cislo_nonsubjektu";
             string table = cls.Table == null || (cls.Subject && attribute.EndsWith("_subjektu")) ? "subjekty" : cls.Table;
             return "select " + attribute + " from lcs." + table + " where " + key + "=" + Format.ToSql(recordNumber);
@@ -160,7 +187,10 @@ namespace Noris.Srv
         public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute) => GetInt32(_AttributeSql(classNumber, recordNumber, attribute), 0);
         public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute, bool noCache) => GetAttributeInt32(classNumber, recordNumber, attribute);
         public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute, bool noCache, int def) => GetInt32(_AttributeSql(classNumber, recordNumber, attribute), def);
+        public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type) => GetAttributeInt32(classNumber, recordNumber, attribute);
         public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, int def) => GetInt32(_AttributeSql(classNumber, recordNumber, attribute), def);
+        public static decimal GetAttributeDecimal(int classNumber, int recordNumber, string attribute, bool noCache, decimal def) => GetDecimal(_AttributeSql(classNumber, recordNumber, attribute), def);
+        public static string GetAttributeString(int classNumber, int recordNumber, string attribute) => GetString(_AttributeSql(classNumber, recordNumber, attribute), "");
         public static string GetAttributeString(int classNumber, int recordNumber, string attribute, bool noCache) => GetString(_AttributeSql(classNumber, recordNumber, attribute), "");
         public static T GetAttribute<T>(RecordId record, string attribute, Noris.Repo.Classes.AttributeTypes type) => GetValue<T>(_AttributeSql(record.ClassNumber, record.RecordNumber, attribute));
 
@@ -204,6 +234,18 @@ namespace Noris.Srv
         public decimal GetItemDecimal(int row, string column) => GetItemDecimal(row, column, 0m);
         public DateTime GetItemDateTime(int row, string column) => GetItemDateTime(row, column, DateTime.MinValue);
         public void SetItem<T>(int row, string column, T value) => SetItem(row, column, (object)value);
+        /// <summary>Sets a relation column without the edit's events.</summary>
+        public void SetRelation(int row, string column, int? recordNumber) => SetItem(row, column, recordNumber == 0 ? null : recordNumber);
+        public bool ColumnsContains(string column) => Columns.Contains(column);
+
+        /// <summary>An empty datastore with the columns "name,type,…".</summary>
+        public static Datastore CreateDatastore(string columns)
+        {
+            var ds = new Datastore();
+            var p = columns.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            for (int i = 0; i + 1 < p.Length; i += 2) ds.Columns.Add(p[i], NrsCowley.TypeOf(p[i + 1]));
+            return ds;
+        }
         public bool IsModified(int row, string column) =>
             Rows[row].RowState == DataRowState.Added || (Rows[row].RowState == DataRowState.Modified && !Equals(Rows[row][column, DataRowVersion.Original], Rows[row][column]));
         /// <summary>Removes every row.</summary>
@@ -241,6 +283,8 @@ namespace Noris.Srv
         public static T GetItem<T>(DataRow row, string column) => SqlSelect.Convert<T>(GetItem(row, column));
         public static int GetItemInt32(DataRow row, string column) => GetItem<int>(row, column);
         public static int GetItemInt32(DataRow row, string column, int def) => GetItem(row, column) == null ? def : GetItem<int>(row, column);
+        public static string GetItemString(DataRow row, string column) => GetItemString(row, column, null);
+        public static decimal GetItemDecimal(DataRow row, string column, decimal def) => GetItem(row, column) == null ? def : GetItem<decimal>(row, column);
         public static string GetItemString(DataRow row, string column, string def) => GetItem(row, column) == null ? def : GetItem<string>(row, column);
         public static decimal GetItemDecimal(DataRow row, string column) => GetItem<decimal>(row, column);
         public static DateTime GetItemDateTime(DataRow row, string column, DateTime def) => GetItem(row, column) == null ? def : GetItem<DateTime>(row, column);
@@ -426,7 +470,7 @@ namespace Noris.Srv
     }
 }
 
-namespace Noris.Srv
+namespace Noris.Repo
 {
     /// <summary>The system's settings.</summary>
     public class SystemConfig

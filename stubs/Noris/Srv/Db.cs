@@ -22,6 +22,9 @@ namespace Noris.Srv
         /// <summary>Folder with the module's schema and registration scripts.</summary>
         public static string ScriptFolder = Path.Combine(AppContext.BaseDirectory, "db");
 
+        /// <summary>Where the printer, the PDF export and the e-mail dialog put their files: "&lt;database file&gt;.out".</summary>
+        public static string OutputFolder { get; private set; }
+
         /// <summary>Opens (or creates) the database file; a new file gets the scripts of db/.</summary>
         public static void Open(string file)
         {
@@ -35,6 +38,7 @@ namespace Noris.Srv
                 foreach (string script in Directory.GetFiles(ScriptFolder, "*.sql").OrderBy(f => f, StringComparer.Ordinal))
                     ExecuteRaw(File.ReadAllText(script));
             DbTransaction.Reset();
+            OutputFolder = Directory.CreateDirectory(Path.GetFullPath(file) + ".out").FullName;
             Repository.Load();
         }
 

@@ -7,6 +7,12 @@ using System.Text.RegularExpressions;
 
 namespace Noris.Srv
 {
+    /// <summary>Text helpers.</summary>
+    public static partial class cString
+    {
+        public static string MakeString(IEnumerable<int> values, string separator) => string.Join(separator, values);
+    }
+
     public class NrsException : Exception
     {
         public NrsException(string message) : base(message) { }

@@ -29,8 +29,39 @@ namespace Noris.Srv
         public void DoProgressRelative(int step) => Position += step;
     }
 
-    public class NrsCowley : INrsCowley
+    public interface IEnableFunctionExtenders { }
+    public class FunctionExtenderEventArgs : EventArgs { }
+
+    /// <summary>A function extender: registered for a function number in db/ (lcs.rozsireni, 'F'), it gets every new run of the function.</summary>
+    public interface IFunctionExtender
     {
+        void Register(IEnableFunctionExtenders sender, FunctionExtenderEventArgs e);
+    }
+
+    public class NrsCowley : INrsCowley, IEnableFunctionExtenders
+    {
+        /// <summary>Stored parameter sets of functions (lcs.noris_functions_params: "name=value;…").</summary>
+        public static class FunctionImplicitParams
+        {
+            public static Dictionary<string, string> GetParameters(int parameterSet) =>
+                (SqlSelect.GetString("select parametry from lcs.noris_functions_params where cislo_nonsubjektu=" + parameterSet, "") ?? "")
+                .Split(';', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2)).ToDictionary(p => p[0].Trim(), p => p.Length > 1 ? p[1] : null);
+
+            public static void ImportData(DataContainer container, Dictionary<string, string> parameters)
+            {
+                var ds = container.Datastores["params"];
+                foreach (var p in parameters.Where(p => ds.Columns.Contains(p.Key))) ds.SetItem(0, p.Key, p.Value);
+            }
+        }
+
+        public event EventHandler<DoneEventArgs> DoneEvent;
+        /// <summary>The function's parameters as the page data of its dialog.</summary>
+        public DataContainer DataContainer { get; } = new DataContainer(new NrsDynamicPage());
+        /// <summary>The function runs for a user (RunDialog).</summary>
+        public bool Interactive => IsClient;
+        /// <summary>The function is being configured, not run.</summary>
+        public bool ConfigMode => false;
+        public int GetFolderNumber() => FolderNumber;
         public class InitEventArgs : EventArgs { }
         public class SetParamsEventArgs : EventArgs { }
         public class CheckParamsEventArgs : EventArgs { }
@@ -73,6 +104,8 @@ namespace Noris.Srv
             var attr = (NrsCowleyParamsAttribute)Attribute.GetCustomAttribute(c.GetType(), typeof(NrsCowleyParamsAttribute));
             for (int i = 0; attr != null && i + 2 < attr.Definition.Length; i += 3) c.Params.Columns.Add(attr.Definition[i], TypeOf(attr.Definition[i + 1]));
             c.Params.InsertRow();
+            c.DataContainer.Datastores.Add(c.Params);
+            foreach (IFunctionExtender ext in Repository.Extenders('F', f.Number)) ext.Register(c, new FunctionExtenderEventArgs());
             return c;
         }
 
@@ -112,14 +145,16 @@ namespace Noris.Srv
                 ParamsOK = true;
             }
             CheckParams(new CheckParamsEventArgs());
-            var m = GetType().GetMethod(Action, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase, Type.EmptyTypes)
-                ?? throw new NrsException("Funkce " + Action + " nemá metodu.");
-            try { m.Invoke(this, null); }
+            // a function whose type has no public method of its action does nothing more than its events
+            var m = GetType().GetMethod(Action, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase, Type.EmptyTypes);
+            try { m?.Invoke(this, null); }
             catch (TargetInvocationException ex) when (ex.InnerException != null)
             {
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
             }
-            Done(new DoneEventArgs());
+            var done = new DoneEventArgs();
+            Done(done);
+            DoneEvent?.Invoke(this, done);
         }
 
         protected virtual void Init(InitEventArgs e) { }
@@ -127,6 +162,7 @@ namespace Noris.Srv
         protected virtual void CheckParams(CheckParamsEventArgs e) { }
         protected virtual void Done(DoneEventArgs e) { }
         protected virtual void FormCodeTable(object dataForm, Noris.UI.DataForm.CodeTableEventArgs e) { }
+        protected virtual void RelationData(RelationDataEventArgs e) { }
 
         public void Dispose() { }
     }
@@ -180,7 +216,7 @@ namespace Noris.Srv
     }
 
     /// <summary>Text helpers.</summary>
-    public static class cString
+    public static partial class cString
     {
         /// <summary>The text without Czech diacritics.</summary>
         public static string CutCSWin(string text) =>

@@ -48,7 +48,7 @@ namespace Noris.Srv
         public bool GetBoolean(string key, bool def) => TryGetValue(key, out var v) && v != null ? Convert.ToBoolean(v) : def;
     }
 
-    public enum RelationSide { SubjektLeft, SubjektRight, Left, Right, Detail, Child = 7 }
+    public enum RelationSide { SubjektLeft, SubjektRight, Left, Right, Detail, Side1, Side2, Child = 7, Plus, Minus }
 
     /// <summary>Dynamic relations of the master record, written on Update (lcs.vztahysubjektu).</summary>
     public class InstanceRelations
@@ -63,11 +63,32 @@ namespace Noris.Srv
     public class EntriesRelations
     {
         internal readonly List<(int Relation, int Record, int Row)> Added = new();
+        internal Datastore Entries;
         public void AddRelation(int relationNumber, int recordNumber, int entryRow) => Added.Add((relationNumber, recordNumber, entryRow));
+
+        /// <summary>The records the entry is related to (0 when none).</summary>
+        public void GetRelations(int relationNumber, int entryRow, ref Int32Array records)
+        {
+            SqlSelect.GetInt32Array("select cislo_subjektu from lcs.objektsubjekt where cislo_vztahu=" + relationNumber + " and cislo_objektu=" + Entries.GetItemInt32(entryRow, "cislo_objektu", 0), out records);
+            records.AddRange(Added.Where(a => a.Relation == relationNumber && a.Row == entryRow).Select(a => a.Record));
+            if (records.Count == 0) records.Add(0);
+        }
+    }
+
+    public interface IEnableClassExtenders { }
+    public class NrsClassExtenderEventArgs : EventArgs { }
+
+    /// <summary>A class extender: registered for a class in db/ (lcs.rozsireni, 'T'), it gets every new instance of the class.</summary>
+    public interface INrsClassExtender
+    {
+        void Register(IEnableClassExtenders sender, NrsClassExtenderEventArgs e);
     }
 
     public interface INrsInstance : IDisposable
     {
+        InstanceRelations MasterRelations { get; }
+        EntriesRelations EntriesRelations { get; }
+        int NewEntry();
         int ClassNumber { get; }
         int FolderNumber { get; }
         int RecordNumber { get; }
@@ -81,8 +102,12 @@ namespace Noris.Srv
         void Update();
     }
 
-    public class NrsInstance : FormPageDP, INrsInstance
+    public class NrsInstance : FormPageDP, INrsInstance, IEnableClassExtenders
     {
+        public event EventHandler<RelationChangedEventArgs> RelationChangedAfterEvent;
+        public event EventHandler<UpdateEventArgs> UpdateAfterEvent;
+        internal override void AfterRelationChanged(RelationChangedEventArgs e) => RelationChangedAfterEvent?.Invoke(this, e);
+
         public int ClassNumber { get; internal set; }
         public int FolderNumber { get; internal set; }
         public int RecordNumber { get; internal set; }
@@ -118,6 +143,7 @@ namespace Noris.Srv
             inst.FolderNumber = folderNumber;
             inst.Info = info;
             inst._Empty();
+            foreach (INrsClassExtender ext in Repository.Extenders('T', classNumber)) ext.Register(inst, new NrsClassExtenderEventArgs());
             inst.Initialize(new InitializeEventArgs());
             return inst;
         }
@@ -171,7 +197,7 @@ namespace Noris.Srv
                 DataContainer.Datastores.Add(en);
             }
             MasterRelations = new InstanceRelations();
-            EntriesRelations = new EntriesRelations();
+            EntriesRelations = new EntriesRelations { Entries = DataContainer.Entries };
         }
 
         /// <summary>The class form's own columns of the datastore (lcs.formulare, template "trida N"), not saved.</summary>
@@ -253,6 +279,7 @@ namespace Noris.Srv
                 UpdateBefore(ea);
                 _Write();
                 UpdateAfter(ea);
+                UpdateAfterEvent?.Invoke(this, ea);
                 DbTransaction.Current.SetComplete();
             }
             finally { DbTransaction.Current.End(); }

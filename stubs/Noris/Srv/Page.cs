@@ -158,6 +158,7 @@ namespace Noris.Srv
         }
 
         internal virtual RelationInfo RegisteredRelation(Datastore ds, string column) => null;
+        internal virtual void AfterRelationChanged(RelationChangedEventArgs e) { }
 
         internal void ChangeRelation(Datastore ds, int row, string column, int recordNumber, bool fromClient)
         {
@@ -174,6 +175,7 @@ namespace Noris.Srv
             RelationChangedBefore(e);
             ds.SetItem(row, column, recordNumber == 0 ? null : recordNumber);
             RelationChangedAfter(e);
+            AfterRelationChanged(e);
         }
 
         internal void Init() => InitDynamicPage(new InitDynamicPageEventArgs());
@@ -288,6 +290,7 @@ namespace Noris.UI
         public void SelectRow(int row, bool select) { Selected.Remove(row); if (select) Selected.Add(row); }
         public void GetSelectedRowNumbers(out Noris.Srv.Int32Array rows) => rows = new Noris.Srv.Int32Array(Selected);
         public int GetCurrentRowNumber() => Selected.Count > 0 ? Selected[0] : 0;
+        public void ColumnInvisible(string columns, bool invisible) { }
         public void CellFontAndColor(int row, string column, NrsFontColor color) { if (color != NrsFontColor.Black && color != NrsFontColor.Gray) Noris.Clients.Client.Output.WriteLine("  barva [" + ControlId + " " + row + "] " + column + ": " + color); }
         /// <summary>A protected cell cannot be edited in the client.</summary>
         public void CellProtect(int row, string column, bool protect) { if (protect) _protected.Add((row, column)); else _protected.Remove((row, column)); }

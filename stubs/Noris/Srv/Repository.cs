@@ -61,6 +61,8 @@ namespace Noris.Srv
         public static RelationInfo Relation(int classNumber, string column) =>
             _relations.FirstOrDefault(r => r.FromClass == classNumber && string.Equals(r.Column, column, StringComparison.OrdinalIgnoreCase));
 
+        public static RelationInfo RelationByNumber(int number) => _relations.FirstOrDefault(r => r.Number == number);
+
         public static FunctionInfo Function(int classNumber, string action) =>
             _functions.FirstOrDefault(f => f.ClassNumber == classNumber && string.Equals(f.Action, action, StringComparison.OrdinalIgnoreCase));
 
@@ -86,10 +88,15 @@ namespace Noris.Repo
 {
     public class Classes
     {
-        public enum AttributeTypes { Master, Value, Text }
+        public enum AttributeTypes { Master, Value, Text, Puvodni }
         public static int GetClassFirstFolder(int classNumber) => Noris.Srv.Repository.FirstFolder(classNumber);
         public static bool IsSubject(int classNumber) => Noris.Srv.Repository.Class(classNumber)?.Subject == true;
         public static string GetName(int classNumber) => Noris.Srv.Repository.Class(classNumber)?.Name ?? classNumber.ToString();
+    }
+
+    public static class Relations
+    {
+        public static bool Exists(int relationNumber) => Noris.Srv.Repository.RelationByNumber(relationNumber) != null;
     }
 
     /// <summary>Edit styles: codes and their texts (lcs.editstyly of the registration).</summary>

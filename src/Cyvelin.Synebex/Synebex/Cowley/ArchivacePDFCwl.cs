@@ -2,6 +2,7 @@ using Noris.LCS.Base.WorkClasses;
 using Noris.Repo;
 using static Noris.Repo.Functions;
 using Noris.Srv;
+using Xal;
 using Noris.Cyvelin.VD;
 using System;
 using System.Collections.Generic;

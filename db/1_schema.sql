@@ -6,27 +6,29 @@ create table lcs.subjekty (cislo_subjektu integer primary key autoincrement, cis
 create table lcs.poradace (cislo_poradace integer primary key, nazev varchar(100), cislo_tridy int);
 create table lcs.vztahysubjektu (cislo_vztahu int, cislo_subjektu int, cislo_vztaz_subjektu int);
 create table lcs.objektsubjekt (cislo_vztahu int, cislo_dokladu int, cislo_objektu int, cislo_subjektu int);
-create table lcs.organizace (cislo_subjektu integer primary key, ico varchar(20), faktor_splatno_zav int);
+create table lcs.organizace (cislo_subjektu integer primary key, ico varchar(20), faktor_splatno_zav int, faktor_splatno_poh int, zeme int);
+create table lcs.organizace_vlastni (zeme int);
+create table lcs.uda_organizace (cislo_subjektu integer primary key, splatnost_nastaveni char(1));
 create table lcs.filters (cislo_nonsubjektu integer primary key autoincrement, cislo_filtru int generated always as (cislo_nonsubjektu) virtual, nazev varchar(100), cislo_tridy int, podminka varchar(4000));
 create table lcs.externi_soubor (cislo_subjektu integer primary key, nazev_souboru varchar(255), obsah blob);
-create table lcs.zamestnanci (cislo_subjektu integer primary key, login_id varchar(60));
+create table lcs.zamestnanci (cislo_subjektu integer primary key, login_id varchar(60), exchange_address varchar(100), utvar int, pobocka int, je_zamestnanec char(1));
 create table lcs.template (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), cislo_tridy int, typ char(1));
 
 -- module: orders' configuration, customers, states
 create table lcs.zakazky_config (cislo_nonsubjektu integer primary key autoincrement, cislo_poradace int,
   poradac_faktur int, poradac_faktur_v_mene int, poradac_predfaktur int, poradac_zaloh_faktur int, poradac_faktur_duflex int,
   archiv_predkalkulace int, poradac_predkalkulaci int, archiv_zakazky int, adresar_pro_dtp_archiv varchar(255), dms_mnozstvi int, dms_duflex int,
-  tolerance_predkalkulace numeric(19,6));
+  tolerance_predkalkulace numeric(19,6), polozka_pro_min_cenu int, polozka_pro_dopravne int, dph_pro_slevu int, ucet_pro_slevu int, utvar_pro_slevu int);
 create table lcs.zakaznik (cislo_nonsubjektu integer primary key autoincrement, organizace int, dobropisovat_slevy char(1), archivace char(1),
   avizovat_dopravu char(1), dtp char(1), nazev_dtp varchar(60), tiskova_tabulka char(1), tiskova_tabulka_format varchar(10), tiskova_tabulka_pocet int,
   priloha_dodacich_listu int, priloha_faktur_vydanych int, pdf_dodaci_list int, pdf_dodaci_list_nazev varchar(100), pdf_faktura_vydana int, pdf_faktura_vydana_nazev varchar(100),
-  sleva numeric(19,6));
+  sleva numeric(19,6), kontrola_spolecne_fakturace char(1), mez_pro_fakturaci_dopravy numeric(19,6), minimalni_cena_zakazky numeric(19,6), skonto_fce int);
 create table lcs.stav_zakazky (cislo_nonsubjektu integer primary key autoincrement, zakazka int, pracoviste int, stav varchar(2), datum datetime, zamestnanec int);
 
 -- module: stock items, delivery, workers, machines, production
 create table lcs.polozky_hlavicka (cislo_subjektu integer primary key, plati_do datetime, druh char(1), fakturovat char(1), plocha char(1), souctovat char(1),
   je_soucet char(1), k_expedici char(1), merna_jednotka int, jednotka varchar(10), stav char(1), cena_merna numeric(19,6), cena_kusova numeric(19,6),
-  mzdova_slozka int, kontrola char(1), skupina_fakturace int, podminka_pausalu int);
+  mzdova_slozka int, kontrola char(1), skupina_fakturace int, podminka_pausalu int, dph int, kontace int, merna_hmotnost numeric(19,6));
 create table lcs.dodani (cislo_subjektu integer primary key, obj_dopravu char(1), fakturovat_dopravu char(1));
 create table lcs.pracovnik (cislo_subjektu integer primary key, zamestnanec int, kontrolor char(1));
 create table lcs.pstroje (cislo_subjektu integer primary key, pocet_barev int);
@@ -35,7 +37,7 @@ create table lcs.skupiny_fakt (cislo_subjektu integer primary key, soucet_na_fak
 create table lcs.provize (cislo_nonsubjektu integer primary key autoincrement, organizace int, skupina_zbozi int, provize numeric(19,6));
 create table lcs.ceatpd (cislo_nonsubjektu integer primary key autoincrement, kalendar int, datum datetime, rok int, mesic int, den int, kod char(1), svatek char(1));
 create table lcs.kontrolni_list_22 (cislo_nonsubjektu integer primary key autoincrement, operace_postupu int, kontrola int, zamestnanec int, kontrolor char(1), datum_potvrzeni datetime);
-create table lcs.planovaci_skupina_22 (cislo_subjektu integer primary key, poradi int);
+create table lcs.planovaci_skupina_22 (cislo_subjektu integer primary key, poradi int, kontace int);
 
 -- module: code lists without handlers of their own
 create table lcs.prilohy (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
@@ -71,7 +73,8 @@ create table lcs.struktura_hrany_22 (cislo_nonsubjektu integer primary key autoi
 create table lcs.zakazky (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), datum_prijeti datetime, nazev_subjektu varchar(200),
   stav_zakazky varchar(2), aktualni_operace int, stav_plan char(1), zac_plan datetime, konec_plan datetime, delka_planu numeric(19,6), datum_etapa datetime,
   leader int, pracovnik int, zamek char(1), dodaci_list int, utvar_vynosu int, sleva numeric(19,6), predkalkulace int, kontrola_evidence char(1),
-  vyrobek int, c_objednavky varchar(40), zakaznik int);
+  vyrobek int, c_objednavky varchar(40), zakaznik int, fakturovat_na int, stocky_do int, zpusob_dodani int, fakturovat_dopravu char(1), stav_fakturace varchar(2),
+  datum_fak datetime, datum_exp datetime, expedoval int, hmotnost numeric(19,6), tisk_dodak char(1), typ_uhrady varchar(10), dtp char(1), c_tisku varchar(40));
 create table lcs.etapa_zakazky (cislo_nonsubjektu integer primary key autoincrement, zakazka int, vyrobni_etapa int, expozitura int, utvar int, poradi int,
   termin_etapy datetime, datum_ukonceni datetime, kolo_etapy int, oprava char(1), pocet_oprav int, opakovani int);
 create table lcs.operace_postupu (cislo_nonsubjektu integer primary key autoincrement, reference varchar(40), nazev varchar(200), zakazka int, etapa int, operace int,
@@ -89,9 +92,12 @@ create table lcs.evidence (zakazka int, datum datetime, zamestnanec int, operace
   faktura int, datum_fakturace datetime, mzdovy_doklad int, datum_mzdy datetime, pocet_bodu numeric(19,6), koeficient numeric(19,6), kategorie int,
   pocet numeric(19,6), utvar int, oprava char(1));
 create table lcs.faktura_vydana_hlavicka (cislo_subjektu integer primary key, cislo_poradace int, organizace int, datum_porizeni datetime, datum_splatnosti datetime,
-  castka_zaklad numeric(19,6), castka_celkem numeric(19,6));
+  castka_zaklad numeric(19,6), castka_celkem numeric(19,6), datum_duzp datetime, switch_mena char(1), kod_meny varchar(3), datum_kurzu datetime, obchodni_pripad int,
+  typ_uhrady varchar(10), cislo_ban_spoj_vlastni_pp int, cislo_penal_fce int, dodaci_podminky int, stav varchar(2) default '0', zbyva_uhradit numeric(19,6),
+  zbyva_uhradit_mena numeric(19,6), castka_skonto numeric(19,6), castka_skonto_mena numeric(19,6), typ_skonta char(1));
 create table lcs.faktura_vydana_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, nazev varchar(200), obchodni_pripad int,
-  pocet numeric(19,6), cena_jedn numeric(19,6), cena_zaklad numeric(19,6), kod_dph varchar(10), sazba_dph numeric(19,6), cena_celkem numeric(19,6));
+  pocet numeric(19,6), cena_jedn numeric(19,6), cena_jedn_mena numeric(19,6), cena_zaklad numeric(19,6), kod_dph varchar(10), sazba_dph numeric(19,6), cena_celkem numeric(19,6),
+  kontace int, utvar int, netto numeric(19,6), cislo_radky int);
 create table lcs.mzdove_slozky (cislo_nonsubjektu integer primary key autoincrement, zamestnanec int, kalendar int, cms int, koruny numeric(19,6));
 
 -- work recording and pricing
@@ -111,3 +117,16 @@ create table lcs.predkalkulace_polozka (cislo_objektu integer primary key autoin
   sirka numeric(19,6), delka numeric(19,6), mnozstvi numeric(19,6), pocet numeric(19,6), jednotka varchar(10),
   plocha char(1), souctovat char(1), je_soucet char(1), cena_merna_kalk numeric(19,6), cena_kusova_kalk numeric(19,6), cena_merna numeric(19,6),
   cena_kusova numeric(19,6), cena numeric(19,6));
+
+-- shipping, invoicing and documents
+create table lcs.dodaci_list (cislo_subjektu integer primary key);
+create table lcs.kody_dph (cislo_subjektu integer primary key, kod_dph varchar(10));
+create table lcs.sazby_dph (kod_dph varchar(10), platnost_od datetime, sazba_dph numeric(19,6));
+create table lcs.kurzovy_listek (datum_listku datetime, kod_kurzu varchar(4), kod_meny varchar(3), pocet_meny int, kurz numeric(19,6));
+create table lcs.saldo (cislo_subjektu integer primary key, organizace int, pocetkc numeric(19,6), pocetmeny numeric(19,6), pz varchar(40), kod_meny varchar(3), cislo_uctu int);
+create table lcs.interni_doklad_hlavicka (cislo_subjektu integer primary key, datum_pripadu datetime);
+create table lcs.interni_doklad_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, cislo_organizace int, castka numeric(19,6),
+  castka_mena numeric(19,6), castka_celkem_mena numeric(19,6), parovaci_znak varchar(40), kod_meny varchar(3), cislo_ucet int, strana char(1));
+create table lcs.noris_implicit_functions_params (parametry_funkci int, kategorie_nebo_uzivatel char(1), kategorie int, params_function_number int, trida int,
+  trida_nebo_poradac char(1), poradac int);
+create table lcs.noris_functions_params (cislo_nonsubjektu integer primary key autoincrement, parametry varchar(1000));

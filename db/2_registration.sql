@@ -6,6 +6,7 @@ create table lcs.funkce (cislo_funkce integer primary key, cislo_tridy int, akce
 create table lcs.hlasky (kod varchar(20) primary key, text varchar(400));
 create table lcs.konfigurace_trid (cislo_tridy int, tabulka varchar(60)); -- the configuration table of a class's folders (cislo_poradace)
 create table lcs.rozsireni (druh char(1), cislo int, typ varchar(200)); -- T class extender, F function extender, P print feature of a class
+create table lcs.procedury (nazev varchar(100), prikaz varchar(4000)); -- stored procedures: their SQL with the @parameters
 create table lcs.editstyly (nazev varchar(60), kod varchar(10), text varchar(100));
 create table lcs.formulare (sablona varchar(200), datastore varchar(60), poradi int, sloupce varchar(1000));
 
@@ -15,6 +16,12 @@ insert into lcs.tridy values
  (20, 'Šablona', 'template', 'N', null, null),
  (39, 'Zaměstnanec', 'zamestnanci', 'A', null, null),
  (41, 'Expozitura', null, 'A', null, null),
+ (33, 'Interní doklad', 'interni_doklad_hlavicka', 'A', 'Noris.LCS.Accounting.InternalAccDocInst, Noris.Stubs', 'interni_doklad_polozka'),
+ (140, 'Kód DPH', 'kody_dph', 'A', null, null),
+ (145, 'Dokument', null, 'A', null, null),
+ (1700, 'Saldo', 'saldo', 'A', null, null),
+ (1790, 'Externí dokument', 'externi_soubor', 'A', null, null),
+ (22397, 'Dodací list', 'dodaci_list', 'A', 'Noris.Cyvelin.Synebex.DodaciListInst', null),
  (65, 'Faktura vydaná', 'faktura_vydana_hlavicka', 'A', 'Noris.LCS.Invoice.InvoiceDocumentInst, Noris.Stubs', 'faktura_vydana_polozka'),
  (70, 'Dobropis vydaný', 'faktura_vydana_hlavicka', 'A', 'Noris.LCS.Invoice.CreditNoteOutInst, Noris.Stubs', 'faktura_vydana_polozka'),
  (483, 'Mzdová složka', 'mzdove_slozky', 'N', null, null),
@@ -75,7 +82,9 @@ insert into lcs.poradace values
  (22034, 'Stroje', 22034), (22035, 'Plánovací kalendář', 22036), (22037, 'Pracovníci', 22037), (22038, 'Druhy dodání', 22038),
  (22039, 'Skupiny fakturace', 22039), (22229, 'Kontrolní listy', 22299), (22269, 'Výrobní etapy', 22269),
  (22032, 'Soutisk co', 22902), (22033, 'Soutisk kde', 22902),
- (41, 'Expozitury', 41), (65, 'Faktury vydané', 65), (70, 'Dobropisy vydané', 70), (483, 'Mzdové složky', 483), (22015, 'Operace', 22015),
+ (41, 'Expozitury', 41), (33, 'Interní doklady', 33), (34, 'Vyrovnání salda', 33), (140, 'Kódy DPH', 140), (145, 'Dokumenty', 145), (1700, 'Saldo', 1700),
+ (1790, 'Externí dokumenty', 1790), (22363, 'Dodací listy', 22397), (66, 'Faktury v měně', 65), (67, 'Předfaktury', 65), (68, 'Zálohové faktury', 65),
+ (22097, 'Archiv zakázek', 22017), (22098, 'Archiv předkalkulací', 22005), (65, 'Faktury vydané', 65), (70, 'Dobropisy vydané', 70), (483, 'Mzdové složky', 483), (22015, 'Operace', 22015),
  (22017, 'Zakázky', 22017), (22005, 'Předkalkulace', 22005), (22012, 'Odvedení operací', 22018),
  (22230, 'Zakázkové ceníky', 22301), (1440, 'Kontaktní osoby', 1440), (22280, 'Separace', 22280), (22222, 'Etapy zakázek', 22295), (22224, 'Operace postupu', 22296), (22303, 'Kontroly operací', 22298), (22231, 'Sledování', 22302);
 
@@ -120,7 +129,16 @@ insert into lcs.vztahy values
  (22105, 'Předkalkulace řádek - pracoviště', 22005, 22015, 'predkalkulace_polozka.pracoviste'),
  (22106, 'Předkalkulace řádek - položka', 22005, 22016, 'predkalkulace_polozka.polozka'),
  (22107, 'Zakázka - předkalkulace', 22017, 22005, 'predkalkulace'),
- (22108, 'Zakázka - zákazník', 22017, 12, 'zakaznik');
+ (22108, 'Zakázka - zákazník', 22017, 12, 'zakaznik'),
+ (22109, 'Zakázka - fakturovat na', 22017, 12, 'fakturovat_na'),
+ (22110, 'Zakázka - způsob dodání', 22017, 22038, 'zpusob_dodani'),
+ (22111, 'Zakázka - expedoval', 22017, 39, 'expedoval'),
+ (22112, 'Zakázka - dodací list', 22017, 22397, 'dodaci_list'),
+ (22394, 'Externí dokument - doklad', 1790, 0, null),
+ (23678, 'Faktura - dodací list', 65, 22397, null),
+ (1130, 'Faktura - dodací podmínky', 65, 12, 'dodaci_podminky'),
+ (1131, 'Faktura - organizace', 65, 12, 'organizace'),
+ (23672, 'Dodací list - badge', 22397, 22017, null);
 
 insert into lcs.funkce values
  (22601, 12, 'create_zakaznika', 'Vytvořit zákazníka', 'Noris.Cyvelin.Synebex.CreateZakaznikaCwl', null),
@@ -149,15 +167,39 @@ insert into lcs.funkce values
  (22756, 22017, 'kontrola_predkalkulace', 'Kontrola s předkalkulací', 'Noris.Cyvelin.Synebex.KontrolaPredkalkulaceCwl', null),
  (22757, 22017, 'prepocet_kalkulaci', 'Přepočet kalkulací', 'Noris.Cyvelin.Synebex.PrepocetKalkulaciCwl', null),
  (22758, 22301, 'NastaveniNoveCeny', 'Nastavení nové ceny', 'Noris.Cyvelin.Synebex.NastaveniNoveCenyCwl', 'datum_nove_ceny,datetime,zpusob_nastaveni,string,nova_cena_merna,decimal,nova_cena_kusova,decimal'),
- (22759, 22301, 'HromadneKopirovaniCen', 'Hromadné kopírování cen', 'Noris.Cyvelin.Synebex.HromadneKopirovaniCenCwl', null);
+ (22759, 22301, 'HromadneKopirovaniCen', 'Hromadné kopírování cen', 'Noris.Cyvelin.Synebex.HromadneKopirovaniCenCwl', null),
+ (22760, 22017, 'expedice', 'Expedice', 'Noris.Cyvelin.Synebex.ExpediceCwl', 'cena_dopravy,decimal,mena,string'),
+ (22761, 22017, 'vyfakturovani', 'Vyfakturování', 'Noris.Cyvelin.Synebex.VystavFakturuCwl', null),
+ (22762, 22017, 'predvyfakturovani', 'Předfaktura', 'Noris.Cyvelin.Synebex.VystavFakturuCwl', null),
+ (22763, 22017, 'vyfakturovani_multi', 'Vyfakturování do jedné faktury', 'Noris.Cyvelin.Synebex.VystavFakturuCwl', null),
+ (22764, 22017, 'predvyfakturovani_multi', 'Předfaktura do jedné faktury', 'Noris.Cyvelin.Synebex.VystavFakturuCwl', null),
+ (22765, 22017, 'ArchivacePDF', 'Archivace PDF', 'Noris.Cyvelin.Synebex.ArchivacePDFCwl', null),
+ (22766, 65, 'ArchivacePDF', 'Archivace PDF', 'Noris.Cyvelin.Synebex.ArchivacePDFCwl', null),
+ (22767, 22017, 'Archivace', 'Archivace', 'Noris.Cyvelin.Synebex.ArchivaceCwl', null),
+ (22768, 22017, 'SendPDFs', 'Odeslat PDF', 'Noris.Cyvelin.Synebex.SendPDFCommunicatorCwl', null),
+ (22769, 65, 'SendPDFs', 'Odeslat PDF', 'Noris.Cyvelin.Synebex.SendPDFCommunicatorCwl', null),
+ (22770, 65, 'ExportProSchvaleni', 'Export pro schválení', 'Noris.Cyvelin.Synebex.ExportProSchvaleniCwl', null),
+ (22771, 65, 'ImportPoSchvaleni', 'Import po schválení', 'Noris.Cyvelin.Synebex.ImportPoSchvaleniCwl',
+  'organizace1,int,organizace2,int,organizace3,int,organizace4,int,organizace5,int,organizace1_nazev,string,organizace2_nazev,string,organizace3_nazev,string,organizace4_nazev,string,organizace5_nazev,string,l_organizace1,string,l_organizace2,string,l_organizace3,string,l_organizace4,string,l_organizace5,string'),
+ (22772, 22017, 'ImportStavuFakturace', 'Import stavu fakturace', 'Noris.Cyvelin.Synebex.ImportStavuFakturaceCwl', null),
+ (22774, 1700, 'IDVyrovnaniSalda', 'Vyrovnání salda', 'Noris.Cyvelin.Synebex.IDVyrovnaniSaldaCwl', null),
+ (22396, 22397, 'ArchivaceDokladu', 'Archivace dokladu', 'Noris.Srv.ArchivaceDokladuCwl, Noris.Stubs', 'sablona,int'),
+ (22773, 22017, 'ArchivaceDokladu', 'Archivace dokladu', 'Noris.Srv.ArchivaceDokladuCwl, Noris.Stubs', 'sablona,int'),
+ (22473, 65, 'ArchivaceDokladu', 'Archivace dokladu', 'Noris.Srv.ArchivaceDokladuCwl, Noris.Stubs', 'sablona,int'),
+ (2145, 145, 'print_pdf_documents', 'Tisk PDF dokumentů', 'Noris.Srv.PrintPdfDocumentsCwl, Noris.Stubs', 'printer,string'),
+ (835, 65, 'prepocet_dokladu', 'Přepočet dokladu', 'Noris.Srv.PrepocetDokladuCwl, Noris.Stubs', null);
+
+insert into lcs.procedury values ('nsp_get_sazba_dph', 'select sazba_dph from lcs.sazby_dph where kod_dph = @kod_dph and platnost_od <= @datum order by platnost_od desc limit 1');
 
 insert into lcs.konfigurace_trid values (22017, 'zakazky_config');
 
-insert into lcs.rozsireni values ('P', 22017, 'Noris.Cyvelin.Synebex.PrintRecordFtr');
+insert into lcs.rozsireni values ('P', 22017, 'Noris.Cyvelin.Synebex.PrintRecordFtr'), ('T', 65, 'Noris.Cyvelin.Synebex.ClassExtender65'), ('F', 835, 'Noris.Cyvelin.Synebex.FunctionExtender835');
 
 insert into lcs.editstyly values ('typ_kontroly_22', 'N', 'Operátor'), ('typ_kontroly_22', 'A', 'Kontrolor'), ('typ_kontroly_22', 'Z', 'Zrušeno'),
  ('stav_fakturace_odvedeni_22', 'N', 'Nový'), ('stav_fakturace_odvedeni_22', 'K', 'Zkalkulováno'), ('stav_fakturace_odvedeni_22', 'C', 'Zkontrolováno'),
- ('stav_fakturace_odvedeni_22', 'S', 'Stornováno'), ('stav_fakturace_odvedeni_22', 'A', 'Fakturováno');
+ ('stav_fakturace_odvedeni_22', 'S', 'Stornováno'), ('stav_fakturace_odvedeni_22', 'A', 'Fakturováno'),
+ ('stav_zakazky_synebex', '10', 'Na příjmu'), ('stav_zakazky_synebex', '20', 'Ve výrobě'), ('stav_zakazky_synebex', '30', 'Pozastaveno'),
+ ('stav_zakazky_synebex', '40', 'Expedováno'), ('stav_zakazky_synebex', '50', 'Stornováno'), ('stav_zakazky_synebex', '60', 'Ukončeno');
 
 insert into lcs.formulare values
  ('/app/cyvelin/synebex/forms/w_technologicky_postup', 'hlavicka', 0, 'zakazka,int'),
@@ -175,4 +217,6 @@ insert into lcs.hlasky values
  ('GatPCB000018', 'Vytvořen filtr %0.'),
  ('GatPCB000019', 'Filtr %0 nahrazen filtrem %1.'),
  ('GatPCB000020', 'Podmínka změněna z "%0" na "%1".'),
- ('MnBrwHome', 'Domů');
+ ('MnBrwHome', 'Domů'),
+ ('GatSynebex000027', 'Pro funkci %0 není nastavena sada implicitních parametrů.'),
+ ('GatSynebex000029', 'Nebyl vybrán žádný záznam.');

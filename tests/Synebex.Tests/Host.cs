@@ -17,7 +17,7 @@ namespace Synebex.Tests
         {
             Db.Open(File);
             Db.Close();
-            Sql("insert into subjekty values (1,39,39,'NOVAK','Jan Novák'); insert into zamestnanci values (1,'novak');");
+            Sql("insert into subjekty values (1,39,39,'NOVAK','Jan Novák'); insert into zamestnanci (cislo_subjektu, login_id) values (1,'novak');");
             if (sql != null) Sql(sql);
         }
 

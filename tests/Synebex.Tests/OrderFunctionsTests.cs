@@ -11,7 +11,7 @@ namespace Synebex.Tests
         [Fact]
         public void Download_ReturnsTheNewestStoredPdfOfTheDeliveryNoteOrInvoice()
         {
-            using var h = new Host(Zakazky + @"insert into externi_soubor values (50,'dl-stary.pdf',X'01'),(52,'dl.pdf',X'25504446'),(51,'fa.pdf',X'02');
+            using var h = new Host(Zakazky + @"insert into externi_soubor (cislo_subjektu, nazev_souboru, obsah) values (50,'dl-stary.pdf',X'01'),(52,'dl.pdf',X'25504446'),(51,'fa.pdf',X'02');
 insert into vztahysubjektu values (22394,50,60),(22394,52,60),(22394,51,61); update zakazky set dodaci_list=60 where cislo_subjektu=30; insert into objektsubjekt values (22320,61,7,30);");
             Assert.Contains("Výstup: " + Convert.ToBase64String(new byte[] { 0x25, 0x50, 0x44, 0x46 }), h.Start("run 22017 DownloadDodacihoListu 30"));
             Assert.Contains("Výstup: " + Convert.ToBase64String(new byte[] { 2 }), h.Start("run 22017 DownloadFaktury 30"));
@@ -36,7 +36,7 @@ insert into provize_synebex (duflex,zamestnanec,kalendar,castka,snizeny_podil,da
         public void DobropisSlevy_OneCreditNotePerCustomerForTheMonthsInvoices()
         {
             using var h = new Host(Zakazky + @"insert into subjekty values (5,50,12,'ACME','Ácme'),(70,65,65,'F1','Faktura 1'),(72,65,65,'F2','Faktura 2');
-insert into organizace values (5,'1',14); insert into zakaznik (organizace,dobropisovat_slevy) values (5,'A'); update zakazky set sleva=5;
+insert into organizace (cislo_subjektu, ico, faktor_splatno_zav) values (5,'1',14); insert into zakaznik (organizace,dobropisovat_slevy) values (5,'A'); update zakazky set sleva=5;
 insert into faktura_vydana_hlavicka (cislo_subjektu,cislo_poradace,organizace,datum_porizeni) values (70,65,5,'2026-11-10'),(72,65,5,'2026-10-10');
 insert into faktura_vydana_polozka (cislo_subjektu,nazev,cena_zaklad) values (70,'Desky',1000),(70,'Montáž',200),(72,'Desky',500);
 insert into objektsubjekt values (22320,70,1,30),(22320,70,2,30),(22320,72,3,31);");

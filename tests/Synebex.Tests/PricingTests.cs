@@ -12,7 +12,7 @@ namespace Synebex.Tests
 insert into subjekty values (5,50,12,'ACME','Ácme'),(6,50,12,'BETA','Beta'),(10,22269,22269,'PRE','Předtisk'),(15,41,41,'PRAHA','Praha'),(20,22015,22015,'P1','Příprava'),
  (30,22017,22017,'Z001','Zakázka 1'),(60,22016,22016,'DESKA','Deska'),(61,22016,22016,'MONTAZ','Montáž'),(62,22016,22016,'PAUSAL','Paušál'),(63,22016,22016,'SOUCET','Součet'),
  (70,0,22039,'SF','Desky'),(80,22230,22301,'C1','Ceník desky');
-insert into organizace (cislo_subjektu) values (5),(6); insert into skupiny_fakt values (70,'S'); insert into zakaznik (organizace, sleva) values (5, 10); insert into planovaci_skupina_22 values (10,10);
+insert into organizace (cislo_subjektu) values (5),(6); insert into skupiny_fakt (cislo_subjektu, soucet_na_fakture) values (70,'S'); insert into zakaznik (organizace, sleva) values (5, 10); insert into planovaci_skupina_22 (cislo_subjektu, poradi) values (10,10);
 insert into pracoviste (cislo_subjektu,aktivni,skupina,poradi) values (20,'A',10,1);
 insert into zakazky (cislo_subjektu,cislo_poradace,stav_zakazky,datum_prijeti,zakaznik) values (30,22017,'10','2026-12-01',5);
 insert into etapa_zakazky (zakazka,vyrobni_etapa,expozitura,poradi,kolo_etapy,opakovani,oprava) values (30,10,15,10,2,1,'N');

@@ -11,7 +11,7 @@ namespace Synebex.Tests
         const string Zakazka = @"
 insert into subjekty values (10,22269,22269,'PRE','Předtisk'),(11,22269,22269,'TISK','Tisk'),(15,41,41,'PRAHA','Praha'),(16,41,41,'BRNO','Brno'),
  (20,22015,22015,'P1','Příprava'),(21,22015,22015,'P2','Montáž'),(22,22015,22015,'T1','Tisk desky'),(23,22015,22015,'X','Neaktivní'),(30,22017,22017,'Z001','Zakázka 1');
-insert into planovaci_skupina_22 values (10,10),(11,20);
+insert into planovaci_skupina_22 (cislo_subjektu, poradi) values (10,10),(11,20);
 insert into pracoviste (cislo_subjektu,aktivni,skupina,poradi) values (20,'A',10,1),(21,'A',10,2),(22,'A',11,1),(23,'N',10,3);
 insert into zakazky (cislo_subjektu, stav_zakazky) values (30,'10');
 insert into etapa_zakazky (zakazka,vyrobni_etapa,expozitura,poradi,kolo_etapy) values (30,10,15,10,1),(30,11,15,20,1);";
@@ -148,7 +148,7 @@ insert into etapa_zakazky (zakazka,vyrobni_etapa,expozitura,poradi,kolo_etapy) v
             using var h = Released();
             h.Sql(@"insert into subjekty values (40,22303,22298,'K1','Rozměry'),(41,22303,22298,'K2','Barva'),(42,22303,22298,'K3','Jiná');
 insert into filters (nazev,cislo_tridy,podminka) values ('f',22296,'lcs.operace_postupu.poradi > 10'),('g',22295,'1=1');
-insert into kontrola_operace_22 values (40,'K1','Rozměry','A','A',null),(41,'K2','Barva','A','N',1),(42,'K3','Jiná','N','N',null);
+insert into kontrola_operace_22 (cislo_subjektu, reference_subjektu, nazev_subjektu, potvrzuje_operator, potvrzuje_kontrolor, podminka_kontroly) values (40,'K1','Rozměry','A','A',null),(41,'K2','Barva','A','N',1),(42,'K3','Jiná','N','N',null);
 insert into vztahysubjektu values (22938,40,20),(22938,41,20),(22938,41,21),(22938,42,20);");
             string output = h.Start("run 22017 KontrolniList 30", "set myDataForm 0 potvrdit_operatorem A", "set myDataForm 0 potvrdit_kontrolorem A", "show", "close");
             Assert.Contains("Okno: Kontrolní list pro zakázku Z001 Zakázka 1 a operaci Příprava", output);

@@ -74,7 +74,7 @@ namespace Synebex.Tests
         [Fact]
         public void RelationHandlers_FillUnitAndWorkerName_AndRefuseSecondWorker()
         {
-            using var h = new Host("insert into subjekty values (3,null,null,'KS','kus'),(4,22037,22037,'P1','x'); insert into pracovnik values (4,1,'A');");
+            using var h = new Host("insert into subjekty values (3,null,null,'KS','kus'),(4,22037,22037,'P1','x'); insert into pracovnik (cislo_subjektu, zamestnanec, kontrolor) values (4,1,'A');");
             Assert.Contains("jednotka = KS", h.Start("form 22016 new", "rel merna_jednotka 3", "show"));
             Assert.Contains("CHYBA: Tento zaměstnanec již má vytvořen záznam pracovníka!", h.Start("form 22037 new", "rel zamestnanec 1"));
             h.Sql("insert into subjekty values (2,39,39,'KOS','Petr Kos')");

@@ -185,6 +185,9 @@ namespace Noris.Srv
         public static string Translate(string sql)
         {
             sql = _Concat(sql);
+            // execute lcs.procedure → its SQL (lcs.procedury of the registration)
+            var exec = Regex.Match(sql, @"^\s*exec(?:ute)?\s+lcs\.(\w+)", RegexOptions.IgnoreCase);
+            if (exec.Success) sql = (string)Query("select prikaz from lcs.procedury where nazev=" + Format.ToSql(exec.Groups[1].Value)).Rows[0][0];
             sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", RegexOptions.IgnoreCase);
             sql = _DatePart.Replace(sql, m => m.Groups[1].Value + "('" + m.Groups[2].Value.ToLowerInvariant() + "',");
             // update t set … from t alias join … where … → update t set … where rowid in (select alias.rowid from t alias join … where …)

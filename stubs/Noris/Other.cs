@@ -111,7 +111,7 @@ namespace Noris.Repo
 
         public static Info GetInfo(int functionNumber)
         {
-            var f = Noris.Srv.Repository.Function(functionNumber) ?? throw new Noris.Srv.NrsException("Funkce " + functionNumber + " není registrována.");
+            var f = Noris.Srv.Repository.Function(functionNumber) ?? throw Noris.Srv.Message.Fail("Funkce " + functionNumber + " není registrována.");
             return new Info { ClassNumber = f.ClassNumber, Action = f.Action, HasParameters = !string.IsNullOrEmpty(f.Parameters) };
         }
 

@@ -162,7 +162,7 @@ namespace Noris.Srv
 
         public static int GetInt32Array(string sql, out Int32Array values)
         {
-            values = new Int32Array(Db.Query(sql).Rows.Cast<DataRow>().Where(r => !(r[0] is DBNull)).Select(r => System.Convert.ToInt32(r[0], CultureInfo.InvariantCulture)));
+            values = new Int32Array(Db.Query(sql).Rows.Cast<DataRow>().Select(r => r[0] is DBNull ? 0 : System.Convert.ToInt32(r[0], CultureInfo.InvariantCulture)));
             return values.Count;
         }
 
@@ -316,7 +316,7 @@ namespace Noris.Srv
 
         public void SetItem(int row, string column, object value)
         {
-            if (!Columns.Contains(column)) throw new NrsException("Sloupec " + column + " neexistuje v " + TableName + ".");
+            if (!Columns.Contains(column)) throw Message.Fail("Sloupec " + column + " neexistuje v " + TableName + ".");
             Rows[row][column] = Db.ToColumn(value, Columns[column].DataType);
         }
 
@@ -374,7 +374,7 @@ namespace Noris.Srv
         {
             if (filterNumber <= 0) return;
             var t = Db.Query("select cislo_tridy, podminka from lcs.filters where cislo_filtru=" + filterNumber);
-            if (t.Rows.Count == 0) throw new NrsException("Filtr " + filterNumber + " neexistuje.");
+            if (t.Rows.Count == 0) throw Message.Fail("Filtr " + filterNumber + " neexistuje.");
             FilterNumber = filterNumber;
             ClassNumber = t.Rows[0][0] is DBNull ? 0 : Convert.ToInt32(t.Rows[0][0]);
             if (!string.IsNullOrWhiteSpace(t.Rows[0][1] as string)) Add(0, (string)t.Rows[0][1]);

@@ -178,7 +178,7 @@ namespace Noris.Srv
 
         #region T-SQL → SQLite
         static readonly Regex _DatePart = new Regex(@"\b(datepart|dateadd|datediff)\s*\(\s*(day|month|year)\s*,", RegexOptions.IgnoreCase);
-        static readonly Regex _UpdateFrom = new Regex(@"^\s*update\s+(\S+)\s+set\s+(.*?)\s+from\s+(\S+)\s+(\w+)\s+(join\s.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        static readonly Regex _UpdateFrom = new Regex(@"^\s*update\s+(\S+)\s+set\s+(.*?)\s+from\s+(\S+)(?:\s+(?!join\b|left\b|inner\b)(\w+))?\s+((?:left\s+(?:outer\s+)?|inner\s+)?join\s.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         static readonly Regex _Top = new Regex(@"\btop\s+\(?(\d+)\)?\s", RegexOptions.IgnoreCase);
 
         /// <summary>Translates the T-SQL constructs the module uses into SQLite.</summary>
@@ -193,8 +193,11 @@ namespace Noris.Srv
             // update t set … from t alias join … where … → update t set … where rowid in (select alias.rowid from t alias join … where …)
             var u = _UpdateFrom.Match(sql);
             if (u.Success && string.Equals(u.Groups[1].Value, u.Groups[3].Value, StringComparison.OrdinalIgnoreCase))
-                sql = "update " + u.Groups[1].Value + " set " + u.Groups[2].Value + " where rowid in (select " + u.Groups[4].Value + ".rowid from "
+            {
+                string alias = u.Groups[4].Success ? u.Groups[4].Value : u.Groups[3].Value;
+                sql = "update " + u.Groups[1].Value + " set " + u.Groups[2].Value + " where rowid in (select " + alias + ".rowid from "
                       + u.Groups[3].Value + " " + u.Groups[4].Value + " " + u.Groups[5].Value + ")";
+            }
             // select top n … → select … limit n, at the level of parentheses where the top stands
             Match m;
             while ((m = _Top.Match(sql)).Success)
@@ -244,6 +247,8 @@ namespace Noris.Srv
             c.CreateFunction("year", (string d) => _Date(d)?.Year, isDeterministic: true);
             c.CreateFunction("month", (string d) => _Date(d)?.Month, isDeterministic: true);
             c.CreateFunction("day", (string d) => _Date(d)?.Day, isDeterministic: true);
+            c.CreateFunction("dateadd", (string unit, int n, string d) => _Date(d) is DateTime x
+                ? (unit == "year" ? x.AddYears(n) : unit == "month" ? x.AddMonths(n) : x.AddDays(n)).ToString(DateFormat, CultureInfo.InvariantCulture) : null, isDeterministic: true);
             c.CreateFunction("datepart", (string unit, string d) => unit switch { "year" => _Date(d)?.Year, "month" => _Date(d)?.Month, _ => _Date(d)?.Day }, isDeterministic: true);
         }
         static DateTime? _Date(string d) => d == null ? null : DateTime.Parse(d, CultureInfo.InvariantCulture);

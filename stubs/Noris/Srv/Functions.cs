@@ -20,7 +20,8 @@ namespace Noris.Srv
             {
                 doc.Reset();
                 doc.Reference = SqlSelect.GetReference(record);
-                doc.Master.SetItem(0, "nazev_souboru", doc.Reference + ".pdf");
+                string name = string.IsNullOrEmpty(doc.Reference) ? SqlSelect.GetName(record) : doc.Reference;
+                doc.Master.SetItem(0, "nazev_souboru", (string.IsNullOrEmpty(name) ? record.ToString() : name) + ".pdf");
                 doc.Master.SetItem(0, "obsah", Encoding.UTF8.GetBytes("%PDF " + PrintPages.Render(template, new[] { record })));
                 doc.MasterRelations.AddRelation(22394, record, RelationSide.Left);
                 doc.Update();

@@ -51,6 +51,13 @@ namespace Noris.Srv
             return "[" + (string.IsNullOrEmpty(r) ? rec.ToString() : r) + "] ";
         }
 
+        /// <summary>Shows the error; the caller throws what it returns.</summary>
+        internal static NrsException Fail(string text)
+        {
+            Show("CHYBA", text);
+            return new NrsException(text);
+        }
+
         internal static void Show(string kind, string text)
         {
             Log.Add(kind + ": " + text);

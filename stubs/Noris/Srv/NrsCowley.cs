@@ -93,7 +93,7 @@ namespace Noris.Srv
 
         public static NrsCowley GetCowley(int classNumber, string action, int folderNumber)
         {
-            var f = Repository.Function(classNumber, action) ?? throw new NrsException("Funkce " + action + " třídy " + classNumber + " není registrována.");
+            var f = Repository.Function(classNumber, action) ?? throw Message.Fail("Funkce " + action + " třídy " + classNumber + " není registrována.");
             var c = (NrsCowley)Activator.CreateInstance(Repository.ResolveType(f.Type), true);
             c.ClassNumber = classNumber;
             c.FolderNumber = folderNumber;

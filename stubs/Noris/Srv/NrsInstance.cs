@@ -136,7 +136,7 @@ namespace Noris.Srv
 
         public static NrsInstance GetInstance(int classNumber, int folderNumber)
         {
-            var info = Repository.Class(classNumber) ?? throw new NrsException("Třída " + classNumber + " není registrována.");
+            var info = Repository.Class(classNumber) ?? throw Message.Fail("Třída " + classNumber + " není registrována.");
             var type = Repository.ResolveType(info.InstanceType) ?? typeof(NrsInstance);
             var inst = (NrsInstance)Activator.CreateInstance(type, true);
             inst.ClassNumber = classNumber;

@@ -94,7 +94,7 @@ namespace Noris.Srv
 
     public class DatastoreList : List<Datastore>
     {
-        public Datastore this[string name] => this.FirstOrDefault(d => d.TableName == name) ?? throw new NrsException("Datastore " + name + " neexistuje.");
+        public Datastore this[string name] => this.FirstOrDefault(d => d.TableName == name) ?? throw Message.Fail("Datastore " + name + " neexistuje.");
     }
 
     /// <summary>A dialog page: its template (db/, lcs.formulare: "column,type[=default],…") gives the datastores.</summary>

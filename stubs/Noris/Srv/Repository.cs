@@ -79,7 +79,7 @@ namespace Noris.Srv
         {
             if (string.IsNullOrEmpty(name)) return null;
             return Type.GetType(name) ?? Type.GetType(name + ", " + ModuleAssembly)
-                ?? throw new NrsException("Typ " + name + " není k dispozici.");
+                ?? throw Message.Fail("Typ " + name + " není k dispozici.");
         }
     }
 }

@@ -123,7 +123,7 @@ insert into vztahysubjektu values (22041,60,20),(22041,61,20),(22041,62,20),(220
         [Fact]
         public void PredkalkulaceForm_ReferenceCustomerDataLinePricesAndPriceDate()
         {
-            using var h = new Host(Data + @"insert into subjekty values (90,1440,1440,'KO1','Karel'),(91,50,12,'TISK','Tiskárna'); insert into kontaktni_osoby values (90,5);
+            using var h = new Host(Data + @"insert into subjekty values (90,1440,1440,'KO1','Karel'),(91,50,12,'TISK','Tiskárna'); insert into kontaktni_osoby (cislo_subjektu, cislo_organizace) values (90,5);
 insert into organizace (cislo_subjektu) values (91); insert into vztahysubjektu values (22007,5,91); insert into subjekt_hledspec values (91,22002);
 insert into zakazkovy_cenik_polozka_22 (cislo_subjektu,cislo_radky,cena_merna,cena_kusova,datum_nove_ceny,nova_cena_merna,nova_cena_kusova) values (80,3,8,8,'2099-01-01',9,9);");
             string output = h.Start("form 22005 new", "rel zakaznik 5", "newrow", "rel predkalkulace_polozka 0 pracoviste 20", "rel predkalkulace_polozka 0 polozka 60", "2",

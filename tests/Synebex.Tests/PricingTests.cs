@@ -8,7 +8,7 @@ namespace Synebex.Tests
     {
         /// <summary>Order 30 "ve výrobě" of customer ACME (5) with operation 1 (workplace P1), items DESKA (area), MONTAZ (pieces),
         /// SOUCET (sum of the summed ones) and PAUSAL (flat rate on P1), and ACME's price list 80 for DESKA.</summary>
-        const string Data = @"
+        internal const string Data = @"
 insert into subjekty values (5,50,12,'ACME','Ácme'),(6,50,12,'BETA','Beta'),(10,22269,22269,'PRE','Předtisk'),(15,41,41,'PRAHA','Praha'),(20,22015,22015,'P1','Příprava'),
  (30,22017,22017,'Z001','Zakázka 1'),(60,22016,22016,'DESKA','Deska'),(61,22016,22016,'MONTAZ','Montáž'),(62,22016,22016,'PAUSAL','Paušál'),(63,22016,22016,'SOUCET','Součet'),
  (70,0,22039,'SF','Desky'),(80,22230,22301,'C1','Ceník desky');

@@ -18,7 +18,7 @@ create table lcs.template (cislo_nonsubjektu integer primary key autoincrement, 
 create table lcs.zakazky_config (cislo_nonsubjektu integer primary key autoincrement, cislo_poradace int,
   poradac_faktur int, poradac_faktur_v_mene int, poradac_predfaktur int, poradac_zaloh_faktur int, poradac_faktur_duflex int,
   archiv_predkalkulace int, poradac_predkalkulaci int, archiv_zakazky int, adresar_pro_dtp_archiv varchar(255), dms_mnozstvi int, dms_duflex int,
-  tolerance_predkalkulace numeric(19,6), polozka_pro_min_cenu int, polozka_pro_dopravne int, dph_pro_slevu int, ucet_pro_slevu int, utvar_pro_slevu int);
+  tolerance_predkalkulace numeric(19,6), historie_pro_plan int, planovaci_algoritmus char(1), polozka_pro_min_cenu int, polozka_pro_dopravne int, dph_pro_slevu int, ucet_pro_slevu int, utvar_pro_slevu int);
 create table lcs.zakaznik (cislo_nonsubjektu integer primary key autoincrement, organizace int, dobropisovat_slevy char(1), archivace char(1),
   avizovat_dopravu char(1), dtp char(1), nazev_dtp varchar(60), tiskova_tabulka char(1), tiskova_tabulka_format varchar(10), tiskova_tabulka_pocet int,
   priloha_dodacich_listu int, priloha_faktur_vydanych int, pdf_dodaci_list int, pdf_dodaci_list_nazev varchar(100), pdf_faktura_vydana int, pdf_faktura_vydana_nazev varchar(100),
@@ -30,12 +30,14 @@ create table lcs.polozky_hlavicka (cislo_subjektu integer primary key, plati_do 
   je_soucet char(1), k_expedici char(1), merna_jednotka int, jednotka varchar(10), stav char(1), cena_merna numeric(19,6), cena_kusova numeric(19,6),
   mzdova_slozka int, kontrola char(1), skupina_fakturace int, podminka_pausalu int, dph int, kontace int, merna_hmotnost numeric(19,6));
 create table lcs.dodani (cislo_subjektu integer primary key, obj_dopravu char(1), fakturovat_dopravu char(1));
-create table lcs.pracovnik (cislo_subjektu integer primary key, zamestnanec int, kontrolor char(1));
+create table lcs.pracovnik (cislo_subjektu integer primary key, zamestnanec int, kontrolor char(1), kalendar int, kategorie int, koeficient numeric(19,6), skupina int,
+  planovaci_expozitura int, mistr int);
 create table lcs.pstroje (cislo_subjektu integer primary key, pocet_barev int);
 create table lcs.ripovani (cislo_nonsubjektu integer primary key autoincrement, vyrobek int, pocet_barev int, pracoviste int, pridavek numeric(19,6));
 create table lcs.skupiny_fakt (cislo_subjektu integer primary key, soucet_na_fakture char(1));
 create table lcs.provize (cislo_nonsubjektu integer primary key autoincrement, organizace int, skupina_zbozi int, provize numeric(19,6));
-create table lcs.ceatpd (cislo_nonsubjektu integer primary key autoincrement, kalendar int, datum datetime, rok int, mesic int, den int, kod char(1), svatek char(1));
+create table lcs.ceatpd (cislo_subjektu integer primary key, kalendar int, rok int, mesic int, den int, den_v_tydnu int, kod char(1), svatek char(1), od datetime, "do" datetime);
+create table lcs.planovaci_kalendar (cislo_subjektu integer primary key);
 create table lcs.kontrolni_list_22 (cislo_nonsubjektu integer primary key autoincrement, operace_postupu int, kontrola int, zamestnanec int, kontrolor char(1), datum_potvrzeni datetime);
 create table lcs.planovaci_skupina_22 (cislo_subjektu integer primary key, poradi int, kontace int);
 
@@ -74,13 +76,17 @@ create table lcs.zakazky (cislo_subjektu integer primary key, cislo_poradace int
   stav_zakazky varchar(2), aktualni_operace int, stav_plan char(1), zac_plan datetime, konec_plan datetime, delka_planu numeric(19,6), datum_etapa datetime,
   leader int, pracovnik int, zamek char(1), dodaci_list int, utvar_vynosu int, sleva numeric(19,6), predkalkulace int, kontrola_evidence char(1),
   vyrobek int, c_objednavky varchar(40), zakaznik int, fakturovat_na int, stocky_do int, zpusob_dodani int, fakturovat_dopravu char(1), stav_fakturace varchar(2),
-  datum_fak datetime, datum_exp datetime, expedoval int, hmotnost numeric(19,6), tisk_dodak char(1), typ_uhrady varchar(10), dtp char(1), c_tisku varchar(40));
+  datum_fak datetime, datum_exp datetime, expedoval int, hmotnost numeric(19,6), tisk_dodak char(1), typ_uhrady varchar(10), dtp char(1), c_tisku varchar(40),
+  kategorie int, tiskarna int);
 create table lcs.etapa_zakazky (cislo_nonsubjektu integer primary key autoincrement, zakazka int, vyrobni_etapa int, expozitura int, utvar int, poradi int,
   termin_etapy datetime, datum_ukonceni datetime, kolo_etapy int, oprava char(1), pocet_oprav int, opakovani int);
 create table lcs.operace_postupu (cislo_nonsubjektu integer primary key autoincrement, reference varchar(40), nazev varchar(200), zakazka int, etapa int, operace int,
   expozitura int, vyrobni_etapa int, poradi int, datum_zahajeni datetime, zahajil int, rucni_modifikace char(1), tisk int default 0);
 create table lcs.pracoviste (cislo_subjektu integer primary key, aktivni char(1), skupina int, poradi int, filtr int, koncovy_typ char(1), planovani char(1), obj_dopravy char(1));
-create table lcs.sledovani_22 (cislo_nonsubjektu integer primary key autoincrement, operace_postupu int, zakazka int, datum_zahajeni datetime, datum_ukonceni datetime);
+create table lcs.sledovani_22 (cislo_nonsubjektu integer primary key autoincrement, operace_postupu int, zakazka int, pracovnik int, tiskarna int, datum_prevzeti datetime,
+  datum_ukonceni datetime, datum_etapa datetime, kategorie int, delka_planu numeric(19,6), zac_plan datetime, konec_plan datetime, opakovani int, kolo_etapy int,
+  oprava char(1), pocet_bodu int, vyloucit_z_planovani char(1) default 'N');
+create table lcs.uda_expozitura_vlastni (cislo_subjektu integer primary key, planovaci_expozitura int);
 create table lcs.kontrola_operace_22 (cislo_subjektu integer primary key, reference_subjektu varchar(40), nazev_subjektu varchar(200),
   potvrzuje_operator char(1), potvrzuje_kontrolor char(1), podminka_kontroly int);
 -- positions 0 (zakazka), 6 (polozka), 12 (mnozstvi), 38 (pocet) and 40 (oprava) are read by position (OdvedeniOperaceInst)

@@ -37,13 +37,14 @@ insert into lcs.tridy values
  (22295, 'Etapa zakázky', 'etapa_zakazky', 'N', 'Noris.Cyvelin.Synebex.EtapaZakazkyInst', null),
  (22296, 'Operace postupu', 'operace_postupu', 'N', 'Noris.Cyvelin.Synebex.OperacePostupuInst', null),
  (22298, 'Kontrola operace', 'kontrola_operace_22', 'A', 'Noris.Cyvelin.Synebex.KontrolaOperaceInst', null),
- (22302, 'Sledování', 'sledovani_22', 'N', null, null),
+ (22302, 'Sledování', 'sledovani_22', 'N', 'Noris.Cyvelin.Synebex.SledovaniInst', null),
  (22016, 'Položka skladu', 'polozky_hlavicka', 'A', 'Noris.Cyvelin.Synebex.PolozkyInst', null),
  (22020, 'Stav zakázky', 'stav_zakazky', 'N', 'Noris.Cyvelin.Synebex.StavZakazkyInst', null),
  (22022, 'Konfigurace zakázek', 'zakazky_config', 'N', 'Noris.Cyvelin.Synebex.ZakazkyConfigInst', null),
  (22031, 'Zákazník', 'zakaznik', 'N', 'Noris.Cyvelin.Synebex.ZakaznikInst', null),
  (22034, 'Stroj', 'pstroje', 'A', 'Noris.Cyvelin.Synebex.PstrojeInst', null),
- (22036, 'Den plánovacího kalendáře', 'ceatpd', 'N', 'Noris.Cyvelin.Synebex.CeatpdInst', null),
+ (22036, 'Den plánovacího kalendáře', 'ceatpd', 'A', 'Noris.Cyvelin.Synebex.CeatpdInst', null),
+ (22042, 'Plánovací kalendář', 'planovaci_kalendar', 'A', 'Noris.Cyvelin.Synebex.PlanovaciKalInst', null),
  (22037, 'Pracovník', 'pracovnik', 'A', 'Noris.Cyvelin.Synebex.PracovnikInst', null),
  (22038, 'Druh dodání', 'dodani', 'A', 'Noris.Cyvelin.Synebex.DodaniInst', null),
  (22039, 'Skupina fakturace', 'skupiny_fakt', 'A', 'Noris.Cyvelin.Synebex.SkupinyFaktInst', null),
@@ -86,7 +87,7 @@ insert into lcs.poradace values
  (1790, 'Externí dokumenty', 1790), (22363, 'Dodací listy', 22397), (66, 'Faktury v měně', 65), (67, 'Předfaktury', 65), (68, 'Zálohové faktury', 65),
  (22097, 'Archiv zakázek', 22017), (22098, 'Archiv předkalkulací', 22005), (65, 'Faktury vydané', 65), (70, 'Dobropisy vydané', 70), (483, 'Mzdové složky', 483), (22015, 'Operace', 22015),
  (22017, 'Zakázky', 22017), (22005, 'Předkalkulace', 22005), (22012, 'Odvedení operací', 22018),
- (22230, 'Zakázkové ceníky', 22301), (1440, 'Kontaktní osoby', 1440), (22280, 'Separace', 22280), (22222, 'Etapy zakázek', 22295), (22224, 'Operace postupu', 22296), (22303, 'Kontroly operací', 22298), (22231, 'Sledování', 22302);
+ (22230, 'Zakázkové ceníky', 22301), (1440, 'Kontaktní osoby', 1440), (22280, 'Separace', 22280), (22222, 'Etapy zakázek', 22295), (22224, 'Operace postupu', 22296), (22303, 'Kontroly operací', 22298), (22233, 'Sledování', 22302), (22042, 'Plánovací kalendáře', 22042);
 
 insert into lcs.vztahy values
  (22501, 'Zákazník - organizace', 22031, 12, 'organizace'),
@@ -134,6 +135,13 @@ insert into lcs.vztahy values
  (22110, 'Zakázka - způsob dodání', 22017, 22038, 'zpusob_dodani'),
  (22111, 'Zakázka - expedoval', 22017, 39, 'expedoval'),
  (22112, 'Zakázka - dodací list', 22017, 22397, 'dodaci_list'),
+ (22113, 'Zakázka - pracovník', 22017, 22037, 'pracovnik'),
+ (22960, 'Sledování - zakázka', 22302, 22017, 'zakazka'),
+ (22961, 'Sledování - pracovník', 22302, 22037, 'pracovnik'),
+ (22962, 'Sledování - tiskárna', 22302, 12, 'tiskarna'),
+ (22963, 'Sledování - operace postupu', 22302, 22296, 'operace_postupu'),
+ (23239, 'Sledování - odebrané body', 22302, 22302, null),
+ (22951, 'Výrobní etapa - plánovaná expozitura', 22269, 41, null),
  (22394, 'Externí dokument - doklad', 1790, 0, null),
  (23678, 'Faktura - dodací list', 65, 22397, null),
  (1130, 'Faktura - dodací podmínky', 65, 12, 'dodaci_podminky'),
@@ -187,7 +195,13 @@ insert into lcs.funkce values
  (22773, 22017, 'ArchivaceDokladu', 'Archivace dokladu', 'Noris.Srv.ArchivaceDokladuCwl, Noris.Stubs', 'sablona,int'),
  (22473, 65, 'ArchivaceDokladu', 'Archivace dokladu', 'Noris.Srv.ArchivaceDokladuCwl, Noris.Stubs', 'sablona,int'),
  (2145, 145, 'print_pdf_documents', 'Tisk PDF dokumentů', 'Noris.Srv.PrintPdfDocumentsCwl, Noris.Stubs', 'printer,string'),
- (835, 65, 'prepocet_dokladu', 'Přepočet dokladu', 'Noris.Srv.PrepocetDokladuCwl, Noris.Stubs', null);
+ (835, 65, 'prepocet_dokladu', 'Přepočet dokladu', 'Noris.Srv.PrepocetDokladuCwl, Noris.Stubs', null),
+ (22780, 22042, 'generuj', 'Generovat kalendář', 'Noris.Cyvelin.Synebex.GenerujPlanovaciKalCwl',
+  'rok,int,pocet_smen,int,prvni_tyden,int,smena1_od,datetime,smena1_do,datetime,smena2_od,datetime,smena2_do,datetime'),
+ (22781, 22017, 'prevzeti', 'Převzetí', 'Noris.Cyvelin.Synebex.PlanovaniCwl', 'pracovnik,int'),
+ (22782, 22017, 'odebrani', 'Odebrání', 'Noris.Cyvelin.Synebex.PlanovaniCwl', 'pracovnik,int'),
+ (22783, 22017, 'ukonceni', 'Ukončení', 'Noris.Cyvelin.Synebex.PlanovaniCwl', 'pocet_bodu,int,oprava,string,odebrat,int'),
+ (22784, 22017, 'zaplanuj', 'Zaplánovat', 'Noris.Cyvelin.Synebex.PlanovaniCwl', null);
 
 insert into lcs.procedury values ('nsp_get_sazba_dph', 'select sazba_dph from lcs.sazby_dph where kod_dph = @kod_dph and platnost_od <= @datum order by platnost_od desc limit 1');
 
@@ -209,6 +223,7 @@ insert into lcs.formulare values
  ('/app/cyvelin/synebex/forms/w_odvadeni_operaci', 'polozky', 1, null),
  ('/app/cyvelin/synebex/forms/w_kontrola_predkalkulace', 'browse', 0, null),
  ('trida 22301', 'zakazkovy_cenik_hlavicka_22', 0, 'kod_meny,string'),
+ ('trida 22042', 'planovaci_kalendar', 0, 'kalendar,datetime=today,pracovni,string,svatek,string,od,datetime,do,datetime,rok,int,mesic,int'),
  ('trida 22005', 'predkalkulace_polozka', 0, 'podminka_nazev,string,cenik,string');
 
 insert into lcs.hlasky values

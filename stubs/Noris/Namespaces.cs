@@ -47,3 +47,4 @@ namespace Noris.Util.OutputInterface { internal static class NamespaceMarker { }
 namespace Noris.LCS.Base.WorkClasses { internal static class NamespaceMarker { } }
 namespace Noris.LCS.Base.WorkflowTasks { internal static class NamespaceMarker { } }
 namespace Noris.Srv.DataAccess { internal static class NamespaceMarker { } }
+namespace Noris.LCS.MIS { internal static class NamespaceMarker { } }

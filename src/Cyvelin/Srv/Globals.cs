@@ -21,6 +21,19 @@ namespace Noris.Cyvelin.Srv
                 ds.Form.CellProtect(row, c.ColumnName, sloupce.Contains(c.ColumnName) ? protect : !protect);
         }
 
+        /// <summary>Státní svátky ČR v roce, včetně Velkého pátku a Velikonočního pondělí.</summary>
+        public static DateTimeArray SvatkyCZ(int rok)
+        {
+            // Velikonoční neděle (gregoriánský výpočet)
+            int a = rok % 19, b = rok / 100, c = rok % 100, d = b / 4, e = b % 4, f = (b + 8) / 25, g = (b - f + 1) / 3;
+            int h = (19 * a + b - d - g + 15) % 30, i = c / 4, k = c % 4, l = (32 + 2 * e + 2 * i - h - k) % 7, m = (a + 11 * h + 22 * l) / 451;
+            var nedele = new System.DateTime(rok, (h + l - 7 * m + 114) / 31, (h + l - 7 * m + 114) % 31 + 1);
+            var svatky = new DateTimeArray { nedele.AddDays(-2), nedele.AddDays(1) };
+            foreach (var (mesic, den) in new[] { (1, 1), (5, 1), (5, 8), (7, 5), (7, 6), (9, 28), (10, 28), (11, 17), (12, 24), (12, 25), (12, 26) })
+                svatky.Add(new System.DateTime(rok, mesic, den));
+            return svatky;
+        }
+
         /// <summary>Smaže soubor na serveru, pokud existuje.</summary>
         public static void RemoveFileOnServer(string soubor)
         {

@@ -27,7 +27,7 @@ namespace Noris.Clients
     {
         public const string Help =
             "  show | set [<datastore> <řádek>] <sloupec> [hodnota] | rel [<datastore> <řádek>] <sloupec> <záznam|0>\n" +
-            "  button <položka> | codes <položka> | lookup <sloupec> | menu <akce> | dblclick [<datastore> <řádek>] <sloupec>\n" +
+            "  button <položka> | calendar <datum> | codes <položka> | lookup <sloupec> | menu <akce> | dblclick [<datastore> <řádek>] <sloupec>\n" +
             "  select <datastore> <řádek,…> | newrow [<datastore>] | delrow <datastore> <řádek> | run <akce> [parametr=hodnota …]\n" +
             "  save | delete | duplicate | close";
 
@@ -51,13 +51,14 @@ namespace Noris.Clients
         {
             if (_inst != null)
             {
+                _inst.IsForm = true;
+                _inst.Init();
                 if (recordNumber == 0)
                 {
                     if (!_window.Menu.Enabled("NEW")) Message.Error("V tomto okně nelze založit nový záznam.");
                     _inst.Reset();
                 }
                 else _inst.Retrieve(recordNumber);
-                _inst.IsForm = true;
             }
             else
             {
@@ -121,6 +122,13 @@ namespace Noris.Clients
                     _page.ChangeRelation(r.Ds, r.Row, r.Column, int.Parse(r.Value ?? "0"), true);
                     break;
                 case "button": _page.ClickButton(a[0]); break;
+                case "calendar":   // the calendar control of the master moves to the date
+                    var ds0 = _page.DataContainer.Datastores[0];
+                    var old = ds0.GetItem(0, "kalendar") as DateTime? ?? DateTime.Today;
+                    var date = DateTime.Parse(a[0], System.Globalization.CultureInfo.InvariantCulture);
+                    _page.ChangeItem(ds0, 0, "kalendar", date, true);
+                    ds0.Form.MoveCalendar((date.Year - old.Year) * 12 + date.Month - old.Month);
+                    break;
                 case "codes":
                     foreach (var i in _page.GetCodeTable(this, a[0]).All()) _out.WriteLine("  " + i.Code + " = " + i.Text);
                     break;

@@ -13,12 +13,20 @@ namespace Noris.Srv
         public Int32Array() { }
         public Int32Array(IEnumerable<int> items) : base(items) { }
         public int Length => Count;
+        public void AddWhenNotExists(int value) { if (!Contains(value)) Add(value); }
+        public void RemoveValue(int value) => RemoveAll(v => v == value);
         public void RemoveDuplicity()
         {
             var distinct = this.Distinct().ToList();
             Clear();
             AddRange(distinct);
         }
+    }
+
+    public class DateTimeArray : List<DateTime>
+    {
+        public DateTimeArray() { }
+        public DateTimeArray(IEnumerable<DateTime> items) : base(items) { }
     }
 
     public class StringArray : List<string>
@@ -57,6 +65,9 @@ namespace Noris.Srv
 
     public static partial class Format
     {
+
+        /// <summary>A value in a DataTable filter expression.</summary>
+        public static string ToDataExpression(int value) => value.ToString(CultureInfo.InvariantCulture);
 
         /// <summary>A value as the client shows it.</summary>
         public static string ToText(object v) => v switch
@@ -137,6 +148,15 @@ namespace Noris.Srv
         public static int ExecuteNonQuery(string sql) => Db.Execute(sql);
 
         public static decimal GetDecimal(string sql) => GetValue<decimal?>(sql) ?? 0m;
+        public static long GetInt64(string sql, long def) => GetValue<long?>(sql) ?? def;
+        public static DateTime GetDateTime(string sql, DateTime def) => GetValue<DateTime?>(sql) ?? def;
+        public static Datastore RetrieveDatastore(string sql)
+        {
+            var ds = new Datastore();
+            ds.SetSqlSelect(sql);
+            ds.Retrieve();
+            return ds;
+        }
         public static decimal GetDecimal(string sql, decimal def) => GetValue<decimal?>(sql) ?? def;
         public static string GetCurrentUserEmailAddress() => GetString("select exchange_address from lcs.zamestnanci where cislo_subjektu=" + gCache.UserNumber, "");
 
@@ -174,7 +194,7 @@ namespace Noris.Srv
             if (cls == null) return "select null";
             string key = cls.Subject ? "cislo_subjektu" : "cislo_nonsubjektu";
             string table = cls.Table == null || (cls.Subject && attribute.EndsWith("_subjektu")) ? "subjekty" : cls.Table;
-            return "select " + attribute + " from lcs." + table + " where " + key + "=" + Format.ToSql(recordNumber);
+            return "select \"" + attribute + "\" from lcs." + table + " where " + key + "=" + Format.ToSql(recordNumber);
         }
 
         /// <summary>The name of the attribute at the position among the columns of the class's table.</summary>
@@ -191,13 +211,14 @@ namespace Noris.Srv
         public static int GetAttributeInt32(int classNumber, int recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, int def) => GetInt32(_AttributeSql(classNumber, recordNumber, attribute), def);
         public static decimal GetAttributeDecimal(int classNumber, int recordNumber, string attribute, bool noCache, decimal def) => GetDecimal(_AttributeSql(classNumber, recordNumber, attribute), def);
         public static string GetAttributeString(int classNumber, int recordNumber, string attribute) => GetString(_AttributeSql(classNumber, recordNumber, attribute), "");
+        public static string GetAttributeString(int classNumber, int recordNumber, string attribute, bool noCache, string def) => GetString(_AttributeSql(classNumber, recordNumber, attribute), def);
         public static string GetAttributeString(int classNumber, int recordNumber, string attribute, bool noCache) => GetString(_AttributeSql(classNumber, recordNumber, attribute), "");
         public static T GetAttribute<T>(RecordId record, string attribute, Noris.Repo.Classes.AttributeTypes type) => GetValue<T>(_AttributeSql(record.ClassNumber, record.RecordNumber, attribute));
 
         public static void SetAttribute(int classNumber, int recordNumber, string attribute, bool noCache, object value)
         {
             var cls = Repository.Class(classNumber);
-            Db.Execute("update lcs." + cls.Table + " set " + attribute + "=@v where " + (cls.Subject ? "cislo_subjektu" : "cislo_nonsubjektu") + "=" + Format.ToSql(recordNumber),
+            Db.Execute("update lcs." + cls.Table + " set \"" + attribute + "\"=@v where " + (cls.Subject ? "cislo_subjektu" : "cislo_nonsubjektu") + "=" + Format.ToSql(recordNumber),
                 new Dictionary<string, object> { ["@v"] = value });
         }
         #endregion
@@ -260,6 +281,7 @@ namespace Noris.Srv
         public bool IsRowModified(int row) => Rows[row].RowState == DataRowState.Modified;
         public bool IsRowNew(int row) => Rows[row].RowState == DataRowState.Added;
         /// <summary>The first row matching the filter expression ("column=value"), else -1.</summary>
+        public int FindRow(string expression) => Find(expression);
         public int Find(string expression)
         {
             var found = Select(expression);

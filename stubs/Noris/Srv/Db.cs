@@ -189,6 +189,8 @@ namespace Noris.Srv
             var exec = Regex.Match(sql, @"^\s*exec(?:ute)?\s+lcs\.(\w+)", RegexOptions.IgnoreCase);
             if (exec.Success) sql = (string)Query("select prikaz from lcs.procedury where nazev=" + Format.ToSql(exec.Groups[1].Value)).Rows[0][0];
             sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"(?<=[\s,(.])do(?=\s*(,|=|<|>|\)|\bfrom\b|\bis\b|$))", "\"do\"", RegexOptions.IgnoreCase);   // the column "do"
+            sql = _SelectAliases(sql);
             sql = _DatePart.Replace(sql, m => m.Groups[1].Value + "('" + m.Groups[2].Value.ToLowerInvariant() + "',");
             // update t set … from t alias join … where … → update t set … where rowid in (select alias.rowid from t alias join … where …)
             var u = _UpdateFrom.Match(sql);
@@ -215,6 +217,39 @@ namespace Noris.Srv
                 }
                 sql = sql.Substring(0, m.Index) + sql.Substring(m.Index + m.Length, end - m.Index - m.Length)
                       + " limit " + m.Groups[1].Value + " " + sql.Substring(end);
+            }
+            return sql;
+        }
+
+        /// <summary>T-SQL "select alias = expression, …" → "select expression alias, …", in every select of the text.</summary>
+        static string _SelectAliases(string sql)
+        {
+            var selects = Regex.Matches(sql, @"\bselect\b", RegexOptions.IgnoreCase).Cast<Match>().Select(m => m.Index).Reverse().ToList();
+            foreach (int start in selects)
+            {
+                int from = start + 6, depth = 0, end = -1;
+                bool inStr = false;
+                var items = new List<(int, int)>();
+                int itemStart = from;
+                for (int i = from; i < sql.Length && end < 0; i++)
+                {
+                    char c = sql[i];
+                    if (c == '\'') inStr = !inStr;
+                    if (inStr) continue;
+                    if (c == '(') depth++;
+                    else if (c == ')') { if (depth-- == 0) end = i; }
+                    else if (depth == 0 && c == ',') { items.Add((itemStart, i)); itemStart = i + 1; }
+                    else if (depth == 0 && Regex.IsMatch(sql.Substring(i), @"^\bfrom\b", RegexOptions.IgnoreCase) && (i == 0 || !char.IsLetterOrDigit(sql[i - 1]) && sql[i - 1] != '_')) end = i;
+                }
+                if (end < 0) end = sql.Length;
+                items.Add((itemStart, end));
+                for (int k = items.Count - 1; k >= 0; k--)
+                {
+                    var (a, b) = items[k];
+                    var m = Regex.Match(sql.Substring(a, b - a), @"^(\s*)(\w+)\s*=(?!=)\s*(.*?)(\s*)$", RegexOptions.Singleline);
+                    if (m.Success && !Regex.IsMatch(m.Groups[2].Value, @"^(distinct|top)$", RegexOptions.IgnoreCase))
+                        sql = sql.Substring(0, a) + m.Groups[1].Value + m.Groups[3].Value + " " + m.Groups[2].Value + m.Groups[4].Value + sql.Substring(b);
+                }
             }
             return sql;
         }
@@ -249,6 +284,8 @@ namespace Noris.Srv
             c.CreateFunction("day", (string d) => _Date(d)?.Day, isDeterministic: true);
             c.CreateFunction("dateadd", (string unit, int n, string d) => _Date(d) is DateTime x
                 ? (unit == "year" ? x.AddYears(n) : unit == "month" ? x.AddMonths(n) : x.AddDays(n)).ToString(DateFormat, CultureInfo.InvariantCulture) : null, isDeterministic: true);
+            c.CreateFunction("datediff", (string unit, string a, string b) => _Date(a) is DateTime x && _Date(b) is DateTime y
+                ? (unit == "year" ? y.Year - x.Year : unit == "month" ? (y.Year - x.Year) * 12 + y.Month - x.Month : (int)(y.Date - x.Date).TotalDays) : (int?)null, isDeterministic: true);
             c.CreateFunction("datepart", (string unit, string d) => unit switch { "year" => _Date(d)?.Year, "month" => _Date(d)?.Month, _ => _Date(d)?.Day }, isDeterministic: true);
         }
         static DateTime? _Date(string d) => d == null ? null : DateTime.Parse(d, CultureInfo.InvariantCulture);

@@ -163,6 +163,7 @@ namespace Noris.Srv
         protected virtual void Done(DoneEventArgs e) { }
         protected virtual void FormCodeTable(object dataForm, Noris.UI.DataForm.CodeTableEventArgs e) { }
         protected virtual void RelationData(RelationDataEventArgs e) { }
+        protected virtual void RelationFill(RelationFillEventArgs e) { }
 
         public void Dispose() { }
     }

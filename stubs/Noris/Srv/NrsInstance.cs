@@ -48,7 +48,7 @@ namespace Noris.Srv
         public bool GetBoolean(string key, bool def) => TryGetValue(key, out var v) && v != null ? Convert.ToBoolean(v) : def;
     }
 
-    public enum RelationSide { SubjektLeft, SubjektRight, Left, Right, Detail, Side1, Side2, Child = 7, Plus, Minus }
+    public enum RelationSide { SubjektLeft, SubjektRight, Left, Right, Detail, Side1, Side2, Child = 7, Plus, Minus, A }
 
     /// <summary>Dynamic relations of the master record, written on Update (lcs.vztahysubjektu).</summary>
     public class InstanceRelations
@@ -97,6 +97,7 @@ namespace Noris.Srv
         Datastore Entries { get; }
         InstanceConfiguration Configuration { get; }
         string Name { get; set; }
+        string Reference { get; set; }
         void Retrieve(int recordNumber);
         void Reset();
         void Update();
@@ -206,7 +207,12 @@ namespace Noris.Srv
             foreach (System.Data.DataRow r in Db.Query("select sloupce from lcs.formulare where sablona='trida " + ClassNumber + "' and datastore=" + Format.ToSql(ds.TableName)).Rows)
             {
                 var p = ((string)r[0]).Split(',');
-                for (int i = 0; i + 1 < p.Length; i += 2) ds.Columns.Add(p[i], NrsCowley.TypeOf(p[i + 1]));
+                for (int i = 0; i + 1 < p.Length; i += 2)
+                {
+                    var type = p[i + 1].Split('=');
+                    var c = ds.Columns.Add(p[i], NrsCowley.TypeOf(type[0]));
+                    if (type.Length > 1) c.DefaultValue = type[1] == "today" ? DateTime.Today : type[1];
+                }
             }
         }
 
@@ -232,7 +238,7 @@ namespace Noris.Srv
         public void Retrieve(int recordNumber)
         {
             _Empty();
-            string own = string.Concat(_OwnColumns().Where(c => !_SubjectColumns.Contains(c)).Select(c => ",t." + c));
+            string own = string.Concat(_OwnColumns().Where(c => !_SubjectColumns.Contains(c)).Select(c => ",t.\"" + c + "\""));
             string sql = !Info.Subject
                 ? "select t.cislo_nonsubjektu" + own + " from lcs." + Info.Table + " t where t.cislo_nonsubjektu=" + recordNumber
                 : "select s.cislo_subjektu,s.cislo_poradace,s.reference_subjektu,s.nazev_subjektu" + own + " from lcs.subjekty s"
@@ -306,11 +312,11 @@ namespace Noris.Srv
                 if (IsNew && Info.Subject) { own.Insert(0, _Key); args["@" + _Key] = RecordNumber; }
                 if (IsNew)
                 {
-                    Db.Execute("insert into lcs." + Info.Table + " (" + string.Join(",", own) + ") values (" + string.Join(",", own.Select(c => "@" + c)) + ")", args);
+                    Db.Execute("insert into lcs." + Info.Table + " (" + string.Join(",", own.Select(c => "\"" + c + "\"")) + ") values (" + string.Join(",", own.Select(c => "@" + c)) + ")", args);
                     if (!Info.Subject) RecordNumber = (int)Db.LastInsertId();
                 }
                 else if (own.Count > 0)
-                    Db.Execute("update lcs." + Info.Table + " set " + string.Join(",", own.Select(c => c + "=@" + c)) + " where " + _Key + "=" + RecordNumber, args);
+                    Db.Execute("update lcs." + Info.Table + " set " + string.Join(",", own.Select(c => "\"" + c + "\"=@" + c)) + " where " + _Key + "=" + RecordNumber, args);
             }
             Master.SetItem(0, _Key, RecordNumber);
             if (Entries != null) _WriteEntries();
@@ -340,11 +346,11 @@ namespace Noris.Srv
                 int obj = Entries.GetItemInt32(i, "cislo_objektu", 0);
                 if (obj == 0)
                 {
-                    Db.Execute("insert into lcs." + Info.EntriesTable + " (" + string.Join(",", cols) + ") values (" + string.Join(",", cols.Select(c => "@" + c)) + ")", args);
+                    Db.Execute("insert into lcs." + Info.EntriesTable + " (" + string.Join(",", cols.Select(c => "\"" + c + "\"")) + ") values (" + string.Join(",", cols.Select(c => "@" + c)) + ")", args);
                     obj = (int)Db.LastInsertId();
                     Entries.SetItem(i, "cislo_objektu", obj);
                 }
-                else Db.Execute("update lcs." + Info.EntriesTable + " set " + string.Join(",", cols.Select(c => c + "=@" + c)) + " where cislo_objektu=" + obj, args);
+                else Db.Execute("update lcs." + Info.EntriesTable + " set " + string.Join(",", cols.Select(c => "\"" + c + "\"=@" + c)) + " where cislo_objektu=" + obj, args);
                 kept.Add(obj);
             }
             Db.Execute("delete from lcs." + Info.EntriesTable + " where " + _Key + "=" + RecordNumber + (kept.Count > 0 ? " and cislo_objektu not in (" + Format.ToSql(kept) + ")" : ""));
@@ -440,6 +446,7 @@ namespace Noris.UI
             public string Select { get; set; }
             public void AddCodeTableItem(string code, string text, bool visible) => Items.Add((code, text));
             public void AddCodeTableItem(int code, string text) => Items.Add((code.ToString(), text));
+            public void AddCodeTableItem(int code, string text, bool visible) => Items.Add((code.ToString(), text));
 
             /// <summary>The items, those of Select included.</summary>
             public List<(string Code, string Text)> All() => Select == null ? Items

@@ -212,7 +212,18 @@ namespace Noris.Srv
         public string SenderAction { get; private set; } = "";
         public object Caller { get; private set; }
         /// <summary>The page's own form in the client.</summary>
-        public Noris.UI.PageFormControl Form { get; } = new Noris.UI.PageFormControl();
+        public Noris.UI.PageFormControl Form => _form ??= new Noris.UI.PageFormControl { Page = this };
+        Noris.UI.PageFormControl _form;
+        public string PageId => GetType().Name;
+        /// <summary>The controls of the page: a data form per datastore ("MasterTable" is the first).</summary>
+        public ControlList ChildControls => new ControlList { Page = this };
+
+        public class ControlList
+        {
+            internal NrsDynamicPage Page;
+            public T Get<T>(string name) where T : Noris.UI.NrsDynPageControl =>
+                (T)(Noris.UI.NrsDynPageControl)(name == "MasterTable" ? Page.DataContainer.Datastores[0] : Page.DataContainer.Datastores[name]).Form;
+        }
         internal bool CloseRequested;
 
         public void OpenDialog(object caller, string senderAction)
@@ -272,11 +283,32 @@ namespace Noris.UI
     /// <summary>The page's form in the client: the console shows the data again on its next "show".</summary>
     public class PageFormControl
     {
+        internal Noris.Srv.NrsDynamicPage Page;
         public void RefreshImmediate() { }
+
+        /// <summary>Shows the calendar control's month (the date in the column) with its two groups of days.</summary>
+        public void RefreshCalendar(string table, string column, int row, Noris.Srv.Int32Array group1, Noris.Srv.Int32Array group2, string pageId = null)
+        {
+            var ds = Page.DataContainer.Datastores.FirstOrDefault(d => d.TableName == table) ?? Page.DataContainer.Datastores[0];
+            var date = ds.Rows.Count > row ? ds.GetItem(row, column) as DateTime? : null;
+            Noris.Clients.Client.Output.WriteLine("KALENDÁŘ " + (date?.ToString("yyyy-MM") ?? "") + ": svátky " + string.Join(",", group1.OrderBy(d => d))
+                + "; nepracovní " + string.Join(",", group2.OrderBy(d => d)));
+        }
     }
 
     public partial class DataForm : NrsDynPageControl
     {
+        public class CalendarGroupsEventArgs : EventArgs
+        {
+            /// <summary>Months the calendar moved by.</summary>
+            public int ChangedMonth { get; internal set; }
+            public Noris.Srv.Int32Array Group1 { get; set; }
+            public Noris.Srv.Int32Array Group2 { get; set; }
+        }
+
+        /// <summary>The calendar control asks for its groups of days (after the user moved it).</summary>
+        public event EventHandler<CalendarGroupsEventArgs> CalendarGroups;
+        internal void MoveCalendar(int months) => CalendarGroups?.Invoke(this, new CalendarGroupsEventArgs { ChangedMonth = months });
         readonly HashSet<(int, string)> _protected = new();
         internal Noris.Srv.Datastore Ds;
         public bool IsClientRowFilter { get; set; }

@@ -110,7 +110,7 @@ create table lcs.mzdove_slozky (cislo_nonsubjektu integer primary key autoincrem
 create table lcs.org_odberatel (organizace int, kod_meny varchar(3));
 create table lcs.kontaktni_osoby (cislo_subjektu integer primary key, cislo_organizace int, e_mail varchar(100));
 create table lcs.subjekt_hledspec (cislo_subjektu int, cislo_selected int);
-create table lcs.produkt_hlavicka (cislo_subjektu integer primary key, pocet_barev int, separace_1 int, separace_2 int, separace_3 int, separace_4 int,
+create table lcs.produkt_hlavicka (cislo_subjektu integer primary key, cislo_poradace int, pocet_barev int, separace_1 int, separace_2 int, separace_3 int, separace_4 int,
   separace_5 int, separace_6 int, separace_7 int, separace_8 int, separace_9 int, separace_10 int);
 create table lcs.separace_22 (cislo_nonsubjektu integer primary key autoincrement, nazev_barvy varchar(100));
 create table lcs.zakazkovy_cenik_hlavicka_22 (cislo_subjektu integer primary key, zakaznik int, polozka int, jednotka varchar(10));

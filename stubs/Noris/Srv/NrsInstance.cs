@@ -178,24 +178,34 @@ namespace Noris.Srv
         string _Key => Info.Subject ? "cislo_subjektu" : "cislo_nonsubjektu";
         static readonly string[] _SubjectColumns = { "cislo_subjektu", "cislo_poradace", "reference_subjektu", "nazev_subjektu" };
 
+        /// <summary>Empties the master (and the entries): the same datastores, so that their forms keep their handlers.</summary>
         void _Empty()
         {
-            var ds = new Datastore(Info.Table ?? "subjekty") { Owner = this, DataContainer = DataContainer };
-            if (Info.Table != null)
-                foreach (var c in Db.Columns(Info.Table)) ds.Columns.Add(c.Name, c.Type);
-            if (Info.Subject)
-                foreach (var c in _SubjectColumns.Where(c => !ds.Columns.Contains(c))) ds.Columns.Add(c, c.StartsWith("cislo") ? typeof(int) : typeof(string));
-            _FormColumns(ds);
-            DataContainer.Master = ds;
-            DataContainer.Datastores.Clear();
-            DataContainer.Datastores.Add(ds);
-            if (Info.EntriesTable != null)
+            if (DataContainer.Master == null)
             {
-                var en = new Datastore(Info.EntriesTable) { Owner = this, DataContainer = DataContainer };
-                foreach (var c in Db.Columns(Info.EntriesTable)) en.Columns.Add(c.Name, c.Type);
-                _FormColumns(en);
-                DataContainer.Entries = en;
-                DataContainer.Datastores.Add(en);
+                var ds = new Datastore(Info.Table ?? "subjekty") { Owner = this, DataContainer = DataContainer };
+                if (Info.Table != null)
+                    foreach (var c in Db.Columns(Info.Table)) ds.Columns.Add(c.Name, c.Type);
+                if (Info.Subject)
+                    foreach (var c in _SubjectColumns.Where(c => !ds.Columns.Contains(c))) ds.Columns.Add(c, c.StartsWith("cislo") ? typeof(int) : typeof(string));
+                _FormColumns(ds);
+                DataContainer.Master = ds;
+                DataContainer.Datastores.Add(ds);
+                if (Info.EntriesTable != null)
+                {
+                    var en = new Datastore(Info.EntriesTable) { Owner = this, DataContainer = DataContainer };
+                    foreach (var c in Db.Columns(Info.EntriesTable)) en.Columns.Add(c.Name, c.Type);
+                    _FormColumns(en);
+                    DataContainer.Entries = en;
+                    DataContainer.Datastores.Add(en);
+                }
+            }
+            foreach (var ds in DataContainer.Datastores)
+            {
+                ds.Rows.Clear();
+                ds.Deleted.Clear();
+                ds.AcceptChanges();
+                ds.Form.ClearState();
             }
             MasterRelations = new InstanceRelations();
             EntriesRelations = new EntriesRelations { Entries = DataContainer.Entries };
@@ -245,6 +255,7 @@ namespace Noris.Srv
                   + (Info.Table == null ? "" : " left join lcs." + Info.Table + " t on t.cislo_subjektu=s.cislo_subjektu") + " where s.cislo_subjektu=" + recordNumber;
             var ds = Master;
             var t = Db.Query(sql);
+            ds.Rows.Clear();
             if (t.Rows.Count == 0) Message.Error("Záznam %0 třídy %1 neexistuje.", recordNumber, ClassNumber);
             ds.Rows.Add(ds.NewRow());
             foreach (DataColumn c in t.Columns) ds.SetItem(0, c.ColumnName, t.Rows[0][c]);

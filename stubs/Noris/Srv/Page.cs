@@ -319,6 +319,7 @@ namespace Noris.UI
         public List<int> Selected { get; } = new List<int>();
 
         public void UnselectAllRows() => Selected.Clear();
+        internal void ClearState() { Selected.Clear(); _protected.Clear(); }
         public void SelectRow(int row, bool select) { Selected.Remove(row); if (select) Selected.Add(row); }
         public void GetSelectedRowNumbers(out Noris.Srv.Int32Array rows) => rows = new Noris.Srv.Int32Array(Selected);
         public int GetCurrentRowNumber() => Selected.Count > 0 ? Selected[0] : 0;

@@ -1,5 +1,5 @@
 -- The module's registration in the ERP repository: classes (table, instance type), folders,
--- static relations (column -> class) and dynamic ones, functions (action -> cowley type, parameters), message texts.
+-- static relations (column -> class; an entry's column as 'entries table.column') and dynamic ones, functions (action -> cowley type, parameters), message texts.
 create table lcs.tridy (cislo_tridy integer primary key, nazev varchar(100), tabulka varchar(60), subjektova char(1), instance varchar(200), polozky varchar(60));
 create table lcs.vztahy (cislo_vztahu integer primary key, nazev varchar(100), trida_z int, trida_do int, sloupec varchar(60));
 create table lcs.funkce (cislo_funkce integer primary key, cislo_tridy int, akce varchar(60), nazev varchar(100), typ varchar(200), parametry varchar(400));
@@ -222,9 +222,9 @@ insert into lcs.formulare values
  ('/app/cyvelin/synebex/forms/w_odvadeni_operaci', 'hlavicka', 0, 'zakazka,int,zamestnanec,int,zamestnanec_nazev,string,operace_postupu,int,vyrobni_etapa,int,expozitura,int,pausal,string=N,zamestnanec_filtr,string=A,operace_postupu_filtr,string=A,expozitura_filtr,string=N,vyrobni_etapa_filtr,string=N'),
  ('/app/cyvelin/synebex/forms/w_odvadeni_operaci', 'polozky', 1, null),
  ('/app/cyvelin/synebex/forms/w_kontrola_predkalkulace', 'browse', 0, null),
- ('trida 22301', 'zakazkovy_cenik_hlavicka_22', 0, 'kod_meny,string'),
- ('trida 22042', 'planovaci_kalendar', 0, 'kalendar,datetime=today,pracovni,string,svatek,string,od,datetime,do,datetime,rok,int,mesic,int'),
- ('trida 22005', 'predkalkulace_polozka', 0, 'podminka_nazev,string,cenik,string');
+ ('trida 22301', 'MasterTable', 0, 'kod_meny,string'),
+ ('trida 22042', 'MasterTable', 0, 'kalendar,datetime=today,pracovni,string,svatek,string,od,datetime,do,datetime,rok,int,mesic,int'),
+ ('trida 22005', 'EntriesTable', 0, 'podminka_nazev,string,cenik,string');
 
 insert into lcs.hlasky values
  ('GatSynebex000008', 'Organizace již má vytvořen záznam zákazníka.'),

@@ -105,9 +105,9 @@ insert into vztahysubjektu values (22041,60,20),(22041,61,20),(22041,62,20),(220
         public void ZakazkovyCenikForm_LookupCurrencyConditionAndNewPriceDate()
         {
             using var h = new Host(Data + "insert into org_odberatel values (6,'EUR');");
-            string output = h.Start("form 22301 new", "rel zakaznik 6", "lookup polozka", "rel polozka 61", "newrow", "rel zakazkovy_cenik_polozka_22 0 podminka 2", "newrow",
-                "rel zakazkovy_cenik_polozka_22 1 podminka 2", "set zakazkovy_cenik_polozka_22 0 datum_nove_ceny 2020-01-01", "set zakazkovy_cenik_polozka_22 0 datum_nove_ceny 2099-01-01",
-                "set zakazkovy_cenik_polozka_22 0 nova_cena_kusova 7", "set zakazkovy_cenik_polozka_22 0 datum_nove_ceny", "show", "rel zakaznik 0", "show");
+            string output = h.Start("form 22301 new", "rel zakaznik 6", "lookup polozka", "rel polozka 61", "newrow", "rel EntriesTable 0 podminka 2", "newrow",
+                "rel EntriesTable 1 podminka 2", "set EntriesTable 0 datum_nove_ceny 2020-01-01", "set EntriesTable 0 datum_nove_ceny 2099-01-01",
+                "set EntriesTable 0 nova_cena_kusova 7", "set EntriesTable 0 datum_nove_ceny", "show", "rel zakaznik 0", "show");
             Assert.Contains("kod_meny = EUR", output);
             Assert.Contains("MONTAZ | Montáž", output);
             Assert.Contains("CHYBA: Filtr je již navázán na řádku s číslem pořadí 0", output);
@@ -126,8 +126,8 @@ insert into vztahysubjektu values (22041,60,20),(22041,61,20),(22041,62,20),(220
             using var h = new Host(Data + @"insert into subjekty values (90,1440,1440,'KO1','Karel'),(91,50,12,'TISK','Tiskárna'); insert into kontaktni_osoby (cislo_subjektu, cislo_organizace) values (90,5);
 insert into organizace (cislo_subjektu) values (91); insert into vztahysubjektu values (22007,5,91); insert into subjekt_hledspec values (91,22002);
 insert into zakazkovy_cenik_polozka_22 (cislo_subjektu,cislo_radky,cena_merna,cena_kusova,datum_nove_ceny,nova_cena_merna,nova_cena_kusova) values (80,3,8,8,'2099-01-01',9,9);");
-            string output = h.Start("form 22005 new", "rel zakaznik 5", "newrow", "rel predkalkulace_polozka 0 pracoviste 20", "rel predkalkulace_polozka 0 polozka 60", "2",
-                "set predkalkulace_polozka 0 sirka 2", "set predkalkulace_polozka 0 delka 5", "newrow", "rel predkalkulace_polozka 1 polozka 61", "set datum_ceny 2020-01-01", "save");
+            string output = h.Start("form 22005 new", "rel zakaznik 5", "newrow", "rel EntriesTable 0 pracoviste 20", "rel EntriesTable 0 polozka 60", "2",
+                "set EntriesTable 0 sirka 2", "set EntriesTable 0 delka 5", "newrow", "rel EntriesTable 1 polozka 61", "set datum_ceny 2020-01-01", "save");
             Assert.Contains("reference_subjektu = 00001-" + DateTime.Today.ToString("yy"), output);
             Assert.Equal("CZK|91|90|10|46", h.Value("select kod_meny||'|'||tiskarna||'|'||predano||'|'||cast(sleva as int)||'|'||cast(cena_celk as int) from predkalkulace_hlavicka"));
             Assert.Contains("  3 | C1 | Ceník desky", output);

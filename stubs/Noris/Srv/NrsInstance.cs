@@ -183,7 +183,7 @@ namespace Noris.Srv
         {
             if (DataContainer.Master == null)
             {
-                var ds = new Datastore(Info.Table ?? "subjekty") { Owner = this, DataContainer = DataContainer };
+                var ds = new Datastore("MasterTable") { Owner = this, DataContainer = DataContainer };
                 if (Info.Table != null)
                     foreach (var c in Db.Columns(Info.Table)) ds.Columns.Add(c.Name, c.Type);
                 if (Info.Subject)
@@ -193,7 +193,7 @@ namespace Noris.Srv
                 DataContainer.Datastores.Add(ds);
                 if (Info.EntriesTable != null)
                 {
-                    var en = new Datastore(Info.EntriesTable) { Owner = this, DataContainer = DataContainer };
+                    var en = new Datastore("EntriesTable") { Owner = this, DataContainer = DataContainer };
                     foreach (var c in Db.Columns(Info.EntriesTable)) en.Columns.Add(c.Name, c.Type);
                     _FormColumns(en);
                     DataContainer.Entries = en;

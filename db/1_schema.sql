@@ -1,4 +1,4 @@
--- The lcs.* tables the module reads and writes (the columns it uses only), SQLite.
+-- The lcs.* tables the module reads and writes (the columns it uses only), SQLite; the ERP's numeric(19,6) is real here.
 -- Record numbers: subjects in lcs.subjekty (cislo_subjektu), nonsubjects in their table (cislo_nonsubjektu).
 
 -- platform: subjects, folders and relations
@@ -18,24 +18,25 @@ create table lcs.template (cislo_nonsubjektu integer primary key autoincrement, 
 create table lcs.zakazky_config (cislo_nonsubjektu integer primary key autoincrement, cislo_poradace int,
   poradac_faktur int, poradac_faktur_v_mene int, poradac_predfaktur int, poradac_zaloh_faktur int, poradac_faktur_duflex int,
   archiv_predkalkulace int, poradac_predkalkulaci int, archiv_zakazky int, adresar_pro_dtp_archiv varchar(255), dms_mnozstvi int, dms_duflex int,
-  tolerance_predkalkulace numeric(19,6), historie_pro_plan int, planovaci_algoritmus char(1), polozka_pro_min_cenu int, polozka_pro_dopravne int, dph_pro_slevu int, ucet_pro_slevu int, utvar_pro_slevu int);
+  tolerance_predkalkulace real, historie_pro_plan int, planovaci_algoritmus char(1), polozka_pro_min_cenu int, polozka_pro_dopravne int, dph_pro_slevu int, ucet_pro_slevu int, utvar_pro_slevu int);
 create table lcs.zakaznik (cislo_nonsubjektu integer primary key autoincrement, organizace int, dobropisovat_slevy char(1), archivace char(1),
   avizovat_dopravu char(1), dtp char(1), nazev_dtp varchar(60), tiskova_tabulka char(1), tiskova_tabulka_format varchar(10), tiskova_tabulka_pocet int,
   priloha_dodacich_listu int, priloha_faktur_vydanych int, pdf_dodaci_list int, pdf_dodaci_list_nazev varchar(100), pdf_faktura_vydana int, pdf_faktura_vydana_nazev varchar(100),
-  sleva numeric(19,6), kontrola_spolecne_fakturace char(1), mez_pro_fakturaci_dopravy numeric(19,6), minimalni_cena_zakazky numeric(19,6), skonto_fce int);
+  sleva real, kontrola_spolecne_fakturace char(1), mez_pro_fakturaci_dopravy real, minimalni_cena_zakazky real, skonto_fce int);
 create table lcs.stav_zakazky (cislo_nonsubjektu integer primary key autoincrement, zakazka int, pracoviste int, stav varchar(2), datum datetime, zamestnanec int);
 
 -- module: stock items, delivery, workers, machines, production
 create table lcs.polozky_hlavicka (cislo_subjektu integer primary key, plati_do datetime, druh char(1), fakturovat char(1), plocha char(1), souctovat char(1),
-  je_soucet char(1), k_expedici char(1), merna_jednotka int, jednotka varchar(10), stav char(1), cena_merna numeric(19,6), cena_kusova numeric(19,6),
-  mzdova_slozka int, kontrola char(1), skupina_fakturace int, podminka_pausalu int, dph int, kontace int, merna_hmotnost numeric(19,6));
+  je_soucet char(1), k_expedici char(1), merna_jednotka int, jednotka varchar(10), stav char(1), cena_merna real, cena_kusova real,
+  mzdova_slozka int, kontrola char(1), skupina_fakturace int, podminka_pausalu int, dph int, kontace int, merna_hmotnost real,
+  cena_rozvrhovani real, datum_ceny datetime, obdobi int);
 create table lcs.dodani (cislo_subjektu integer primary key, obj_dopravu char(1), fakturovat_dopravu char(1));
-create table lcs.pracovnik (cislo_subjektu integer primary key, zamestnanec int, kontrolor char(1), kalendar int, kategorie int, koeficient numeric(19,6), skupina int,
+create table lcs.pracovnik (cislo_subjektu integer primary key, zamestnanec int, kontrolor char(1), kalendar int, kategorie int, koeficient real, skupina int,
   planovaci_expozitura int, mistr int);
 create table lcs.pstroje (cislo_subjektu integer primary key, pocet_barev int);
-create table lcs.ripovani (cislo_nonsubjektu integer primary key autoincrement, vyrobek int, pocet_barev int, pracoviste int, pridavek numeric(19,6));
+create table lcs.ripovani (cislo_nonsubjektu integer primary key autoincrement, vyrobek int, pocet_barev int, pracoviste int, pridavek real);
 create table lcs.skupiny_fakt (cislo_subjektu integer primary key, soucet_na_fakture char(1));
-create table lcs.provize (cislo_nonsubjektu integer primary key autoincrement, organizace int, skupina_zbozi int, provize numeric(19,6));
+create table lcs.provize (cislo_nonsubjektu integer primary key autoincrement, organizace int, skupina_zbozi int, provize real);
 create table lcs.ceatpd (cislo_subjektu integer primary key, kalendar int, rok int, mesic int, den int, den_v_tydnu int, kod char(1), svatek char(1), od datetime, "do" datetime);
 create table lcs.planovaci_kalendar (cislo_subjektu integer primary key);
 create table lcs.kontrolni_list_22 (cislo_nonsubjektu integer primary key autoincrement, operace_postupu int, kontrola int, zamestnanec int, kontrolor char(1), datum_potvrzeni datetime);
@@ -46,9 +47,9 @@ create table lcs.prilohy (cislo_nonsubjektu integer primary key autoincrement, n
 create table lcs.soutisk_znacky (cislo_subjektu integer primary key, nazev varchar(100));
 create table lcs.vzorce (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.tabulkove_zkraceni_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.mindot_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), mindot numeric(19,6));
+create table lcs.mindot_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), mindot real);
 create table lcs.vystupni_zarizeni_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.lineatura_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), lineatura numeric(19,6));
+create table lcs.lineatura_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), lineatura real);
 create table lcs.pcenik (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.barva_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.orez_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
@@ -62,7 +63,7 @@ create table lcs.typ_desky (cislo_nonsubjektu integer primary key autoincrement,
 create table lcs.inkjet_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.inkjet_medium_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.provize_synebex (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), duflex char(1), zamestnanec int, kalendar int,
-  castka numeric(19,6), snizeny_podil numeric(19,6), datum_uhrady datetime);
+  castka real, snizeny_podil real, datum_uhrady datetime);
 create view lcs.gat_dealer_provize_synebex as select * from provize_synebex where ifnull(duflex,'N')='N';
 create view lcs.gat_dealer_provize_duflex as select * from provize_synebex where duflex='A';
 create table lcs.vychozi_struktury_povrchu_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
@@ -73,10 +74,10 @@ create table lcs.struktura_hrany_22 (cislo_nonsubjektu integer primary key autoi
 -- orders through production
 -- positions 3 (datum_prijeti) and 22 (zakaznik) are read by position (OdvedeniOperaceInst)
 create table lcs.zakazky (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), datum_prijeti datetime, nazev_subjektu varchar(200),
-  stav_zakazky varchar(2), aktualni_operace int, stav_plan char(1), zac_plan datetime, konec_plan datetime, delka_planu numeric(19,6), datum_etapa datetime,
-  leader int, pracovnik int, zamek char(1), dodaci_list int, utvar_vynosu int, sleva numeric(19,6), predkalkulace int, kontrola_evidence char(1),
+  stav_zakazky varchar(2), aktualni_operace int, stav_plan char(1), zac_plan datetime, konec_plan datetime, delka_planu real, datum_etapa datetime,
+  leader int, pracovnik int, zamek char(1), dodaci_list int, utvar_vynosu int, sleva real, predkalkulace int, kontrola_evidence char(1),
   vyrobek int, c_objednavky varchar(40), zakaznik int, fakturovat_na int, stocky_do int, zpusob_dodani int, fakturovat_dopravu char(1), stav_fakturace varchar(2),
-  datum_fak datetime, datum_exp datetime, expedoval int, hmotnost numeric(19,6), tisk_dodak char(1), typ_uhrady varchar(10), dtp char(1), c_tisku varchar(40),
+  datum_fak datetime, datum_exp datetime, expedoval int, hmotnost real, tisk_dodak char(1), typ_uhrady varchar(10), dtp char(1), c_tisku varchar(40),
   kategorie int, tiskarna int);
 create table lcs.etapa_zakazky (cislo_nonsubjektu integer primary key autoincrement, zakazka int, vyrobni_etapa int, expozitura int, utvar int, poradi int,
   termin_etapy datetime, datum_ukonceni datetime, kolo_etapy int, oprava char(1), pocet_oprav int, opakovani int);
@@ -84,27 +85,27 @@ create table lcs.operace_postupu (cislo_nonsubjektu integer primary key autoincr
   expozitura int, vyrobni_etapa int, poradi int, datum_zahajeni datetime, zahajil int, rucni_modifikace char(1), tisk int default 0);
 create table lcs.pracoviste (cislo_subjektu integer primary key, aktivni char(1), skupina int, poradi int, filtr int, koncovy_typ char(1), planovani char(1), obj_dopravy char(1));
 create table lcs.sledovani_22 (cislo_nonsubjektu integer primary key autoincrement, operace_postupu int, zakazka int, pracovnik int, tiskarna int, datum_prevzeti datetime,
-  datum_ukonceni datetime, datum_etapa datetime, kategorie int, delka_planu numeric(19,6), zac_plan datetime, konec_plan datetime, opakovani int, kolo_etapy int,
+  datum_ukonceni datetime, datum_etapa datetime, kategorie int, delka_planu real, zac_plan datetime, konec_plan datetime, opakovani int, kolo_etapy int,
   oprava char(1), pocet_bodu int, vyloucit_z_planovani char(1) default 'N');
 create table lcs.uda_expozitura_vlastni (cislo_subjektu integer primary key, planovaci_expozitura int);
 create table lcs.kontrola_operace_22 (cislo_subjektu integer primary key, reference_subjektu varchar(40), nazev_subjektu varchar(200),
   potvrzuje_operator char(1), potvrzuje_kontrolor char(1), podminka_kontroly int);
 -- positions 0 (zakazka), 6 (polozka), 12 (mnozstvi), 38 (pocet) and 40 (oprava) are read by position (OdvedeniOperaceInst)
 create table lcs.evidence (zakazka int, datum datetime, zamestnanec int, operace_postupu int, pracoviste int, separace int, polozka int,
-  sirka numeric(19,6), delka numeric(19,6), jednotka varchar(10), plocha char(1), souctovat char(1), mnozstvi numeric(19,6), je_soucet char(1),
-  cena_merna_kalk numeric(19,6), cena_kusova_kalk numeric(19,6), cena_kalk numeric(19,6), cena_var numeric(19,6), cena_jednotkova numeric(19,6),
+  sirka real, delka real, jednotka varchar(10), plocha char(1), souctovat char(1), mnozstvi real, je_soucet char(1),
+  cena_merna_kalk real, cena_kusova_kalk real, cena_kalk real, cena_var real, cena_jednotkova real,
   zamek_ceny char(1), vyuc_fak char(1), vyuc_mzdy char(1), mzdova_slozka int, fakturovat char(1), expedice char(1), kolo_etapy int, opakovani int,
-  fakturacni_podminka int, merna_hmotnost numeric(19,6), poznamka varchar(255), cislo_nonsubjektu integer primary key autoincrement,
-  faktura int, datum_fakturace datetime, mzdovy_doklad int, datum_mzdy datetime, pocet_bodu numeric(19,6), koeficient numeric(19,6), kategorie int,
-  pocet numeric(19,6), utvar int, oprava char(1));
+  fakturacni_podminka int, merna_hmotnost real, poznamka varchar(255), cislo_nonsubjektu integer primary key autoincrement,
+  faktura int, datum_fakturace datetime, mzdovy_doklad int, datum_mzdy datetime, pocet_bodu real, koeficient real, kategorie int,
+  pocet real, utvar int, oprava char(1));
 create table lcs.faktura_vydana_hlavicka (cislo_subjektu integer primary key, cislo_poradace int, organizace int, datum_porizeni datetime, datum_splatnosti datetime,
-  castka_zaklad numeric(19,6), castka_celkem numeric(19,6), datum_duzp datetime, switch_mena char(1), kod_meny varchar(3), datum_kurzu datetime, obchodni_pripad int,
-  typ_uhrady varchar(10), cislo_ban_spoj_vlastni_pp int, cislo_penal_fce int, dodaci_podminky int, stav varchar(2) default '0', zbyva_uhradit numeric(19,6),
-  zbyva_uhradit_mena numeric(19,6), castka_skonto numeric(19,6), castka_skonto_mena numeric(19,6), typ_skonta char(1));
+  castka_zaklad real, castka_celkem real, datum_duzp datetime, switch_mena char(1), kod_meny varchar(3), datum_kurzu datetime, obchodni_pripad int,
+  typ_uhrady varchar(10), cislo_ban_spoj_vlastni_pp int, cislo_penal_fce int, dodaci_podminky int, stav varchar(2) default '0', zbyva_uhradit real,
+  zbyva_uhradit_mena real, castka_skonto real, castka_skonto_mena real, typ_skonta char(1));
 create table lcs.faktura_vydana_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, nazev varchar(200), obchodni_pripad int,
-  pocet numeric(19,6), cena_jedn numeric(19,6), cena_jedn_mena numeric(19,6), cena_zaklad numeric(19,6), kod_dph varchar(10), sazba_dph numeric(19,6), cena_celkem numeric(19,6),
-  kontace int, utvar int, netto numeric(19,6), cislo_radky int);
-create table lcs.mzdove_slozky (cislo_nonsubjektu integer primary key autoincrement, zamestnanec int, kalendar int, cms int, koruny numeric(19,6));
+  pocet real, cena_jedn real, cena_jedn_mena real, cena_zaklad real, kod_dph varchar(10), sazba_dph real, cena_celkem real,
+  kontace int, utvar int, netto real, cislo_radky int);
+create table lcs.mzdove_slozky (cislo_nonsubjektu integer primary key autoincrement, zamestnanec int, kalendar int, cms int, koruny real);
 
 -- work recording and pricing
 create table lcs.org_odberatel (organizace int, kod_meny varchar(3));
@@ -115,24 +116,36 @@ create table lcs.produkt_hlavicka (cislo_subjektu integer primary key, cislo_por
 create table lcs.separace_22 (cislo_nonsubjektu integer primary key autoincrement, nazev_barvy varchar(100));
 create table lcs.zakazkovy_cenik_hlavicka_22 (cislo_subjektu integer primary key, zakaznik int, polozka int, jednotka varchar(10));
 create table lcs.zakazkovy_cenik_polozka_22 (cislo_objektu integer primary key autoincrement, cislo_subjektu int, cislo_radky int, podminka int,
-  cena_merna numeric(19,6), cena_kusova numeric(19,6), datum_nove_ceny datetime, nova_cena_merna numeric(19,6), nova_cena_kusova numeric(19,6));
+  cena_merna real, cena_kusova real, datum_nove_ceny datetime, nova_cena_merna real, nova_cena_kusova real);
 create table lcs.predkalkulace_hlavicka (cislo_subjektu integer primary key, zakaznik int, kod_meny varchar(3), tiskarna int, predano int, predano_kdy datetime,
-  predano_jak char(1), objednavka varchar(40), datum datetime, datum_ceny datetime, sleva numeric(19,6), pocet_barev int, pocet_uzitku int,
-  nabid_vec varchar(255), nabid_text varchar(2000), stav_fakturace varchar(2), cena_celk numeric(19,6));
+  predano_jak char(1), objednavka varchar(40), datum datetime, datum_ceny datetime, sleva real, pocet_barev int, pocet_uzitku int,
+  nabid_vec varchar(255), nabid_text varchar(2000), stav_fakturace varchar(2), cena_celk real);
 create table lcs.predkalkulace_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, pracoviste int, polozka int, podminka int,
-  sirka numeric(19,6), delka numeric(19,6), mnozstvi numeric(19,6), pocet numeric(19,6), jednotka varchar(10),
-  plocha char(1), souctovat char(1), je_soucet char(1), cena_merna_kalk numeric(19,6), cena_kusova_kalk numeric(19,6), cena_merna numeric(19,6),
-  cena_kusova numeric(19,6), cena numeric(19,6));
+  sirka real, delka real, mnozstvi real, pocet real, jednotka varchar(10),
+  plocha char(1), souctovat char(1), je_soucet char(1), cena_merna_kalk real, cena_kusova_kalk real, cena_merna real,
+  cena_kusova real, cena real);
 
 -- shipping, invoicing and documents
 create table lcs.dodaci_list (cislo_subjektu integer primary key);
 create table lcs.kody_dph (cislo_subjektu integer primary key, kod_dph varchar(10));
-create table lcs.sazby_dph (kod_dph varchar(10), platnost_od datetime, sazba_dph numeric(19,6));
-create table lcs.kurzovy_listek (datum_listku datetime, kod_kurzu varchar(4), kod_meny varchar(3), pocet_meny int, kurz numeric(19,6));
-create table lcs.saldo (cislo_subjektu integer primary key, organizace int, pocetkc numeric(19,6), pocetmeny numeric(19,6), pz varchar(40), kod_meny varchar(3), cislo_uctu int);
-create table lcs.interni_doklad_hlavicka (cislo_subjektu integer primary key, datum_pripadu datetime);
-create table lcs.interni_doklad_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, cislo_organizace int, castka numeric(19,6),
-  castka_mena numeric(19,6), castka_celkem_mena numeric(19,6), parovaci_znak varchar(40), kod_meny varchar(3), cislo_ucet int, strana char(1));
+create table lcs.sazby_dph (kod_dph varchar(10), platnost_od datetime, sazba_dph real);
+create table lcs.kurzovy_listek (datum_listku datetime, kod_kurzu varchar(4), kod_meny varchar(3), pocet_meny int, kurz real);
+create table lcs.saldo (cislo_subjektu integer primary key, organizace int, pocetkc real, pocetmeny real, pz varchar(40), kod_meny varchar(3), cislo_uctu int);
+create table lcs.interni_doklad_hlavicka (cislo_subjektu integer primary key, datum_pripadu datetime, poznamka varchar(255), stav char(1));
+create table lcs.interni_doklad_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, cislo_organizace int, castka real,
+  castka_mena real, castka_celkem_mena real, parovaci_znak varchar(40), kod_meny varchar(3), cislo_ucet int, strana char(1),
+  skupina int, datum_pripadu datetime, obchodni_pripad int, cislo_utvar int);
 create table lcs.noris_implicit_functions_params (parametry_funkci int, kategorie_nebo_uzivatel char(1), kategorie int, params_function_number int, trida int,
   trida_nebo_poradac char(1), poradac int);
 create table lcs.noris_functions_params (cislo_nonsubjektu integer primary key autoincrement, parametry varchar(1000));
+
+-- costing and accounting
+create table lcs.karty (cislo_subjektu integer primary key, merna_jednotka int);
+create table lcs.prepocet_mj (jednotka_z int, jednotka_na int, karta int, koeficient real);
+create table lcs.sk_hlavicka (cislo_subjektu integer primary key, druh_sk_pohyb int, datum datetime);
+create table lcs.sk_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, typ char(1), stav char(1), pocet real,
+  cena_evid_jedn real, jednotka int, zdroj int);
+create table lcs.obdobi (cislo_obdobi integer primary key, druh varchar(20), od datetime, "do" datetime);
+create table lcs.objekt_ucetnipohyb (cislo_subjektu int, cislo_objektu int, pripad datetime, obchodni_pripad int, pocetkc real, utvar int, ucet int, strana char(1));
+create table lcs.cenik (cislo_subjektu integer primary key, zbozi int, utvar int);
+create table lcs.zbozi (cislo_subjektu integer primary key, utvar1 int);

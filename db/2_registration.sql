@@ -18,6 +18,9 @@ insert into lcs.tridy values
  (41, 'Expozitura', null, 'A', null, null),
  (33, 'Interní doklad', 'interni_doklad_hlavicka', 'A', 'Noris.LCS.Accounting.InternalAccDocInst, Noris.Stubs', 'interni_doklad_polozka'),
  (140, 'Kód DPH', 'kody_dph', 'A', null, null),
+ (46, 'Ceník', 'cenik', 'A', null, null),
+ (343, 'Skladová karta', 'karty', 'A', null, null),
+ (347, 'Zboží', 'zbozi', 'A', null, null),
  (145, 'Dokument', null, 'A', null, null),
  (1700, 'Saldo', 'saldo', 'A', null, null),
  (1790, 'Externí dokument', 'externi_soubor', 'A', null, null),
@@ -83,7 +86,7 @@ insert into lcs.poradace values
  (22034, 'Stroje', 22034), (22035, 'Plánovací kalendář', 22036), (22037, 'Pracovníci', 22037), (22038, 'Druhy dodání', 22038),
  (22039, 'Skupiny fakturace', 22039), (22229, 'Kontrolní listy', 22299), (22269, 'Výrobní etapy', 22269),
  (22032, 'Soutisk co', 22902), (22033, 'Soutisk kde', 22902),
- (41, 'Expozitury', 41), (33, 'Interní doklady', 33), (34, 'Vyrovnání salda', 33), (140, 'Kódy DPH', 140), (145, 'Dokumenty', 145), (1700, 'Saldo', 1700),
+ (41, 'Expozitury', 41), (33, 'Interní doklady', 33), (34, 'Vyrovnání salda', 33), (140, 'Kódy DPH', 140), (46, 'Ceníky', 46), (343, 'Skladové karty', 343), (347, 'Zboží', 347), (145, 'Dokumenty', 145), (1700, 'Saldo', 1700),
  (1790, 'Externí dokumenty', 1790), (22363, 'Dodací listy', 22397), (66, 'Faktury v měně', 65), (67, 'Předfaktury', 65), (68, 'Zálohové faktury', 65),
  (22097, 'Archiv zakázek', 22017), (22098, 'Archiv předkalkulací', 22005), (65, 'Faktury vydané', 65), (70, 'Dobropisy vydané', 70), (483, 'Mzdové složky', 483), (22015, 'Operace', 22015),
  (22017, 'Zakázky', 22017), (22005, 'Předkalkulace', 22005), (22012, 'Odvedení operací', 22018),
@@ -146,7 +149,11 @@ insert into lcs.vztahy values
  (23678, 'Faktura - dodací list', 65, 22397, null),
  (1130, 'Faktura - dodací podmínky', 65, 12, 'dodaci_podminky'),
  (1131, 'Faktura - organizace', 65, 12, 'organizace'),
- (23672, 'Dodací list - badge', 22397, 22017, null);
+ (23672, 'Dodací list - badge', 22397, 22017, null),
+ (3388, 'Ceník - zboží', 46, 347, 'zbozi'),
+ (23145, 'Zdroj pro rozvrhování mezi kartami', 343, 22016, null),
+ (23164, 'Položka - výrobní etapa', 33, 22269, null),
+ (23165, 'Položka - provázané etapy výrobní', 33, 22269, null);
 
 insert into lcs.funkce values
  (22601, 12, 'create_zakaznika', 'Vytvořit zákazníka', 'Noris.Cyvelin.Synebex.CreateZakaznikaCwl', null),
@@ -203,11 +210,19 @@ insert into lcs.funkce values
  (22783, 22017, 'ukonceni', 'Ukončení', 'Noris.Cyvelin.Synebex.PlanovaniCwl', 'pocet_bodu,int,oprava,string,odebrat,int'),
  (22784, 22017, 'zaplanuj', 'Zaplánovat', 'Noris.Cyvelin.Synebex.PlanovaniCwl', null);
 
+insert into lcs.funkce values
+ (22790, 22016, 'VypocetCenyProRozvrhovani', 'Výpočet ceny pro rozvrhování', 'Noris.Cyvelin.Synebex.VypocetCenyProRozvrhovaniCwl', 'obdobi,int,druh_sk_pohyb,int'),
+ (22791, 33, 'PreuctovaniVyrobnichNakladu', 'Přeúčtování výrobních nákladů', 'Noris.Cyvelin.Synebex.PreuctovaniVyrobnichNakladuCwl', 'poradac,int,nakladovy_ucet,int,vynosovy_ucet,int'),
+ (22792, 33, 'zauctovani', 'Zaúčtování', 'Noris.Srv.ZauctovaniCwl, Noris.Stubs', null),
+ (22793, 22017, 'KartyRRVystaveniID', 'Vystavení ID z karet', 'Noris.LCS.MIS.KartyRRVystaveniIDCwl, Noris.Stubs', null),
+ (22794, 22269, 'KartyRRVystaveniID', 'Vystavení ID z karet', 'Noris.LCS.MIS.KartyRRVystaveniIDCwl, Noris.Stubs', null);
+
 insert into lcs.procedury values ('nsp_get_sazba_dph', 'select sazba_dph from lcs.sazby_dph where kod_dph = @kod_dph and platnost_od <= @datum order by platnost_od desc limit 1');
 
 insert into lcs.konfigurace_trid values (22017, 'zakazky_config');
 
-insert into lcs.rozsireni values ('P', 22017, 'Noris.Cyvelin.Synebex.PrintRecordFtr'), ('T', 65, 'Noris.Cyvelin.Synebex.ClassExtender65'), ('F', 835, 'Noris.Cyvelin.Synebex.FunctionExtender835');
+insert into lcs.rozsireni values ('P', 22017, 'Noris.Cyvelin.Synebex.PrintRecordFtr'), ('T', 65, 'Noris.Cyvelin.Synebex.ClassExtender65'), ('F', 835, 'Noris.Cyvelin.Synebex.FunctionExtender835'),
+ ('T', 46, 'Noris.Cyvelin.Synebex.ClassExtender46'), ('F', 22793, 'Noris.Cyvelin.Synebex.KartyRRVystaveniIDFE'), ('F', 22794, 'Noris.Cyvelin.Synebex.KartyRRVystaveniIDFE');
 
 insert into lcs.editstyly values ('typ_kontroly_22', 'N', 'Operátor'), ('typ_kontroly_22', 'A', 'Kontrolor'), ('typ_kontroly_22', 'Z', 'Zrušeno'),
  ('stav_fakturace_odvedeni_22', 'N', 'Nový'), ('stav_fakturace_odvedeni_22', 'K', 'Zkalkulováno'), ('stav_fakturace_odvedeni_22', 'C', 'Zkontrolováno'),
@@ -223,6 +238,7 @@ insert into lcs.formulare values
  ('/app/cyvelin/synebex/forms/w_odvadeni_operaci', 'polozky', 1, null),
  ('/app/cyvelin/synebex/forms/w_kontrola_predkalkulace', 'browse', 0, null),
  ('trida 22301', 'MasterTable', 0, 'kod_meny,string'),
+ ('trida 46', 'MasterTable', 0, 'utvar_refer,string'),
  ('trida 22042', 'MasterTable', 0, 'kalendar,datetime=today,pracovni,string,svatek,string,od,datetime,do,datetime,rok,int,mesic,int'),
  ('trida 22005', 'EntriesTable', 0, 'podminka_nazev,string,cenik,string');
 

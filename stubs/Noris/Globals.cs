@@ -10,6 +10,11 @@ namespace Noris.LCS.Base
     {
         public static DateTime GetDate() => DateTime.Today;
 
+        /// <summary>Whether quantities in one unit convert to the other (on the card): 1 when they do, else 0 (lcs.prepocet_mj).</summary>
+        public static void GetPrepocetMJ(int unitTo, int unitFrom, int card, ref int conversion) =>
+            conversion = unitTo == unitFrom || Noris.Srv.SqlSelect.GetInt32("select count(*) from lcs.prepocet_mj where (jednotka_z=" + unitFrom + " and jednotka_na=" + unitTo
+                + " or jednotka_z=" + unitTo + " and jednotka_na=" + unitFrom + ") and ifnull(karta," + card + ")=" + card) > 0 ? 1 : 0;
+
         /// <summary>The form shows the instance read-only.</summary>
         public static void FormProtectInstance(Noris.Srv.NrsInstance instance) => instance.FormProtected = true;
     }

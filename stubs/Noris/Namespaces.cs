@@ -48,3 +48,4 @@ namespace Noris.LCS.Base.WorkClasses { internal static class NamespaceMarker { }
 namespace Noris.LCS.Base.WorkflowTasks { internal static class NamespaceMarker { } }
 namespace Noris.Srv.DataAccess { internal static class NamespaceMarker { } }
 namespace Noris.LCS.MIS { internal static class NamespaceMarker { } }
+namespace Noris.Accounting.Const { internal static class NamespaceMarker { } }

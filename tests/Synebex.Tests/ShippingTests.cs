@@ -175,7 +175,7 @@ update zakaznik set priloha_dodacich_listu=9; update zamestnanci set exchange_ad
             Assert.Contains("CHYBA: Cílový pořadač musí být zadán.", h.Start("run 1700 IDVyrovnaniSalda 150", ""));
             h.Start("run 1700 IDVyrovnaniSalda 150", "34");
             Assert.Equal("34|M:151:12.5,D:600:12.5", h.Value("select s.cislo_poradace||'|'||group_concat(p.strana||':'||p.cislo_ucet||':'||p.castka) from interni_doklad_polozka p join subjekty s on s.cislo_subjektu=p.cislo_subjektu"));
-            Assert.Equal("0|-12.5|Z", h.Value("select zbyva_uhradit||'|'||castka_skonto||'|'||typ_skonta from faktura_vydana_hlavicka"));
+            Assert.Equal("0|-12.5|Z", h.Value("select cast(zbyva_uhradit as int)||'|'||castka_skonto||'|'||typ_skonta from faktura_vydana_hlavicka"));
         }
 
         [Fact]

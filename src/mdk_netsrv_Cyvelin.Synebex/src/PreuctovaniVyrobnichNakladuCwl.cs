@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using Noris.Srv;
 using Noris.LCS.Base;
+using Xal;
 
 
 namespace Noris.Cyvelin.Synebex

@@ -148,6 +148,9 @@ namespace Noris.Srv
         public static int ExecuteNonQuery(string sql) => Db.Execute(sql);
 
         public static decimal GetDecimal(string sql) => GetValue<decimal?>(sql) ?? 0m;
+        /// <summary>Relates an entry of a document to a subject (lcs.objektsubjekt).</summary>
+        public static void AddDynamicEntryRelation(int document, int entry, int subject, int relation) =>
+            Db.Execute("insert into lcs.objektsubjekt (cislo_vztahu, cislo_dokladu, cislo_objektu, cislo_subjektu) values (" + relation + "," + document + "," + entry + "," + subject + ")");
         public static long GetInt64(string sql, long def) => GetValue<long?>(sql) ?? def;
         public static DateTime GetDateTime(string sql, DateTime def) => GetValue<DateTime?>(sql) ?? def;
         public static Datastore RetrieveDatastore(string sql)

@@ -38,6 +38,7 @@ namespace Noris.Srv
                 foreach (string script in Directory.GetFiles(ScriptFolder, "*.sql").OrderBy(f => f, StringComparer.Ordinal))
                     ExecuteRaw(File.ReadAllText(script));
             DbTransaction.Reset();
+            Periods.Reset();
             OutputFolder = Directory.CreateDirectory(Path.GetFullPath(file) + ".out").FullName;
             Repository.Load();
         }
@@ -191,6 +192,11 @@ namespace Noris.Srv
             sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"(?<=[\s,(.])do(?=\s*(,|=|<|>|\)|\bfrom\b|\bis\b|$))", "\"do\"", RegexOptions.IgnoreCase);   // the column "do"
             sql = _SelectAliases(sql);
+            // lcs.nf_get_prepocet_mj(target unit, source unit, card): target units in one source unit (lcs.prepocet_mj)
+            sql = Regex.Replace(sql, @"lcs\.nf_get_prepocet_mj\(([^(),]+),([^(),]+),([^(),]+)\)", m =>
+                "(select case when " + m.Groups[1].Value + " = " + m.Groups[2].Value + " then 1 else (select case when jednotka_z = " + m.Groups[2].Value + " then koeficient else 1.0 / koeficient end"
+                + " from lcs.prepocet_mj where (jednotka_z = " + m.Groups[2].Value + " and jednotka_na = " + m.Groups[1].Value + " or jednotka_z = " + m.Groups[1].Value + " and jednotka_na = " + m.Groups[2].Value + ")"
+                + " and ifnull(karta, " + m.Groups[3].Value + ") = " + m.Groups[3].Value + " order by karta desc limit 1) end)", RegexOptions.IgnoreCase);
             sql = _DatePart.Replace(sql, m => m.Groups[1].Value + "('" + m.Groups[2].Value.ToLowerInvariant() + "',");
             // update t set … from t alias join … where … → update t set … where rowid in (select alias.rowid from t alias join … where …)
             var u = _UpdateFrom.Match(sql);

@@ -83,3 +83,99 @@ namespace Noris.LCS.Accounting
     /// <summary>Internal accounting document (class 33): header and entries.</summary>
     public class InternalAccDocInst : Noris.Srv.NrsInstance { }
 }
+
+namespace Noris.Srv
+{
+    /// <summary>An accounting period: its name, number and dates (rows of lcs.obdobi).</summary>
+    public class RecordPeriod
+    {
+        public int Number { get; internal set; }
+        public DateTime From { get; internal set; }
+        public DateTime To { get; internal set; }
+    }
+
+    /// <summary>The user's current periods: by default the one containing today.</summary>
+    public static class Periods
+    {
+        static readonly System.Collections.Generic.Dictionary<string, RecordPeriod> _current = new();
+
+        public static RecordPeriod GetPeriod(string name) => _current.TryGetValue(name, out var p) ? p : GetPeriod(name, Noris.LCS.Base.Globals.GetDate());
+
+        public static RecordPeriod GetPeriod(string name, DateTime date)
+        {
+            var t = Db.Query("select cislo_obdobi, od, \"do\" from lcs.obdobi where druh=" + Format.ToSql(name) + " and od <= " + Format.ToSql(date) + " and \"do\" >= " + Format.ToSql(date.Date));
+            if (t.Rows.Count == 0) throw Message.Fail("Pro datum " + date.ToString("d.M.yyyy") + " neexistuje období " + name + ".");
+            return new RecordPeriod { Number = Convert.ToInt32(t.Rows[0][0]), From = (DateTime)t.Rows[0][1], To = (DateTime)t.Rows[0][2] };
+        }
+
+        public static int ComparePeriods(string name, RecordPeriod a, RecordPeriod b) => a.From.CompareTo(b.From);
+        public static void SetPeriod(string name, RecordPeriod period) => _current[name] = period;
+        internal static void Reset() => _current.Clear();
+    }
+
+    /// <summary>Posts internal accounting documents: a movement per entry (lcs.objekt_ucetnipohyb) in the current accounting period.</summary>
+    public class ZauctovaniCwl : NrsCowley
+    {
+        public void zauctovani()
+        {
+            var doc = NrsInstance.GetInstance(ClassNumber);
+            var period = Periods.GetPeriod("ucetni");
+            foreach (int record in RecordNumbers)
+            {
+                doc.Retrieve(record);
+                var date = doc.Master.GetItemDateTime(0, "datum_pripadu", DateTime.MinValue);
+                if (date < period.From || date > period.To) Message.ErrorWithContext(ClassNumber, FolderNumber, record, "Datum případu není v aktuálním účetním období.");
+                for (int i = 0; i < doc.Entries.Rows.Count; i++)
+                    Db.Execute("insert into lcs.objekt_ucetnipohyb (cislo_subjektu, cislo_objektu, pripad, obchodni_pripad, pocetkc, utvar, ucet, strana) values (@d,@o,@p,@z,@c,@u,@a,@s)",
+                        new System.Collections.Generic.Dictionary<string, object> { ["@d"] = record, ["@o"] = doc.Entries.GetItem(i, "cislo_objektu"), ["@p"] = doc.Entries.GetItem(i, "datum_pripadu") ?? date,
+                            ["@z"] = doc.Entries.GetItem(i, "obchodni_pripad"), ["@c"] = doc.Entries.GetItem(i, "castka"), ["@u"] = doc.Entries.GetItem(i, "cislo_utvar"),
+                            ["@a"] = doc.Entries.GetItem(i, "cislo_ucet"), ["@s"] = doc.Entries.GetItem(i, "strana") });
+                Db.Execute("update lcs.interni_doklad_hlavicka set stav='Z' where cislo_subjektu=" + record);
+                Message.InfoWithContext(ClassNumber, FolderNumber, record, "Doklad zaúčtován.");
+            }
+        }
+    }
+
+    public static class DataRowExtensions
+    {
+        public static int GetItemInt32(this System.Data.DataRow row, string column) => Datastore.GetItemInt32(row, column);
+        public static int GetItemInt32(this System.Data.DataRow row, string column, int def) => Datastore.GetItemInt32(row, column, def);
+        public static decimal GetItemDecimal(this System.Data.DataRow row, string column) => Datastore.GetItemDecimal(row, column);
+        public static DateTime GetItemDateTime(this System.Data.DataRow row, string column, DateTime def) => Datastore.GetItemDateTime(row, column, def);
+    }
+}
+
+namespace Noris.LCS.MIS
+{
+    using Noris.Srv;
+
+    /// <summary>Issues an internal document from the cards: a line for each selected subject, which the extenders fill.</summary>
+    public class KartyRRVystaveniIDCwl : NrsCowley
+    {
+        public class PridejSubjektPolozkaEventArgs : EventArgs
+        {
+            public int CisloTridy { get; internal set; }
+            public int Subjekt { get; internal set; }
+            public INrsInstance InstID { get; internal set; }
+            public int Row { get; internal set; }
+            public bool Podporovano { get; set; }
+        }
+
+        public event EventHandler<PridejSubjektPolozkaEventArgs> PridejSubjektPolozkaEvent;
+
+        public void KartyRRVystaveniID()
+        {
+            var doc = NrsInstance.GetInstance(33);
+            doc.Reset();
+            doc.Master.SetItem(0, "datum_pripadu", Noris.LCS.Base.Globals.GetDate());
+            foreach (int subject in RecordNumbers)
+            {
+                var e = new PridejSubjektPolozkaEventArgs { CisloTridy = SqlSelect.GetClassNumber(subject), Subjekt = subject, InstID = doc, Row = doc.NewEntry() };
+                PridejSubjektPolozkaEvent?.Invoke(this, e);
+                if (!e.Podporovano) Message.WarningWithContext(e.CisloTridy, 0, subject, "Subjekt této třídy nelze na doklad přidat.");
+            }
+            doc.Update();
+            ResultSet.Add(doc.RecordNumber);
+        }
+    }
+}

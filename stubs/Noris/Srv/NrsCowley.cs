@@ -20,6 +20,7 @@ namespace Noris.Srv
     }
 
     public enum AuditResult { Yes, YesButNotActed, No }
+    public class InitParamsEventArgs : EventArgs { public bool Visible { get; set; } = true; }
 
     /// <summary>The progress bar of a function.</summary>
     public class Progress
@@ -163,6 +164,10 @@ namespace Noris.Srv
         protected virtual void Done(DoneEventArgs e) { }
         protected virtual void FormCodeTable(object dataForm, Noris.UI.DataForm.CodeTableEventArgs e) { }
         protected virtual void RelationData(RelationDataEventArgs e) { }
+        /// <summary>The parameter dialog's settings: Visible false skips it.</summary>
+        protected virtual void InitParams(InitParamsEventArgs e) { }
+        /// <summary>The function has a stored set of implicit parameters.</summary>
+        public bool HasImplicitParams => false;
         protected virtual void RelationFill(RelationFillEventArgs e) { }
 
         public void Dispose() { }

@@ -49,3 +49,12 @@ namespace Noris.LCS.Base.WorkflowTasks { internal static class NamespaceMarker {
 namespace Noris.Srv.DataAccess { internal static class NamespaceMarker { } }
 namespace Noris.LCS.MIS { internal static class NamespaceMarker { } }
 namespace Noris.Accounting.Const { internal static class NamespaceMarker { } }
+namespace Noris.Web { internal static class NamespaceMarker { } }
+namespace Noris.Web.DataForm { internal static class NamespaceMarker { } }
+namespace Noris.Srv.DataAccess.PropertyModel { internal static class NamespaceMarker { } }
+namespace Noris.Srv.DataAccess.PropertyModel.Attributes { internal static class NamespaceMarker { } }
+namespace Noris.Srv.Relations { internal static class NamespaceMarker { } }
+namespace Noris.Common { internal static class NamespaceMarker { } }
+namespace LCS.Base { internal static class NamespaceMarker { } }
+namespace Noris.LCS.Base.Interfaces { internal static class NamespaceMarker { } }
+namespace Noris.LCS.Subjekty { internal static class NamespaceMarker { } }

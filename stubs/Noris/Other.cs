@@ -171,7 +171,7 @@ namespace Noris.Kernel
         public string TitleText { get; set; }
         public int TemplateNumber { get; set; }
         public bool MultiSelect { get; set; } = true;
-        public BigFilter BigFilter { get; set; }
+        public BigFilter BigFilter { get; set; } = new BigFilter();
     }
 }
 

@@ -130,7 +130,8 @@ namespace Noris.Clients
                     ds0.Form.MoveCalendar((date.Year - old.Year) * 12 + date.Month - old.Month);
                     break;
                 case "codes":
-                    foreach (var i in _page.GetCodeTable(this, a[0]).All()) _out.WriteLine("  " + i.Code + " = " + i.Text);
+                    var cd = _Address(a.Concat(new[] { "" }).ToList());
+                    foreach (var i in _page.GetCodeTable(this, cd.Ds, cd.Row, cd.Column).All()) _out.WriteLine("  " + i.Code + " = " + i.Text);
                     break;
                 case "lookup":
                     var l = _Address(a);
@@ -284,6 +285,10 @@ namespace Noris.Srv
     /// <summary>Browse windows of the client.</summary>
     public static class Windows
     {
+        public static bool Exists(string pageId) => Current.Session.GetDynamicPage(pageId) != null;
+        /// <summary>Reads the form's record again.</summary>
+        public static void RetrieveForm(string pageId) { if (Current.Session.GetDynamicPage(pageId) is NrsInstance i && i.RecordNumber > 0) i.Retrieve(i.RecordNumber); }
+
         /// <summary>Shows the records of the class under the filter.</summary>
         public static void OpenBrowse(Noris.Kernel.OpenBrowseData data)
         {

@@ -29,6 +29,8 @@ namespace Noris.Srv
         public DateTimeArray(IEnumerable<DateTime> items) : base(items) { }
     }
 
+    public class DecimalArray : List<decimal> { }
+
     public class StringArray : List<string>
     {
         public StringArray() { }
@@ -177,6 +179,13 @@ namespace Noris.Srv
             name = GetName(recordNumber, classNumber);
         }
 
+        public static int GetDecimalArray(string sql, out DecimalArray values)
+        {
+            values = new DecimalArray();
+            values.AddRange(Db.Query(sql).Rows.Cast<DataRow>().Where(r => !(r[0] is DBNull)).Select(r => System.Convert.ToDecimal(r[0], CultureInfo.InvariantCulture)));
+            return values.Count;
+        }
+
         public static int GetStringArray(string sql, out StringArray values)
         {
             values = new StringArray(Db.Query(sql).Rows.Cast<DataRow>().Select(r => r[0] is DBNull ? null : System.Convert.ToString(r[0], CultureInfo.InvariantCulture)));
@@ -216,6 +225,8 @@ namespace Noris.Srv
         public static string GetAttributeString(int classNumber, int recordNumber, string attribute) => GetString(_AttributeSql(classNumber, recordNumber, attribute), "");
         public static string GetAttributeString(int classNumber, int recordNumber, string attribute, bool noCache, string def) => GetString(_AttributeSql(classNumber, recordNumber, attribute), def);
         public static string GetAttributeString(int classNumber, int recordNumber, string attribute, bool noCache) => GetString(_AttributeSql(classNumber, recordNumber, attribute), "");
+        public static T GetAttribute<T>(int classNumber, int recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type) => GetAttribute<T>(new RecordId(classNumber, recordNumber), attribute, type);
+        public static string GetAttributeString(int classNumber, int recordNumber, string attribute, Noris.Repo.Classes.AttributeTypes type, string def) => GetString(_AttributeSql(classNumber, recordNumber, attribute), def);
         public static T GetAttribute<T>(RecordId record, string attribute, Noris.Repo.Classes.AttributeTypes type) => GetValue<T>(_AttributeSql(record.ClassNumber, record.RecordNumber, attribute));
 
         public static void SetAttribute(int classNumber, int recordNumber, string attribute, bool noCache, object value)
@@ -346,6 +357,7 @@ namespace Noris.Srv
         }
 
         public void SetNull(int row, string column) => SetItem(row, column, null);
+        public void SetNull(string column) => SetItem(0, column, null);
 
         string _sql;
         string[] _argNames = Array.Empty<string>();
@@ -477,8 +489,12 @@ namespace Noris.Srv
 
     public class SqlParser
     {
-        public SqlParser(string sql, int classNumber, int folderNumber) { ClassNumber = classNumber; }
+        string _sql;
+        readonly int _folder;
+        public SqlParser(string sql, int classNumber, int folderNumber) { _sql = sql; ClassNumber = classNumber; _folder = folderNumber; }
         public int ClassNumber { get; }
+        public void Apply(BigFilter filter) => ApplyFiltersToSelect(ref _sql, ClassNumber, _folder, filter);
+        public string BuildSql() => _sql;
 
         /// <summary>Adds the filters' conditions (over the class's table) to the select's where clause.</summary>
         public static void ApplyFiltersToSelect(ref string sql, int classNumber, int folderNumber, params BigFilter[] filters)

@@ -179,3 +179,41 @@ namespace Noris.LCS.MIS
         }
     }
 }
+
+namespace Noris.Srv
+{
+    /// <summary>The client's session: the pages it shows by their ids.</summary>
+    public static class Current
+    {
+        public static SessionPages Session { get; } = new SessionPages();
+        public static System.Globalization.CultureInfo UserCulture() => System.Globalization.CultureInfo.GetCultureInfo("cs-CZ");
+
+        public class SessionPages
+        {
+            internal readonly System.Collections.Generic.Dictionary<string, NrsDynamicPage> Pages = new();
+            public object GetDynamicPage(string pageId) => pageId != null && Pages.TryGetValue(pageId, out var p) ? p : null;
+        }
+    }
+
+    /// <summary>An input window: edits the value of one column of a form (Value); Canceled unless confirmed.</summary>
+    public class NrsInputWindow : NrsDynamicPage
+    {
+        public object Value { get; set; }
+        public bool Canceled { get; set; } = true;
+        public event OnClosingEventHandler OnClosingEvent;
+        public virtual bool CheckValue() => true;
+        public virtual void PreInitDynamicPage(PreInitDynamicPageEventArgs e) { }
+        internal void Closing() => OnClosingEvent?.Invoke(this, new OnClosingEventArgs());
+    }
+
+    public class PreInitDynamicPageEventArgs : EventArgs
+    {
+        public Noris.UI.Window.WindowStyles WindowStyle { get; set; }
+        public string TitleText { get; set; }
+    }
+}
+
+namespace Noris.UI.Window
+{
+    public enum WindowStyles { Normal, Dialog }
+}

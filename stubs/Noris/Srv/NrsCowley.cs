@@ -163,6 +163,8 @@ namespace Noris.Srv
         protected virtual void CheckParams(CheckParamsEventArgs e) { }
         protected virtual void Done(DoneEventArgs e) { }
         protected virtual void FormCodeTable(object dataForm, Noris.UI.DataForm.CodeTableEventArgs e) { }
+        /// <summary>The page the function was started from.</summary>
+        public string ParentPageID { get; set; }
         protected virtual void RelationData(RelationDataEventArgs e) { }
         /// <summary>The parameter dialog's settings: Visible false skips it.</summary>
         protected virtual void InitParams(InitParamsEventArgs e) { }

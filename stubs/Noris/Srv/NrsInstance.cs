@@ -9,7 +9,23 @@ namespace Noris.Srv
 {
     public class ResetEventArgs : EventArgs { }
     public class RetrieveEventArgs : EventArgs { }
-    public class UpdateEventArgs : EventArgs { }
+    public class UpdateEventArgs : EventArgs { public UserData UserData { get; } = new UserData(); }
+    public class FormDataChangedEventArgs : EventArgs { }
+    public class RelationNewEventArgs : EventArgs { public object SourceDataHandler { get; internal set; } }
+    public enum TransformInstanceMode { CopyAll }
+
+    /// <summary>What TransformInstance copies: all columns the two records have in common but the excepted.</summary>
+    public class TransformInstanceParams
+    {
+        public TransformInstanceParams(TransformInstanceMode mode, StringArray except, object a, object b, object c) { Except = except ?? new StringArray(); }
+        internal StringArray Except { get; }
+    }
+
+    /// <summary>Checks of a record in its own SQL session.</summary>
+    public class SqlSelectObject
+    {
+        public int GetInt32(string sql, int def) => SqlSelect.GetInt32(sql, def);
+    }
     public class InitializeEventArgs : EventArgs { }
     public class OnClosingEventArgs : EventArgs { }
     public delegate void OnClosingEventHandler(object sender, OnClosingEventArgs e);
@@ -22,6 +38,7 @@ namespace Noris.Srv
     {
         internal readonly List<string> Names = new();
         public void AddItemNames(StringArray names) => Names.AddRange(names);
+        public void AddItemName(string name) => Names.Add(name);
     }
 
     /// <summary>Configuration items of an instance's folder (the class's configuration table, lcs.konfigurace_trid).</summary>
@@ -45,10 +62,11 @@ namespace Noris.Srv
     public class UserData : Dictionary<string, object>
     {
         public int GetInt32(string key, int def) => TryGetValue(key, out var v) && v != null ? Convert.ToInt32(v) : def;
+        public object Get(string key, object def) => TryGetValue(key, out var v) ? v : def;
         public bool GetBoolean(string key, bool def) => TryGetValue(key, out var v) && v != null ? Convert.ToBoolean(v) : def;
     }
 
-    public enum RelationSide { SubjektLeft, SubjektRight, Left, Right, Detail, Side1, Side2, Child = 7, Plus, Minus, A }
+    public enum RelationSide { SubjektLeft, SubjektRight, Left, Right, Detail, Side1, Side2, Child = 7, Plus, Minus, A, B, CommonExtended, CommonReverse }
 
     /// <summary>Dynamic relations of the master record, written on Update (lcs.vztahysubjektu).</summary>
     public class InstanceRelations
@@ -57,6 +75,13 @@ namespace Noris.Srv
         internal readonly List<(int Relation, RelationSide Side)> Deleted = new();
         public void AddRelation(int relationNumber, int recordNumber, RelationSide side) => Added.Add((relationNumber, recordNumber, side));
         public void DeleteRelations(int relationNumber, RelationSide side) => Deleted.Add((relationNumber, side));
+        public RelationsForm Form { get; } = new RelationsForm();
+
+        /// <summary>The form's tab of the record's dynamic relations.</summary>
+        public class RelationsForm
+        {
+            public void ColumnDynamicRelationProtect(int relationNumber, RelationSide side, bool protect) { }
+        }
     }
 
     /// <summary>Relations of the entries to subjects, written on Update (lcs.objektsubjekt).</summary>
@@ -100,6 +125,8 @@ namespace Noris.Srv
         string Reference { get; set; }
         void Retrieve(int recordNumber);
         void Reset();
+        void Duplicate(int recordNumber);
+        void TransformInstance(INrsInstance target, TransformInstanceParams parameters);
         void Update();
     }
 
@@ -395,6 +422,17 @@ namespace Noris.Srv
             RecordNumber = 0;
         }
 
+        /// <summary>Copies the values of the columns this record and the target have in common (not keys, subject columns, excepted ones).</summary>
+        public void TransformInstance(INrsInstance target) => TransformInstance(target, new TransformInstanceParams(TransformInstanceMode.CopyAll, null, null, null, null));
+
+        public void TransformInstance(INrsInstance target, TransformInstanceParams parameters)
+        {
+            foreach (DataColumn c in Master.Columns)
+                if (target.Master.Columns.Contains(c.ColumnName) && !c.ColumnName.StartsWith("cislo_") && !_SubjectColumns.Contains(c.ColumnName)
+                    && !parameters.Except.Contains(c.ColumnName) && !Master.IsNull(0, c.ColumnName))
+                    target.Master.SetItem(0, c.ColumnName, Master.GetItem(0, c.ColumnName));
+        }
+
         /// <summary>A new record with the values of the source record.</summary>
         public void Duplicate(int sourceRecordNumber)
         {
@@ -424,6 +462,13 @@ namespace Noris.Srv
         protected virtual void ResetAfter(ResetEventArgs e) { }
         /// <summary>The reference of a new subject saved without one.</summary>
         protected virtual string GenerateReference() => null;
+        /// <summary>Another record with the same reference (0 when none).</summary>
+        protected virtual int CheckReference() => 0;
+        /// <summary>Gives the record a new reference.</summary>
+        protected void SetReference() => Reference = GenerateReference();
+        protected virtual void FormDataChanged(FormDataChangedEventArgs e) { }
+        internal void DataChanged() => FormDataChanged(new FormDataChangedEventArgs());
+        protected virtual void RelationNewAfter(RelationNewEventArgs e) { }
         protected virtual void ResetEntryAfter(ResetEntryEventArgs e) { }
         protected virtual void DeleteEntryAfter(DeleteEntryEventArgs e) { }
         protected virtual void RegisterItemChange(RegisterItemChangeEventArgs e) { }
@@ -446,28 +491,46 @@ namespace Noris.Srv
     }
 }
 
+namespace Noris.Srv
+{
+    /// <summary>A drop-down's items: code and text; Select adds the rows of an SQL (code, text).</summary>
+    public class CodeTable
+    {
+        class ByText : IEqualityComparer<object>
+        {
+            public new bool Equals(object a, object b) => Format.ToText(a) == Format.ToText(b);
+            public int GetHashCode(object o) => (Format.ToText(o) ?? "").GetHashCode();
+        }
+
+        public Dictionary<object, string> Items { get; } = new Dictionary<object, string>(new ByText());
+        public string Select { get; set; }
+        public void AddCodeTableItem(string code, string text) => Items[code] = text;
+        public void AddCodeTableItem(string code, string text, bool visible) => Items[code] = text;
+        public void AddCodeTableItem(int code, string text) => Items[code] = text;
+        public void AddCodeTableItem(int code, string text, bool visible) => Items[code] = text;
+        public void AddCodeTableItem(decimal code, string text, bool visible) => Items[code] = text;
+        public void AddCodeTableItems(StringArray codes, StringArray texts) { for (int i = 0; i < codes.Count; i++) Items[codes[i]] = texts[i]; }
+
+        /// <summary>The items, those of Select included.</summary>
+        public List<(string Code, string Text)> All()
+        {
+            if (Select != null)
+                foreach (DataRow r in Db.Query(Select).Rows) Items[Format.ToText(r[0])] = Format.ToText(r[1]);
+            return Items.Select(i => (Format.ToText(i.Key), i.Value)).ToList();
+        }
+    }
+}
+
 namespace Noris.UI
 {
     public partial class DataForm
     {
-        public class CodeTable
-        {
-            public readonly List<(string Code, string Text)> Items = new();
-            /// <summary>SQL whose first column is the code and the second the text.</summary>
-            public string Select { get; set; }
-            public void AddCodeTableItem(string code, string text, bool visible) => Items.Add((code, text));
-            public void AddCodeTableItem(int code, string text) => Items.Add((code.ToString(), text));
-            public void AddCodeTableItem(int code, string text, bool visible) => Items.Add((code.ToString(), text));
-
-            /// <summary>The items, those of Select included.</summary>
-            public List<(string Code, string Text)> All() => Select == null ? Items
-                : Items.Concat(Noris.Srv.Db.Query(Select).Rows.Cast<DataRow>().Select(r => (Noris.Srv.Format.ToText(r[0]), Noris.Srv.Format.ToText(r[1])))).ToList();
-        }
-
         public class CodeTableEventArgs : EventArgs
         {
-            public string ActualItem { get; internal set; }
-            public CodeTable CodeTable { get; set; } = new CodeTable();
+            public string ActualItem { get; set; }
+            public Noris.Srv.Datastore ActualDS { get; set; }
+            public int ActualRow { get; set; }
+            public Noris.Srv.CodeTable CodeTable { get; set; } = new Noris.Srv.CodeTable();
         }
     }
 }

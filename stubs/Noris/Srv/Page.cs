@@ -22,7 +22,7 @@ namespace Noris.Srv
         public string ActualItem { get; internal set; }
         /// <summary>The user made the change in the client (not the code).</summary>
         public bool IsCalledFromClient { get; internal set; }
-        public object NewDbValue { get; internal set; } = DBNull.Value;
+        public object NewDbValue { get; set; } = DBNull.Value;
         public RelationData RelationData { get; internal set; }
         public OpenModalData Omd { get; } = new OpenModalData();
     }
@@ -84,6 +84,13 @@ namespace Noris.Srv
         public Datastore Master { get; internal set; }
         public DatastoreList Datastores { get; } = new DatastoreList();
         public Datastore Entries { get; internal set; }
+        /// <summary>Messages of the page's functions.</summary>
+        public MessageProxy Message { get; } = new MessageProxy();
+
+        public class MessageProxy
+        {
+            public void Error(string textOrCode, params object[] args) => Noris.Srv.Message.Error(textOrCode, args);
+        }
 
         /// <summary>Sets an item as an edit does: ItemChangedBefore, the value, ItemChangedAfter.</summary>
         public void SetItem(Datastore ds, int row, string column, object value) => _owner.ChangeItem(ds, row, column, value, false);
@@ -144,6 +151,7 @@ namespace Noris.Srv
             var e = new ItemChangedEventArgs { ActualItem = column, NewValue = Format.ToText(value) ?? "", OldValue = Format.ToText(ds.GetItem(row, column)) ?? "", ActualDs = ds, ActualRow = row,
                 IsCalledFromClient = fromClient, NewDbValue = value == null ? DBNull.Value : Db.ToColumn(value, ds.Columns[column].DataType) };
             ItemChangedBefore(e);
+            value = e.NewDbValue;   // the event may change the value
             ds.SetItem(row, column, value);
             ItemChangedAfter(e);
         }
@@ -187,11 +195,12 @@ namespace Noris.Srv
         internal void PageRetrieveAfter() => RetrieveAfter(new RetrieveEventArgs());
         internal void PageUpdate() => CheckBeforeUpdate(new UpdateEventArgs());
 
-        internal CodeTable GetCodeTable(object form, string item)
+        /// <summary>The item's drop-down: the page's code table, else the one the form was given (ApplyDDLB).</summary>
+        internal CodeTable GetCodeTable(object form, Datastore ds, int row, string item)
         {
-            var e = new CodeTableEventArgs { ActualItem = item };
+            var e = new CodeTableEventArgs { ActualItem = item, ActualDS = ds, ActualRow = row };
             FormCodeTable(form, e);
-            return e.CodeTable;
+            return e.CodeTable.Items.Count > 0 || e.CodeTable.Select != null || !ds.Form.DropDowns.ContainsKey(item) ? e.CodeTable : ds.Form.DropDowns[item];
         }
 
         /// <summary>The lookup of a relation column: the class and the filter the page sets on it.</summary>
@@ -214,7 +223,12 @@ namespace Noris.Srv
         /// <summary>The page's own form in the client.</summary>
         public Noris.UI.PageFormControl Form => _form ??= new Noris.UI.PageFormControl { Page = this };
         Noris.UI.PageFormControl _form;
-        public string PageId => GetType().Name;
+        public string PageId { get; } = Guid.NewGuid().ToString("N");
+        /// <summary>The page this one was opened from.</summary>
+        public string ParentPageID { get; set; }
+        /// <summary>The template of the page's master form.</summary>
+        public string MasterTemplate { get; set; } = "";
+        public void Open() => OpenDialog();
         /// <summary>The controls of the page: a data form per datastore ("MasterTable" is the first).</summary>
         public ControlList ChildControls => new ControlList { Page = this };
 
@@ -324,6 +338,15 @@ namespace Noris.UI
         public void GetSelectedRowNumbers(out Noris.Srv.Int32Array rows) => rows = new Noris.Srv.Int32Array(Selected);
         public int GetCurrentRowNumber() => Selected.Count > 0 ? Selected[0] : 0;
         public void ColumnInvisible(string columns, bool invisible) { }
+        public void ColumnStaticRelationInvisible(string column, bool invisible) { }
+        /// <summary>Protects the column in every row.</summary>
+        public void ColumnProtect(string column, bool protect) { for (int i = 0; Ds != null && i < Ds.Rows.Count; i++) CellProtect(i, column, protect); }
+        public void CellStaticRelationProtect(int row, string column, bool protect) => CellProtect(row, column, protect);
+        /// <summary>The form's own template of the datastore.</summary>
+        public string TemplateFrm { get; set; }
+        internal readonly Dictionary<string, Noris.Srv.CodeTable> DropDowns = new();
+        /// <summary>Gives the column a fixed drop-down.</summary>
+        public void ApplyDDLB(CodeTableEventArgs e) => DropDowns[e.ActualItem] = e.CodeTable;
         public void CellFontAndColor(int row, string column, NrsFontColor color) { if (color != NrsFontColor.Black && color != NrsFontColor.Gray) Noris.Clients.Client.Output.WriteLine("  barva [" + ControlId + " " + row + "] " + column + ": " + color); }
         /// <summary>A protected cell cannot be edited in the client.</summary>
         public void CellProtect(int row, string column, bool protect) { if (protect) _protected.Add((row, column)); else _protected.Remove((row, column)); }

@@ -92,11 +92,25 @@ namespace Noris.Repo
         public static int GetClassFirstFolder(int classNumber) => Noris.Srv.Repository.FirstFolder(classNumber);
         public static bool IsSubject(int classNumber) => Noris.Srv.Repository.Class(classNumber)?.Subject == true;
         public static string GetName(int classNumber) => Noris.Srv.Repository.Class(classNumber)?.Name ?? classNumber.ToString();
+        public static string GetMasterTable(int classNumber) => "lcs." + Noris.Srv.Repository.Class(classNumber)?.Table;
+        public static string GetEntriesTable(int classNumber) => "lcs." + Noris.Srv.Repository.Class(classNumber)?.EntriesTable;
+        /// <summary>The folder of the class's form templates.</summary>
+        public static string GetPathForms(int classNumber) => "/forms/" + classNumber;
+    }
+
+    /// <summary>Attribute labels: the column's name.</summary>
+    public static class Attributes
+    {
+        public static string GetName(int classNumber, string column) => column.Substring(column.LastIndexOf('.') + 1);
     }
 
     public static class Relations
     {
         public static bool Exists(int relationNumber) => Noris.Srv.Repository.RelationByNumber(relationNumber) != null;
+        static Noris.Srv.RelationInfo _Relation(int classNumber, string column) => Noris.Srv.Repository.Relation(classNumber, column.Substring(column.LastIndexOf('.') + 1));
+        public static bool IsRelationColumn(int classNumber, string column) => _Relation(classNumber, column) != null;
+        /// <summary>The relation's name, else the column's.</summary>
+        public static string GetName(int classNumber, string column) => _Relation(classNumber, column)?.Name ?? column.Substring(column.LastIndexOf('.') + 1);
     }
 
     /// <summary>Edit styles: codes and their texts (lcs.editstyly of the registration).</summary>

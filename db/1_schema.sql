@@ -17,7 +17,7 @@ create table lcs.template (cislo_nonsubjektu integer primary key autoincrement, 
 -- module: orders' configuration, customers, states
 create table lcs.zakazky_config (cislo_nonsubjektu integer primary key autoincrement, cislo_poradace int,
   poradac_faktur int, poradac_faktur_v_mene int, poradac_predfaktur int, poradac_zaloh_faktur int, poradac_faktur_duflex int,
-  archiv_predkalkulace int, poradac_predkalkulaci int, archiv_zakazky int, adresar_pro_dtp_archiv varchar(255), dms_mnozstvi int, dms_duflex int,
+  archiv_predkalkulace int, poradac_predkalkulaci int, archiv_zakazky int, adresar_pro_dtp_archiv varchar(255), adresar_pro_xml_rip varchar(255), dms_mnozstvi int, dms_duflex int,
   tolerance_predkalkulace real, historie_pro_plan int, planovaci_algoritmus char(1), polozka_pro_min_cenu int, polozka_pro_dopravne int, dph_pro_slevu int, ucet_pro_slevu int, utvar_pro_slevu int);
 create table lcs.zakaznik (cislo_nonsubjektu integer primary key autoincrement, organizace int, dobropisovat_slevy char(1), archivace char(1),
   avizovat_dopravu char(1), dtp char(1), nazev_dtp varchar(60), tiskova_tabulka char(1), tiskova_tabulka_format varchar(10), tiskova_tabulka_pocet int,

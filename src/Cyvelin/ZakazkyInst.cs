@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using Noris.Srv;
 
 namespace Noris.Cyvelin.Synebex
@@ -156,6 +157,39 @@ namespace Noris.Cyvelin.Synebex
         {
             SqlSelect.ExecuteNonQuery("update lcs.subjekty set cislo_poradace = " + Format.ToSql(poradac) + " where cislo_subjektu = " + Format.ToSql(subjekt));
             SqlSelect.ExecuteNonQuery("update lcs.zakazky set cislo_poradace = " + Format.ToSql(poradac) + " where cislo_subjektu = " + Format.ToSql(subjekt));
+        }
+
+        /// <summary>Zapíše XML pro RIP této zakázky.</summary>
+        public void XmlRipCreate(bool finalniVerze)
+        {
+            XmlRipCreate(RecordNumber, finalniVerze);
+        }
+
+        /// <summary>Zapíše XML pro RIP zakázky (zakázka, produkt, separace) do adresáře z konfigurace zakázek, jeden soubor na zakázku.</summary>
+        public static void XmlRipCreate(int zakazka, bool finalniVerze)
+        {
+            var z = Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDataRow("select reference_subjektu, nazev_subjektu, cislo_poradace, vyrobek from lcs.zakazky where cislo_subjektu = " + Format.ToSql(zakazka));
+            if (z == null) return;
+            string adresar = Noris.Cyvelin.Srv.Globals.GetConfigurationItem<string>(Datastore.GetItem<int>(z, "cislo_poradace"), "adresar_pro_xml_rip", "");
+            if (string.IsNullOrEmpty(adresar) || !System.IO.Directory.Exists(adresar)) return;
+            var p = Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDataRow("select * from lcs.produkt_hlavicka where cislo_subjektu = " + Format.ToSql(Datastore.GetItem<int>(z, "vyrobek")));
+            var produkt = new XElement("produkt");
+            if (p != null)
+            {
+                produkt.Add(new XAttribute("reference", Convert.ToString(p["reference_subjektu"])), new XAttribute("nazev", Convert.ToString(p["nazev_subjektu"])));
+                for (int i = 1; i <= 10; i++)
+                {
+                    var s = p["separace_" + i] is DBNull ? null : Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDataRow("select * from lcs.separace_22 where cislo_nonsubjektu = " + Format.ToSql(p["separace_" + i]));
+                    if (s == null) continue;
+                    produkt.Add(new XElement("separace", new XAttribute("poradi", i),
+                        new XElement("barva", s["nazev_barvy"]), new XElement("uhel", s["uhel_separace"]), new XElement("lineatura", s["lineatura"]),
+                        new XElement("rastr", SqlSelect.GetReference(Datastore.GetItem<int>(s, "rastr"))), new XElement("orez", s["orez"]),
+                        new XElement("orez_vlevo", s["orez_vlevo"]), new XElement("orez_vpravo", s["orez_vpravo"]), new XElement("orez_nahore", s["orez_nahore"]), new XElement("orez_dole", s["orez_dole"])));
+                }
+            }
+            var xml = new XElement("rip", new XAttribute("finalni_verze", finalniVerze ? "A" : "N"),
+                new XElement("zakazka", new XAttribute("reference", Convert.ToString(z["reference_subjektu"])), new XAttribute("nazev", Convert.ToString(z["nazev_subjektu"]))), produkt);
+            xml.Save(System.IO.Path.Combine(adresar, Convert.ToString(z["reference_subjektu"]) + ".xml"));
         }
 
         /// <summary>Nastaví stav zakázky.</summary>

@@ -8,6 +8,7 @@ using Noris.Srv.DataAccess.PropertyModel.Attributes;
 using Noris.Srv.Relations;
 using System;
 using System.Data.Common;
+using DbTransaction = Noris.Srv.DbTransaction;
 
 namespace Noris.Cyvelin.Synebex
 {

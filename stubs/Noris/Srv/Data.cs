@@ -35,6 +35,7 @@ namespace Noris.Srv
     {
         public StringArray() { }
         public StringArray(IEnumerable<string> items) : base(items) { }
+        public StringArray(string item) : base(new[] { item }) { }
         public int Length => Count;
     }
 
@@ -433,6 +434,7 @@ namespace Noris.Srv
         }
 
         public int AddFilterAttribute(int group, string column, string op, object value) => Add(group, column + " " + op + " " + Format.ToSql(value));
+        public int AddFilterAttribute(int group, string column, string op) => Add(group, column + " " + op);
         public int AddFilterRelation(int group, int relation, string column, string op, object value) =>
             column.StartsWith("lcs.vztahysubjektu.", StringComparison.OrdinalIgnoreCase)
                 ? Add(group, "exists (select 1 from lcs.vztahysubjektu where cislo_vztahu=" + relation + " and cislo_subjektu={key} and " + column + " " + op + " " + Format.ToSql(value) + ")")

@@ -9,7 +9,7 @@ namespace Noris.Cyvelin.Synebex
     /// <summary>
     /// Klasa instance: TelnevexInst.
     /// </summary>
-    public class TelnevexInst : ProduktPolozkaInst
+    public partial class TelnevexInst : ProduktPolozkaInst
 	{
         //nová relace
         internal override int GetVztahNaslednika()

@@ -6,7 +6,7 @@ create table lcs.subjekty (cislo_subjektu integer primary key autoincrement, cis
 create table lcs.poradace (cislo_poradace integer primary key, nazev varchar(100), cislo_tridy int);
 create table lcs.vztahysubjektu (cislo_vztahu int, cislo_subjektu int, cislo_vztaz_subjektu int);
 create table lcs.objektsubjekt (cislo_vztahu int, cislo_dokladu int, cislo_objektu int, cislo_subjektu int);
-create table lcs.organizace (cislo_subjektu integer primary key, ico varchar(20), faktor_splatno_zav int, faktor_splatno_poh int, zeme int);
+create table lcs.organizace (cislo_subjektu integer primary key, ico varchar(20), faktor_splatno_zav int, faktor_splatno_poh int, zeme int, stav varchar(10));
 create table lcs.organizace_vlastni (zeme int);
 create table lcs.uda_organizace (cislo_subjektu integer primary key, splatnost_nastaveni char(1));
 create table lcs.filters (cislo_nonsubjektu integer primary key autoincrement, cislo_filtru int generated always as (cislo_nonsubjektu) virtual, nazev varchar(100), cislo_tridy int, podminka varchar(4000));
@@ -33,7 +33,7 @@ create table lcs.polozky_hlavicka (cislo_subjektu integer primary key, plati_do 
 create table lcs.dodani (cislo_subjektu integer primary key, obj_dopravu char(1), fakturovat_dopravu char(1));
 create table lcs.pracovnik (cislo_subjektu integer primary key, zamestnanec int, kontrolor char(1), kalendar int, kategorie int, koeficient real, skupina int,
   planovaci_expozitura int, mistr int);
-create table lcs.pstroje (cislo_subjektu integer primary key, pocet_barev int);
+create table lcs.pstroje (cislo_subjektu integer primary key, pocet_barev int, tiskarna int);
 create table lcs.ripovani (cislo_nonsubjektu integer primary key autoincrement, vyrobek int, pocet_barev int, pracoviste int, pridavek real);
 create table lcs.skupiny_fakt (cislo_subjektu integer primary key, soucet_na_fakture char(1));
 create table lcs.provize (cislo_nonsubjektu integer primary key autoincrement, organizace int, skupina_zbozi int, provize real);
@@ -51,8 +51,8 @@ create table lcs.mindot_22 (cislo_nonsubjektu integer primary key autoincrement,
 create table lcs.vystupni_zarizeni_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.lineatura_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), lineatura real);
 create table lcs.pcenik (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.barva_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.orez_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.barva_22 (cislo_subjektu integer primary key, nazev varchar(100));
+create table lcs.orez_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), cislo_poradace int, reference_subjektu varchar(40));
 create table lcs.cesty (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.typ_listy (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.utvar_vyrobni_etapy (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), expozitura int, vyrobni_etapa int, utvar int);
@@ -60,16 +60,16 @@ create table lcs.polozky_ceniku (cislo_nonsubjektu integer primary key autoincre
 create table lcs.predkalkulace_config (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.rozliseni_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), rozliseni int);
 create table lcs.typ_desky (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.inkjet_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.inkjet_medium_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.inkjet_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), inkjet varchar(60));
+create table lcs.inkjet_medium_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), medium varchar(60));
 create table lcs.provize_synebex (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), duflex char(1), zamestnanec int, kalendar int,
   castka real, snizeny_podil real, datum_uhrady datetime);
 create view lcs.gat_dealer_provize_synebex as select * from provize_synebex where ifnull(duflex,'N')='N';
 create view lcs.gat_dealer_provize_duflex as select * from provize_synebex where duflex='A';
-create table lcs.vychozi_struktury_povrchu_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.struktura_povrchu_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.struktura_plochy_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.struktura_hrany_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.vychozi_struktury_povrchu_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), parametry_stroje int, struktura_plochy int, struktura_hrany int);
+create table lcs.struktura_povrchu_22 (cislo_subjektu integer primary key, nazev varchar(100), vystupni_zarizeni int);
+create table lcs.struktura_plochy_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), struktura_povrchu int);
+create table lcs.struktura_hrany_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), struktura_povrchu int);
 
 -- orders through production
 -- positions 3 (datum_prijeti) and 22 (zakaznik) are read by position (OdvedeniOperaceInst)
@@ -78,7 +78,8 @@ create table lcs.zakazky (cislo_subjektu integer primary key, cislo_poradace int
   leader int, pracovnik int, zamek char(1), dodaci_list int, utvar_vynosu int, sleva real, predkalkulace int, kontrola_evidence char(1),
   vyrobek int, c_objednavky varchar(40), zakaznik int, fakturovat_na int, stocky_do int, zpusob_dodani int, fakturovat_dopravu char(1), stav_fakturace varchar(2),
   datum_fak datetime, datum_exp datetime, expedoval int, hmotnost real, tisk_dodak char(1), typ_uhrady varchar(10), dtp char(1), c_tisku varchar(40),
-  kategorie int, tiskarna int);
+  kategorie int, tiskarna int,
+  vyrabet_pocet_1 int, cislo_stocku_1 varchar(40), vyrabet_pocet_2 int, cislo_stocku_2 varchar(40), vyrabet_pocet_3 int, cislo_stocku_3 varchar(40), vyrabet_pocet_4 int, cislo_stocku_4 varchar(40), vyrabet_pocet_5 int, cislo_stocku_5 varchar(40), vyrabet_pocet_6 int, cislo_stocku_6 varchar(40), vyrabet_pocet_7 int, cislo_stocku_7 varchar(40), vyrabet_pocet_8 int, cislo_stocku_8 varchar(40), vyrabet_pocet_9 int, cislo_stocku_9 varchar(40), vyrabet_pocet_10 int, cislo_stocku_10 varchar(40));
 create table lcs.etapa_zakazky (cislo_nonsubjektu integer primary key autoincrement, zakazka int, vyrobni_etapa int, expozitura int, utvar int, poradi int,
   termin_etapy datetime, datum_ukonceni datetime, kolo_etapy int, oprava char(1), pocet_oprav int, opakovani int);
 create table lcs.operace_postupu (cislo_nonsubjektu integer primary key autoincrement, reference varchar(40), nazev varchar(200), zakazka int, etapa int, operace int,
@@ -111,9 +112,24 @@ create table lcs.mzdove_slozky (cislo_nonsubjektu integer primary key autoincrem
 create table lcs.org_odberatel (organizace int, kod_meny varchar(3));
 create table lcs.kontaktni_osoby (cislo_subjektu integer primary key, cislo_organizace int, e_mail varchar(100));
 create table lcs.subjekt_hledspec (cislo_subjektu int, cislo_selected int);
-create table lcs.produkt_hlavicka (cislo_subjektu integer primary key, cislo_poradace int, pocet_barev int, separace_1 int, separace_2 int, separace_3 int, separace_4 int,
-  separace_5 int, separace_6 int, separace_7 int, separace_8 int, separace_9 int, separace_10 int);
-create table lcs.separace_22 (cislo_nonsubjektu integer primary key autoincrement, nazev_barvy varchar(100));
+create table lcs.produkt_hlavicka (cislo_subjektu integer primary key, cislo_poradace int, pocet_barev int, datum datetime,
+  material varchar(60), soutisk_co varchar(100), soutisk_kde varchar(100), soutisk_co_2 varchar(100), soutisk_kde_2 varchar(100), montaz varchar(60), krabice char(1), kod_typ varchar(20), kod varchar(40),
+  zakaznik int, tiskarna int, stroj int, parametry_stroje int, krivka varchar(60), krivka_fcal varchar(60), rastr int, rozliseni real, simulace int, rip int, rucni_rip char(1), vystupni_zarizeni int,
+  webflex_template int, tabulka_proof int, tabulka_pdf int, polymer_1 int, polymer_2 int, polymer_3 int, zkraceni_1 real, zkraceni_2 real, zkraceni_3 real, typ_zkr_1 varchar(40), typ_zkr_2 varchar(40),
+  rozmer_1 real, rozmer_2 real, rozmer_3 real, raportni_delka real, raportni_delka_pozadovana real, mindot real, poznamka varchar(2000), c_tisku varchar(40), plast varchar(40),
+  separace_1 int, sep_barva_1 int, nazev_barvy_1 varchar(100), uhel_separace_1 real, lineatura_1 real, struktura_plochy_1 int, struktura_hrany_1 int, rastr_1 int, zak_oznaceni_1 varchar(40), orez_1 varchar(40), parametry_orezu_1 varchar(60),
+  separace_2 int, sep_barva_2 int, nazev_barvy_2 varchar(100), uhel_separace_2 real, lineatura_2 real, struktura_plochy_2 int, struktura_hrany_2 int, rastr_2 int, zak_oznaceni_2 varchar(40), orez_2 varchar(40), parametry_orezu_2 varchar(60),
+  separace_3 int, sep_barva_3 int, nazev_barvy_3 varchar(100), uhel_separace_3 real, lineatura_3 real, struktura_plochy_3 int, struktura_hrany_3 int, rastr_3 int, zak_oznaceni_3 varchar(40), orez_3 varchar(40), parametry_orezu_3 varchar(60),
+  separace_4 int, sep_barva_4 int, nazev_barvy_4 varchar(100), uhel_separace_4 real, lineatura_4 real, struktura_plochy_4 int, struktura_hrany_4 int, rastr_4 int, zak_oznaceni_4 varchar(40), orez_4 varchar(40), parametry_orezu_4 varchar(60),
+  separace_5 int, sep_barva_5 int, nazev_barvy_5 varchar(100), uhel_separace_5 real, lineatura_5 real, struktura_plochy_5 int, struktura_hrany_5 int, rastr_5 int, zak_oznaceni_5 varchar(40), orez_5 varchar(40), parametry_orezu_5 varchar(60),
+  separace_6 int, sep_barva_6 int, nazev_barvy_6 varchar(100), uhel_separace_6 real, lineatura_6 real, struktura_plochy_6 int, struktura_hrany_6 int, rastr_6 int, zak_oznaceni_6 varchar(40), orez_6 varchar(40), parametry_orezu_6 varchar(60),
+  separace_7 int, sep_barva_7 int, nazev_barvy_7 varchar(100), uhel_separace_7 real, lineatura_7 real, struktura_plochy_7 int, struktura_hrany_7 int, rastr_7 int, zak_oznaceni_7 varchar(40), orez_7 varchar(40), parametry_orezu_7 varchar(60),
+  separace_8 int, sep_barva_8 int, nazev_barvy_8 varchar(100), uhel_separace_8 real, lineatura_8 real, struktura_plochy_8 int, struktura_hrany_8 int, rastr_8 int, zak_oznaceni_8 varchar(40), orez_8 varchar(40), parametry_orezu_8 varchar(60),
+  separace_9 int, sep_barva_9 int, nazev_barvy_9 varchar(100), uhel_separace_9 real, lineatura_9 real, struktura_plochy_9 int, struktura_hrany_9 int, rastr_9 int, zak_oznaceni_9 varchar(40), orez_9 varchar(40), parametry_orezu_9 varchar(60),
+  separace_10 int, sep_barva_10 int, nazev_barvy_10 varchar(100), uhel_separace_10 real, lineatura_10 real, struktura_plochy_10 int, struktura_hrany_10 int, rastr_10 int, zak_oznaceni_10 varchar(40), orez_10 varchar(40), parametry_orezu_10 varchar(60));
+create table lcs.produkt_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, cislo_radky int, pracoviste int, text int, popis varchar(2000));
+create table lcs.separace_22 (cislo_nonsubjektu integer primary key autoincrement, barva int, nazev_barvy varchar(100), uhel_separace real, lineatura real, struktura_plochy int, struktura_hrany int,
+  rastr int, zak_oznaceni varchar(40), orez varchar(40), orez_vlevo real, orez_vpravo real, orez_nahore real, orez_dole real);
 create table lcs.zakazkovy_cenik_hlavicka_22 (cislo_subjektu integer primary key, zakaznik int, polozka int, jednotka varchar(10));
 create table lcs.zakazkovy_cenik_polozka_22 (cislo_objektu integer primary key autoincrement, cislo_subjektu int, cislo_radky int, podminka int,
   cena_merna real, cena_kusova real, datum_nove_ceny datetime, nova_cena_merna real, nova_cena_kusova real);
@@ -149,3 +165,18 @@ create table lcs.obdobi (cislo_obdobi integer primary key, druh varchar(20), od 
 create table lcs.objekt_ucetnipohyb (cislo_subjektu int, cislo_objektu int, pripad datetime, obchodni_pripad int, pocetkc real, utvar int, ucet int, strana char(1));
 create table lcs.cenik (cislo_subjektu integer primary key, zbozi int, utvar int);
 create table lcs.zbozi (cislo_subjektu integer primary key, utvar1 int);
+
+-- product and prepress
+create table lcs.artwork (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200), datum datetime,
+  stav char(1), prijal int, schvalil int, datum_schvaleni datetime, vyradil int, datum_vyrazeni datetime);
+create table lcs.produkt_artwork_polozka (cislo_objektu integer primary key autoincrement, cislo_subjektu int, cislo_radky int, pracoviste int, text int, popis varchar(2000));
+create table lcs.parametry_stroje_22 (cislo_nonsubjektu integer primary key autoincrement, stroj int, stav char(1), struktura_plochy int, struktura_hrany int,
+  orez varchar(40), orez_vlevo real, orez_vpravo real, orez_nahore real, orez_dole real, pouzit_tabulkove_zkraceni char(1), polymer1 int, zkraceni real, zkraceni_biefebi real, rozliseni real, lineatura real);
+create table lcs.uhel_separace_22 (cislo_nonsubjektu integer primary key autoincrement, uhel real, vychozi_uhel char(1));
+create table lcs.simulace_22 (cislo_nonsubjektu integer primary key autoincrement, stav char(1), datum_vytvoreni_profilu datetime, polymer1 int, mindot real, mindot_proof real,
+  rozliseni real, lineatura real, inkjet varchar(60), inkjet_medium varchar(60), rip int);
+create table lcs.rastr_22 (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200));
+create table lcs.template_22 (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200));
+create table lcs.proof_table_22 (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200));
+create table lcs.tabulka_pdf_22 (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200));
+create table lcs.pomocny_text (cislo_subjektu integer primary key, text varchar(2000), poznamka varchar(2000));

@@ -9,6 +9,7 @@ create table lcs.rozsireni (druh char(1), cislo int, typ varchar(200)); -- T cla
 create table lcs.procedury (nazev varchar(100), prikaz varchar(4000)); -- stored procedures: their SQL with the @parameters
 create table lcs.editstyly (nazev varchar(60), kod varchar(10), text varchar(100));
 create table lcs.formulare (sablona varchar(200), datastore varchar(60), poradi int, sloupce varchar(1000));
+create table lcs.vstupni_okna (cislo_tridy int, sloupec varchar(60), typ varchar(200)); -- input windows of a class's columns (sloupec: a LIKE pattern)
 
 insert into lcs.tridy values
  (12, 'Organizace', 'organizace', 'A', null, null),
@@ -33,8 +34,8 @@ insert into lcs.tridy values
  (22017, 'Zakázky', 'zakazky', 'A', 'Noris.Cyvelin.Synebex.ZakazkyInst', null),
  (22005, 'Předkalkulace', 'predkalkulace_hlavicka', 'A', 'Noris.Cyvelin.Synebex.PredkalkulaceInst', 'predkalkulace_polozka'),
  (22018, 'Odvedení operace', 'evidence', 'N', 'Noris.Cyvelin.Synebex.OdvedeniOperaceInst', null),
- (22019, 'Produkt', 'produkt_hlavicka', 'A', null, null),
- (22280, 'Separace', 'separace_22', 'N', null, null),
+ (22019, 'Produkt', 'produkt_hlavicka', 'A', 'Noris.Cyvelin.Synebex.ProduktInst', 'produkt_polozka'),
+ (22280, 'Separace', 'separace_22', 'N', 'Noris.Cyvelin.Synebex.SeparaceInst', null),
  (22301, 'Zakázkový ceník', 'zakazkovy_cenik_hlavicka_22', 'A', 'Noris.Cyvelin.Synebex.ZakazkovyCenikInst', 'zakazkovy_cenik_polozka_22'),
  (1440, 'Kontaktní osoba', 'kontaktni_osoby', 'A', null, null),
  (22295, 'Etapa zakázky', 'etapa_zakazky', 'N', 'Noris.Cyvelin.Synebex.EtapaZakazkyInst', null),
@@ -55,9 +56,9 @@ insert into lcs.tridy values
  (22041, 'Ripování', 'ripovani', 'N', 'Noris.Cyvelin.Synebex.RipovaniInst', null),
  (22269, 'Výrobní etapa', 'planovaci_skupina_22', 'A', 'Noris.Cyvelin.Synebex.VyrobniEtapaInst', null),
  (22299, 'Kontrolní list', 'kontrolni_list_22', 'N', 'Noris.Cyvelin.Synebex.KontrolniListInst', null),
- (22279, 'Barva', 'barva_22', 'N', 'Noris.Cyvelin.Synebex.BarvaInst', null),
+ (22279, 'Barva', 'barva_22', 'A', 'Noris.Cyvelin.Synebex.BarvaInst', null),
  (22326, 'Útvar výrobní etapy', 'utvar_vyrobni_etapy', 'N', 'Noris.Cyvelin.Synebex.UtvarVyrobniEtapyInst', null),
- (22411, 'Struktura povrchu', 'struktura_povrchu_22', 'N', 'Noris.Cyvelin.Synebex.StrukturaPovrchuInst', null),
+ (22411, 'Struktura povrchu', 'struktura_povrchu_22', 'A', 'Noris.Cyvelin.Synebex.StrukturaPovrchuInst', null),
  (22640, 'Struktura plochy', 'struktura_plochy_22', 'N', 'Noris.Cyvelin.Synebex.StrukturaPlochyInst', null),
  (22641, 'Struktura hrany', 'struktura_hrany_22', 'N', 'Noris.Cyvelin.Synebex.StrukturaHranyInst', null),
  (22901, 'Přílohy', 'prilohy', 'N', 'Noris.Cyvelin.Synebex.PrilohyInst', null),
@@ -78,7 +79,17 @@ insert into lcs.tridy values
  (22916, 'Inkjet', 'inkjet_22', 'N', 'Noris.Cyvelin.Synebex.InkjetInst', null),
  (22917, 'Inkjet médium', 'inkjet_medium_22', 'N', 'Noris.Cyvelin.Synebex.InkjetMediumInst', null),
  (22918, 'Účetní provize Synebex', 'provize_synebex', 'N', 'Noris.Cyvelin.Synebex.ProvizeSynebexInst', null),
- (22919, 'Výchozí struktury povrchu', 'vychozi_struktury_povrchu_22', 'N', 'Noris.Cyvelin.Synebex.VychoziStrukturyPovrchuInst', null);
+ (22919, 'Výchozí struktury povrchu', 'vychozi_struktury_povrchu_22', 'N', 'Noris.Cyvelin.Synebex.VychoziStrukturyPovrchuInst', null),
+ (22228, 'Telnevex', 'artwork', 'A', 'Noris.Cyvelin.Synebex.TelnevexInst', 'produkt_artwork_polozka'),
+ (22284, 'Parametry stroje', 'parametry_stroje_22', 'N', 'Noris.Cyvelin.Synebex.ParametryStrojeInst', null),
+ (22281, 'Úhel separace', 'uhel_separace_22', 'N', 'Noris.Cyvelin.Synebex.UhelSeparaceInst', null),
+ (22283, 'Simulace', 'simulace_22', 'N', 'Noris.Cyvelin.Synebex.SimulaceInst', null),
+ (22385, 'Rastr', 'rastr_22', 'A', 'Noris.Cyvelin.Synebex.RastrInst', null),
+ (22849, 'Šablona WebFlex', 'template_22', 'A', 'Noris.Cyvelin.Synebex.TemplateInst', null),
+ (22852, 'Tabulka proof', 'proof_table_22', 'A', 'Noris.Cyvelin.Synebex.ProofTableInst', null),
+ (23011, 'Tabulka PDF', 'tabulka_pdf_22', 'A', 'Noris.Cyvelin.Synebex.PdfTableInst', null),
+ (78, 'Pomocný text', 'pomocny_text', 'A', null, null),
+ (9, 'Pořadač', 'poradace', 'N', null, null);
 
 insert into lcs.poradace values
  (50, 'Organizace', 12), (22147, 'Zákaznická čísla', 13), (39, 'Zaměstnanci', 39),
@@ -90,7 +101,11 @@ insert into lcs.poradace values
  (1790, 'Externí dokumenty', 1790), (22363, 'Dodací listy', 22397), (66, 'Faktury v měně', 65), (67, 'Předfaktury', 65), (68, 'Zálohové faktury', 65),
  (22097, 'Archiv zakázek', 22017), (22098, 'Archiv předkalkulací', 22005), (65, 'Faktury vydané', 65), (70, 'Dobropisy vydané', 70), (483, 'Mzdové složky', 483), (22015, 'Operace', 22015),
  (22017, 'Zakázky', 22017), (22005, 'Předkalkulace', 22005), (22012, 'Odvedení operací', 22018),
- (22230, 'Zakázkové ceníky', 22301), (1440, 'Kontaktní osoby', 1440), (22280, 'Separace', 22280), (22222, 'Etapy zakázek', 22295), (22224, 'Operace postupu', 22296), (22303, 'Kontroly operací', 22298), (22233, 'Sledování', 22302), (22042, 'Plánovací kalendáře', 22042);
+ (22230, 'Zakázkové ceníky', 22301), (1440, 'Kontaktní osoby', 1440), (22280, 'Separace', 22280), (22222, 'Etapy zakázek', 22295), (22224, 'Operace postupu', 22296), (22303, 'Kontroly operací', 22298), (22233, 'Sledování', 22302), (22043, 'Plánovací kalendáře', 22042),
+ (22006, 'Tašky', 22019), (22007, 'Pytle', 22019), (22008, 'Pásy', 22019), (22009, 'Vlna', 22019), (22029, 'Etikety', 22019), (22030, 'Stocky', 22019),
+ (22042, 'Ostatní', 22019), (22308, 'Ostatní - bez tiskárny', 22019), (22228, 'Telnevex', 22228), (22284, 'Parametry stroje', 22284), (22281, 'Úhly separací', 22281),
+ (22283, 'Simulace', 22283), (22386, 'Rastry', 22385), (22388, 'Ořezy', 22909), (22849, 'Šablony WebFlex', 22849), (22852, 'Tabulky proof', 22852),
+ (23011, 'Tabulky PDF', 23011), (78, 'Pomocné texty', 78), (22279, 'Barvy', 22279), (22411, 'Struktury povrchu', 22411);
 
 insert into lcs.vztahy values
  (22501, 'Zákazník - organizace', 22031, 12, 'organizace'),
@@ -153,7 +168,64 @@ insert into lcs.vztahy values
  (3388, 'Ceník - zboží', 46, 347, 'zbozi'),
  (23145, 'Zdroj pro rozvrhování mezi kartami', 343, 22016, null),
  (23164, 'Položka - výrobní etapa', 33, 22269, null),
- (23165, 'Položka - provázané etapy výrobní', 33, 22269, null);
+ (23165, 'Položka - provázané etapy výrobní', 33, 22269, null),
+ (24001, 'Produkt - zákazník', 22019, 12, 'zakaznik'),
+ (24002, 'Produkt - tiskárna', 22019, 12, 'tiskarna'),
+ (24003, 'Produkt - stroj', 22019, 22034, 'stroj'),
+ (24004, 'Produkt - parametry stroje', 22019, 22284, 'parametry_stroje'),
+ (24005, 'Produkt - simulace', 22019, 22283, 'simulace'),
+ (24006, 'Produkt - výstupní zařízení', 22019, 22906, 'vystupni_zarizeni'),
+ (24007, 'Produkt - polymer 1', 22019, 22016, 'polymer_1'),
+ (24008, 'Produkt - polymer 2', 22019, 22016, 'polymer_2'),
+ (24009, 'Produkt - polymer 3', 22019, 22016, 'polymer_3'),
+ (24010, 'Produkt - šablona WebFlex', 22019, 22849, 'webflex_template'),
+ (24011, 'Produkt - tabulka proof', 22019, 22852, 'tabulka_proof'),
+ (24012, 'Produkt - tabulka PDF', 22019, 23011, 'tabulka_pdf'),
+ (24013, 'Produkt - rastr', 22019, 22385, 'rastr'),
+ (24014, 'Produkt - barva separace 1', 22019, 22279, 'sep_barva_1'),
+ (24015, 'Produkt - barva separace 2', 22019, 22279, 'sep_barva_2'),
+ (24016, 'Produkt - barva separace 3', 22019, 22279, 'sep_barva_3'),
+ (24017, 'Produkt - barva separace 4', 22019, 22279, 'sep_barva_4'),
+ (24018, 'Produkt - barva separace 5', 22019, 22279, 'sep_barva_5'),
+ (24019, 'Produkt - barva separace 6', 22019, 22279, 'sep_barva_6'),
+ (24020, 'Produkt - barva separace 7', 22019, 22279, 'sep_barva_7'),
+ (24021, 'Produkt - barva separace 8', 22019, 22279, 'sep_barva_8'),
+ (24022, 'Produkt - barva separace 9', 22019, 22279, 'sep_barva_9'),
+ (24023, 'Produkt - barva separace 10', 22019, 22279, 'sep_barva_10'),
+ (24024, 'Produkt - separace 1', 22019, 22280, 'separace_1'),
+ (24025, 'Produkt - separace 2', 22019, 22280, 'separace_2'),
+ (24026, 'Produkt - separace 3', 22019, 22280, 'separace_3'),
+ (24027, 'Produkt - separace 4', 22019, 22280, 'separace_4'),
+ (24028, 'Produkt - separace 5', 22019, 22280, 'separace_5'),
+ (24029, 'Produkt - separace 6', 22019, 22280, 'separace_6'),
+ (24030, 'Produkt - separace 7', 22019, 22280, 'separace_7'),
+ (24031, 'Produkt - separace 8', 22019, 22280, 'separace_8'),
+ (24032, 'Produkt - separace 9', 22019, 22280, 'separace_9'),
+ (24033, 'Produkt - separace 10', 22019, 22280, 'separace_10'),
+ (24034, 'Produkt řádek - pracoviště', 22019, 22015, 'produkt_polozka.pracoviste'),
+ (24035, 'Produkt řádek - text', 22019, 78, 'produkt_polozka.text'),
+ (24036, 'Telnevex - přijal', 22228, 39, 'prijal'),
+ (24037, 'Telnevex - schválil', 22228, 39, 'schvalil'),
+ (24038, 'Telnevex - vyřadil', 22228, 39, 'vyradil'),
+ (24039, 'Telnevex řádek - pracoviště', 22228, 22015, 'produkt_artwork_polozka.pracoviste'),
+ (24040, 'Telnevex řádek - text', 22228, 78, 'produkt_artwork_polozka.text'),
+ (24041, 'Separace - barva', 22280, 22279, 'barva'),
+ (24042, 'Separace - rastr', 22280, 22385, 'rastr'),
+ (24043, 'Simulace - polymer', 22283, 22016, 'polymer1'),
+ (24044, 'Parametry stroje - polymer', 22284, 22016, 'polymer1'),
+ (22838, 'Parametry stroje - stroj', 22284, 22034, 'stroj'),
+ (22832, 'Stroj - tiskárna', 22034, 12, 'tiskarna'),
+ (22071, 'Produkt - následník', 22019, 22019, null),
+ (22371, 'Telnevex - následník', 22228, 22019, null),
+ (22372, 'Telnevex - produkt', 22228, 22019, null),
+ (22850, 'Šablona - zákazník', 22849, 12, null),
+ (22851, 'Šablona - tiskárna', 22849, 12, null),
+ (22853, 'Tabulka proof - zákazník', 22852, 12, null),
+ (22854, 'Tabulka proof - tiskárna', 22852, 12, null),
+ (23013, 'Tabulka PDF - zákazník', 23011, 12, null),
+ (23012, 'Tabulka PDF - tiskárna', 23011, 12, null),
+ (22051, 'Pracoviště - pomocný text', 22015, 78, null),
+ (22964, 'Parametry stroje - pomocný text', 22284, 78, null);
 
 insert into lcs.funkce values
  (22601, 12, 'create_zakaznika', 'Vytvořit zákazníka', 'Noris.Cyvelin.Synebex.CreateZakaznikaCwl', null),
@@ -251,3 +323,23 @@ insert into lcs.hlasky values
  ('MnBrwHome', 'Domů'),
  ('GatSynebex000027', 'Pro funkci %0 není nastavena sada implicitních parametrů.'),
  ('GatSynebex000029', 'Nebyl vybrán žádný záznam.');
+
+-- product and prepress
+insert into lcs.funkce values
+ (24101, 22228, 'Schvaleni', 'Schválení', 'Noris.Cyvelin.Synebex.SchvaleniCwl', 'datum_schvaleni,datetime,schvalil,int'),
+ (24102, 22019, 'VytvorNaslednika', 'Vytvořit následníka', 'Noris.Cyvelin.Synebex.VytvorNaslednikaCwl', null),
+ (24103, 22228, 'VytvorNaslednika', 'Vytvořit následníka', 'Noris.Cyvelin.Synebex.VytvorNaslednikaCwl', null),
+ (24104, 22019, 'AplikovatOrez', 'Aplikovat ořez', 'Noris.Cyvelin.Synebex.AplikovatOrezCwl', null),
+ (24105, 22017, 'ExportRipXml', 'Export XML pro RIP', 'Noris.Cyvelin.Synebex.ExportRipXmlCwl', null);
+insert into lcs.hlasky values
+ ('GatSynebex000001', 'Není zadáno: %0.'),
+ ('GatSynebex000002', 'Není zadán vztah %0.'),
+ ('GatSynebex000003', 'Výchozí úhel separace už je zadán.'),
+ ('GatSynebex000024', 'Stroj má nejvýše %0 barev.'),
+ ('GatSynebex000025', 'Nebyl vybrán pořadač.'),
+ ('GatSynebex000026', 'Záznam není ve stavu %0.');
+insert into lcs.editstyly values ('stav_aw_telnevex', 'P', 'Přijato'), ('stav_aw_telnevex', 'S', 'Schváleno'), ('stav_aw_telnevex', 'V', 'Vyřazeno');
+insert into lcs.formulare values
+ ('trida 22019', 'MasterTable', 0, 'zakaznik_stav,string,tiskarna_stav,string,poradi_1,int,sep_barva_1_refer,string,poradi_2,int,sep_barva_2_refer,string,poradi_3,int,sep_barva_3_refer,string,poradi_4,int,sep_barva_4_refer,string,poradi_5,int,sep_barva_5_refer,string,poradi_6,int,sep_barva_6_refer,string,poradi_7,int,sep_barva_7_refer,string,poradi_8,int,sep_barva_8_refer,string,poradi_9,int,sep_barva_9_refer,string,poradi_10,int,sep_barva_10_refer,string'),
+ ('/forms/22280/w_parametry_orezu_iw', 'ParametryOrezu', 0, 'orez_vlevo,decimal,orez_vpravo,decimal,orez_nahore,decimal,orez_dole,decimal');
+insert into lcs.vstupni_okna values (22019, 'parametry_orezu_%', 'Noris.Cyvelin.Synebex.ParametryOrezuIW');

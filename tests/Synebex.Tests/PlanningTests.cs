@@ -8,7 +8,7 @@ namespace Synebex.Tests
     /// <summary>Scheduling (issue 6): the planning calendar, taking over, finishing and replanning orders.</summary>
     public class PlanningTests
     {
-        const string Kalendar = "insert into subjekty values (70,22042,22042,'K1','Kalendář 1'); insert into planovaci_kalendar values (70);";
+        const string Kalendar = "insert into subjekty values (70,22043,22042,'K1','Kalendář 1'); insert into planovaci_kalendar values (70);";
         const string Smena = " smena1_od=2000-01-01T06:00 smena1_do=2000-01-01T14:00";
 
         [Fact]

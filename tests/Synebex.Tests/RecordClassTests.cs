@@ -61,7 +61,7 @@ namespace Synebex.Tests
         [Fact]
         public void CodeTables_OfItems()
         {
-            using var h = new Host("insert into poradace values (22006,'Tašky',22019),(22007,'Pytle',22019);");
+            using var h = new Host();
             string ripovani = h.Start("form 22041 new", "codes vyrobek");
             Assert.Contains("22006 = Tašky", ripovani);
             Assert.Contains("22007 = Pytle", ripovani);

@@ -29,7 +29,7 @@ namespace Noris.Clients
             "  show | set [<datastore> <řádek>] <sloupec> [hodnota] | rel [<datastore> <řádek>] <sloupec> <záznam|0>\n" +
             "  button <položka> | calendar <datum> | codes <položka> | lookup <sloupec> | menu <akce> | dblclick [<datastore> <řádek>] <sloupec>\n" +
             "  select <datastore> <řádek,…> | newrow [<datastore>] | delrow <datastore> <řádek> | run <akce> [parametr=hodnota …]\n" +
-            "  save | delete | duplicate | close";
+            "  input [<datastore> <řádek>] <sloupec> | save | delete | duplicate | close";
 
         readonly NrsDynamicPage _page;
         readonly NrsInstance _inst;
@@ -71,8 +71,9 @@ namespace Noris.Clients
                     _out.WriteLine("  menu " + item.Action + " (" + item.Text + ")");
             }
             Show();
+            Current.Session.Pages[_page.PageId] = _page;
             try { _Loop(); }
-            finally { _inst?.Closing(); }
+            finally { _inst?.Closing(); Current.Session.Pages.Remove(_page.PageId); }
         }
 
         void _Loop()
@@ -162,9 +163,21 @@ namespace Noris.Clients
                     var c = NrsCowley.GetCowley(_inst.ClassNumber, a[0], _inst.FolderNumber);
                     c.Initialize(_inst.RecordNumber, null);
                     c.Instance = _inst;
+                    c.ParentPageID = _page.PageId;
                     foreach (var p in a.Skip(1).Select(x => x.Split('=', 2)))
                         c.DialogAnswers[p[0]] = p.Length > 1 ? p[1].Replace("\\n", "\r\n") : "";
                     c.RunDialog();
+                    break;
+                case "input":   // the input window registered for the column (lcs.vstupni_okna) edits its value
+                    _Editable();
+                    var iw = _Address(a);
+                    string typ = SqlSelect.GetString("select typ from lcs.vstupni_okna where cislo_tridy = " + Format.ToSql(_inst.ClassNumber) + " and " + Format.ToSql(iw.Column) + " like sloupec");
+                    if (string.IsNullOrEmpty(typ)) Message.Error("Položka " + iw.Column + " nemá vstupní okno.");
+                    var w = (NrsInputWindow)Activator.CreateInstance(Repository.ResolveType(typ));
+                    w.Value = iw.Ds.GetItem(iw.Row, iw.Column) ?? "";
+                    new PageForm(w).Open();
+                    w.Closing();
+                    if (!w.Canceled) _page.ChangeItem(iw.Ds, iw.Row, iw.Column, w.Value, true);
                     break;
                 case "save":
                     if (_inst == null) { _page.PageUpdate(); break; }

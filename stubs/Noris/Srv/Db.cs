@@ -293,6 +293,7 @@ namespace Noris.Srv
             c.CreateFunction("datediff", (string unit, string a, string b) => _Date(a) is DateTime x && _Date(b) is DateTime y
                 ? (unit == "year" ? y.Year - x.Year : unit == "month" ? (y.Year - x.Year) * 12 + y.Month - x.Month : (int)(y.Date - x.Date).TotalDays) : (int?)null, isDeterministic: true);
             c.CreateFunction("datepart", (string unit, string d) => unit switch { "year" => _Date(d)?.Year, "month" => _Date(d)?.Month, _ => _Date(d)?.Day }, isDeterministic: true);
+            c.CreateFunction("format", (double? v, string f) => v?.ToString(f, CultureInfo.InvariantCulture), isDeterministic: true);   // T-SQL format(number, pattern)
         }
         static DateTime? _Date(string d) => d == null ? null : DateTime.Parse(d, CultureInfo.InvariantCulture);
         #endregion

@@ -358,13 +358,13 @@ namespace Noris.Srv
             }
             Master.SetItem(0, _Key, RecordNumber);
             if (Entries != null) _WriteEntries();
+            foreach (var r in MasterRelations.Deleted)
+                Db.Execute("delete from lcs.vztahysubjektu where cislo_vztahu=" + r.Relation + " and " + (r.Side == RelationSide.Left ? "cislo_subjektu" : "cislo_vztaz_subjektu") + "=" + RecordNumber);
             foreach (var r in MasterRelations.Added)
             {
                 bool left = r.Side == RelationSide.SubjektLeft || r.Side == RelationSide.Left;
                 Db.Execute("insert into lcs.vztahysubjektu (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) values (" + r.Relation + "," + (left ? RecordNumber : r.Record) + "," + (left ? r.Record : RecordNumber) + ")");
             }
-            foreach (var r in MasterRelations.Deleted)
-                Db.Execute("delete from lcs.vztahysubjektu where cislo_vztahu=" + r.Relation + " and " + (r.Side == RelationSide.Left ? "cislo_subjektu" : "cislo_vztaz_subjektu") + "=" + RecordNumber);
             MasterRelations.Added.Clear();
             MasterRelations.Deleted.Clear();
             Message.Output?.WriteLine("Zapsán záznam " + RecordNumber + " třídy " + ClassNumber + (Info.Table == null ? "" : " (lcs." + Info.Table + ")") + ".");

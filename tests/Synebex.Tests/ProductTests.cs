@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Synebex.Tests
+{
+    /// <summary>Products and prepress (issue 7): product forms, separations, artwork, successors, trimming, RIP XML.</summary>
+    public class ProductTests
+    {
+        const string Data = @"
+insert into subjekty values (10,50,12,'ZAK','Zákazník'),(11,50,12,'TISK','Tiskárna'),(20,22034,22034,'S1','Stroj 1'),(40,22279,22279,'C','Cyan'),(41,22279,22279,'M','Magenta');
+insert into organizace (cislo_subjektu) values (10),(11);
+insert into pstroje (cislo_subjektu, pocet_barev, tiskarna) values (20, 4, 11);
+insert into barva_22 (cislo_subjektu) values (40),(41);
+insert into vztahysubjektu values (22007, 10, 11), (22826, 2, 40);
+insert into uhel_separace_22 (uhel, vychozi_uhel) values (15,'N'),(75,'A');
+insert into parametry_stroje_22 (cislo_nonsubjektu, stroj, stav, orez, orez_vlevo, orez_vpravo, orez_nahore, orez_dole, lineatura, rozliseni) values (5, 20, 'A', 'BOX', 1, 2, 3, 4.5, 48, 2540);
+insert into subjekty values (60,22017,22017,'Z60','Zakázka 60'); insert into zakazky (cislo_subjektu,cislo_poradace,reference_subjektu,stav_zakazky,vyrobek,dtp) values (60,22017,'Z60','10',61,'A');";
+
+        static readonly string[] NovyProdukt = { "rel zakaznik 10", "set pocet_barev 2", "rel sep_barva_1 40", "rel sep_barva_2 41", "set uhel_separace_2 15", "save" };
+
+        static string RipDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "synebex-rip-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        [Fact]
+        public void Product_CustomerFillsPrinterMachineAndParameters_SaveWritesSeparationsReferenceAndRipXml()
+        {
+            using var h = new Host(Data);
+            string dir = RipDir();
+            h.Sql("insert into zakazky_config (cislo_poradace, adresar_pro_xml_rip) values (22017, '" + dir + "');");
+            string output = h.Start("form 22019 new folder=22006", NovyProdukt);
+            Assert.Contains("material = košilka", output);
+            Assert.Contains("Uloženo: záznam 61 třídy 22019.", output);
+            Assert.Equal("11|20|5|2540|1;2;3;4.5", h.Value("select tiskarna||'|'||stroj||'|'||parametry_stroje||'|'||rozliseni||'|'||parametry_orezu_1 from produkt_hlavicka").Replace(".0", ""));
+            Assert.Equal("00001" + DateTime.Today.ToString("yy"), h.Value("select reference_subjektu from subjekty where cislo_subjektu = 61"));
+            Assert.Equal("Cyan:75:48:BOX,Magenta:15:48:BOX", h.Value("select group_concat(nazev_barvy||':'||uhel_separace||':'||lineatura||':'||orez) from (select s.* from separace_22 s join produkt_hlavicka p on s.cislo_nonsubjektu in (p.separace_1, p.separace_2) order by 1)").Replace(".0", ""));
+            string xml = File.ReadAllText(Path.Combine(dir, "Z60.xml"));
+            Assert.Contains("<barva>Magenta</barva>", xml);
+            Assert.Contains("finalni_verze=\"N\"", xml);
+
+            File.Delete(Path.Combine(dir, "Z60.xml"));
+            h.Start("run 22017 ExportRipXml 60");
+            Assert.True(File.Exists(Path.Combine(dir, "Z60.xml")));
+            h.Sql("update zakazky_config set adresar_pro_xml_rip = '" + dir + "-neni'");
+            Assert.Contains("CHYBA: Adresář pro XML RIP vyplněný v konfiguraci zakázek je nedostupný.", h.Start("run 22017 ExportRipXml 60"));
+        }
+
+        [Fact]
+        public void Product_ColourWithoutAngle_IsRefused_AndCustomerIsRequired()
+        {
+            using var h = new Host(Data + "update uhel_separace_22 set vychozi_uhel = 'N';");
+            Assert.Contains("CHYBA: Není zadáno: uhel_separace.", h.Start("form 22019 new folder=22006", "rel zakaznik 10", "set pocet_barev 1", "rel sep_barva_1 41", "save"));
+            Assert.Contains("CHYBA: Není zadán vztah Produkt - zákazník.", h.Start("form 22019 new folder=22006", "save"));
+            Assert.Equal("0", h.Value("select count(*) from produkt_hlavicka"));
+        }
+
+        [Fact]
+        public void Successor_OfProductCopiesSeparations_OfArtworkGoesToPickedFolder()
+        {
+            using var h = new Host(Data);
+            h.Start("form 22019 new folder=22006", NovyProdukt);
+            Assert.Contains("Výsledek: 62", h.Start("run 22019 VytvorNaslednika 61"));
+            Assert.Equal("62|61", h.Value("select cislo_subjektu||'|'||cislo_vztaz_subjektu from vztahysubjektu where cislo_vztahu = 22071"));
+            Assert.Equal("4", h.Value("select count(*) from separace_22"));
+
+            h.Start("form 22228 new folder=22228", "set nazev_subjektu Motiv", "save");
+            h.Start("form 22228 63", "run VytvorNaslednika", "22007", "close");
+            Assert.Equal("22007|Motiv", h.Value("select cislo_poradace||'|'||nazev_subjektu from subjekty where cislo_subjektu = 64"));
+            Assert.Equal("64|63", h.Value("select cislo_subjektu||'|'||cislo_vztaz_subjektu from vztahysubjektu where cislo_vztahu = 22371"));
+        }
+
+        [Fact]
+        public void Artwork_StatesRecordWhoAndWhen_ApprovalNeedsStateP()
+        {
+            using var h = new Host(Data);
+            h.Start("form 22228 new folder=22228", "set nazev_subjektu Motiv", "save", "set stav V", "save");
+            Assert.Equal("V|1", h.Value("select stav||'|'||vyradil from artwork"));
+            Assert.Contains("CHYBA: [00001" + DateTime.Today.ToString("yy") + "] Záznam není ve stavu Přijato.", h.Start("run 22228 Schvaleni 61 schvalil=1"));
+            h.Start("form 22228 61", "set stav P", "save");
+            Assert.Equal("P|1|", h.Value("select stav||'|'||prijal||'|'||ifnull(vyradil,'') from artwork"));
+            Assert.Contains("CHYBA: Není zadán vztah Telnevex - schválil.", h.Start("run 22228 Schvaleni 61"));
+            h.Start("run 22228 Schvaleni 61 schvalil=1");
+            Assert.Equal("S|1|" + DateTime.Today.ToString("yyyy-MM-dd"), h.Value("select stav||'|'||schvalil||'|'||substr(datum_schvaleni,1,10) from artwork"));
+        }
+
+        [Fact]
+        public void Trimming_AppliedFromMachineParameters_AndInputWindowNeedsAllFourMargins()
+        {
+            using var h = new Host(Data);
+            h.Start("form 22019 new folder=22006", NovyProdukt);
+            h.Sql("update separace_22 set orez = null, orez_vlevo = null");
+            h.Start("run 22019 AplikovatOrez 61");
+            Assert.Equal("BOX:1,BOX:1", h.Value("select group_concat(orez||':'||orez_vlevo) from separace_22").Replace(".0", ""));
+
+            string output = h.Start("form 22019 61", "input parametry_orezu_1", "set orez_dole", "button Continue", "set orez_dole 8", "button Continue", "save");
+            Assert.Contains("CHYBA: Musí být zadány všechnu hodnoty.", output);
+            Assert.Equal("1;2;3;8", h.Value("select parametry_orezu_1 from produkt_hlavicka").Replace(".0", ""));
+        }
+
+        [Fact]
+        public void DefaultAngle_OnlyOne_AndInkjetMediaFollowTheInkjet()
+        {
+            using var h = new Host(Data + "insert into inkjet_22 (cislo_nonsubjektu, inkjet) values (1,'I1'),(2,'I2'); insert into inkjet_medium_22 (cislo_nonsubjektu, medium) values (1,'Papír'),(2,'Fólie'); insert into vztahysubjektu values (23120, 1, 1), (23120, 2, 2);");
+            Assert.Contains("CHYBA: Výchozí úhel separace už je zadán.", h.Start("form 22281 new", "set uhel 30", "set vychozi_uhel A"));
+            string output = h.Start("form 22283 new", "set inkjet I1", "codes inkjet_medium");
+            Assert.Contains("Papír = Papír", output);
+            Assert.DoesNotContain("Fólie", output);
+        }
+    }
+}

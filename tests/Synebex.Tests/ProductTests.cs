@@ -50,6 +50,27 @@ insert into subjekty values (60,22017,22017,'Z60','Zakázka 60'); insert into za
         }
 
         [Fact]
+        public void Product_TemplatesWorkplaceLinesAndPrinterLookup_ColourLimits_ReorderAndDuplicate()
+        {
+            using var h = new Host(Data + @"
+insert into subjekty values (50,22849,22849,'T1','Šablona'),(51,22852,22852,'P1','Proof'),(52,23011,23011,'F1','PDF'),(53,22015,22015,'REPRO','Repro'),(54,78,78,'TX','Text'),(55,22269,22269,'E1','Etapa');
+insert into template_22 (cislo_subjektu) values (50); insert into proof_table_22 (cislo_subjektu) values (51); insert into tabulka_pdf_22 (cislo_subjektu) values (52);
+insert into vztahysubjektu values (22850,50,10),(22851,50,11),(22853,51,10),(23013,52,10),(22051,53,54),(22964,5,54);
+insert into pomocny_text (cislo_subjektu, poznamka) values (54,'Poznámka'); insert into pracoviste (cislo_subjektu, skupina, poradi) values (53,55,1);
+insert into planovaci_skupina_22 (cislo_subjektu, poradi) values (55,1); insert into subjekt_hledspec values (11, 22002);");
+            string output = h.Start("form 22019 new folder=22006", "rel zakaznik 10", "lookup tiskarna", "set pocet_barev 5", "set pocet_barev 11", "show", "set pocet_barev 2",
+                "rel sep_barva_1 40", "rel sep_barva_2 41", "set uhel_separace_2 15", "set poradi_1 2", "codes typ_zkr_1", "save", "duplicate", "save");
+            Assert.Contains("TISK | Tiskárna", output);
+            Assert.DoesNotContain("ZAK | Zákazník", output);
+            Assert.Contains("VAROVÁNÍ: Stroj má nejvýše 4 barev.", output);
+            Assert.Contains("pocet_barev = 10", output);
+            Assert.Contains("na šířku tašky = na šířku tašky", output);
+            Assert.Equal("50|51|52|41|Magenta|15", h.Value("select webflex_template||'|'||tabulka_proof||'|'||tabulka_pdf||'|'||sep_barva_1||'|'||nazev_barvy_1||'|'||uhel_separace_1 from produkt_hlavicka where cislo_subjektu = 61").Replace(".0", ""));
+            Assert.Equal("61:53:54,62:53:54", h.Value("select group_concat(cislo_subjektu||':'||pracoviste||':'||text) from produkt_polozka"));
+            Assert.Equal("3|4|00002" + DateTime.Today.ToString("yy"), h.Value("select p.separace_1||'|'||p.separace_2||'|'||s.reference_subjektu from produkt_hlavicka p join subjekty s on s.cislo_subjektu = p.cislo_subjektu where p.cislo_subjektu = 62"));
+        }
+
+        [Fact]
         public void Product_ColourWithoutAngle_IsRefused_AndCustomerIsRequired()
         {
             using var h = new Host(Data + "update uhel_separace_22 set vychozi_uhel = 'N';");
@@ -85,6 +106,8 @@ insert into subjekty values (60,22017,22017,'Z60','Zakázka 60'); insert into za
             Assert.Contains("CHYBA: Není zadán vztah Telnevex - schválil.", h.Start("run 22228 Schvaleni 61"));
             h.Start("run 22228 Schvaleni 61 schvalil=1");
             Assert.Equal("S|1|" + DateTime.Today.ToString("yyyy-MM-dd"), h.Value("select stav||'|'||schvalil||'|'||substr(datum_schvaleni,1,10) from artwork"));
+            h.Start("form 22228 61", "duplicate", "save");
+            Assert.Equal("P|00002" + DateTime.Today.ToString("yy"), h.Value("select a.stav||'|'||s.reference_subjektu from artwork a join subjekty s on s.cislo_subjektu = a.cislo_subjektu where a.cislo_subjektu = 62"));
         }
 
         [Fact]

@@ -6,7 +6,7 @@ create table lcs.subjekty (cislo_subjektu integer primary key autoincrement, cis
 create table lcs.poradace (cislo_poradace integer primary key, nazev varchar(100), cislo_tridy int);
 create table lcs.vztahysubjektu (cislo_vztahu int, cislo_subjektu int, cislo_vztaz_subjektu int);
 create table lcs.objektsubjekt (cislo_vztahu int, cislo_dokladu int, cislo_objektu int, cislo_subjektu int);
-create table lcs.organizace (cislo_subjektu integer primary key, ico varchar(20), faktor_splatno_zav int, faktor_splatno_poh int, zeme int, stav varchar(10));
+create table lcs.organizace (cislo_subjektu integer primary key, nazev_subjektu varchar(200), ico varchar(20), faktor_splatno_zav int, faktor_splatno_poh int, zeme int, stav varchar(10));
 create table lcs.organizace_vlastni (zeme int);
 create table lcs.uda_organizace (cislo_subjektu integer primary key, splatnost_nastaveni char(1));
 create table lcs.filters (cislo_nonsubjektu integer primary key autoincrement, cislo_filtru int generated always as (cislo_nonsubjektu) virtual, nazev varchar(100), cislo_tridy int, podminka varchar(4000));
@@ -79,7 +79,8 @@ create table lcs.zakazky (cislo_subjektu integer primary key, cislo_poradace int
   vyrobek int, c_objednavky varchar(40), zakaznik int, fakturovat_na int, stocky_do int, zpusob_dodani int, fakturovat_dopravu char(1), stav_fakturace varchar(2),
   datum_fak datetime, datum_exp datetime, expedoval int, hmotnost real, tisk_dodak char(1), typ_uhrady varchar(10), dtp char(1), c_tisku varchar(40),
   kategorie int, tiskarna int,
-  vyrabet_pocet_1 int, cislo_stocku_1 varchar(40), vyrabet_pocet_2 int, cislo_stocku_2 varchar(40), vyrabet_pocet_3 int, cislo_stocku_3 varchar(40), vyrabet_pocet_4 int, cislo_stocku_4 varchar(40), vyrabet_pocet_5 int, cislo_stocku_5 varchar(40), vyrabet_pocet_6 int, cislo_stocku_6 varchar(40), vyrabet_pocet_7 int, cislo_stocku_7 varchar(40), vyrabet_pocet_8 int, cislo_stocku_8 varchar(40), vyrabet_pocet_9 int, cislo_stocku_9 varchar(40), vyrabet_pocet_10 int, cislo_stocku_10 varchar(40));
+  vyrabet_pocet_1 int, cislo_stocku_1 varchar(40), vyrabet_pocet_2 int, cislo_stocku_2 varchar(40), vyrabet_pocet_3 int, cislo_stocku_3 varchar(40), vyrabet_pocet_4 int, cislo_stocku_4 varchar(40), vyrabet_pocet_5 int, cislo_stocku_5 varchar(40), vyrabet_pocet_6 int, cislo_stocku_6 varchar(40), vyrabet_pocet_7 int, cislo_stocku_7 varchar(40), vyrabet_pocet_8 int, cislo_stocku_8 varchar(40), vyrabet_pocet_9 int, cislo_stocku_9 varchar(40), vyrabet_pocet_10 int, cislo_stocku_10 varchar(40),
+  webflex_id varchar(40), stav_korektury char(1), kolo_korektury int, webflex_ukoncen char(1));
 create table lcs.etapa_zakazky (cislo_nonsubjektu integer primary key autoincrement, zakazka int, vyrobni_etapa int, expozitura int, utvar int, poradi int,
   termin_etapy datetime, datum_ukonceni datetime, kolo_etapy int, oprava char(1), pocet_oprav int, opakovani int);
 create table lcs.operace_postupu (cislo_nonsubjektu integer primary key autoincrement, reference varchar(40), nazev varchar(200), zakazka int, etapa int, operace int,
@@ -112,7 +113,7 @@ create table lcs.mzdove_slozky (cislo_nonsubjektu integer primary key autoincrem
 create table lcs.org_odberatel (organizace int, kod_meny varchar(3));
 create table lcs.kontaktni_osoby (cislo_subjektu integer primary key, cislo_organizace int, e_mail varchar(100));
 create table lcs.subjekt_hledspec (cislo_subjektu int, cislo_selected int);
-create table lcs.produkt_hlavicka (cislo_subjektu integer primary key, cislo_poradace int, pocet_barev int, datum datetime,
+create table lcs.produkt_hlavicka (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200), pocet_barev int, datum datetime,
   material varchar(60), soutisk_co varchar(100), soutisk_kde varchar(100), soutisk_co_2 varchar(100), soutisk_kde_2 varchar(100), montaz varchar(60), krabice char(1), kod_typ varchar(20), kod varchar(40),
   zakaznik int, tiskarna int, stroj int, parametry_stroje int, krivka varchar(60), krivka_fcal varchar(60), rastr int, rozliseni real, simulace int, rip int, rucni_rip char(1), vystupni_zarizeni int,
   webflex_template int, tabulka_proof int, tabulka_pdf int, polymer_1 int, polymer_2 int, polymer_3 int, zkraceni_1 real, zkraceni_2 real, zkraceni_3 real, typ_zkr_1 varchar(40), typ_zkr_2 varchar(40),
@@ -180,3 +181,4 @@ create table lcs.template_22 (cislo_subjektu integer primary key, cislo_poradace
 create table lcs.proof_table_22 (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200));
 create table lcs.tabulka_pdf_22 (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200));
 create table lcs.pomocny_text (cislo_subjektu integer primary key, text varchar(2000), poznamka varchar(2000));
+create table lcs.inet_konfig (kod varchar(60) primary key, url varchar(1000));

@@ -343,3 +343,23 @@ insert into lcs.formulare values
  ('trida 22019', 'MasterTable', 0, 'zakaznik_stav,string,tiskarna_stav,string,poradi_1,int,sep_barva_1_refer,string,poradi_2,int,sep_barva_2_refer,string,poradi_3,int,sep_barva_3_refer,string,poradi_4,int,sep_barva_4_refer,string,poradi_5,int,sep_barva_5_refer,string,poradi_6,int,sep_barva_6_refer,string,poradi_7,int,sep_barva_7_refer,string,poradi_8,int,sep_barva_8_refer,string,poradi_9,int,sep_barva_9_refer,string,poradi_10,int,sep_barva_10_refer,string'),
  ('/forms/22280/w_parametry_orezu_iw', 'ParametryOrezu', 0, 'orez_vlevo,decimal,orez_vpravo,decimal,orez_nahore,decimal,orez_dole,decimal');
 insert into lcs.vstupni_okna values (22019, 'parametry_orezu_%', 'Noris.Cyvelin.Synebex.ParametryOrezuIW');
+
+-- WebFlex proofing
+insert into lcs.funkce values
+ (24201, 22017, 'CreateProject', 'Založit projekt WebFlex', 'Noris.Cyvelin.Synebex.CreateProjectCwl', null),
+ (24202, 22017, 'UpdateProject', 'Aktualizovat projekt WebFlex', 'Noris.Cyvelin.Synebex.UpdateProjectCwl', null),
+ (24203, 22017, 'DeleteProject', 'Smazat projekt WebFlex', 'Noris.Cyvelin.Synebex.DeleteProjectCwl', null),
+ (24204, 22017, 'OpenProject', 'Otevřít projekt WebFlex', 'Noris.Cyvelin.Synebex.OpenProjectCwl', null),
+ (24205, 22017, 'CompleteProject', 'Ukončit projekt WebFlex', 'Noris.Cyvelin.Synebex.CompleteProjectCwl', null),
+ (24206, 22017, 'SetStavKorektury', 'Nastavit stav korektury', 'Noris.Cyvelin.Synebex.SetStavKorekturyCwl', null);
+insert into lcs.hlasky values
+ ('GatSynebex000009', 'Zakázka %0 nemá vyplněno %1.'),
+ ('GatSynebex000010', 'Zakázka %0 nemá zaškrtnuto %1.'),
+ ('GatSynebex000011', 'Zakázka %0 už má vyplněno %1.'),
+ ('GatSynebex000012', 'Musí být vybrána právě jedna zakázka.'),
+ ('GatSynebex000013', 'WebFlex není dostupný: %0'),
+ ('GatSynebex000014', 'Není zadána adresa WebFlexu %0.'),
+ ('GatSynebex000018', 'WebFlex: chybné uživatelské jméno nebo heslo.'),
+ ('GatSynebex000019', 'WebFlex: projekt neexistuje.'),
+ ('GatSynebex000020', 'WebFlex: chybí název projektu.'),
+ ('GatSynebex000021', 'WebFlex: projekt je už ukončen.');

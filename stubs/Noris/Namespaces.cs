@@ -58,3 +58,5 @@ namespace Noris.Common { internal static class NamespaceMarker { } }
 namespace LCS.Base { internal static class NamespaceMarker { } }
 namespace Noris.LCS.Base.Interfaces { internal static class NamespaceMarker { } }
 namespace Noris.LCS.Subjekty { internal static class NamespaceMarker { } }
+namespace Noris.Srv.IO { internal static class NamespaceMarker { } }
+namespace ASOL.ScriptClientTools { internal static class NamespaceMarker { } }

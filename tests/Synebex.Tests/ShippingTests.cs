@@ -100,8 +100,8 @@ insert into zakazky_config (cislo_poradace,polozka_pro_min_cenu,polozka_pro_dopr
             Assert.Contains("sestava 7", h.Value("select cast(e.obsah as text) from externi_soubor e join vztahysubjektu v on v.cislo_subjektu=e.cislo_subjektu and v.cislo_vztahu=22394 where v.cislo_vztaz_subjektu=" + faktura));
 
             h.Sql("insert into subjekty values (95,22005,22005,'P1','Předkalkulace'); insert into predkalkulace_hlavicka (cislo_subjektu) values (95); update zakazky set predkalkulace=95, dtp='A' where cislo_subjektu=30;");
-            string output = h.Start("run 22017 Archivace 30");
-            Assert.Contains("CHYBA: Funkce CompleteProject třídy 22017 není registrována.", output);
+            h.Start("run 22017 Archivace 30");
+            Assert.Equal("A", h.Value("select webflex_ukoncen from zakazky where cislo_subjektu=30"));
             Assert.Equal("22097|22098", h.Value("select (select cislo_poradace from subjekty where cislo_subjektu=30)||'|'||(select cislo_poradace from subjekty where cislo_subjektu=95)"));
         }
 

@@ -40,6 +40,7 @@ namespace Noris.Cyvelin.Synebex
           string webflexId; 
           if (_ExistsProject(dsMaster.Rows[i], out webflexId))
           {
+            if (string.IsNullOrEmpty(webflexId)) webflexId = _CreateProject(dsMaster.Rows[i]);
             _UpdateZakazka(dsMaster.GetItemInt32(i, "zakazka"), webflexId, lHasUpdateStavKorektury);
           }
         }

@@ -13,6 +13,8 @@ namespace Noris.Srv
         public Int32Array() { }
         public Int32Array(IEnumerable<int> items) : base(items) { }
         public int Length => Count;
+        /// <summary>The numbers for SQL "in (…)": "1,2,3".</summary>
+        public override string ToString() => string.Join(",", this);
         public void AddWhenNotExists(int value) { if (!Contains(value)) Add(value); }
         public void RemoveValue(int value) => RemoveAll(v => v == value);
         public void RemoveDuplicity()

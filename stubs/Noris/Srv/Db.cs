@@ -192,6 +192,7 @@ namespace Noris.Srv
             sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"(?<=[\s,(.])do(?=\s*(,|=|<|>|\)|\bfrom\b|\bis\b|$))", "\"do\"", RegexOptions.IgnoreCase);   // the column "do"
             sql = _SelectAliases(sql);
+            sql = sql.Replace("lcs.nf_off_diakritika(", "nf_off_diakritika(");
             // lcs.nf_get_prepocet_mj(target unit, source unit, card): target units in one source unit (lcs.prepocet_mj)
             sql = Regex.Replace(sql, @"lcs\.nf_get_prepocet_mj\(([^(),]+),([^(),]+),([^(),]+)\)", m =>
                 "(select case when " + m.Groups[1].Value + " = " + m.Groups[2].Value + " then 1 else (select case when jednotka_z = " + m.Groups[2].Value + " then koeficient else 1.0 / koeficient end"
@@ -293,6 +294,7 @@ namespace Noris.Srv
             c.CreateFunction("datediff", (string unit, string a, string b) => _Date(a) is DateTime x && _Date(b) is DateTime y
                 ? (unit == "year" ? y.Year - x.Year : unit == "month" ? (y.Year - x.Year) * 12 + y.Month - x.Month : (int)(y.Date - x.Date).TotalDays) : (int?)null, isDeterministic: true);
             c.CreateFunction("datepart", (string unit, string d) => unit switch { "year" => _Date(d)?.Year, "month" => _Date(d)?.Month, _ => _Date(d)?.Day }, isDeterministic: true);
+            c.CreateFunction("nf_off_diakritika", (string s) => s == null ? null : new string(s.Normalize(NormalizationForm.FormD).Where(ch => CharUnicodeInfo.GetUnicodeCategory(ch) != UnicodeCategory.NonSpacingMark).ToArray()), isDeterministic: true);
             c.CreateFunction("format", (double? v, string f) => v?.ToString(f, CultureInfo.InvariantCulture), isDeterministic: true);   // T-SQL format(number, pattern)
         }
         static DateTime? _Date(string d) => d == null ? null : DateTime.Parse(d, CultureInfo.InvariantCulture);

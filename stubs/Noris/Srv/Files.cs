@@ -14,6 +14,12 @@ namespace Noris.Srv
     /// <summary>Files on the client: the console client asks for the paths.</summary>
     public static class IOTunnel
     {
+        /// <summary>Programs started on the user's side: the console client prints what it would open.</summary>
+        public static class Process
+        {
+            public static void Start(string fileName) => Noris.Clients.Client.Output.WriteLine("OTEVŘÍT: " + fileName);
+        }
+
         public static class File
         {
             /// <summary>Asks for the path of a file to open; an empty answer chooses none.</summary>

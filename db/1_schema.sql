@@ -44,7 +44,7 @@ create table lcs.planovaci_skupina_22 (cislo_subjektu integer primary key, porad
 
 -- module: code lists without handlers of their own
 create table lcs.prilohy (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.soutisk_znacky (cislo_subjektu integer primary key, nazev varchar(100));
+create table lcs.soutisk_znacky (cislo_subjektu integer primary key, nazev varchar(100), tasky char(1), pytle char(1), pytle_prelep char(1), pasy char(1), etikety char(1), vlna char(1));
 create table lcs.vzorce (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.tabulkove_zkraceni_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.mindot_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), mindot real);

@@ -71,6 +71,21 @@ insert into planovaci_skupina_22 (cislo_subjektu, poradi) values (55,1); insert 
         }
 
         [Fact]
+        public void Product_DropDownsByFolder_AndSimulationFillsResolution()
+        {
+            using var h = new Host(Data + @"
+insert into subjekty values (70,22032,22902,'K','křížky'),(71,22032,22902,'B','body'),(30,22385,22385,'R1','Rastr');
+insert into soutisk_znacky (cislo_subjektu, vlna) values (70,'A'),(71,'N'); insert into rastr_22 (cislo_subjektu, cislo_poradace, reference_subjektu) values (30,22386,'R1');
+insert into simulace_22 (cislo_nonsubjektu, stav, rozliseni, mindot) values (7,'A',4000,2);");
+            string output = h.Start("form 22019 new folder=22009", "codes soutisk_co", "codes rastr_1", "rel simulace 7", "show");
+            Assert.Contains("soutisk_co = křížky", output);
+            Assert.Contains("  křížky = křížky", output);
+            Assert.DoesNotContain("body = body", output);
+            Assert.Contains("  30 = R1", output);
+            Assert.Contains("rozliseni = 4000", output);
+        }
+
+        [Fact]
         public void Product_ColourWithoutAngle_IsRefused_AndCustomerIsRequired()
         {
             using var h = new Host(Data + "update uhel_separace_22 set vychozi_uhel = 'N';");
@@ -118,6 +133,7 @@ insert into planovaci_skupina_22 (cislo_subjektu, poradi) values (55,1); insert 
             h.Sql("update separace_22 set orez = null, orez_vlevo = null");
             h.Start("run 22019 AplikovatOrez 61");
             Assert.Equal("BOX:1,BOX:1", h.Value("select group_concat(orez||':'||orez_vlevo) from separace_22").Replace(".0", ""));
+            Assert.Contains("CHYBA: Záznam je chráněn proti změnám.", h.Start("form 22280 1", "set orez X"));
 
             string output = h.Start("form 22019 61", "input parametry_orezu_1", "set orez_dole", "button Continue", "set orez_dole 8", "button Continue", "save");
             Assert.Contains("CHYBA: Musí být zadány všechnu hodnoty.", output);

@@ -141,13 +141,19 @@ insert into simulace_22 (cislo_nonsubjektu, stav, rozliseni, mindot) values (7,'
         }
 
         [Fact]
-        public void DefaultAngle_OnlyOne_AndInkjetMediaFollowTheInkjet()
+        public void DefaultAngle_OnlyOne_InkjetMediaFollowTheInkjet_PrinterLookupsOfTemplatesOnlyInGroup22002()
         {
-            using var h = new Host(Data + "insert into inkjet_22 (cislo_nonsubjektu, inkjet) values (1,'I1'),(2,'I2'); insert into inkjet_medium_22 (cislo_nonsubjektu, medium) values (1,'Papír'),(2,'Fólie'); insert into vztahysubjektu values (23120, 1, 1), (23120, 2, 2);");
+            using var h = new Host(Data + "insert into subjekt_hledspec values (11, 22002); insert into inkjet_22 (cislo_nonsubjektu, inkjet) values (1,'I1'),(2,'I2'); insert into inkjet_medium_22 (cislo_nonsubjektu, medium) values (1,'Papír'),(2,'Fólie'); insert into vztahysubjektu values (23120, 1, 1), (23120, 2, 2);");
             Assert.Contains("CHYBA: Výchozí úhel separace už je zadán.", h.Start("form 22281 new", "set uhel 30", "set vychozi_uhel A"));
             string output = h.Start("form 22283 new", "set inkjet I1", "codes inkjet_medium");
             Assert.Contains("Papír = Papír", output);
             Assert.DoesNotContain("Fólie", output);
+            foreach (var (cls, relation) in new[] { (22849, 22851), (22852, 22854), (23011, 23012) })
+            {
+                output = h.Start("form " + cls + " new", "lookup " + relation);
+                Assert.Contains("TISK | Tiskárna", output);
+                Assert.DoesNotContain("ZAK | Zákazník", output);
+            }
         }
     }
 }

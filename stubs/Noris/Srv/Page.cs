@@ -206,9 +206,10 @@ namespace Noris.Srv
         /// <summary>The lookup of a relation column: the class and the filter the page sets on it.</summary>
         internal BrowseData GetRelationFilter(Datastore ds, int row, string column)
         {
-            int cls = RelationClass(ds, row, column, true);
+            var dynamic = int.TryParse(column, out int number) ? Repository.RelationByNumber(number) : null;   // a relation without a column, by its number
+            int cls = dynamic?.ToClass ?? RelationClass(ds, row, column, true);
             var e = new RelationFillEventArgs { ActualDs = ds, ActualRow = row, ActualItem = column, IsCalledFromClient = true,
-                RelationData = new RelationData { RelationColumnName = column, ClassNumber = cls, RelationNumber = RegisteredRelation(ds, column)?.Number ?? 0 } };
+                RelationData = new RelationData { RelationColumnName = column, ClassNumber = cls, RelationNumber = dynamic?.Number ?? RegisteredRelation(ds, column)?.Number ?? 0 } };
             e.Omd.BrowseData.ClassNumber = cls;
             e.Omd.BrowseData.BigFilter.Reset(cls);
             RelationFill(e);

@@ -172,7 +172,7 @@ namespace Noris.Cyvelin.Synebex
             if (z == null) return;
             string adresar = Noris.Cyvelin.Srv.Globals.GetConfigurationItem<string>(Datastore.GetItem<int>(z, "cislo_poradace"), "adresar_pro_xml_rip", "");
             if (string.IsNullOrEmpty(adresar) || !System.IO.Directory.Exists(adresar)) return;
-            var p = Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDataRow("select s.reference_subjektu, s.nazev_subjektu, p.* from lcs.produkt_hlavicka p join lcs.subjekty s on s.cislo_subjektu = p.cislo_subjektu where p.cislo_subjektu = " + Format.ToSql(Datastore.GetItem<int>(z, "vyrobek")));
+            var p = Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDataRow("select * from lcs.produkt_hlavicka where cislo_subjektu = " + Format.ToSql(Datastore.GetItem<int>(z, "vyrobek")));
             var produkt = new XElement("produkt");
             if (p != null)
             {

@@ -40,6 +40,7 @@ insert into subjekty values (60,22017,22017,'Z60','Zakázka 60'); insert into za
             Assert.Equal("Cyan:75:48:BOX,Magenta:15:48:BOX", h.Value("select group_concat(nazev_barvy||':'||uhel_separace||':'||lineatura||':'||orez) from (select s.* from separace_22 s join produkt_hlavicka p on s.cislo_nonsubjektu in (p.separace_1, p.separace_2) order by 1)").Replace(".0", ""));
             string xml = File.ReadAllText(Path.Combine(dir, "Z60.xml"));
             Assert.Contains("<barva>Magenta</barva>", xml);
+            Assert.Contains("<produkt reference=\"00001" + DateTime.Today.ToString("yy") + "\"", xml);
             Assert.Contains("finalni_verze=\"N\"", xml);
 
             File.Delete(Path.Combine(dir, "Z60.xml"));
@@ -91,6 +92,7 @@ insert into simulace_22 (cislo_nonsubjektu, stav, rozliseni, mindot) values (7,'
             using var h = new Host(Data + "update uhel_separace_22 set vychozi_uhel = 'N';");
             Assert.Contains("CHYBA: Není zadáno: uhel_separace.", h.Start("form 22019 new folder=22006", "rel zakaznik 10", "set pocet_barev 1", "rel sep_barva_1 41", "save"));
             Assert.Contains("CHYBA: Není zadán vztah Produkt - zákazník.", h.Start("form 22019 new folder=22006", "save"));
+            Assert.Contains("CHYBA: Položka krivka je chráněna.", h.Start("form 22019 new folder=22006", "set krivka X"));
             Assert.Equal("0", h.Value("select count(*) from produkt_hlavicka"));
         }
 

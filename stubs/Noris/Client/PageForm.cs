@@ -70,6 +70,7 @@ namespace Noris.Clients
                 foreach (var item in _menu.All().Where(i => i.Enable && !string.IsNullOrEmpty(i.Action)))
                     _out.WriteLine("  menu " + item.Action + " (" + item.Text + ")");
             }
+            _inst?.DataChanged();
             Show();
             Current.Session.Pages[_page.PageId] = _page;
             try { _Loop(); }
@@ -84,7 +85,7 @@ namespace Noris.Clients
                 var t = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
                 if (t.Count == 0) continue;
                 if (t[0] == "close") return;
-                try { _Command(t[0], t.Skip(1).ToList()); }
+                try { _Command(t[0], t.Skip(1).ToList()); _inst?.DataChanged(); }   // the form protects its cells anew
                 catch (NrsException) { }
                 if (_page.CloseRequested) return;
             }

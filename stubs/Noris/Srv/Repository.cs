@@ -110,7 +110,7 @@ namespace Noris.Repo
         static Noris.Srv.RelationInfo _Relation(int classNumber, string column) => Noris.Srv.Repository.Relation(classNumber, column.Substring(column.LastIndexOf('.') + 1));
         public static bool IsRelationColumn(int classNumber, string column) => _Relation(classNumber, column) != null;
         /// <summary>The relation's name, else the column's.</summary>
-        public static string GetName(int classNumber, string column) => _Relation(classNumber, column)?.Name ?? column.Substring(column.LastIndexOf('.') + 1);
+        public static string GetName(int classNumber, string column) => _Relation(classNumber, column)?.Name ?? Attributes.GetName(classNumber, column);
     }
 
     /// <summary>Edit styles: codes and their texts (lcs.editstyly of the registration).</summary>

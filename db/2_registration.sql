@@ -2,7 +2,7 @@
 -- static relations (column -> class; an entry's column as 'entries table.column') and dynamic ones, functions (action -> cowley type, parameters), message texts.
 create table lcs.tridy (cislo_tridy integer primary key, nazev varchar(100), tabulka varchar(60), subjektova char(1), instance varchar(200), polozky varchar(60));
 create table lcs.vztahy (cislo_vztahu integer primary key, nazev varchar(100), trida_z int, trida_do int, sloupec varchar(60));
-create table lcs.funkce (cislo_funkce integer primary key, cislo_tridy int, akce varchar(60), nazev varchar(100), typ varchar(200), parametry varchar(400));
+create table lcs.funkce (cislo_funkce integer primary key, cislo_tridy int, akce varchar(60), nazev varchar(100), typ varchar(200), parametry varchar(400)); -- parametry: name,type,… (a class number as the type: a relation to that class)
 create table lcs.hlasky (kod varchar(20) primary key, text varchar(400));
 create table lcs.konfigurace_trid (cislo_tridy int, tabulka varchar(60)); -- the configuration table of a class's folders (cislo_poradace)
 create table lcs.rozsireni (druh char(1), cislo int, typ varchar(200)); -- T class extender, F function extender, P print feature of a class
@@ -277,9 +277,9 @@ insert into lcs.funkce values
  (835, 65, 'prepocet_dokladu', 'Přepočet dokladu', 'Noris.Srv.PrepocetDokladuCwl, Noris.Stubs', null),
  (22780, 22042, 'generuj', 'Generovat kalendář', 'Noris.Cyvelin.Synebex.GenerujPlanovaciKalCwl',
   'rok,int,pocet_smen,int,prvni_tyden,int,smena1_od,datetime,smena1_do,datetime,smena2_od,datetime,smena2_do,datetime'),
- (22781, 22017, 'prevzeti', 'Převzetí', 'Noris.Cyvelin.Synebex.PlanovaniCwl', 'pracovnik,int'),
- (22782, 22017, 'odebrani', 'Odebrání', 'Noris.Cyvelin.Synebex.PlanovaniCwl', 'pracovnik,int'),
- (22783, 22017, 'ukonceni', 'Ukončení', 'Noris.Cyvelin.Synebex.PlanovaniCwl', 'pocet_bodu,int,oprava,string,odebrat,int'),
+ (22781, 22017, 'prevzeti', 'Převzetí', 'Noris.Cyvelin.Synebex.PlanovaniCwl', 'pracovnik,22037'),
+ (22782, 22017, 'odebrani', 'Odebrání', 'Noris.Cyvelin.Synebex.PlanovaniCwl', 'pracovnik,22037'),
+ (22783, 22017, 'ukonceni', 'Ukončení', 'Noris.Cyvelin.Synebex.PlanovaniCwl', 'pocet_bodu,int,oprava,string,odebrat,22302'),
  (22784, 22017, 'zaplanuj', 'Zaplánovat', 'Noris.Cyvelin.Synebex.PlanovaniCwl', null);
 
 insert into lcs.funkce values

@@ -46,7 +46,7 @@ public static class Start
                         foreach (System.Data.DataRow r in c.OutputParams.Rows) output.WriteLine("Výstup: " + string.Join(" | ", r.ItemArray));
                     break;
                 case "form":
-                    new PageForm(NrsInstance.GetInstance(cls, folder)).Open(args[i + 2] == "new" ? 0 : int.Parse(args[i + 2]));
+                    new PageForm(NrsInstance.GetInstance(cls, folder)).Open(args[i + 2] == "new" ? 0 : int.Parse(args[i + 2]), true);
                     break;
                 case "print":
                     var printed = new PrintRecordArgs { RecordNumbers = new Int32Array(args[i + 2].Split(',').Select(int.Parse)) };
@@ -57,7 +57,7 @@ public static class Start
             }
             return 0;
         }
-        catch (NrsException ex)
+        catch (Exception ex)   // the ERP shows any error of a function or a form as an error
         {
             if (ex.Message != "" && Message.Log.LastOrDefault() != "CHYBA: " + ex.Message) output.WriteLine("CHYBA: " + ex.Message);
             return 1;

@@ -8,7 +8,7 @@ namespace Noris.LCS.Base
 {
     public static class Globals
     {
-        public static DateTime GetDate() => DateTime.Today;
+        public static DateTime GetDate() => DateTime.Now;
 
         /// <summary>Whether quantities in one unit convert to the other (on the card): 1 when they do, else 0 (lcs.prepocet_mj).</summary>
         public static void GetPrepocetMJ(int unitTo, int unitFrom, int card, ref int conversion) =>
@@ -48,12 +48,13 @@ namespace Noris.UI
     {
         public class HotKey { public HotKey(string key, bool ctrl, bool shift) { } }
 
-        /// <summary>The window's menu bar: [0] holds the commands NEW, UPDATE, DELETE as function keys and NEW, DELETE in the user menu.</summary>
+        /// <summary>The window's menu bar: [0] holds the commands NEW, UPDATE, DELETE as function keys and NEW, DELETE in the user menu and as buttons.</summary>
         public List<MenuItem> MenuBar { get; } = new List<MenuItem>
         {
             new MenuItem { Items = {
                 new MenuItem { Name = "NEW" }, new MenuItem { Name = "UPDATE" }, new MenuItem { Name = "DELETE" },
-                new MenuItem { Name = "NEW", ItemType = MenuItem.ItemTypes.User }, new MenuItem { Name = "DELETE", ItemType = MenuItem.ItemTypes.User } } }
+                new MenuItem { Name = "NEW", ItemType = MenuItem.ItemTypes.User }, new MenuItem { Name = "DELETE", ItemType = MenuItem.ItemTypes.User },
+                new MenuItem { Name = "NEW", ItemType = MenuItem.ItemTypes.Button }, new MenuItem { Name = "DELETE", ItemType = MenuItem.ItemTypes.Button } } }
         };
 
         public void AddMenu(MenuItem item) => MenuBar.Add(item);

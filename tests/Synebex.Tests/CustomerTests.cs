@@ -45,24 +45,26 @@ namespace Synebex.Tests
         public void ZakaznickaCisla_MakesOrFindsSubjects_AndRelatesThemToTheRecord()
         {
             using var h = new Host(Organizace + "insert into subjekty values (7,22147,13,'B2',null);");
-            string output = h.Start("form 12 5", "run ZakaznickaCisla vstup=A1\\nB2\\n", "save");
+            string output = h.Start("form 12 5", "run ZakaznickaCisla vstup=A1\\n B2\\n", "save", "run ZakaznickaCisla vstup=A1", "save");
             Assert.Contains("Zapsán záznam 8 třídy 13", output);
             Assert.Equal("A1", h.Value("select reference_subjektu from subjekty where cislo_subjektu=8 and cislo_poradace=22147"));
             Assert.Equal("7,8", h.Value("select group_concat(cislo_vztaz_subjektu) from (select cislo_vztaz_subjektu from vztahysubjektu where cislo_vztahu=22517 and cislo_subjektu=5 order by 1)"));
+            Assert.Contains("CHYBA: ", h.Start("run 12 ZakaznickaCisla 5 vstup=K-9"));
         }
 
         [Fact]
         public void ZakazkyConfig_PointsRelationsAtTheirClasses_AndTestsTheDtpDirectory()
         {
-            using var h = new Host("insert into zakazky_config (cislo_nonsubjektu, adresar_pro_dtp_archiv) values (1, '" + System.IO.Path.GetTempPath() + "');");
+            using var h = new Host("insert into zakazky_config (cislo_nonsubjektu, cislo_poradace, adresar_pro_dtp_archiv) values (1, 22017, '" + System.IO.Path.GetTempPath() + "');");
             string output = h.Start("form 22022 1", "lookup poradac_faktur", "lookup archiv_predkalkulace", "lookup archiv_zakazky", "button test_adresar_pro_dtp_archiv",
-                "set adresar_pro_dtp_archiv /neni/takovy", "button test_adresar_pro_dtp_archiv", "set adresar_pro_dtp_archiv", "button test_adresar_pro_dtp_archiv");
+                "set adresar_pro_dtp_archiv /neni/takovy", "button test_adresar_pro_dtp_archiv", "set adresar_pro_dtp_archiv", "button test_adresar_pro_dtp_archiv", "set tolerance_predkalkulace 5", "save");
             Assert.Contains("Vztah na třídu 65,", output);
             Assert.Contains("Vztah na třídu 22005,", output);
             Assert.Contains("Vztah na třídu 22017,", output);
             Assert.Contains("INFO: OK.", output);
             Assert.Contains("CHYBA: Adresář /neni/takovy je nedostupný.", output);
             Assert.Contains("CHYBA: Adresář musí být zadán.", output);
+            Assert.Equal("22017|5.0", h.Value("select cislo_poradace||'|'||tolerance_predkalkulace from zakazky_config"));
         }
     }
 }

@@ -45,7 +45,7 @@ insert into objektsubjekt values (22320,70,1,30),(22320,70,2,30),(22320,72,3,31)
             Assert.Equal("70|5|-60|" + DateTime.Today.AddDays(14).ToString("yyyy-MM-dd"),
                 h.Value("select cislo_poradace||'|'||organizace||'|'||cast(castka_celkem as int)||'|'||substr(datum_splatnosti,1,10) from faktura_vydana_hlavicka where cislo_subjektu=73"));
             Assert.Equal("30|-1200|-60", h.Value("select obchodni_pripad||'|'||cast(cena_jedn as int)||'|'||cast(cena_zaklad as int) from faktura_vydana_polozka where cislo_subjektu=73"));
-            Assert.Equal("1", h.Value("select count(*) from vztahysubjektu where cislo_vztahu=1170 and cislo_subjektu=70 and cislo_vztaz_subjektu=73"));
+            Assert.Equal("1", h.Value("select count(*) from vztahysubjektu where cislo_vztahu=1170 and cislo_subjektu=73 and cislo_vztaz_subjektu=70"));
             Assert.Contains("CHYBA: Žádné faktury k dobropisování slev", h.Start("run 65 dobropis_slevy - mesic=11 rok=2026 poradac=70"));
             Assert.Contains("CHYBA: Pořadač dobropisů musí být zadán", h.Start("run 65 dobropis_slevy - mesic=10 rok=2026"));
         }

@@ -15,34 +15,36 @@ namespace Synebex.Tests
         public void Generuj_OneDayPerDay_ShiftsByWeek_HolidaysMarked_AndItsErrors()
         {
             using var h = new Host(Kalendar);
-            h.Start("run 22042 generuj 70 rok=2027 pocet_smen=2 prvni_tyden=1" + Smena + " smena2_od=2000-01-01T14:00 smena2_do=2000-01-01T22:00");
+            h.Start("run 22042 generuj 70 rok=2038 pocet_smen=2 prvni_tyden=1" + Smena + " smena2_od=2000-01-01T14:00 smena2_do=2000-01-01T22:00");
             Assert.Equal("365|261|13", h.Value("select count(*)||'|'||sum(kod='P')||'|'||sum(svatek='A') from ceatpd where kalendar=70"));
-            Assert.Equal("26:A:6,29:A:2,31:N:4", h.Value("select group_concat(den||':'||svatek||':'||den_v_tydnu) from ceatpd where rok=2027 and mesic=3 and den in (26,29,31)"));
-            Assert.Equal("14:00,06:00", h.Value("select group_concat(substr(od,12,5)) from (select * from ceatpd where rok=2027 and mesic=1 and den in (4,11) order by den)"));
+            Assert.Equal("23:A:6,26:A:2,28:N:4", h.Value("select group_concat(den||':'||svatek||':'||den_v_tydnu) from ceatpd where rok=2038 and mesic=4 and den in (23,26,28)"));
+            Assert.Equal("14:00,06:00", h.Value("select group_concat(substr(od,12,5)) from (select * from ceatpd where rok=2038 and mesic=1 and den in (4,11) order by den)"));
             Assert.Equal("", h.Value("select ifnull(max(od),'') from ceatpd where kod='N'"));
-            Assert.Contains("CHYBA: Kalendář pro rok 2027 byl již jednou vygenerován!", h.Start("run 22042 generuj 70 rok=2027" + Smena));
-            Assert.Contains("CHYBA: Není vyplněn začátek 2. směny.", h.Start("run 22042 generuj 70 rok=2028 pocet_smen=2" + Smena));
-            Assert.Contains("CHYBA: Není vyplněn konec 1. směny.", h.Start("run 22042 generuj 70 rok=2028 smena1_od=2000-01-01T06:00"));
+            Assert.Contains("CHYBA: Kalendář pro rok 2038 byl již jednou vygenerován!", h.Start("run 22042 generuj 70 rok=2038" + Smena));
+            Assert.Contains("CHYBA: Není vyplněn začátek 2. směny.", h.Start("run 22042 generuj 70 rok=2039 pocet_smen=2" + Smena));
+            Assert.Contains("CHYBA: Není vyplněn konec 1. směny.", h.Start("run 22042 generuj 70 rok=2039 smena1_od=2000-01-01T06:00"));
+            Assert.Contains("CHYBA: Hodnota 3 parametru pocet_smen není v nabídce.", h.Start("run 22042 generuj 70 rok=2039 pocet_smen=3" + Smena));
         }
 
         [Fact]
         public void KalendarForm_ShowsTheMonth_MarksDaysAndSavesThem_AndWorkingTimeCountsShifts()
         {
             using var h = new Host(Kalendar);
-            h.Start("run 22042 generuj 70 rok=2027" + Smena);
-            string output = h.Start("form 22042 70", "calendar 2027-03-15", "set pracovni N", "set svatek A", "set od 2000-01-01T07:00", "calendar 2027-04-15", "button mesic_down", "save");
-            Assert.Contains("KALENDÁŘ 2027-03: svátky 26,29; nepracovní 6,7,13,14,20,21,27,28", output);
-            Assert.Contains("KALENDÁŘ 2027-03: svátky 15,26,29; nepracovní 6,7,13,14,15,20,21,27,28", output);
-            Assert.Equal("N|A|07:00", h.Value("select kod||'|'||svatek||'|'||substr(od,12,5) from ceatpd where rok=2027 and mesic=3 and den=15"));
+            h.Start("run 22042 generuj 70 rok=2038" + Smena);
+            string output = h.Start("form 22042 70", "calendar 2038-04-15", "set pracovni N", "set svatek A", "set od 2000-01-01T07:00", "calendar 2038-05-15", "button mesic_down", "save", "button rok_up");
+            Assert.Contains("KALENDÁŘ 2038-04: svátky 23,26; nepracovní 3,4,10,11,17,18,24,25", output);
+            Assert.Contains("KALENDÁŘ 2038-04: svátky 15,23,26; nepracovní 3,4,10,11,15,17,18,24,25", output);
+            Assert.EndsWith("KALENDÁŘ skrytý\n", output);
+            Assert.Equal("N|A|07:00", h.Value("select kod||'|'||svatek||'|'||substr(od,12,5) from ceatpd where rok=2038 and mesic=4 and den=15"));
 
             h.Open();
-            Assert.Equal(new DateTime(2027, 3, 30, 8, 0, 0), PlanovaciKalInst.f_get_next_datetime(70, new DateTime(2027, 3, 25, 13, 0, 0), 3 * 3600));
-            Assert.Equal(new DateTime(2027, 3, 16, 6, 0, 0), PlanovaciKalInst.f_get_next_datetime(70, new DateTime(2027, 3, 13, 10, 0, 0), 0));
-            Assert.Null(PlanovaciKalInst.f_get_next_datetime(70, new DateTime(2027, 12, 31, 13, 0, 0), 2 * 3600));
+            Assert.Equal(new DateTime(2038, 4, 27, 8, 0, 0), PlanovaciKalInst.f_get_next_datetime(70, new DateTime(2038, 4, 22, 13, 0, 0), 3 * 3600));
+            Assert.Equal(new DateTime(2038, 4, 16, 6, 0, 0), PlanovaciKalInst.f_get_next_datetime(70, new DateTime(2038, 4, 14, 15, 0, 0), 0));
+            Assert.Null(PlanovaciKalInst.f_get_next_datetime(70, new DateTime(2038, 12, 31, 13, 0, 0), 2 * 3600));
             Db.Close();
         }
 
-        /// <summary>Two orders "ve výrobě" on a planned workplace of stage PRE in PRAHA, worker PR1 (category 2) on calendar 70 of this and next year.</summary>
+        /// <summary>Two orders "ve výrobě" on a planned workplace of stage PRE in PRAHA, workers PR1 (category 2) and PR2 on calendar 70 of 2038: the plan starts on its first working day.</summary>
         static Host Planovani()
         {
             var h = new Host(Kalendar + @"
@@ -52,17 +54,13 @@ update zamestnanci set pobocka=15; insert into planovaci_skupina_22 (cislo_subje
 insert into pracoviste (cislo_subjektu,aktivni,skupina,poradi,planovani) values (20,'A',10,1,'A'); insert into produkt_hlavicka (cislo_subjektu,cislo_poradace,pocet_barev) values (50,22006,4);
 insert into zakazky (cislo_subjektu,cislo_poradace,stav_zakazky,vyrobek,kategorie,zakaznik) values (30,22017,'10',50,1,5),(31,22017,'10',50,1,5);
 insert into etapa_zakazky (zakazka,vyrobni_etapa,expozitura,poradi,kolo_etapy) values (30,10,15,10,1),(31,10,15,10,1);
-insert into pracovnik (cislo_subjektu,zamestnanec,kalendar,kategorie,koeficient,skupina,planovaci_expozitura) values (40,1,70,2,1,1,15);
+insert into pracovnik (cislo_subjektu,zamestnanec,kalendar,kategorie,koeficient,skupina,planovaci_expozitura) values (40,1,70,2,1,1,15),(41,1,70,2,1,null,15);
 insert into vztahysubjektu values (22951,10,15);");
-            h.Start("run 22042 generuj 70 rok=" + DateTime.Today.Year + Smena);
-            h.Start("run 22042 generuj 70 rok=" + (DateTime.Today.Year + 1) + Smena);
+            h.Start("run 22042 generuj 70 rok=2038" + Smena);
             foreach (var z in new[] { 30, 31 }) { h.Start("run 22017 GenerujPostup " + z); h.Start("run 22017 UvolnitDoVyroby " + z); }
             h.Sql("update zakazky set delka_planu=cislo_subjektu-28");
             return h;
         }
-
-        static DateTime Start => PlanovaciKalInstNext(DateTime.Today);
-        static DateTime PlanovaciKalInstNext(DateTime from) { for (var d = from; ; d = d.AddDays(1)) if (d.DayOfWeek != DayOfWeek.Saturday && d.DayOfWeek != DayOfWeek.Sunday && Noris.Cyvelin.Srv.Globals.SvatkyCZ(d.Year).IndexOf(d) < 0) return d.AddHours(6); }
 
         [Fact]
         public void Prevzeti_Ukonceni_Zaplanuj_TakeFinishAndReplanTheStage()
@@ -70,16 +68,24 @@ insert into vztahysubjektu values (22951,10,15);");
             using var h = Planovani();
             Assert.Contains("Zakázka nemá vyplněna pracovníka pro zaplánování!", h.Start("run 22017 prevzeti 30"));
             h.Start("run 22017 zaplanuj 30");
-            string start = Start.ToString("yyyy-MM-dd HH:mm");
-            Assert.Equal("Z:40:" + start, h.Value("select stav_plan||':'||pracovnik||':'||substr(zac_plan,1,16) from zakazky where cislo_subjektu=30"));
+            Assert.Equal("Z:40:2038-01-04 06:00", h.Value("select stav_plan||':'||pracovnik||':'||substr(zac_plan,1,16) from zakazky where cislo_subjektu=30"));
 
+            var before = DateTime.Now.AddSeconds(-1);
             h.Start("run 22017 prevzeti 30");
-            Assert.Equal("P|A|" + Start.AddHours(2).ToString("yyyy-MM-dd HH:mm"), h.Value("select stav_plan||'|'||zamek||'|'||substr(konec_plan,1,16) from zakazky where cislo_subjektu=30"));
+            Assert.Equal("P|A|2038-01-04 08:00", h.Value("select stav_plan||'|'||zamek||'|'||substr(konec_plan,1,16) from zakazky where cislo_subjektu=30"));
             Assert.Equal("1|40|5|1|2", h.Value("select operace_postupu||'|'||pracovnik||'|'||tiskarna||'|'||kolo_etapy||'|'||cast(delka_planu as int) from sledovani_22 where datum_ukonceni is null"));
+            Assert.True(DateTime.Parse(h.Value("select datum_prevzeti from sledovani_22")) >= before);
             Assert.Contains("Zakázka již byla převzata nebo ukončena!", h.Start("run 22017 prevzeti 30"));
 
-            h.Start("run 22017 ukonceni 30 pocet_bodu=5");
+            h.Sql("update etapa_zakazky set opakovani=2, oprava='A' where zakazka=30; insert into sledovani_22 (operace_postupu,zakazka) values (2,31);");
+            Assert.Contains("CHYBA: Záznam 1 parametru pracovnik není v nabídce.", h.Start("run 22017 odebrani 30 pracovnik=1"));
+            h.Start("run 22017 odebrani 30 pracovnik=41");
+            Assert.Equal("41|41|1|2|A", h.Value("select (select pracovnik from zakazky where cislo_subjektu=30)||'|'||pracovnik||'|'||kolo_etapy||'|'||opakovani||'|'||oprava from sledovani_22 where cislo_nonsubjektu=3"));
+
+            Assert.Contains("CHYBA: Záznam 2 parametru odebrat není v nabídce.", h.Start("run 22017 ukonceni 30 pocet_bodu=5 odebrat=2"));
+            h.Start("run 22017 ukonceni 30 pocet_bodu=5 odebrat=1");
             Assert.Equal("H|5", h.Value("select (select stav_plan from zakazky where cislo_subjektu=30)||'|'||pocet_bodu from sledovani_22 where datum_ukonceni is not null"));
+            Assert.Equal("3|1", h.Value("select cislo_subjektu||'|'||cislo_vztaz_subjektu from vztahysubjektu where cislo_vztahu=23239"));
             Assert.Contains("Zakázka není převzata!", h.Start("run 22017 ukonceni 31"));
 
             h.Sql("update zakazky set delka_planu=null where cislo_subjektu=31");
@@ -91,7 +97,7 @@ insert into vztahysubjektu values (22951,10,15);");
         public void NewAlgorithm_PlansByTheWorkersExperienceWithThePrinter()
         {
             using var h = Planovani();
-            h.Sql("insert into zakazky_config (cislo_poradace, planovaci_algoritmus) values (22017,'N'); insert into pracovnik (cislo_subjektu,zamestnanec,kalendar,kategorie,koeficient,planovaci_expozitura) values (41,1,70,2,1,15);" +
+            h.Sql("insert into zakazky_config (cislo_poradace, planovaci_algoritmus) values (22017,'N');" +
                   "insert into sledovani_22 (pracovnik,tiskarna,zac_plan,vyloucit_z_planovani) values (41,5,date('now'),'N');");
             string output = h.Start("run 22017 zaplanuj 30");
             Assert.Contains("INFO: [Z001] Zaplánování zakázky 'Z001'.", output);

@@ -162,8 +162,9 @@ insert into zakazkovy_cenik_polozka_22 (cislo_subjektu,cislo_radky,cena_merna,ce
             h.Sql(@"update evidence set vyuc_fak='N'; update zakazky set kontrola_evidence=null, predkalkulace=95; insert into zakazky_config (cislo_poradace,tolerance_predkalkulace) values (22017,10);
 insert into subjekty values (95,22005,22005,'P1','Předkalkulace'); insert into predkalkulace_hlavicka (cislo_subjektu,sleva,cena_celk) values (95,0,30);
 insert into predkalkulace_polozka (cislo_subjektu,polozka,cena) values (95,60,30);");
-            string output = h.Start("run 22017 kontrola_predkalkulace 30", "button cancel");
+            string output = h.Start("run 22017 kontrola_predkalkulace 30", "dblclick browse 0 cena_predkalkulace", "button cancel");
             Assert.Contains("barva [browse 0] cena_zakazka: Red", output);
+            Assert.Contains("PŘEHLED: třída 22005\n  P1 | Předkalkulace | 95 |", output);
             Assert.Contains("VAROVÁNÍ: Kontrola nebyla potvrzena.", output);
             Assert.Equal("K", h.Value("select min(vyuc_fak) from evidence"));
             Assert.Contains("OTÁZKA: Cena zakázky není v toleranci ceny předkalkulace.", h.Start("run 22017 kontrola_predkalkulace 30", "button ok", "a"));

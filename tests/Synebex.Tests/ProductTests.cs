@@ -93,6 +93,7 @@ insert into simulace_22 (cislo_nonsubjektu, stav, rozliseni, mindot) values (7,'
             Assert.Contains("CHYBA: Není zadáno: uhel_separace.", h.Start("form 22019 new folder=22006", "rel zakaznik 10", "set pocet_barev 1", "rel sep_barva_1 41", "save"));
             Assert.Contains("CHYBA: Není zadán vztah Produkt - zákazník.", h.Start("form 22019 new folder=22006", "save"));
             Assert.Contains("CHYBA: Položka krivka je chráněna.", h.Start("form 22019 new folder=22006", "set krivka X"));
+            Assert.Contains("CHYBA: Položka tiskarna je chráněna.", h.Start("form 22019 new folder=22006", "rel tiskarna 11"));
             Assert.Equal("0", h.Value("select count(*) from produkt_hlavicka"));
         }
 
@@ -102,13 +103,13 @@ insert into simulace_22 (cislo_nonsubjektu, stav, rozliseni, mindot) values (7,'
             using var h = new Host(Data);
             h.Start("form 22019 new folder=22006", NovyProdukt);
             Assert.Contains("Výsledek: 62", h.Start("run 22019 VytvorNaslednika 61"));
-            Assert.Equal("62|61", h.Value("select cislo_subjektu||'|'||cislo_vztaz_subjektu from vztahysubjektu where cislo_vztahu = 22071"));
+            Assert.Equal("61|62", h.Value("select cislo_subjektu||'|'||cislo_vztaz_subjektu from vztahysubjektu where cislo_vztahu = 22071"));
             Assert.Equal("4", h.Value("select count(*) from separace_22"));
 
             h.Start("form 22228 new folder=22228", "set nazev_subjektu Motiv", "save");
             h.Start("form 22228 63", "run VytvorNaslednika", "22007", "close");
             Assert.Equal("22007|Motiv", h.Value("select cislo_poradace||'|'||nazev_subjektu from subjekty where cislo_subjektu = 64"));
-            Assert.Equal("64|63", h.Value("select cislo_subjektu||'|'||cislo_vztaz_subjektu from vztahysubjektu where cislo_vztahu = 22371"));
+            Assert.Equal("63|64", h.Value("select cislo_subjektu||'|'||cislo_vztaz_subjektu from vztahysubjektu where cislo_vztahu = 22371"));
         }
 
         [Fact]
@@ -140,6 +141,7 @@ insert into simulace_22 (cislo_nonsubjektu, stav, rozliseni, mindot) values (7,'
             string output = h.Start("form 22019 61", "input parametry_orezu_1", "set orez_dole", "button Continue", "set orez_dole 8", "button Continue", "save");
             Assert.Contains("CHYBA: Musí být zadány všechnu hodnoty.", output);
             Assert.Equal("1;2;3;8", h.Value("select parametry_orezu_1 from produkt_hlavicka").Replace(".0", ""));
+            Assert.Contains("CHYBA: Položka parametry_orezu_3 je chráněna.", h.Start("form 22019 61", "set pocet_barev 3", "input parametry_orezu_3"));
         }
 
         [Fact]

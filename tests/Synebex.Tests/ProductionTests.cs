@@ -105,7 +105,8 @@ insert into etapa_zakazky (zakazka,vyrobni_etapa,expozitura,poradi,kolo_etapy) v
         {
             using var h = Released();
             h.Sql("insert into subjekty values (50,0,0,'U1','Útvar 1'); update etapa_zakazky set utvar=50 where cislo_nonsubjektu=1; insert into kontrolni_list_22 (operace_postupu) values (2); insert into evidence (operace_postupu) values (3);");
-            string output = h.Start("form 22296 new", "rel etapa 2", "rel operace 21", "show", "set poradi 1000", "save", "set poradi 15", "save");
+            Assert.Contains("CHYBA: V tomto okně nelze založit nový záznam.", h.Start("form 22296 new"));
+            string output = h.Start("run 22017 TechnologickyPostup 30", "menu add_oper", "rel etapa 2", "rel operace 21", "show", "set poradi 1000", "save", "set poradi 15", "save", "close", "close");
             Assert.Contains("poradi = 20", output);
             Assert.Contains("reference = P2", output);
             Assert.Contains("CHYBA: Pořadí může nabývat pouze hodnot z rozmezí 1-999.", output);

@@ -14,7 +14,7 @@ namespace Synebex.Tests
             h.Open(user: 2);
             var inst = NrsInstance.GetInstance(22020, 22019);
             inst.Reset();
-            Assert.Equal(DateTime.Today, inst.Master.GetItemDateTime(0, "datum", DateTime.MinValue));
+            Assert.Equal(DateTime.Today, inst.Master.GetItemDateTime(0, "datum", DateTime.MinValue).Date);
             Assert.Equal(2, inst.Master.GetItemInt32(0, "zamestnanec", 0));
             inst.Update();
             Db.Close();
@@ -27,7 +27,7 @@ namespace Synebex.Tests
             h.Open();
             var list = NrsInstance.GetInstance(22299);
             list.Reset();
-            Assert.Equal(DateTime.Today, list.Master.GetItemDateTime(0, "datum_potvrzeni", DateTime.MinValue));
+            Assert.Equal(DateTime.Today, list.Master.GetItemDateTime(0, "datum_potvrzeni", DateTime.MinValue).Date);
             Db.Close();
             Assert.Contains("CHYBA: V tomto okně nelze založit nový záznam.", h.Start("form 22299 new"));
         }
@@ -77,6 +77,7 @@ namespace Synebex.Tests
             using var h = new Host("insert into subjekty values (3,null,null,'KS','kus'),(4,22037,22037,'P1','x'); insert into pracovnik (cislo_subjektu, zamestnanec, kontrolor) values (4,1,'A');");
             Assert.Contains("jednotka = KS", h.Start("form 22016 new", "rel merna_jednotka 3", "show"));
             Assert.Contains("CHYBA: Tento zaměstnanec již má vytvořen záznam pracovníka!", h.Start("form 22037 new", "rel zamestnanec 1"));
+            Assert.Contains("CHYBA: Záznam 4 třídy 22038 neexistuje.", h.Start("form 22038 4"));
             h.Sql("insert into subjekty values (2,39,39,'KOS','Petr Kos')");
             Assert.Contains("nazev_subjektu = Petr Kos", h.Start("form 22037 new", "rel zamestnanec 2", "save"));
         }

@@ -52,7 +52,12 @@ insert into zakazky_config (cislo_poradace,polozka_pro_min_cenu,polozka_pro_dopr
             Assert.Equal("64:54,65:150", h.Value("select group_concat(polozka||':'||cast(cena_var as int)) from evidence where polozka in (64,65)"));
             Assert.Equal("40|1|5|A|OBJ1", h.Value("select z.stav_zakazky||'|'||z.expedoval||'|'||cast(z.hmotnost as int)||'|'||z.tisk_dodak||'|'||s.nazev_subjektu from zakazky z join subjekty s on s.cislo_subjektu=z.dodaci_list where z.cislo_subjektu=30"));
             Assert.Equal("1", h.Value("select count(*) from vztahysubjektu v join zakazky z on z.dodaci_list=v.cislo_vztaz_subjektu where v.cislo_vztahu=22394"));
-            Assert.Contains("již byly expedovány", h.Start("run 22017 expedice 30"));
+            Assert.Contains("Některé vybrané zakázky (Z001) již byly expedovány.", h.Start("run 22017 expedice 30"));
+
+            h.Sql("update zakazky_config set polozka_pro_min_cenu=null; update zakazky set zakaznik=5 where cislo_subjektu=31;");
+            output = h.Start("run 22017 expedice 31", "Tiskárna1");
+            Assert.Contains("položka pro minimální cenu", output);
+            Assert.Equal("0", h.Value("select count(*) from vztahysubjektu where cislo_subjektu=cislo_vztaz_subjektu"));
         }
 
         [Fact]

@@ -46,8 +46,8 @@ namespace Noris.Clients
             setWindowParams?.Invoke(null, new object[] { _window });
         }
 
-        /// <summary>Opens the page (a record form: a new record for 0) and takes commands until "close".</summary>
-        public void Open(int recordNumber = 0)
+        /// <summary>Opens the page (a record form: a new record for 0; byUser: the user asked for it in a browse, where the window's NEW holds) and takes commands until "close".</summary>
+        public void Open(int recordNumber = 0, bool byUser = false)
         {
             if (_inst != null)
             {
@@ -55,7 +55,7 @@ namespace Noris.Clients
                 _inst.Init();
                 if (recordNumber == 0)
                 {
-                    if (!_window.Menu.Enabled("NEW")) Message.Error("V tomto okně nelze založit nový záznam.");
+                    if (byUser && !_window.Menu.Enabled("NEW")) Message.Error("V tomto okně nelze založit nový záznam.");
                     _inst.Reset();
                 }
                 else _inst.Retrieve(recordNumber);
@@ -107,20 +107,26 @@ namespace Noris.Clients
                 Message.Error("Záznam je chráněn proti změnám.");
         }
 
+        /// <summary>The addressed cell, when the record and the cell may be edited.</summary>
+        (Datastore Ds, int Row, string Column, string Value) _EditableCell(List<string> a)
+        {
+            _Editable();
+            var s = _Address(a);
+            if (s.Ds.Form.IsCellProtected(s.Row, s.Column)) Message.Error("Položka " + s.Column + " je chráněna.");
+            return s;
+        }
+
         void _Command(string cmd, List<string> a)
         {
             switch (cmd)
             {
                 case "show": Show(); break;
                 case "set":
-                    _Editable();
-                    var s = _Address(a);
-                    if (s.Ds.Form.IsCellProtected(s.Row, s.Column)) Message.Error("Položka " + s.Column + " je chráněna.");
+                    var s = _EditableCell(a);
                     _page.ChangeItem(s.Ds, s.Row, s.Column, s.Value, true);
                     break;
                 case "rel":
-                    _Editable();
-                    var r = _Address(a);
+                    var r = _EditableCell(a);
                     _page.ChangeRelation(r.Ds, r.Row, r.Column, int.Parse(r.Value ?? "0"), true);
                     break;
                 case "button": _page.ClickButton(a[0]); break;
@@ -165,13 +171,12 @@ namespace Noris.Clients
                     c.Initialize(_inst.RecordNumber, null);
                     c.Instance = _inst;
                     c.ParentPageID = _page.PageId;
-                    foreach (var p in a.Skip(1).Select(x => x.Split('=', 2)))
+                    foreach (var p in System.Text.RegularExpressions.Regex.Split(string.Join(" ", a.Skip(1)), @" (?=\w+=)").Where(x => x != "").Select(x => x.Split('=', 2)))   // a value runs to the next " name="
                         c.DialogAnswers[p[0]] = p.Length > 1 ? p[1].Replace("\\n", "\r\n") : "";
                     c.RunDialog();
                     break;
                 case "input":   // the input window registered for the column (lcs.vstupni_okna) edits its value
-                    _Editable();
-                    var iw = _Address(a);
+                    var iw = _EditableCell(a);
                     string typ = SqlSelect.GetString("select typ from lcs.vstupni_okna where cislo_tridy = " + Format.ToSql(_inst.ClassNumber) + " and " + Format.ToSql(iw.Column) + " like sloupec");
                     if (string.IsNullOrEmpty(typ)) Message.Error("Položka " + iw.Column + " nemá vstupní okno.");
                     var w = (NrsInputWindow)Activator.CreateInstance(Repository.ResolveType(typ));
@@ -215,8 +220,8 @@ namespace Noris.Clients
             string where = filter.Sql(cls.Table);
             string sql = cls.Table == null
                 ? "select cislo_subjektu, reference_subjektu, nazev_subjektu from lcs.subjekty where cislo_tridy=" + cls.Number + " and " + where
-                : cls.Subject ? "select " + (entries ? "p.cislo_objektu, " : "") + "s.reference_subjektu, s.nazev_subjektu, " + cls.Table + ".* from lcs." + cls.Table
-                  + " join lcs.subjekty s on s.cislo_subjektu=lcs." + cls.Table + ".cislo_subjektu"
+                : cls.Subject ? "select " + (entries ? "p.cislo_objektu, " : "") + "lcs.subjekty.reference_subjektu, lcs.subjekty.nazev_subjektu, " + cls.Table + ".* from lcs." + cls.Table
+                  + " join lcs.subjekty on lcs.subjekty.cislo_subjektu=lcs." + cls.Table + ".cislo_subjektu"
                   + (entries ? " join lcs." + cls.EntriesTable + " p on p.cislo_subjektu=lcs." + cls.Table + ".cislo_subjektu" : "") + " where " + where
                 : "select * from lcs." + cls.Table + " where " + where;
             var t = Db.Query(sql);

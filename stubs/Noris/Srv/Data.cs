@@ -39,6 +39,8 @@ namespace Noris.Srv
         public StringArray(IEnumerable<string> items) : base(items) { }
         public StringArray(string item) : base(new[] { item }) { }
         public int Length => Count;
+        /// <summary>The items as a message lists them: "a, b".</summary>
+        public override string ToString() => string.Join(", ", this);
     }
 
     /// <summary>Values written into SQL text.</summary>
@@ -399,6 +401,8 @@ namespace Noris.Srv
         class Group
         {
             public string Link;
+            public int Class;
+            public RelationSide Side;
             public string Operator = "and";
             public readonly List<string> Conditions = new List<string>();
         }
@@ -449,7 +453,7 @@ namespace Noris.Srv
         /// <summary>A group of conditions over the table joined by the relation column "lcs.table.column".</summary>
         public int NewRelation(int classNumber, int relation, string column, RelationSide side)
         {
-            _groups.Add(new Group { Link = column });
+            _groups.Add(new Group { Link = column, Class = classNumber, Side = side });
             return _groups.Count;
         }
 
@@ -467,6 +471,10 @@ namespace Noris.Srv
                 if (g.Link == null) return cond;
                 var parts = g.Link.Split('.');
                 string linkTable = parts[0] + "." + parts[1];
+                var cls = Repository.Class(g.Class);
+                if (g.Side == RelationSide.Detail && !string.Equals(linkTable, main, StringComparison.OrdinalIgnoreCase))   // the main record's entries whose column points at a record of the class
+                    return "exists (select 1 from " + linkTable + " join lcs." + cls.Table + " on lcs." + cls.Table + "." + (cls.Subject ? "cislo_subjektu" : "cislo_nonsubjektu")
+                        + " = " + g.Link + " where " + linkTable + "." + key.Split('.').Last() + " = " + key + " and " + cond + ")";
                 if (!string.Equals(linkTable, main, StringComparison.OrdinalIgnoreCase))
                     return "exists (select 1 from " + linkTable + " where " + g.Link + " = " + key + " and " + cond + ")";
                 string other = g.Conditions.Select(c => System.Text.RegularExpressions.Regex.Match(c, @"lcs\.(\w+)\.").Groups[1].Value).First(t => t != mainTable);

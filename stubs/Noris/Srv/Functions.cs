@@ -18,12 +18,13 @@ namespace Noris.Srv
             int template = Params.Columns.Contains("sablona") ? Params.GetItemInt32(0, "sablona", 0) : 0;
             foreach (int record in RecordNumbers)
             {
+                if (SqlSelect.GetClassNumber(record) == 0) Message.Error("Záznam %0 třídy %1 neexistuje.", record, ClassNumber);
                 doc.Reset();
                 doc.Reference = SqlSelect.GetReference(record);
                 string name = string.IsNullOrEmpty(doc.Reference) ? SqlSelect.GetName(record) : doc.Reference;
                 doc.Master.SetItem(0, "nazev_souboru", (string.IsNullOrEmpty(name) ? record.ToString() : name) + ".pdf");
                 doc.Master.SetItem(0, "obsah", Encoding.UTF8.GetBytes("%PDF " + PrintPages.Render(template, new[] { record })));
-                doc.MasterRelations.AddRelation(22394, record, RelationSide.Left);
+                doc.MasterRelations.AddRelation(22394, record, RelationSide.Right);
                 doc.Update();
                 ResultSet.Add(doc.RecordNumber);
             }

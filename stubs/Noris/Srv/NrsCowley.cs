@@ -57,7 +57,40 @@ namespace Noris.Srv
 
         public event EventHandler<DoneEventArgs> DoneEvent;
         /// <summary>The function's parameters as the page data of its dialog.</summary>
-        public DataContainer DataContainer { get; } = new DataContainer(new NrsDynamicPage());
+        public DataContainer DataContainer { get; }
+        readonly ParamsPage _page;
+
+        public NrsCowley()
+        {
+            _page = new ParamsPage { Cowley = this };
+            DataContainer = new DataContainer(_page);
+        }
+
+        /// <summary>The parameter dialog: its drop-downs and lookups are the function's; a parameter whose type is a class number is a relation to that class.</summary>
+        class ParamsPage : NrsDynamicPage
+        {
+            internal NrsCowley Cowley;
+            internal readonly Dictionary<string, int> Relations = new();
+            protected override void FormCodeTable(object dataForm, Noris.UI.DataForm.CodeTableEventArgs e) => Cowley.FormCodeTable(dataForm, e);
+            protected override void RelationData(RelationDataEventArgs e) => Cowley.RelationData(e);
+            protected override void RelationFill(RelationFillEventArgs e) => Cowley.RelationFill(e);
+            internal override RelationInfo RegisteredRelation(Datastore ds, string column) => Relations.TryGetValue(column, out int c) ? new RelationInfo { ToClass = c, Column = column } : null;
+        }
+
+        /// <summary>The dialog takes a typed value as the client's drop-down and lookup do: only one they offer.</summary>
+        void _CheckDialogValue(string column)
+        {
+            object value = Params.GetItem(0, column);
+            var codes = _page.GetCodeTable(null, Params, 0, column);
+            if (value != null && (codes.Items.Count > 0 || codes.Select != null) && !codes.All().Any(i => i.Code == Format.ToText(value)))
+                Message.Error("Hodnota %0 parametru %1 není v nabídce.", value, column);
+            if (value == null || _page.RegisteredRelation(Params, column) == null) return;
+            var browse = _page.GetRelationFilter(Params, 0, column);
+            var cls = Repository.Class(browse.ClassNumber);
+            string sql = cls.Table == null ? "select count(*) from lcs.subjekty where cislo_tridy=" + cls.Number + " and cislo_subjektu=" + Format.ToSql(value)
+                : "select count(*) from lcs." + cls.Table + " where " + (cls.Subject ? "cislo_subjektu" : "cislo_nonsubjektu") + "=" + Format.ToSql(value) + " and " + browse.BigFilter.Sql(cls.Table);
+            if (SqlSelect.GetInt32(sql) == 0) Message.Error("Záznam %0 parametru %1 není v nabídce.", value, column);
+        }
         /// <summary>The function runs for a user (RunDialog).</summary>
         public bool Interactive => IsClient;
         /// <summary>The function is being configured, not run.</summary>
@@ -101,7 +134,11 @@ namespace Noris.Srv
             c.Action = f.Action;
             c.Params = new Datastore("params");
             var p = (f.Parameters ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-            for (int i = 0; i + 1 < p.Length; i += 2) c.Params.Columns.Add(p[i], TypeOf(p[i + 1]));
+            for (int i = 0; i + 1 < p.Length; i += 2)
+            {
+                c.Params.Columns.Add(p[i], TypeOf(p[i + 1]));
+                if (int.TryParse(p[i + 1], out int relationClass)) c._page.Relations[p[i]] = relationClass;
+            }
             var attr = (NrsCowleyParamsAttribute)Attribute.GetCustomAttribute(c.GetType(), typeof(NrsCowleyParamsAttribute));
             for (int i = 0; attr != null && i + 2 < attr.Definition.Length; i += 3) c.Params.Columns.Add(attr.Definition[i], TypeOf(attr.Definition[i + 1]));
             c.Params.InsertRow();
@@ -116,6 +153,7 @@ namespace Noris.Srv
             "int" or "int32" or "integer" => typeof(int),
             "decimal" or "numeric" => typeof(decimal),
             "datetime" or "date" => typeof(DateTime),
+            _ when int.TryParse(name, out _) => typeof(int),   // a relation to the class of that number
             _ => typeof(string)
         };
 
@@ -142,7 +180,10 @@ namespace Noris.Srv
             if (dialog && !ParamsOK)
             {
                 foreach (var a in DialogAnswers.Where(a => Params.Columns.Contains(a.Key)))
+                {
                     Params.SetItem(0, a.Key, a.Value == "" ? null : (object)a.Value);
+                    _CheckDialogValue(a.Key);
+                }
                 ParamsOK = true;
             }
             CheckParams(new CheckParamsEventArgs());

@@ -75,6 +75,9 @@ namespace Noris.Srv
         internal readonly List<(int Relation, RelationSide Side)> Deleted = new();
         public void AddRelation(int relationNumber, int recordNumber, RelationSide side) => Added.Add((relationNumber, recordNumber, side));
         public void DeleteRelations(int relationNumber, RelationSide side) => Deleted.Add((relationNumber, side));
+        /// <summary>The instance stands left: the Subjekt…, A/B and Common… sides name the instance's own side, the others the related record's side (as in SqlSelect.GetRecordsForRelation).</summary>
+        internal static bool InstanceLeft(RelationSide side) => side is RelationSide.SubjektLeft or RelationSide.A or RelationSide.CommonExtended
+            or RelationSide.Right or RelationSide.Side2 or RelationSide.Plus;
         public RelationsForm Form { get; } = new RelationsForm();
 
         /// <summary>The form's tab of the record's dynamic relations.</summary>
@@ -275,11 +278,11 @@ namespace Noris.Srv
         public void Retrieve(int recordNumber)
         {
             _Empty();
-            string own = string.Concat(_OwnColumns().Where(c => !_SubjectColumns.Contains(c)).Select(c => ",t.\"" + c + "\""));
+            string own = string.Concat(_OwnColumns().Where(c => !Info.Subject || !_SubjectColumns.Contains(c)).Select(c => ",t.\"" + c + "\""));
             string sql = !Info.Subject
                 ? "select t.cislo_nonsubjektu" + own + " from lcs." + Info.Table + " t where t.cislo_nonsubjektu=" + recordNumber
                 : "select s.cislo_subjektu,s.cislo_poradace,s.reference_subjektu,s.nazev_subjektu" + own + " from lcs.subjekty s"
-                  + (Info.Table == null ? "" : " left join lcs." + Info.Table + " t on t.cislo_subjektu=s.cislo_subjektu") + " where s.cislo_subjektu=" + recordNumber;
+                  + (Info.Table == null ? "" : " left join lcs." + Info.Table + " t on t.cislo_subjektu=s.cislo_subjektu") + " where s.cislo_subjektu=" + recordNumber + " and s.cislo_tridy=" + ClassNumber;
             var ds = Master;
             var t = Db.Query(sql);
             ds.Rows.Clear();
@@ -359,11 +362,13 @@ namespace Noris.Srv
             Master.SetItem(0, _Key, RecordNumber);
             if (Entries != null) _WriteEntries();
             foreach (var r in MasterRelations.Deleted)
-                Db.Execute("delete from lcs.vztahysubjektu where cislo_vztahu=" + r.Relation + " and " + (r.Side == RelationSide.Left ? "cislo_subjektu" : "cislo_vztaz_subjektu") + "=" + RecordNumber);
+                Db.Execute("delete from lcs.vztahysubjektu where cislo_vztahu=" + r.Relation + " and " + (InstanceRelations.InstanceLeft(r.Side) ? "cislo_subjektu" : "cislo_vztaz_subjektu") + "=" + RecordNumber);
             foreach (var r in MasterRelations.Added)
             {
-                bool left = r.Side == RelationSide.SubjektLeft || r.Side == RelationSide.Left;
-                Db.Execute("insert into lcs.vztahysubjektu (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) values (" + r.Relation + "," + (left ? RecordNumber : r.Record) + "," + (left ? r.Record : RecordNumber) + ")");
+                bool left = InstanceRelations.InstanceLeft(r.Side);
+                string pair = r.Relation + "," + (left ? RecordNumber : r.Record) + "," + (left ? r.Record : RecordNumber);
+                Db.Execute("insert into lcs.vztahysubjektu (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) select " + pair
+                    + " where not exists (select 1 from lcs.vztahysubjektu where (cislo_vztahu, cislo_subjektu, cislo_vztaz_subjektu) = (" + pair + "))");
             }
             MasterRelations.Added.Clear();
             MasterRelations.Deleted.Clear();

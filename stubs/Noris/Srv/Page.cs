@@ -306,6 +306,7 @@ namespace Noris.UI
         {
             var ds = Page.DataContainer.Datastores.FirstOrDefault(d => d.TableName == table) ?? Page.DataContainer.Datastores[0];
             var date = ds.Rows.Count > row ? ds.GetItem(row, column) as DateTime? : null;
+            if (ds.Form.IsCellInvisible(row, column)) { Noris.Clients.Client.Output.WriteLine("KALENDÁŘ skrytý"); return; }
             Noris.Clients.Client.Output.WriteLine("KALENDÁŘ " + (date?.ToString("yyyy-MM") ?? "") + ": svátky " + string.Join(",", group1.OrderBy(d => d))
                 + "; nepracovní " + string.Join(",", group2.OrderBy(d => d)));
         }
@@ -325,6 +326,7 @@ namespace Noris.UI
         public event EventHandler<CalendarGroupsEventArgs> CalendarGroups;
         internal void MoveCalendar(int months) => CalendarGroups?.Invoke(this, new CalendarGroupsEventArgs { ChangedMonth = months });
         readonly HashSet<(int, string)> _protected = new();
+        readonly HashSet<string> _invisible = new();
         internal Noris.Srv.Datastore Ds;
         public bool IsClientRowFilter { get; set; }
         public bool IsClientRowFilterVisible { get; set; }
@@ -334,11 +336,12 @@ namespace Noris.UI
         public List<int> Selected { get; } = new List<int>();
 
         public void UnselectAllRows() => Selected.Clear();
-        internal void ClearState() { Selected.Clear(); _protected.Clear(); }
+        internal void ClearState() { Selected.Clear(); _protected.Clear(); _invisible.Clear(); }
         public void SelectRow(int row, bool select) { Selected.Remove(row); if (select) Selected.Add(row); }
         public void GetSelectedRowNumbers(out Noris.Srv.Int32Array rows) => rows = new Noris.Srv.Int32Array(Selected);
         public int GetCurrentRowNumber() => Selected.Count > 0 ? Selected[0] : 0;
-        public void ColumnInvisible(string columns, bool invisible) { }
+        /// <summary>Hides the columns ("a,b") in every row.</summary>
+        public void ColumnInvisible(string columns, bool invisible) { foreach (var c in columns.Split(',')) if (invisible) _invisible.Add(c); else _invisible.Remove(c); }
         public void ColumnStaticRelationInvisible(string column, bool invisible) { }
         /// <summary>Protects the column in every row.</summary>
         public void ColumnProtect(string column, bool protect) { for (int i = 0; Ds != null && i < Ds.Rows.Count; i++) CellProtect(i, column, protect); }
@@ -352,7 +355,7 @@ namespace Noris.UI
         /// <summary>A protected cell cannot be edited in the client.</summary>
         public void CellProtect(int row, string column, bool protect) { if (protect) _protected.Add((row, column)); else _protected.Remove((row, column)); }
         public bool IsCellProtected(int row, string column) => _protected.Contains((row, column));
-        public bool IsCellInvisible(int row, string column) => Ds == null || !Ds.Columns.Contains(column);
+        public bool IsCellInvisible(int row, string column) => Ds == null || !Ds.Columns.Contains(column) || _invisible.Contains(column);
         public void ItemFocus(int row, string column) { }
         public void Refresh() { }
         public System.Data.DataRow GetCurrentRow() => Ds != null && Ds.Rows.Count > GetCurrentRowNumber() ? Ds.Rows[GetCurrentRowNumber()] : null;

@@ -29,7 +29,7 @@ create table lcs.stav_zakazky (cislo_nonsubjektu integer primary key autoincreme
 create table lcs.polozky_hlavicka (cislo_subjektu integer primary key, plati_do datetime, druh char(1), fakturovat char(1), plocha char(1), souctovat char(1),
   je_soucet char(1), k_expedici char(1), merna_jednotka int, jednotka varchar(10), stav char(1), cena_merna real, cena_kusova real,
   mzdova_slozka int, kontrola char(1), skupina_fakturace int, podminka_pausalu int, dph int, kontace int, merna_hmotnost real,
-  cena_rozvrhovani real, datum_ceny datetime, obdobi int);
+  cena_rozvrhovani real, datum_ceny datetime, obdobi int, koeficient real);
 create table lcs.dodani (cislo_subjektu integer primary key, obj_dopravu char(1), fakturovat_dopravu char(1));
 create table lcs.pracovnik (cislo_subjektu integer primary key, zamestnanec int, kontrolor char(1), kalendar int, kategorie int, koeficient real, skupina int,
   planovaci_expozitura int, mistr int);
@@ -46,7 +46,7 @@ create table lcs.planovaci_skupina_22 (cislo_subjektu integer primary key, porad
 create table lcs.prilohy (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.soutisk_znacky (cislo_subjektu integer primary key, nazev varchar(100), tasky char(1), pytle char(1), pytle_prelep char(1), pasy char(1), etikety char(1), vlna char(1));
 create table lcs.vzorce (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
-create table lcs.tabulkove_zkraceni_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
+create table lcs.tabulkove_zkraceni_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), stroj int, raportni_delka real, zkraceni real);
 create table lcs.mindot_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), mindot real);
 create table lcs.vystupni_zarizeni_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100));
 create table lcs.lineatura_22 (cislo_nonsubjektu integer primary key autoincrement, nazev varchar(100), lineatura real);
@@ -176,7 +176,7 @@ create table lcs.parametry_stroje_22 (cislo_nonsubjektu integer primary key auto
 create table lcs.uhel_separace_22 (cislo_nonsubjektu integer primary key autoincrement, uhel real, vychozi_uhel char(1));
 create table lcs.simulace_22 (cislo_nonsubjektu integer primary key autoincrement, stav char(1), datum_vytvoreni_profilu datetime, polymer1 int, mindot real, mindot_proof real,
   rozliseni real, lineatura real, inkjet varchar(60), inkjet_medium varchar(60), rip int);
-create table lcs.rastr_22 (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200));
+create table lcs.rastr_22 (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200), mindot real);
 create table lcs.template_22 (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200));
 create table lcs.proof_table_22 (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200));
 create table lcs.tabulka_pdf_22 (cislo_subjektu integer primary key, cislo_poradace int, reference_subjektu varchar(40), nazev_subjektu varchar(200));

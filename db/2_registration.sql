@@ -8,7 +8,7 @@ create table lcs.konfigurace_trid (cislo_tridy int, tabulka varchar(60)); -- the
 create table lcs.rozsireni (druh char(1), cislo int, typ varchar(200)); -- T class extender, F function extender, P print feature of a class
 create table lcs.procedury (nazev varchar(100), prikaz varchar(4000)); -- stored procedures: their SQL with the @parameters
 create table lcs.editstyly (nazev varchar(60), kod varchar(10), text varchar(100));
-create table lcs.formulare (sablona varchar(200), datastore varchar(60), poradi int, sloupce varchar(1000));
+create table lcs.formulare (sablona varchar(200), datastore varchar(60), poradi int, sloupce varchar(1000)); -- a dialog's datastore: name,type[=default],…; a record form's template (TemplateFrm): the master's columns it shows (LIKE patterns)
 create table lcs.vstupni_okna (cislo_tridy int, sloupec varchar(60), typ varchar(200)); -- input windows of a class's columns (sloupec: a LIKE pattern)
 
 insert into lcs.tridy values
@@ -343,6 +343,18 @@ insert into lcs.formulare values
  ('trida 22019', 'MasterTable', 0, 'zakaznik_stav,string,tiskarna_stav,string,poradi_1,int,sep_barva_1_refer,string,poradi_2,int,sep_barva_2_refer,string,poradi_3,int,sep_barva_3_refer,string,poradi_4,int,sep_barva_4_refer,string,poradi_5,int,sep_barva_5_refer,string,poradi_6,int,sep_barva_6_refer,string,poradi_7,int,sep_barva_7_refer,string,poradi_8,int,sep_barva_8_refer,string,poradi_9,int,sep_barva_9_refer,string,poradi_10,int,sep_barva_10_refer,string'),
  ('/forms/22280/w_parametry_orezu_iw', 'ParametryOrezu', 0, 'orez_vlevo,decimal,orez_vpravo,decimal,orez_nahore,decimal,orez_dole,decimal');
 insert into lcs.vstupni_okna values (22019, 'parametry_orezu_%', 'Noris.Cyvelin.Synebex.ParametryOrezuIW');
+-- the product form's templates by folder: the header, the separations and the folder's own columns
+insert into lcs.formulare select '/App/Cyvelin/Synebex/Forms/dw_produkt_' || column1 || '_form', 'MasterTable', 0, 'reference_subjektu,nazev_subjektu,datum,zakaznik,tiskarna,stroj,'
+  || 'parametry_stroje,pocet_barev,kod_typ,kod,krivka,krivka_fcal,rastr,rozliseni,mindot,simulace,rip,rucni_rip,vystupni_zarizeni,webflex_template,tabulka_proof,tabulka_pdf,'
+  || 'rozmer_1,rozmer_2,rozmer_3,c_tisku,poznamka,sep_barva_%,nazev_barvy_%,uhel_separace_%,lineatura_%,struktura_plochy_%,struktura_hrany_%,rastr_%,zak_oznaceni_%,orez_%,'
+  || 'parametry_orezu_%' || column2
+ from (values ('hlavicka', ''), ('ostatni', ''),
+  ('tasky', ',material,soutisk_co,soutisk_kde,raportni_delka,polymer_1,polymer_2,zkraceni_1,zkraceni_2,typ_zkr_1,typ_zkr_2'),
+  ('pytle', ',soutisk_co,soutisk_kde,soutisk_co_2,soutisk_kde_2,raportni_delka,polymer_1,polymer_2,zkraceni_1,zkraceni_2,typ_zkr_1,typ_zkr_2'),
+  ('pasy', ',material,soutisk_co,soutisk_kde,raportni_delka,polymer_1,polymer_2,zkraceni_1,zkraceni_2,typ_zkr_1'),
+  ('vlna', ',material,soutisk_co,soutisk_kde,montaz,krabice,polymer_1,polymer_3,zkraceni_1,zkraceni_2,zkraceni_3,typ_zkr_1'),
+  ('etikety', ',material,soutisk_co,soutisk_kde,raportni_delka,polymer_1,polymer_2,zkraceni_1,zkraceni_2,typ_zkr_1'),
+  ('stocky', ',raportni_delka,polymer_1,polymer_2,zkraceni_1,zkraceni_2,typ_zkr_1,typ_zkr_2,cislo_stocku_%'));
 
 -- WebFlex proofing
 insert into lcs.funkce values

@@ -145,6 +145,32 @@ insert into simulace_22 (cislo_nonsubjektu, stav, rozliseni, mindot) values (7,'
         }
 
         [Fact]
+        public void FormTemplateOfTheFolder_ShorteningByThePolymersCoefficient_OrFromTheMachinesTable()
+        {
+            using var h = new Host(Data + "insert into subjekty values (70,22016,22016,'POL','Polymer'); insert into polozky_hlavicka (cislo_subjektu, stav, koeficient) values (70,'A',6.5);" +
+                "insert into parametry_stroje_22 (cislo_nonsubjektu, stroj, stav, pouzit_tabulkove_zkraceni) values (6, 20, 'A', 'A'); insert into tabulkove_zkraceni_22 (stroj, raportni_delka, zkraceni) values (20, 400, 97.5);");
+            string output = h.Start("form 22019 new folder=22008", "rel zakaznik 10", "set raportni_delka 400", "rel polymer_1 70", "lookup polymer_1", "show", "rel parametry_stroje 6", "rel polymer_1 70", "show");
+            Assert.Contains("  POL | Polymer | 70 |", output);
+            Assert.Contains("zkraceni_1 = 98.375", output);
+            Assert.Contains("zkraceni_1 = 97.5", output);
+            Assert.Contains("  šablona /App/Cyvelin/Synebex/Forms/dw_produkt_pasy_form", output);
+            Assert.DoesNotContain("montaz =", output);
+            output = h.Start("form 22019 new folder=22009", "show");
+            Assert.Contains("  šablona /App/Cyvelin/Synebex/Forms/dw_produkt_vlna_form", output);
+            Assert.Contains("montaz = bez nátisku", output);
+            Assert.DoesNotContain("raportni_delka =", output);
+        }
+
+        [Fact]
+        public void RastrForm_OffersTheMinimalDotsAndSavesOne()
+        {
+            using var h = new Host("insert into mindot_22 (mindot) values (2),(1.5);");
+            string output = h.Start("form 22385 new folder=22386", "codes mindot", "set nazev_subjektu R1", "set mindot 2", "save");
+            Assert.Contains("  1.5 = 1.5\n  2 = 2\n", output);
+            Assert.Equal("R1|2", h.Value("select nazev_subjektu||'|'||mindot from rastr_22").Replace(".0", ""));
+        }
+
+        [Fact]
         public void DefaultAngle_OnlyOne_InkjetMediaFollowTheInkjet_PrinterLookupsOfTemplatesOnlyInGroup22002()
         {
             using var h = new Host(Data + "insert into subjekt_hledspec values (11, 22002); insert into inkjet_22 (cislo_nonsubjektu, inkjet) values (1,'I1'),(2,'I2'); insert into inkjet_medium_22 (cislo_nonsubjektu, medium) values (1,'Papír'),(2,'Fólie'); insert into vztahysubjektu values (23120, 1, 1), (23120, 2, 2);");

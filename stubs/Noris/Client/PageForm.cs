@@ -240,12 +240,19 @@ namespace Noris.Clients
             if (_inst != null)
                 _out.WriteLine("Třída " + _inst.ClassNumber + ", pořadač " + _inst.FolderNumber + ", záznam " + (_inst.IsNew ? "nový" : _inst.RecordNumber.ToString())
                                + (_inst.FormProtected ? " (chráněný)" : ""));
+            // the master's template (lcs.formulare) names the columns the form shows, empty ones too, but the hidden
+            string template = _page.DataContainer.Datastores[0].Form.TemplateFrm;
+            var shown = template == null ? null : (SqlSelect.GetString("select sloupce from lcs.formulare where sablona=" + Format.ToSql(template)) ?? "").Split(',')
+                .Select(p => new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(p).Replace("%", ".*") + "$")).ToList();
+            if (template != null) _out.WriteLine("  šablona " + template);
             foreach (var ds in _page.DataContainer.Datastores)
                 for (int i = 0; i < ds.Rows.Count; i++)
                 {
                     if (_inst == null || i > 0 || ds != _inst.Master) _out.WriteLine("  [" + ds.TableName + " " + i + "]");
                     foreach (DataColumn c in ds.Columns)
-                        if (!ds.IsNull(i, c.ColumnName)) _out.WriteLine("    " + c.ColumnName + " = " + Format.ToText(ds.GetItem(i, c.ColumnName)));
+                        if (shown != null && i == 0 && ds == _page.DataContainer.Datastores[0]
+                            ? shown.Any(p => p.IsMatch(c.ColumnName)) && !ds.Form.IsCellInvisible(i, c.ColumnName) : !ds.IsNull(i, c.ColumnName))
+                            _out.WriteLine("    " + c.ColumnName + " = " + Format.ToText(ds.GetItem(i, c.ColumnName)));
                 }
         }
     }

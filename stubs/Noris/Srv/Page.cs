@@ -342,7 +342,8 @@ namespace Noris.UI
         public int GetCurrentRowNumber() => Selected.Count > 0 ? Selected[0] : 0;
         /// <summary>Hides the columns ("a,b") in every row.</summary>
         public void ColumnInvisible(string columns, bool invisible) { foreach (var c in columns.Split(',')) if (invisible) _invisible.Add(c); else _invisible.Remove(c); }
-        public void ColumnStaticRelationInvisible(string column, bool invisible) { }
+        /// <summary>Hides the relation column with its reference.</summary>
+        public void ColumnStaticRelationInvisible(string column, bool invisible) => ColumnInvisible(column + "," + column + "_refer", invisible);
         /// <summary>Protects the column in every row.</summary>
         public void ColumnProtect(string column, bool protect) { for (int i = 0; Ds != null && i < Ds.Rows.Count; i++) CellProtect(i, column, protect); }
         public void CellStaticRelationProtect(int row, string column, bool protect) => CellProtect(row, column, protect);

@@ -6,7 +6,7 @@ create table lcs.subjekty (cislo_subjektu integer primary key autoincrement, cis
 create table lcs.poradace (cislo_poradace integer primary key, nazev varchar(100), cislo_tridy int);
 create table lcs.vztahysubjektu (cislo_vztahu int, cislo_subjektu int, cislo_vztaz_subjektu int);
 create table lcs.objektsubjekt (cislo_vztahu int, cislo_dokladu int, cislo_objektu int, cislo_subjektu int);
-create table lcs.organizace (cislo_subjektu integer primary key, nazev_subjektu varchar(200), ico varchar(20), faktor_splatno_zav int, faktor_splatno_poh int, zeme int, stav varchar(10));
+create table lcs.organizace (cislo_subjektu integer primary key, nazev_subjektu varchar(200), faktor_splatno_zav int, faktor_splatno_poh int, zeme int, stav varchar(10));
 create table lcs.organizace_vlastni (zeme int);
 create table lcs.uda_organizace (cislo_subjektu integer primary key, splatnost_nastaveni char(1));
 create table lcs.filters (cislo_nonsubjektu integer primary key autoincrement, cislo_filtru int generated always as (cislo_nonsubjektu) virtual, nazev varchar(100), cislo_tridy int, podminka varchar(4000));

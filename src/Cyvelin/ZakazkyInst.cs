@@ -42,7 +42,8 @@ namespace Noris.Cyvelin.Synebex
         public static int NeodvedenePausaly(int zakazka, out List<pair> neodvedene)
         {
             neodvedene = new List<pair>();
-            Datastore pausaly = Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDatastore("select cislo_subjektu, podminka_pausalu from lcs.polozky_hlavicka where druh = 'L' and podminka_pausalu > 0 order by cislo_subjektu");
+            Datastore pausaly = Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDatastore("select cislo_subjektu, podminka_pausalu from lcs.polozky_hlavicka " +
+                "where druh = 'L' and podminka_pausalu > 0 order by cislo_subjektu");
             for (int i = 0; i < pausaly.RowCount(); i++)
             {
                 int polozka = pausaly.GetItemInt32(i, "cislo_subjektu");
@@ -103,15 +104,16 @@ namespace Noris.Cyvelin.Synebex
                 "where ph.kontrola = 'A' and e.zakazka = " + Format.ToSql(zakazka));
             decimal cenaPredkalkulace = SqlSelect.GetDecimal("select sum(pp.cena) from lcs.zakazky z join lcs.predkalkulace_polozka pp on pp.cislo_subjektu = z.predkalkulace " +
                 "join lcs.polozky_hlavicka ph on ph.cislo_subjektu = pp.polozka where ph.kontrola = 'A' and z.cislo_subjektu = " + Format.ToSql(zakazka))
-                - SqlSelect.GetDecimal("select 0.01 * ifnull(ph.sleva, 0) * ph.cena_celk from lcs.zakazky z join lcs.predkalkulace_hlavicka ph on ph.cislo_subjektu = z.predkalkulace " +
-                "where z.cislo_subjektu = " + Format.ToSql(zakazka));
+                - SqlSelect.GetDecimal("select 0.01 * isnull(ph.sleva, 0) * ph.cena_celk from lcs.zakazky z " +
+                "join lcs.predkalkulace_hlavicka ph on ph.cislo_subjektu = z.predkalkulace where z.cislo_subjektu = " + Format.ToSql(zakazka));
             return PorovnejCeny(cenaZakazky, cenaPredkalkulace) == 0;
         }
 
         /// <summary>Kontaktní osoby organizace.</summary>
         public static Int32Array GetKontaktOsoba(int organizace)
         {
-            SqlSelect.GetInt32Array("select cislo_subjektu from lcs.kontaktni_osoby where cislo_organizace = " + Format.ToSql(organizace) + " order by cislo_subjektu", out Int32Array osoby);
+            SqlSelect.GetInt32Array("select cislo_subjektu from lcs.kontaktni_osoby where cislo_organizace = " + Format.ToSql(organizace) +
+                " order by cislo_subjektu", out Int32Array osoby);
             return osoby;
         }
 
@@ -126,11 +128,13 @@ namespace Noris.Cyvelin.Synebex
         {
             if (zakaznik > 0)
             {
-                SqlSelect.GetInt32Array("select cislo_vztaz_subjektu from lcs.vztahysubjektu where cislo_vztahu = 22007 and cislo_subjektu = " + Format.ToSql(zakaznik), out Int32Array subjekty);
+                SqlSelect.GetInt32Array("select cislo_vztaz_subjektu from lcs.vztahysubjektu where cislo_vztahu = 22007 " +
+                    "and cislo_subjektu = " + Format.ToSql(zakaznik), out Int32Array subjekty);
                 subjekty.Add(zakaznik);
                 e.Omd.BrowseData.BigFilter.AddFilterExpression(0, "lcs.organizace.cislo_subjektu", "lcs.organizace.cislo_subjektu in (" + Format.ToSql(subjekty) + ")");
             }
-            e.Omd.BrowseData.BigFilter.AddFilterExpression(0, "lcs.organizace.cislo_subjektu", "lcs.organizace.cislo_subjektu in ( select cislo_subjektu from lcs.subjekt_hledspec where cislo_selected = 22002)");
+            e.Omd.BrowseData.BigFilter.AddFilterExpression(0, "lcs.organizace.cislo_subjektu",
+                "lcs.organizace.cislo_subjektu in ( select cislo_subjektu from lcs.subjekt_hledspec where cislo_selected = 22002)");
         }
 
         /// <summary>Stav fakturace zakázky dovoluje fakturaci ("1", k fakturaci).</summary>
@@ -168,27 +172,32 @@ namespace Noris.Cyvelin.Synebex
         /// <summary>Zapíše XML pro RIP zakázky (zakázka, produkt, separace) do adresáře z konfigurace zakázek, jeden soubor na zakázku.</summary>
         public static void XmlRipCreate(int zakazka, bool finalniVerze)
         {
-            var z = Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDataRow("select reference_subjektu, nazev_subjektu, cislo_poradace, vyrobek from lcs.zakazky where cislo_subjektu = " + Format.ToSql(zakazka));
+            var z = Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDataRow("select reference_subjektu, nazev_subjektu, cislo_poradace, vyrobek from lcs.zakazky " +
+                "where cislo_subjektu = " + Format.ToSql(zakazka));
             if (z == null) return;
             string adresar = Noris.Cyvelin.Srv.Globals.GetConfigurationItem<string>(Datastore.GetItem<int>(z, "cislo_poradace"), "adresar_pro_xml_rip", "");
             if (string.IsNullOrEmpty(adresar) || !System.IO.Directory.Exists(adresar)) return;
-            var p = Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDataRow("select * from lcs.produkt_hlavicka where cislo_subjektu = " + Format.ToSql(Datastore.GetItem<int>(z, "vyrobek")));
+            var p = Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDataRow("select * from lcs.produkt_hlavicka " +
+                "where cislo_subjektu = " + Format.ToSql(Datastore.GetItem<int>(z, "vyrobek")));
             var produkt = new XElement("produkt");
             if (p != null)
             {
                 produkt.Add(new XAttribute("reference", Convert.ToString(p["reference_subjektu"])), new XAttribute("nazev", Convert.ToString(p["nazev_subjektu"])));
                 for (int i = 1; i <= 10; i++)
                 {
-                    var s = p["separace_" + i] is DBNull ? null : Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDataRow("select * from lcs.separace_22 where cislo_nonsubjektu = " + Format.ToSql(p["separace_" + i]));
+                    var s = p["separace_" + i] is DBNull ? null : Noris.Cyvelin.VD.VD.SqlSelect_RetrieveDataRow("select * from lcs.separace_22 " +
+                        "where cislo_nonsubjektu = " + Format.ToSql(p["separace_" + i]));
                     if (s == null) continue;
                     produkt.Add(new XElement("separace", new XAttribute("poradi", i),
                         new XElement("barva", s["nazev_barvy"]), new XElement("uhel", s["uhel_separace"]), new XElement("lineatura", s["lineatura"]),
                         new XElement("rastr", SqlSelect.GetReference(Datastore.GetItem<int>(s, "rastr"))), new XElement("orez", s["orez"]),
-                        new XElement("orez_vlevo", s["orez_vlevo"]), new XElement("orez_vpravo", s["orez_vpravo"]), new XElement("orez_nahore", s["orez_nahore"]), new XElement("orez_dole", s["orez_dole"])));
+                        new XElement("orez_vlevo", s["orez_vlevo"]), new XElement("orez_vpravo", s["orez_vpravo"]),
+                        new XElement("orez_nahore", s["orez_nahore"]), new XElement("orez_dole", s["orez_dole"])));
                 }
             }
             var xml = new XElement("rip", new XAttribute("finalni_verze", finalniVerze ? "A" : "N"),
-                new XElement("zakazka", new XAttribute("reference", Convert.ToString(z["reference_subjektu"])), new XAttribute("nazev", Convert.ToString(z["nazev_subjektu"]))), produkt);
+                new XElement("zakazka", new XAttribute("reference", Convert.ToString(z["reference_subjektu"])),
+                    new XAttribute("nazev", Convert.ToString(z["nazev_subjektu"]))), produkt);
             xml.Save(System.IO.Path.Combine(adresar, Convert.ToString(z["reference_subjektu"]) + ".xml"));
         }
 

@@ -386,7 +386,7 @@ namespace Noris.Cyvelin.Synebex
             exportText.Append("</body>\r\n");
 
             IOTunnel.File.Create(fileName);
-            IOTunnel.File.Write(fileName, Encoding.Default, exportText.ToString());
+            IOTunnel.File.Write(fileName, Encoding.GetEncoding(1250), exportText.ToString());
         }
 
         private decimal _GetKurz(string kodMeny, string kodKurzu)

@@ -24,7 +24,7 @@ namespace Noris.UI
 {
     public class MenuItem
     {
-        public enum ItemTypes { FunctionKey, Function, Link, User, Button, Normal }
+        public enum ItemTypes { FunctionKey, Link, User, Button, Normal }
 
         public MenuItem() { }
         public MenuItem(string text, string action, ItemTypes type, string icon, bool separator, Menu.HotKey hotKey, bool enable)
@@ -78,7 +78,7 @@ namespace Noris.UI
 
 namespace Noris.UI.Window
 {
-    public enum WindowType { Detail, Browse }
+    public enum WindowType { Detail }
 
     public class FormDataParams
     {

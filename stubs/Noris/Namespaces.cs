@@ -47,7 +47,6 @@ namespace Noris.Util.OutputInterface { internal static class NamespaceMarker { }
 namespace Noris.LCS.Base.WorkClasses { internal static class NamespaceMarker { } }
 namespace Noris.LCS.Base.WorkflowTasks { internal static class NamespaceMarker { } }
 namespace Noris.Srv.DataAccess { internal static class NamespaceMarker { } }
-namespace Noris.LCS.MIS { internal static class NamespaceMarker { } }
 namespace Noris.Accounting.Const { internal static class NamespaceMarker { } }
 namespace Noris.Web { internal static class NamespaceMarker { } }
 namespace Noris.Web.DataForm { internal static class NamespaceMarker { } }

@@ -177,7 +177,7 @@ namespace Noris.Kernel
 
 namespace Noris.Base
 {
-    public enum RelationType { Child = 7, Parent = 8 }
+    public enum RelationType { Child = 7 }
 }
 
 namespace Noris.Srv

@@ -2,16 +2,14 @@
 // its projects in a file and answers the module's GET requests with the XML the WebFlex functions read.
 //   webflex <port> <projects file> <user:password> …
 // Requests (their URLs are data in lcs.inet_konfig, see README): /create?name=&description=&template=,
-// /update?id=&description=, /complete?id=, /delete?id=, /project?id=, /documents?id=; each with user= and password=.
-// Errors: <error><code>001</code></error> wrong user or password, 005 unknown project, 010 no project name,
-// 011 the project is completed. The file: one line per project "P id name description template completed(A/N)"
-// and per document "D project folder approval", tab separated.
+// /update?id=&description=, /delete?id=, /project?id=; each with user= and password=.
+// Errors: <error><code>001</code></error> wrong user or password, 005 unknown project, 010 no project name.
+// The file: one line per project "P id name description template", tab separated.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security;
 using System.Text;
 
 public class WebFlexServer
@@ -56,7 +54,6 @@ public class WebFlexServer
     public void Stop() => _listener.Close();
 
     static string Error(string code) => "<error><code>" + code + "</code></error>";
-    static string Xml(string s) => SecurityElement.Escape(s ?? "");
 
     string Answer(string request, System.Collections.Specialized.NameValueCollection q)
     {
@@ -68,30 +65,16 @@ public class WebFlexServer
             {
                 if (string.IsNullOrEmpty(q["name"])) return Error("010");
                 int id = lines.Where(l => l[0] == "P").Select(l => int.Parse(l[1])).DefaultIfEmpty(0).Max() + 1;
-                lines.Add(new[] { "P", id.ToString(), q["name"], q["description"] ?? "", q["template"] ?? "", "N" });
+                lines.Add(new[] { "P", id.ToString(), q["name"], q["description"] ?? "", q["template"] ?? "" });
                 _Save(lines);
                 return "<projectID>" + id + "</projectID>";
             }
             var project = lines.FirstOrDefault(l => l[0] == "P" && l[1] == q["id"]);
             if (project == null) return Error("005");
-            switch (request)
-            {
-                case "update":
-                    if (project[5] == "A") return Error("011");
-                    project[3] = q["description"] ?? "";
-                    break;
-                case "complete":
-                    project[5] = "A";
-                    break;
-                case "delete":
-                    lines.RemoveAll(l => l[0] == "P" && l[1] == project[1] || l[0] == "D" && l[1] == project[1]);
-                    break;
-                case "documents":
-                    return "<documents>" + string.Concat(lines.Where(l => l[0] == "D" && l[1] == project[1])
-                        .Select(l => "<document><folder_name>" + Xml(l[2]) + "</folder_name><approval_info>" + Xml(l[3]) + "</approval_info></document>")) + "</documents>";
-            }
+            if (request == "update") project[3] = q["description"] ?? "";
+            if (request == "delete") lines.Remove(project);
             _Save(lines);
-            return "<projectID>" + project[1] + "</projectID><name>" + Xml(project[2]) + "</name><description>" + Xml(project[3]) + "</description><template>" + Xml(project[4]) + "</template><completed>" + project[5] + "</completed>";
+            return "<projectID>" + project[1] + "</projectID>";
         }
     }
 

@@ -55,8 +55,9 @@ insert into obdobi values (1,'ucetni',date('now','start of month','-1 month'),da
             Assert.Equal("30", h.Value("select obchodni_pripad from interni_doklad_polozka"));
             h.Start("run 22269 KartyRRVystaveniID 10");
             Assert.Equal("1", h.Value("select count(*) from objektsubjekt where cislo_vztahu=23164 and cislo_subjektu=10"));
-            Assert.Contains("utvar_refer = U150", h.Start("form 46 new", "rel zbozi 347", "show"));
-            Assert.Contains("utvar = 150", h.Start("form 46 new", "rel zbozi 347", "show"));
+            string output = h.Start("form 46 new", "rel zbozi 347", "show");
+            Assert.Contains("utvar_refer = U150", output);
+            Assert.Contains("utvar = 150", output);
         }
     }
 }

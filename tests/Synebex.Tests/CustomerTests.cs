@@ -7,7 +7,7 @@ namespace Synebex.Tests
     public class CustomerTests
     {
         const string Organizace =
-            "insert into subjekty values (5,50,12,'ACME','Tiskárna Ácme'),(6,50,12,'BETA','Beta'); insert into organizace (cislo_subjektu, ico) values (5,'1'),(6,'2');";
+            "insert into subjekty values (5,50,12,'ACME','Tiskárna Ácme'),(6,50,12,'BETA','Beta'); insert into organizace (cislo_subjektu) values (5),(6);";
 
         [Fact]
         public void CreateZakaznika_MakesOneCustomerPerOrganisation_AndReportsExisting()

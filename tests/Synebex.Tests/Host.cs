@@ -8,10 +8,12 @@ using Noris.Srv;
 
 namespace Synebex.Tests
 {
-    /// <summary>A fresh database file, filled as a user does with sqlite3, and the start run over it.</summary>
+    /// <summary>A fresh database file, filled as a user does with sqlite3, and the start run over it; its folder
+    /// (the output folder and the test's own files too) goes with it.</summary>
     public sealed class Host : IDisposable
     {
-        public readonly string File = Path.Combine(Path.GetTempPath(), "synebex-" + Guid.NewGuid().ToString("N") + ".db");
+        public readonly string Dir = Directory.CreateTempSubdirectory("synebex-").FullName;
+        public string File => Path.Combine(Dir, "synebex.db");
 
         public Host(string sql = null)
         {
@@ -60,7 +62,7 @@ namespace Synebex.Tests
         public void Dispose()
         {
             Db.Close();
-            System.IO.File.Delete(File);
+            Directory.Delete(Dir, true);
         }
     }
 }

@@ -36,7 +36,7 @@ insert into provize_synebex (duflex,zamestnanec,kalendar,castka,snizeny_podil,da
         public void DobropisSlevy_OneCreditNotePerCustomerForTheMonthsInvoices()
         {
             using var h = new Host(Zakazky + @"insert into subjekty values (5,50,12,'ACME','Ácme'),(70,65,65,'F1','Faktura 1'),(72,65,65,'F2','Faktura 2');
-insert into organizace (cislo_subjektu, ico, faktor_splatno_zav) values (5,'1',14); insert into zakaznik (organizace,dobropisovat_slevy) values (5,'A'); update zakazky set sleva=5;
+insert into organizace (cislo_subjektu, faktor_splatno_zav) values (5,14); insert into zakaznik (organizace,dobropisovat_slevy) values (5,'A'); update zakazky set sleva=5;
 insert into faktura_vydana_hlavicka (cislo_subjektu,cislo_poradace,organizace,datum_porizeni) values (70,65,5,'2026-11-10'),(72,65,5,'2026-10-10');
 insert into faktura_vydana_polozka (cislo_subjektu,nazev,cena_zaklad) values (70,'Desky',1000),(70,'Montáž',200),(72,'Desky',500);
 insert into objektsubjekt values (22320,70,1,30),(22320,70,2,30),(22320,72,3,31);");

@@ -19,18 +19,11 @@ insert into subjekty values (60,22017,22017,'Z60','Zakázka 60'); insert into za
 
         static readonly string[] NovyProdukt = { "rel zakaznik 10", "set pocet_barev 2", "rel sep_barva_1 40", "rel sep_barva_2 41", "set uhel_separace_2 15", "save" };
 
-        static string RipDir()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "synebex-rip-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
         [Fact]
         public void Product_CustomerFillsPrinterMachineAndParameters_SaveWritesSeparationsReferenceAndRipXml()
         {
             using var h = new Host(Data);
-            string dir = RipDir();
+            string dir = h.Dir;
             h.Sql("insert into zakazky_config (cislo_poradace, adresar_pro_xml_rip) values (22017, '" + dir + "');");
             string output = h.Start("form 22019 new folder=22006", NovyProdukt);
             Assert.Contains("material = košilka", output);

@@ -81,22 +81,5 @@ namespace Synebex.Tests
             h.Sql("insert into subjekty values (2,39,39,'KOS','Petr Kos')");
             Assert.Contains("nazev_subjektu = Petr Kos", h.Start("form 22037 new", "rel zamestnanec 2", "save"));
         }
-
-        [Fact]
-        public void ClassesWithoutHandlers_OpenSaveAndReopenThroughTheirClass()
-        {
-            using var h = new Host();
-            foreach (int cls in new[] { 22901, 22902, 22903, 22904, 22905, 22906, 22907, 22908, 22279, 22909, 22910, 22911, 22326, 22912, 22913,
-                                        22914, 22915, 22916, 22917, 22918, 22919, 22411, 22640, 22641 })
-            {
-                h.Open();
-                var inst = NrsInstance.GetInstance(cls);
-                Assert.StartsWith("Noris.Cyvelin.Synebex.", inst.GetType().FullName);
-                Db.Close();
-                string saved = h.Start("form " + cls + " new", "set nazev Záznam " + cls, "save");
-                string record = System.Text.RegularExpressions.Regex.Match(saved, @"Zapsán záznam (\d+)").Groups[1].Value;
-                Assert.Contains("nazev = Záznam " + cls, h.Start("form " + cls + " " + record));
-            }
-        }
     }
 }

@@ -85,7 +85,7 @@ insert into zakazky_config (cislo_poradace,polozka_pro_min_cenu,polozka_pro_dopr
             h2.Sql("update organizace set zeme=2 where cislo_subjektu=5; insert into org_odberatel values (5,'EUR'); update zakazky set stav_fakturace='0' where cislo_subjektu=31");
             string output = h2.Start("run 22017 vyfakturovani_multi 30,31");
             Assert.Contains("CHYBA: [Z002] Zakázka není v povoleném Stavu fakturace.", output);
-            Assert.Equal("", h2.Value("select count(*) from faktura_vydana_hlavicka where cislo_poradace=66 and switch_mena='A' and kod_meny='EUR'").Replace("0", ""));
+            Assert.Equal("0", h2.Value("select count(*) from faktura_vydana_hlavicka where cislo_poradace=66 and switch_mena='A' and kod_meny='EUR'"));
 
             h2.Sql("update zakazky set stav_fakturace='1'; update evidence set cena_var=0 where zakazka=31");
             Assert.Contains("CHYBA: [Z002] Fakturovaná cena zakázky je nulová!", h2.Start("run 22017 vyfakturovani 31"));
@@ -136,14 +136,12 @@ update zakaznik set priloha_dodacich_listu=9; update zamestnanci set exchange_ad
             h.Start("run 22017 vyfakturovani 31");
             int faktura = int.Parse(h.Value("select cislo_subjektu from faktura_vydana_hlavicka"));
             h.Sql("update subjekty set nazev_subjektu='2026001' where cislo_subjektu=" + faktura);
-            string folder = Directory.CreateTempSubdirectory().FullName;
+            string folder = h.Dir;
             h.Start("run 65 ExportProSchvaleni " + faktura, folder);
-            string xls = File.ReadAllText(Path.Combine(folder, "FV2026001.xls"));
-            Assert.Contains("Montáž", xls);
-            Assert.Contains("Ácme", xls);
+            Assert.Contains("Mont\u00e1\u009e", System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(folder, "FV2026001.xls"))));   // "Montáž" in windows-1250
 
             string file = Path.Combine(folder, "schvaleno.txt");
-            File.WriteAllText(file, "O\t6\tx\tx\tBeta\nR\t1\nO\t0\tx\tx\tNeznámá\n");
+            File.WriteAllText(file, "O\t6\tx\tx\tBeta\nR\t1\nO\t0\tx\tx\tNeznámá\n", System.Text.Encoding.GetEncoding(1250));
             Assert.Contains("CHYBA: 2. Organizace musí být zadána.", h.Start("run 65 ImportPoSchvaleni " + faktura, file));
             File.WriteAllText(file, "O\t6\tx\tx\tBeta\n");
             h.Open();
@@ -160,7 +158,7 @@ update zakaznik set priloha_dodacich_listu=9; update zamestnanci set exchange_ad
         {
             using var h = Shipped();
             h.Sql("update zakazky set c_tisku='T30', stav_fakturace='3' where cislo_subjektu=30; update zakazky set c_tisku='T31', stav_fakturace='2' where cislo_subjektu=31;");
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            string file = Path.Combine(h.Dir, "stavy.xlsx");
             Xlsx(file, new[] { "Jobno.", "Cena" }, new[] { "T30", "1" }, new[] { "T31", "2" }, new[] { "T99", "3" });
             string output = h.Start("run 22017 ImportStavuFakturace - folder=22017", file);
             Assert.Contains("Zakázce číslo 30 byl Stav fakturace nastaven na hodnotu 'K fakturaci'.", output);

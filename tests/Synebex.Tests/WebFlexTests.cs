@@ -49,7 +49,7 @@ insert into zakazky (cislo_subjektu,cislo_poradace,reference_subjektu,stav_zakaz
             using var h = Data();
             Assert.Contains("CHYBA: Zakázka Z65 nemá zaškrtnuto dtp.", h.Start("run 22017 CreateProject 60,65"));
             Assert.Equal("1", h.Value("select webflex_id from zakazky where cislo_subjektu = 60"));
-            Assert.Equal("P\t1\tP61\tT1 Taska zluta\tŠablona\tN", File.ReadAllText(_projects).Trim());
+            Assert.Equal("P\t1\tP61\tT1 Taska zluta\tŠablona", File.ReadAllText(_projects).Trim());
             Assert.Contains("VAROVÁNÍ: Zakázka Z60 už má vyplněno webflex_id.", h.Start("run 22017 CreateProject 60"));
             Assert.Single(File.ReadAllLines(_projects));
 
@@ -83,8 +83,7 @@ insert into zakazky (cislo_subjektu,cislo_poradace,reference_subjektu,stav_zakaz
         public void CompleteProject_WritesFinalRipXmlAndMarksTheOrder()
         {
             using var h = Data();
-            string dir = Path.Combine(Path.GetTempPath(), "synebex-rip-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
+            string dir = h.Dir;
             h.Sql("insert into zakazky_config (cislo_poradace, adresar_pro_xml_rip) values (22017, '" + dir + "')");
             h.Start("run 22017 CompleteProject 60");
             Assert.Equal("A", h.Value("select webflex_ukoncen from zakazky where cislo_subjektu = 60"));

@@ -263,9 +263,9 @@ namespace Noris.Srv
     /// <summary>Questions to the user, answered on the console: "a" (ano) is 0, anything else 1.</summary>
     public static class ModalWindows
     {
-        public enum ButtonTypes { YesNo, OkCancel, YesNoCancel }
+        public enum ButtonTypes { YesNo, YesNoCancel }
         /// <summary>The answers Ask returns.</summary>
-        public static class AskResult { public const int Yes = 0, No = 1, Cancel = 2; }
+        public static class AskResult { public const int No = 1; }
 
         public class AskData
         {

@@ -28,7 +28,6 @@ namespace Noris.Srv
     public class DateTimeArray : List<DateTime>
     {
         public DateTimeArray() { }
-        public DateTimeArray(IEnumerable<DateTime> items) : base(items) { }
     }
 
     public class DecimalArray : List<decimal> { }

@@ -19,6 +19,9 @@ namespace Noris.Srv
         static SqliteConnection _conn;
         internal const string DateFormat = "yyyy-MM-dd HH:mm:ss";
 
+        /// <summary>The platform's code pages (the module writes and reads Czech text files in windows-1250).</summary>
+        static Db() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
         /// <summary>Folder with the module's schema and registration scripts.</summary>
         public static string ScriptFolder = Path.Combine(AppContext.BaseDirectory, "db");
 

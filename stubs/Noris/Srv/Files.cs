@@ -156,7 +156,7 @@ namespace Noris.Srv
 
 namespace Noris.Srv.Integration
 {
-    public enum MailRecipientType { To, Copy, BlindCopy }
+    public enum MailRecipientType { To, BlindCopy }
 
     public class MailRecipient
     {

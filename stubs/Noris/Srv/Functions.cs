@@ -69,7 +69,7 @@ namespace Noris.Srv
         }
     }
 
-    public enum DbVolumeType { User, System }
+    public enum DbVolumeType { User }
 
     public class RelationInstanceId
     {
@@ -216,5 +216,5 @@ namespace Noris.Srv
 
 namespace Noris.UI.Window
 {
-    public enum WindowStyles { Normal, Dialog }
+    public enum WindowStyles { Dialog }
 }

@@ -19,7 +19,7 @@ namespace Noris.Srv
         void RunDialog();
     }
 
-    public enum AuditResult { Yes, YesButNotActed, No }
+    public enum AuditResult { Yes, YesButNotActed }
     public class InitParamsEventArgs : EventArgs { public bool Visible { get; set; } = true; }
 
     /// <summary>The progress bar of a function.</summary>
@@ -230,13 +230,12 @@ namespace Noris.Srv
     public enum InstanceEvents { WindowParams }
     public enum NrsCowleyOptions { MustHaveAssignmentToDatastore, MustHaveDataDefinition }
     public enum NrsCowleyContextOptions { SingleRecord, MultipleRecord }
-    public enum OpenMode { ModalFixed, Modal }
+    public enum OpenMode { ModalFixed }
 
     /// <summary>Type names of parameter definitions.</summary>
     public static class DataType
     {
         public const string String = "string";
-        public const string Int32 = "int";
     }
 
     /// <summary>The function's parameters: triples of name, type and a flag.</summary>

@@ -31,7 +31,7 @@ namespace Noris.Srv
     public delegate void OnClosingEventHandler(object sender, OnClosingEventArgs e);
     public class DeleteEventArgs : EventArgs { public UserData UserData { get; } = new UserData(); }
     public class DuplicateEventArgs : EventArgs { public int SourceRecordNumber { get; internal set; } }
-    public enum ResetEntryType { InsertRow, AppendRow }
+    public enum ResetEntryType { InsertRow }
     public class ResetEntryEventArgs : EventArgs { public ResetEntryType Type { get; internal set; } public int ActualRow { get; internal set; } }
     public class DeleteEntryEventArgs : EventArgs { public int ActualRow { get; internal set; } }
     public class RegisterItemChangeEventArgs : EventArgs
@@ -56,7 +56,7 @@ namespace Noris.Srv
             return v == null ? def : SqlSelect.Convert<T>(v);
         }
     }
-    public enum OpenForType { Edit, New, Delete }
+    public enum OpenForType { Edit, Delete }
 
     /// <summary>Values handed between events.</summary>
     public class UserData : Dictionary<string, object>
@@ -66,7 +66,7 @@ namespace Noris.Srv
         public bool GetBoolean(string key, bool def) => TryGetValue(key, out var v) && v != null ? Convert.ToBoolean(v) : def;
     }
 
-    public enum RelationSide { SubjektLeft, SubjektRight, Left, Right, Detail, Side1, Side2, Child = 7, Plus, Minus, A, B, CommonExtended, CommonReverse }
+    public enum RelationSide { SubjektLeft, Left, Right, Detail, Side1, Side2, Child = 7, Plus, Minus, A, B, CommonExtended, CommonReverse }
 
     /// <summary>Dynamic relations of the master record, written on Update (lcs.vztahysubjektu).</summary>
     public class InstanceRelations

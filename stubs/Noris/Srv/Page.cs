@@ -12,7 +12,7 @@ namespace Noris.Srv
     public class ItemButtonClickedEventArgs : EventArgs { public string ActualItem { get; internal set; } }
     public class InitDynamicPageEventArgs : EventArgs { public bool OnCloseQuery { get; set; } }
     public class ExecuteMenuActionEventArgs : EventArgs { public string Action { get; internal set; } }
-    public enum RelationActionType { Assign, Remove }
+    public enum RelationActionType { Assign }
 
     /// <summary>An event of a page's data: where it happened and whether the user did it in the client.</summary>
     public class DataContainerEventArgs : EventArgs
@@ -287,7 +287,7 @@ namespace Noris.Srv
 
 namespace Noris.UI
 {
-    public enum NrsFontColor { Black, Gray, Red, Green, Blue }
+    public enum NrsFontColor { Black, Gray, Red, Blue }
 
     /// <summary>A control of a page's template (a data form for each datastore).</summary>
     public class NrsDynPageControl
@@ -367,5 +367,5 @@ namespace Noris.UI
 
 namespace Noris.UI.Window
 {
-    public enum ActionType { Open, New, Edit }
+    public enum ActionType { Open }
 }

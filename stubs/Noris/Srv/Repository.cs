@@ -53,7 +53,6 @@ namespace Noris.Srv
 
         public static ClassInfo Class(int number) => _classes.TryGetValue(number, out var c) ? c : null;
 
-        public static ClassInfo ClassOfFolder(int folder) => Class(_folders.FirstOrDefault(f => f.Folder == folder).Class);
 
         public static int FirstFolder(int classNumber) => _folders.Where(f => f.Class == classNumber).Select(f => f.Folder).DefaultIfEmpty(0).Min();
 

@@ -38,7 +38,7 @@ namespace Noris.Srv
 
         public static class Directory
         {
-            public static string GetTempDirectory() => Path.GetTempPath();
+            public static string GetTempDirectory() => Files.TempPath;
 
             /// <summary>Asks for a folder; an empty answer keeps the offered one.</summary>
             public static string FolderBrowserDialog(string title, string selected)
@@ -52,16 +52,18 @@ namespace Noris.Srv
 
     public static class Files
     {
+        /// <summary>The server's temporary files: a folder in the database's output folder.</summary>
+        internal static string TempPath => System.IO.Directory.CreateDirectory(Path.Combine(Db.OutputFolder, "tmp")).FullName;
         public static string GetTempFileName(string name, string extension) => GetTempFileName(name, extension, true, true);
         public static string GetTempFileName(string name, string extension, bool unique, bool delete) =>
-            Path.Combine(Path.GetTempPath(), name + (unique ? "~" + Guid.NewGuid().ToString("N").Substring(0, 8) : "") + (extension.StartsWith(".") ? extension : "." + extension));
+            Path.Combine(TempPath, name + (unique ? "~" + Guid.NewGuid().ToString("N").Substring(0, 8) : "") + (extension.StartsWith(".") ? extension : "." + extension));
     }
 
     public static class Directories
     {
         public static string GetTempDirectory(string name, bool unique, bool create)
         {
-            string dir = Path.Combine(Path.GetTempPath(), name);
+            string dir = Path.Combine(Files.TempPath, name);
             if (create) System.IO.Directory.CreateDirectory(dir);
             return dir;
         }

@@ -23,23 +23,22 @@ insert into subjekty values (60,22017,22017,'Z60','Zakázka 60'); insert into za
         public void Product_CustomerFillsPrinterMachineAndParameters_SaveWritesSeparationsReferenceAndRipXml()
         {
             using var h = new Host(Data);
-            string dir = h.Dir;
-            h.Sql("insert into zakazky_config (cislo_poradace, adresar_pro_xml_rip) values (22017, '" + dir + "');");
+            h.Sql("insert into zakazky_config (cislo_poradace, adresar_pro_xml_rip) values (22017, '" + h.Dir + "');");
             string output = h.Start("form 22019 new folder=22006", NovyProdukt);
             Assert.Contains("material = košilka", output);
             Assert.Contains("Uloženo: záznam 61 třídy 22019.", output);
             Assert.Equal("11|20|5|2540|1;2;3;4.5", h.Value("select tiskarna||'|'||stroj||'|'||parametry_stroje||'|'||rozliseni||'|'||parametry_orezu_1 from produkt_hlavicka").Replace(".0", ""));
             Assert.Equal("00001" + DateTime.Today.ToString("yy"), h.Value("select reference_subjektu from subjekty where cislo_subjektu = 61"));
             Assert.Equal("Cyan:75:48:BOX,Magenta:15:48:BOX", h.Value("select group_concat(nazev_barvy||':'||uhel_separace||':'||lineatura||':'||orez) from (select s.* from separace_22 s join produkt_hlavicka p on s.cislo_nonsubjektu in (p.separace_1, p.separace_2) order by 1)").Replace(".0", ""));
-            string xml = File.ReadAllText(Path.Combine(dir, "Z60.xml"));
+            string xml = File.ReadAllText(Path.Combine(h.Dir, "Z60.xml"));
             Assert.Contains("<barva>Magenta</barva>", xml);
             Assert.Contains("<produkt reference=\"00001" + DateTime.Today.ToString("yy") + "\"", xml);
             Assert.Contains("finalni_verze=\"N\"", xml);
 
-            File.Delete(Path.Combine(dir, "Z60.xml"));
+            File.Delete(Path.Combine(h.Dir, "Z60.xml"));
             h.Start("run 22017 ExportRipXml 60");
-            Assert.True(File.Exists(Path.Combine(dir, "Z60.xml")));
-            h.Sql("update zakazky_config set adresar_pro_xml_rip = '" + dir + "-neni'");
+            Assert.True(File.Exists(Path.Combine(h.Dir, "Z60.xml")));
+            h.Sql("update zakazky_config set adresar_pro_xml_rip = '" + h.Dir + "-neni'");
             Assert.Contains("CHYBA: Adresář pro XML RIP vyplněný v konfiguraci zakázek je nedostupný.", h.Start("run 22017 ExportRipXml 60"));
         }
 

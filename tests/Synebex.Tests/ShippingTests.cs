@@ -136,11 +136,10 @@ update zakaznik set priloha_dodacich_listu=9; update zamestnanci set exchange_ad
             h.Start("run 22017 vyfakturovani 31");
             int faktura = int.Parse(h.Value("select cislo_subjektu from faktura_vydana_hlavicka"));
             h.Sql("update subjekty set nazev_subjektu='2026001' where cislo_subjektu=" + faktura);
-            string folder = h.Dir;
-            h.Start("run 65 ExportProSchvaleni " + faktura, folder);
-            Assert.Contains("Mont\u00e1\u009e", System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(folder, "FV2026001.xls"))));   // "Montáž" in windows-1250
+            h.Start("run 65 ExportProSchvaleni " + faktura, h.Dir);
+            Assert.Contains("Mont\u00e1\u009e", System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(h.Dir, "FV2026001.xls"))));   // "Montáž" in windows-1250
 
-            string file = Path.Combine(folder, "schvaleno.txt");
+            string file = Path.Combine(h.Dir, "schvaleno.txt");
             File.WriteAllText(file, "O\t6\tx\tx\tBeta\nR\t1\nO\t0\tx\tx\tNeznámá\n", System.Text.Encoding.GetEncoding(1250));
             Assert.Contains("CHYBA: 2. Organizace musí být zadána.", h.Start("run 65 ImportPoSchvaleni " + faktura, file));
             File.WriteAllText(file, "O\t6\tx\tx\tBeta\n");

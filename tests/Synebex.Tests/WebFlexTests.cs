@@ -83,11 +83,10 @@ insert into zakazky (cislo_subjektu,cislo_poradace,reference_subjektu,stav_zakaz
         public void CompleteProject_WritesFinalRipXmlAndMarksTheOrder()
         {
             using var h = Data();
-            string dir = h.Dir;
-            h.Sql("insert into zakazky_config (cislo_poradace, adresar_pro_xml_rip) values (22017, '" + dir + "')");
+            h.Sql("insert into zakazky_config (cislo_poradace, adresar_pro_xml_rip) values (22017, '" + h.Dir + "')");
             h.Start("run 22017 CompleteProject 60");
             Assert.Equal("A", h.Value("select webflex_ukoncen from zakazky where cislo_subjektu = 60"));
-            Assert.Contains("finalni_verze=\"A\"", File.ReadAllText(Path.Combine(dir, "Z60.xml")));
+            Assert.Contains("finalni_verze=\"A\"", File.ReadAllText(Path.Combine(h.Dir, "Z60.xml")));
         }
     }
 }

@@ -86,10 +86,9 @@ namespace Noris.Srv
                 Message.Error("Hodnota %0 parametru %1 není v nabídce.", value, column);
             if (value == null || _page.RegisteredRelation(Params, column) == null) return;
             var browse = _page.GetRelationFilter(Params, 0, column);
-            var cls = Repository.Class(browse.ClassNumber);
-            string sql = cls.Table == null ? "select count(*) from lcs.subjekty where cislo_tridy=" + cls.Number + " and cislo_subjektu=" + Format.ToSql(value)
-                : "select count(*) from lcs." + cls.Table + " where " + (cls.Subject ? "cislo_subjektu" : "cislo_nonsubjektu") + "=" + Format.ToSql(value) + " and " + browse.BigFilter.Sql(cls.Table);
-            if (SqlSelect.GetInt32(sql) == 0) Message.Error("Záznam %0 parametru %1 není v nabídce.", value, column);
+            browse.BigFilter.Add(0, "{key} = " + Format.ToSql(value));
+            string table = Repository.Class(browse.ClassNumber).Table;
+            if (SqlSelect.GetInt32("select count(*) from lcs." + table + " where " + browse.BigFilter.Sql(table)) == 0) Message.Error("Záznam %0 parametru %1 není v nabídce.", value, column);
         }
         /// <summary>The function runs for a user (RunDialog).</summary>
         public bool Interactive => IsClient;

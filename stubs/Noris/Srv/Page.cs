@@ -305,8 +305,8 @@ namespace Noris.UI
         public void RefreshCalendar(string table, string column, int row, Noris.Srv.Int32Array group1, Noris.Srv.Int32Array group2, string pageId = null)
         {
             var ds = Page.DataContainer.Datastores.FirstOrDefault(d => d.TableName == table) ?? Page.DataContainer.Datastores[0];
-            var date = ds.Rows.Count > row ? ds.GetItem(row, column) as DateTime? : null;
             if (ds.Form.IsCellInvisible(row, column)) { Noris.Clients.Client.Output.WriteLine("KALENDÁŘ skrytý"); return; }
+            var date = ds.Rows.Count > row ? ds.GetItem(row, column) as DateTime? : null;
             Noris.Clients.Client.Output.WriteLine("KALENDÁŘ " + (date?.ToString("yyyy-MM") ?? "") + ": svátky " + string.Join(",", group1.OrderBy(d => d))
                 + "; nepracovní " + string.Join(",", group2.OrderBy(d => d)));
         }

@@ -406,7 +406,7 @@ namespace Noris.Cyvelin.Synebex
                 DateTime? ure = DateTime.MaxValue;
                 DateTime? end;
                 int zakazka = zakazkyDS.GetItemInt32(index, "cislo_subjektu");
-                INrsInstance zakazkaIns = NrsInstance.GetInstance(22017);
+                using INrsInstance zakazkaIns = NrsInstance.GetInstance(22017);
                 zakazkaIns.Retrieve(zakazka);
                 zakazkaIns.DataContainer.SetItem(zakazkaIns.Master, 0, "stav_plan", "C");
                 if (detailLog) Message.Info("Zpracování zakázky %0, kategorie %1", zakazkaIns.Reference,
@@ -501,7 +501,7 @@ namespace Noris.Cyvelin.Synebex
                     int pracovnikNum = pracDS.GetItemInt32(kat, "cislo_subjektu");
                     int kalendarNum = pracDS.GetItemInt32(kat, "kalendar");
                     decimal koeficientPrac = pracDS.GetItemDecimal(kat, "koeficient", Decimal.One);
-                    end = PlanovaciKalInst.f_get_next_datetime(kalendarNum, konec[kat], Convert.ToDouble((delkaPlanu * koeficientPrac) * 3600));
+                    end = PlanovaciKalInst.f_get_next_datetime(kalendarNum, konec[kat], Convert.ToDouble((delkaPlanu * koeficientPrac + pridavek) * 3600));
                     if (!end.HasValue)
                     {
                         Message.WarningWithContext(0, 0, pracovnikNum, "Pracovník nemá v kalendáři další volný termín.");

@@ -36,6 +36,9 @@ namespace Synebex.Tests
             Assert.Contains("KALENDÁŘ 2038-04: svátky 15,23,26; nepracovní 3,4,10,11,15,17,18,24,25", output);
             Assert.EndsWith("KALENDÁŘ skrytý\n", output);
             Assert.Equal("N|A|07:00", h.Value("select kod||'|'||svatek||'|'||substr(od,12,5) from ceatpd where rok=2038 and mesic=4 and den=15"));
+            // a day edited, then the month moved by its button: the edit is kept and the month follows the picked date
+            Assert.Contains("KALENDÁŘ 2038-07:", h.Start("form 22042 70", "calendar 2038-06-15", "set pracovni N", "button mesic_up", "close"));
+            Assert.Equal("N", h.Value("select kod from ceatpd where rok=2038 and mesic=6 and den=15"));
 
             h.Open();
             Assert.Equal(new DateTime(2038, 4, 27, 8, 0, 0), PlanovaciKalInst.f_get_next_datetime(70, new DateTime(2038, 4, 22, 13, 0, 0), 3 * 3600));
@@ -91,6 +94,15 @@ insert into vztahysubjektu values (22951,10,15);");
             h.Sql("update zakazky set delka_planu=null where cislo_subjektu=31");
             Assert.Contains("Zakázka nemá nastavenu délku plánu a bude odplánována.", h.Start("run 22017 zaplanuj 31"));
             Assert.Equal("N", h.Value("select stav_plan from zakazky where cislo_subjektu=31"));
+        }
+
+        [Fact]
+        public void OldAlgorithm_TheAllowanceKeepsTheWorkersNextOrderAfterTheEnd()
+        {
+            using var h = Planovani();
+            h.Sql("delete from pracovnik where cislo_subjektu=41; insert into ripovani (vyrobek,pocet_barev,pracoviste,pridavek) values (22006,4,20,1); update zakazky set stav_plan='C';");
+            h.Start("run 22017 zaplanuj 30");
+            Assert.Equal("30:06:00-09:00,31:09:00-13:00", h.Value("select group_concat(cislo_subjektu||':'||substr(zac_plan,12,5)||'-'||substr(konec_plan,12,5)) from zakazky"));
         }
 
         [Fact]

@@ -76,6 +76,13 @@ insert into simulace_22 (cislo_nonsubjektu, stav, rozliseni, mindot) values (7,'
             Assert.DoesNotContain("body = body", output);
             Assert.Contains("  30 = R1", output);
             Assert.Contains("rozliseni = 4000", output);
+
+            // the output device offers the structures of its surface; the machine's defaults, offered, stay
+            h.Sql(@"insert into vystupni_zarizeni_22 values (1,'CDI'); insert into struktura_povrchu_22 values (100,'SP1',null),(101,'SP2',null); insert into vztahysubjektu values (24804,100,1);
+insert into struktura_plochy_22 values (1,'Hladká',100),(2,'Hrubá',101); insert into struktura_hrany_22 values (1,'Ostrá',100); update parametry_stroje_22 set struktura_plochy=1, struktura_hrany=1;");
+            output = h.Start("form 22019 new folder=22006", "rel zakaznik 10", "set pocet_barev 1", "rel sep_barva_1 40", "rel vystupni_zarizeni 1", "show", "codes struktura_plochy_1");
+            Assert.Contains("struktura_plochy_1 = 1\n    struktura_hrany_1 = 1", output);
+            Assert.DoesNotContain("Hrubá", output);
         }
 
         [Fact]

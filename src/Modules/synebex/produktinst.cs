@@ -280,7 +280,7 @@ namespace Noris.Cyvelin.Synebex
 						if (pocetBarev < 0 || pocetBarev > 10)
 						{
 							Message.Warning("GatSynebex000023");
-							e.NewDbValue = 10;
+							e.NewDbValue = pocetBarev < 0 ? 0 : 10;
 						}
 
 					}
@@ -698,7 +698,7 @@ namespace Noris.Cyvelin.Synebex
 					if (e.InsertMode)
 					{
 						//doplnit zkraceni polymeru 1..2 v zavislosti na typu produktu
-						NrsInstance psinst = (NrsInstance)NrsInstance.GetInstance(22284);
+						using NrsInstance psinst = (NrsInstance)NrsInstance.GetInstance(22284);
 						psinst.Retrieve(e.NewValue);
 						psinst.TransformInstance(this);
 						switch (this.FolderNumber)
@@ -758,7 +758,7 @@ namespace Noris.Cyvelin.Synebex
 				case "simulace":
 					if (e.InsertMode)
 					{
-						NrsInstance simulaceInst = (NrsInstance)NrsInstance.GetInstance(22283);
+						using NrsInstance simulaceInst = (NrsInstance)NrsInstance.GetInstance(22283);
 						simulaceInst.Retrieve(e.NewValue);
 						simulaceInst.TransformInstance(this);
 						if (this._CheckRozliseni()) DataContainer.SetItem(Master, 0, "rozliseni", simulaceInst.Master.GetItem<Decimal?>(0, "rozliseni"));
@@ -1132,7 +1132,7 @@ where z.cislo_subjektu = " + Format.ToSql(zakazka);
 				ca.CodeTable = ct;
 				Master.Form.ApplyDDLB(ca);
 				int currentValue = Master.GetItemInt32(0, ca.ActualItem, 0);
-				if (currentValue != 0 && ca.CodeTable.Items.ContainsKey(currentValue))
+				if (currentValue != 0 && !ca.CodeTable.Items.ContainsKey(currentValue))
 					this.Master.SetNull(0, ca.ActualItem);
 
 			}
@@ -1148,7 +1148,7 @@ where z.cislo_subjektu = " + Format.ToSql(zakazka);
 				ca.CodeTable = ct;
 				Master.Form.ApplyDDLB(ca);
 				int currentValue = Master.GetItemInt32(0, ca.ActualItem, 0);
-				if (currentValue != 0 && ca.CodeTable.Items.ContainsKey(currentValue))
+				if (currentValue != 0 && !ca.CodeTable.Items.ContainsKey(currentValue))
 					this.Master.SetNull(0, ca.ActualItem);
 
 			}
@@ -1362,7 +1362,7 @@ from lcs.parametry_stroje_22 ps where ps.cislo_nonsubjektu = " + Format.ToSql(pa
 		Int32Array _SaveSeparace()
 		{
 			Int32Array deleteSep = new Int32Array();
-			INrsInstance sepInst = NrsInstance.GetInstance(22280, Classes.GetClassFirstFolder(22280));
+			using INrsInstance sepInst = NrsInstance.GetInstance(22280, Classes.GetClassFirstFolder(22280));
 			Int32 sepInt;
 			for (int i = 1; i <= 10; i++)
 			{
@@ -1437,8 +1437,8 @@ from lcs.parametry_stroje_22 ps where ps.cislo_nonsubjektu = " + Format.ToSql(pa
 
 		void _DuplicateSeparace(DuplicateEventArgs e)
 		{
-			INrsInstance prodInst = NrsInstance.GetInstance(ClassNumber);
-			INrsInstance sepInst = NrsInstance.GetInstance(22280);
+			using INrsInstance prodInst = NrsInstance.GetInstance(ClassNumber);
+			using INrsInstance sepInst = NrsInstance.GetInstance(22280);
 			prodInst.Retrieve(e.SourceRecordNumber);
 			Int32 sepInt;
 			for (int i = 1; i <= _PocetBarev; i++)

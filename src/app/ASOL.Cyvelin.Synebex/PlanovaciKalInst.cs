@@ -96,7 +96,7 @@ namespace Noris.Cyvelin.Synebex
 		            dt = dt.AddMonths(e.ChangedMonth*-1);
 		            var prev_month = dt.Month;
 		            last_month = now_month;
-		            last_year = dt.Year;
+		            last_year = datum_kalendar_kurzor.Year;
 		            UlozStaryMesic(prev_month);
 		            NactiNovyMesic(now_month);
 		        }
@@ -166,6 +166,7 @@ namespace Noris.Cyvelin.Synebex
                     }
                     break;
             }
+            UlozStaryMesic(datum_kalendar_kurzor.Month);
             datum_kalendar_kurzor = new DateTime(rok, mesic, datum_kalendar_kurzor.Day <= DateTime.DaysInMonth(rok, mesic) ? datum_kalendar_kurzor.Day : 1);
             var mesic_count = NactiNovyMesic(datum_kalendar_kurzor.Month);
 
@@ -284,6 +285,7 @@ namespace Noris.Cyvelin.Synebex
 				case "kalendar":
 					datum_kalendar_kurzor = (DateTime)e.NewDbValue;
                     Master.SetItem(0, "rok", datum_kalendar_kurzor.Year);
+                    Master.SetItem(0, "mesic", datum_kalendar_kurzor.Month);
 					break;
 				case "svatek":
 					string s = Master.GetItemString (0, "svatek");
@@ -345,7 +347,7 @@ namespace Noris.Cyvelin.Synebex
             return new DateTime(rok, mesic, den);
         }
 
-        private DateTime f_get_previous_workday(long kalendar, DateTime datum)
+        private DateTime? f_get_previous_workday(long kalendar, DateTime datum)
         {
 
             int rok = datum.Year, mesic = datum.Month, den = datum.Day;
@@ -354,6 +356,8 @@ namespace Noris.Cyvelin.Synebex
             long snums = den + mesic * 100 + rok * 10000;
 
             vysledek = SqlSelect.GetInt64("SELECT max(den + mesic*100 +rok*10000) FROM lcs.ceatpd WHERE kalendar =" + Format.ToSql(kalendar) + " AND kod ='P' and svatek = 'N' AND (den + mesic*100 +rok*10000) <(" + snums.ToString() + ")", 0L);
+            if (vysledek == 0) //response pro null
+                return null;
 
             rok = Convert.ToInt32(vysledek / 10000);
             vysledek -= rok * 10000;
@@ -448,13 +452,16 @@ namespace Noris.Cyvelin.Synebex
             //kontrola, jestli je datum pracovni, pokud neni pracovni, pak dosadime predchazejici pracovni den, kde konci pracovni doba
             if (diff == -1 || !IsWorkingDay(kalendar, datum))
             {
-                datum = f_get_previous_workday(kalendar, datum);
+                DateTime? dt = f_get_previous_workday(kalendar, datum);
+                if (!dt.HasValue)
+                    return null;
+                datum = dt.Value;
                 f_get_od_do(kalendar, datum, ref od, ref do_);
 
                 time = do_;
 
             }
-            else if (diff == 1)//pokud je dny, pak
+            else if (TimeSpan.Compare(time, do_) == 1)//pokud je dny, pak
             {
                 time = do_; //predpolozim, zacinam na konci pracovni doby
             }
@@ -462,7 +469,7 @@ namespace Noris.Cyvelin.Synebex
             //zacinam pocitadlo pracovnich dni a hodin
             do
             {
-                pracovni_interval = time.Subtract(do_).Seconds;
+                pracovni_interval = (long)time.Subtract(od).TotalSeconds;
                 if (pracovni_interval == 0) return null;
                 if (pracovni_interval >= zbyvajici_interval) //zjistim, jestli časový úsech musi počítat i nasledujici den
                 {
@@ -475,7 +482,10 @@ namespace Noris.Cyvelin.Synebex
                     //pokud ano, pak interval=interval-pracovni_interval a predam do dalsiho dne
                     zbyvajici_interval -= pracovni_interval;
                     //najdu dny dalsi pracovni den
-                    datum = f_get_previous_workday(kalendar, datum);
+                    DateTime? dt = f_get_previous_workday(kalendar, datum);
+                    if (!dt.HasValue)
+                        return null;
+                    datum = dt.Value;
                     f_get_od_do(kalendar, datum, ref od, ref do_);
                     time = do_;
                 }

@@ -350,8 +350,8 @@ namespace Noris.UI
         /// <summary>The form's own template of the datastore.</summary>
         public string TemplateFrm { get; set; }
         internal readonly Dictionary<string, Noris.Srv.CodeTable> DropDowns = new();
-        /// <summary>Gives the column a fixed drop-down.</summary>
-        public void ApplyDDLB(CodeTableEventArgs e) => DropDowns[e.ActualItem] = e.CodeTable;
+        /// <summary>Gives the column a fixed drop-down, its Select's items loaded.</summary>
+        public void ApplyDDLB(CodeTableEventArgs e) { e.CodeTable.All(); DropDowns[e.ActualItem] = e.CodeTable; }
         public void CellFontAndColor(int row, string column, NrsFontColor color) { if (color != NrsFontColor.Black && color != NrsFontColor.Gray) Noris.Clients.Client.Output.WriteLine("  barva [" + ControlId + " " + row + "] " + column + ": " + color); }
         /// <summary>A protected cell cannot be edited in the client.</summary>
         public void CellProtect(int row, string column, bool protect) { if (protect) _protected.Add((row, column)); else _protected.Remove((row, column)); }

@@ -40,7 +40,7 @@ insert into inet_konfig values ('WebflexCreateProject', '{url}create?{login}&nam
 insert into subjekty values (50,22849,22849,'T1','Šablona'),(61,22006,22019,'P61','Taška žlutá'),(60,22017,22017,'Z60','Zakázka 60'),(65,22017,22017,'Z65','Zakázka 65');
 insert into template_22 (cislo_subjektu, nazev_subjektu) values (50,'Šablona');
 insert into produkt_hlavicka (cislo_subjektu, cislo_poradace, reference_subjektu, nazev_subjektu, webflex_template) values (61,22006,'P61','Taška žlutá',50);
-insert into zakazky (cislo_subjektu,cislo_poradace,reference_subjektu,stav_zakazky,vyrobek,dtp,c_tisku) values (60,22017,'Z60','10',61,'A','T1'),(65,22017,'Z65','10',61,'N',null);");
+insert into zakazky (cislo_subjektu,cislo_poradace,reference_subjektu,stav_zakazky,vyrobek,dtp,c_tisku) values (60,22017,'Z60','10',61,'A','T1&A'),(65,22017,'Z65','10',61,'N',null);");
         }
 
         [Fact]
@@ -49,13 +49,13 @@ insert into zakazky (cislo_subjektu,cislo_poradace,reference_subjektu,stav_zakaz
             using var h = Data();
             Assert.Contains("CHYBA: Zakázka Z65 nemá zaškrtnuto dtp.", h.Start("run 22017 CreateProject 60,65"));
             Assert.Equal("1", h.Value("select webflex_id from zakazky where cislo_subjektu = 60"));
-            Assert.Equal("P\t1\tP61\tT1 Taska zluta\tŠablona", File.ReadAllText(_projects).Trim());
+            Assert.Equal("P\t1\tP61\tT1&A Taska zluta\tŠablona", File.ReadAllText(_projects).Trim());
             Assert.Contains("VAROVÁNÍ: Zakázka Z60 už má vyplněno webflex_id.", h.Start("run 22017 CreateProject 60"));
             Assert.Single(File.ReadAllLines(_projects));
 
-            h.Sql("update zakazky set c_tisku = 'T2' where cislo_subjektu = 60");
+            h.Sql("update zakazky set c_tisku = 'T2 & B' where cislo_subjektu = 60");
             Assert.Contains("VAROVÁNÍ: Zakázka Z65 nemá vyplněno webflex_id.", h.Start("run 22017 UpdateProject 60,65"));
-            Assert.Contains("\tT2 Taska zluta\t", File.ReadAllText(_projects));
+            Assert.Contains("\tT2 & B Taska zluta\t", File.ReadAllText(_projects));
             Assert.Contains("OTEVŘÍT: http://127.0.0.1:" + _port + "/project?user=novak&password=heslo&id=1", h.Start("run 22017 OpenProject 60"));
             Assert.Contains("CHYBA: Musí být vybrána právě jedna zakázka.", h.Start("run 22017 OpenProject 60,65"));
 

@@ -68,16 +68,16 @@ namespace Noris.Cyvelin.Synebex
     {
       string url = _GetUrl(_KodCreate);
       string description = _GetDescription(dr);
-      url = url.Replace("TEMP_NAME", Datastore.GetItemString(dr, "vyrobek_refer", string.Empty));
-      url = url.Replace("TEMP_DESCRIPTION", description);
-      url = url.Replace("TEMP_TEMPLATE", Datastore.GetItemString(dr, "template_nazev", "Synebex"));
+      url = url.Replace("TEMP_NAME", Uri.EscapeDataString(Datastore.GetItemString(dr, "vyrobek_refer", string.Empty)));
+      url = url.Replace("TEMP_DESCRIPTION", Uri.EscapeDataString(description));
+      url = url.Replace("TEMP_TEMPLATE", Uri.EscapeDataString(Datastore.GetItemString(dr, "template_nazev", "Synebex")));
       return _ReadXML(url);
     }
 
 
     private void _UpdateZakazka(int zakazka, string webflexId, bool hasUpdateStavKorektury)
     {
-      INrsInstance inst = NrsInstance.GetInstance(22017);
+      using INrsInstance inst = NrsInstance.GetInstance(22017);
       inst.Retrieve(zakazka);
       inst.DataContainer.SetItem(inst.Master, 0, "webflex_id", webflexId);
       inst.Update();

@@ -133,6 +133,7 @@ namespace Noris.Cyvelin.Synebex
       string response = string.Empty;
 
       XmlNodeType nType;
+      using (xr)
       while (!xr.EOF)
       {
         nType = xr.MoveToContent();
@@ -175,7 +176,7 @@ namespace Noris.Cyvelin.Synebex
 
     private void _UpdateZakazka(int zakazka, string stavKorektury, int  koloKorektury, string webflexId)
     {
-      INrsInstance inst = NrsInstance.GetInstance(22017);
+      using INrsInstance inst = NrsInstance.GetInstance(22017);
       inst.Retrieve(zakazka);
       if (!String.IsNullOrEmpty(webflexId)) inst.DataContainer.SetItem(inst.Master, 0, "webflex_id", webflexId);
       inst.DataContainer.SetItem(inst.Master, 0, "stav_korektury", stavKorektury);

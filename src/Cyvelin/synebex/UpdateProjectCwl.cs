@@ -49,7 +49,7 @@ namespace Noris.Cyvelin.Synebex
       {
         string url = _GetUrl(_KodUpdate);
         string description = _GetDescription(dr);
-        url = url.Replace("TEMP_DESCRIPTION", description);
+        url = url.Replace("TEMP_DESCRIPTION", Uri.EscapeDataString(description));
         url = url.Replace("TEMP_ID", webflexId);
         _ReadXML(url);
       }

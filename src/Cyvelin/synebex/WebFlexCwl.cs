@@ -73,6 +73,7 @@ namespace Noris.Cyvelin.Synebex
       string response = string.Empty;
 
       bool lError = false;
+      using (xr)
       while (!xr.EOF)
       {
         XmlNodeType nType = xr.MoveToContent();

@@ -68,7 +68,7 @@ namespace Noris.Cyvelin.Synebex
 				fs.Close();
 
 				//Procházení vstupního souboru
-				StreamReader file_cfg = new StreamReader(_FileName, System.Text.Encoding.GetEncoding(1250)); //ANSI
+				using StreamReader file_cfg = new StreamReader(_FileName, System.Text.Encoding.GetEncoding(1250)); //ANSI
 				string line = null;
 
 				while ((line = file_cfg.ReadLine()) != null)

@@ -22,7 +22,6 @@ namespace Noris.Cyvelin.Synebex
       set { _Zakazka = value; }
       get
       {
-        _Zakazka = 0;
         return _Zakazka;
       }
     }

@@ -145,9 +145,10 @@ namespace Noris.Cyvelin.Synebex
 
                 DbTransaction.Current.SetComplete();
             }
-            catch (NrsException)
+            catch (NrsException ex)
             {
                 if (DbTransaction.Current.IsNested) throw;
+                mc.Add(ex.Message);
             }
             finally
             {

@@ -121,7 +121,7 @@ namespace Noris.Cyvelin.Synebex
 			}
 
 			// Smazani rozpracovanych pracovniku z aktualni operace zakazky.
-			StavZakazkyInst stavInst = (StavZakazkyInst)NrsInstance.GetInstance(22020, 22019);
+			using StavZakazkyInst stavInst = (StavZakazkyInst)NrsInstance.GetInstance(22020, 22019);
 			stavInst.Reset();
 			stavInst.Master.SetItem(0, "zakazka", zakazkaInst.RecordNumber);
 			stavInst.Master.SetItem(0, "pracoviste", iPracoviste); //-- z akt.op.
@@ -296,7 +296,7 @@ namespace Noris.Cyvelin.Synebex
 
 				NastavAktualniOperaci(hZakazka, sOperaceEtapaZak);
 
-				INrsInstance etapaZakInstance = NrsInstance.GetInstance(22295);
+				using INrsInstance etapaZakInstance = NrsInstance.GetInstance(22295);
 				etapaZakInstance.Retrieve(aktualniEtapaZak);
 
 				//  operacepostupu se nastavuje v NastavAktualniOperaci 
@@ -401,7 +401,7 @@ namespace Noris.Cyvelin.Synebex
 
 				int cms = SqlSelect.GetInt32("SELECT top 1 " + _GetMsName() + " FROM lcs.zakazky_config WHERE cislo_poradace = 22017");
 				if (cms == 0) Message.Error("Není zadána mzdová složka v konfiguraci zakázek!");
-				NrsInstance mzdaInst = (NrsInstance)NrsInstance.GetInstance(483, Noris.Repo.Classes.GetClassFirstFolder(483));
+				using NrsInstance mzdaInst = (NrsInstance)NrsInstance.GetInstance(483, Noris.Repo.Classes.GetClassFirstFolder(483));
 
 				string ss = "select " +
 					"zamestnanec, " +
@@ -552,7 +552,7 @@ WHERE f.cislo_poradace=:por AND year(f.datum_porizeni)= :rok AND month(f.datum_p
  and p.nazev like 'Sleva za stabilnost odběru:%')
  AND NOT EXISTS (select * from lcs.objektsubjekt os join lcs.faktura_vydana_polozka d on d.cislo_objektu=os.cislo_objektu and d.obchodni_pripad=z.cislo_subjektu
  where os.cislo_vztahu = 2275 and os.cislo_subjektu=f.cislo_subjektu
- ) AND isnull(:org,0) = (case when :org is null then 0 else f.organizace end)
+ ) AND isnull(:org,0) = (case when isnull(:org,0) = 0 then 0 else f.organizace end)
 GROUP BY z.cislo_subjektu
 ORDER BY 1,2";
 			sSql = sSql.Replace(":por", Format.ToSql(FolderNumber));
@@ -586,6 +586,7 @@ ORDER BY 1,2";
 			}
 			finally
 			{
+				_DobropisInst?.Dispose();
 				DbTransaction.Current.End();
 			}
 		}

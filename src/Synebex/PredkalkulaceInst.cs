@@ -554,7 +554,7 @@ namespace Noris.Cyvelin.Synebex
 
 		private void f_prepocet_ceny_polozky(int row)
 		{
-			if (Entries.GetItemInt32(row, "polozka") == 0) Entries.SetItem<int>(row, "cena", 0);
+			if (Entries.GetItemInt32(row, "polozka") == 0) { Entries.SetItem<int>(row, "cena", 0); return; }
 			decimal cena_kusova = Entries.GetItemDecimal(row, "cena_kusova");
 			decimal cena_merna = Entries.GetItemDecimal(row, "cena_merna");
 			decimal mnozstvi = Entries.GetItemDecimal(row, "mnozstvi");

@@ -307,7 +307,7 @@ namespace Noris.Cyvelin.Synebex
 
             string pocet, pocetTxt, kcZaklad;
             decimal kc_zaklad, kc_zaklad_zakazka;
-            int zakazka = 0;
+            int zakazka = int.MinValue;
             Int32Array parentNumbers = null;
 
             string pom_txt1 = "=1-INDIRECT(ADDRESS(0,4,4,FALSE),FALSE)-INDIRECT(ADDRESS(0,8,4,FALSE),FALSE)";

@@ -40,7 +40,7 @@ insert into organizace (cislo_subjektu, faktor_splatno_zav) values (5,14); inser
 insert into faktura_vydana_hlavicka (cislo_subjektu,cislo_poradace,organizace,datum_porizeni) values (70,65,5,'2026-11-10'),(72,65,5,'2026-10-10');
 insert into faktura_vydana_polozka (cislo_subjektu,nazev,cena_zaklad) values (70,'Desky',1000),(70,'Montáž',200),(72,'Desky',500);
 insert into objektsubjekt values (22320,70,1,30),(22320,70,2,30),(22320,72,3,31);");
-            string output = h.Start("run 65 dobropis_slevy - mesic=11 rok=2026 poradac=70");
+            string output = h.Start("run 65 dobropis_slevy - mesic=11 rok=2026 poradac=70 organizace=0");   // 0: every organisation
             Assert.Contains("Zapsán záznam 73 třídy 70", output);
             Assert.Equal("70|5|-60|" + DateTime.Today.AddDays(14).ToString("yyyy-MM-dd"),
                 h.Value("select cislo_poradace||'|'||organizace||'|'||cast(castka_celkem as int)||'|'||substr(datum_splatnosti,1,10) from faktura_vydana_hlavicka where cislo_subjektu=73"));

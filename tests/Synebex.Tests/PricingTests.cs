@@ -1,4 +1,5 @@
 using System;
+using Noris.Srv;
 using Xunit;
 
 namespace Synebex.Tests
@@ -183,6 +184,16 @@ insert into predkalkulace_polozka (cislo_subjektu,polozka,cena) values (95,60,30
             Assert.Equal("11|22,20|60", h.Value("select group_concat(cast(nova_cena_merna as int)||'|'||cast(nova_cena_kusova as int)) from zakazkovy_cenik_polozka_22 where cislo_objektu in (3,4)"));
             h.Start("run 22301 NastaveniNoveCeny 2,3");
             Assert.Equal("2", h.Value("select count(*) from zakazkovy_cenik_polozka_22 where cislo_objektu in (2,3) and datum_nove_ceny is null and nova_cena_merna is null"));
+
+            // a line of no price list: its group fails, and so does the function
+            h.Sql("insert into zakazkovy_cenik_polozka_22 (cislo_subjektu,cislo_radky) values (null,5);");
+            h.Open();
+            var c = NrsCowley.GetCowley(22301, "NastaveniNoveCeny", 22230);
+            c.Initialize(new Int32Array { 5 }, null);
+            c.DialogAnswers["datum_nove_ceny"] = "2099-01-01";
+            c.DialogAnswers["zpusob_nastaveni"] = "N";
+            Assert.Throws<NrsException>(() => c.RunDialog());
+            Db.Close();
         }
 
         [Fact]

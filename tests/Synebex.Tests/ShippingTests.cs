@@ -57,6 +57,7 @@ insert into zakazky_config (cislo_poradace,polozka_pro_min_cenu,polozka_pro_dopr
             h.Sql("update zakazky_config set polozka_pro_min_cenu=null; update zakazky set zakaznik=5 where cislo_subjektu=31;");
             output = h.Start("run 22017 expedice 31", "Tiskárna1");
             Assert.Contains("položka pro minimální cenu", output);
+            Assert.DoesNotContain("třídy 22397 neexistuje", output);   // the function ends with its error: nothing is archived
             Assert.Equal("0", h.Value("select count(*) from vztahysubjektu where cislo_subjektu=cislo_vztaz_subjektu"));
         }
 
@@ -127,6 +128,14 @@ update zakaznik set priloha_dodacich_listu=9; update zamestnanci set exchange_ad
             Assert.Contains("Příloha: Priloha_Z001", mail);
             Assert.Contains("Zakázka nemá navázán dodací list.", h.Start("run 22017 SendPDFs 31"));
             Assert.Contains("CHYBA: Nebyl vybrán žádný záznam.", h.Start("run 22017 SendPDFs -"));
+
+            // two delivery notes whose documents have one name: both are attached
+            h.Sql("insert into subjekty values (88,22363,22397,null,'OBJ2'); insert into dodaci_list values (88); insert into vztahysubjektu values (22394,89,88);" +
+                  "insert into externi_soubor values (89,'DL~x2.pdf',X'03'); update zakazky set dodaci_list=88 where cislo_subjektu=31;");
+            output = h.Start("run 22017 SendPDFs 30,31");
+            mail = File.ReadAllText(output.Split('\n').First(l => l.StartsWith("E-MAIL: ")).Substring(8).Trim());
+            Assert.Single(mail.Split('\n'), l => l.StartsWith("Příloha: DL.pdf"));
+            Assert.Contains("Příloha: DL~x2~", mail);
         }
 
         [Fact]
@@ -138,6 +147,12 @@ update zakaznik set priloha_dodacich_listu=9; update zamestnanci set exchange_ad
             h.Sql("update subjekty set nazev_subjektu='2026001' where cislo_subjektu=" + faktura);
             h.Start("run 65 ExportProSchvaleni " + faktura, h.Dir);
             Assert.Contains("Mont\u00e1\u009e", System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(h.Dir, "FV2026001.xls"))));   // "Montáž" in windows-1250
+            // an invoice whose first line is of no order: that line has its own summary row too
+            h.Sql("insert into subjekty values (77,65,65,'F77','2026077'); insert into faktura_vydana_hlavicka (cislo_subjektu,cislo_poradace,organizace) values (77,65,5);" +
+                  "insert into faktura_vydana_polozka (cislo_subjektu,nazev,cena_zaklad,pocet) values (77,'Ruční',10,1),(77,'Desky',100,1);" +
+                  "insert into objektsubjekt values (22320,77,(select max(cislo_objektu) from faktura_vydana_polozka),30);");
+            h.Start("run 65 ExportProSchvaleni 77", h.Dir);
+            Assert.Equal(3, File.ReadAllText(Path.Combine(h.Dir, "FV2026077.xls"), System.Text.Encoding.Latin1).Split("<td>H</td>").Length);
 
             string file = Path.Combine(h.Dir, "schvaleno.txt");
             File.WriteAllText(file, "O\t6\tx\tx\tBeta\nR\t1\nO\t0\tx\tx\tNeznámá\n", System.Text.Encoding.GetEncoding(1250));

@@ -156,7 +156,7 @@ AND z.cislo_subjektu not in (" + Format.ToSql(_Zakazky) + ")";
                 List<ZakazkyInst.pair> PauzyNeodvedene;
                 if (ZakazkyInst.NeodvedenePausaly(_Zakazky[i], out PauzyNeodvedene) > 0)
                 {
-                    INrsCowley OdvedeniPausCowley = Noris.Srv.NrsCowley.GetCowley(ClassNumber1, "OdvedeniPausalnichPolozek", FolderNumberFolder, false);
+                    using INrsCowley OdvedeniPausCowley = Noris.Srv.NrsCowley.GetCowley(ClassNumber1, "OdvedeniPausalnichPolozek", FolderNumberFolder, false);
 
                     OdvedeniPausCowley.Initialize(_Zakazky[i], this);
                     OdvedeniPausCowley.RunDialog();
@@ -164,7 +164,7 @@ AND z.cislo_subjektu not in (" + Format.ToSql(_Zakazky) + ")";
 
                 if (!ZakazkyInst.Zkontrolovano(_Zakazky[i]))
                 {
-                    INrsCowley CowleyObject = Noris.Srv.NrsCowley.GetCowley(ClassNumber1, "kontrola_predkalkulace", FolderNumberFolder, true);
+                    using INrsCowley CowleyObject = Noris.Srv.NrsCowley.GetCowley(ClassNumber1, "kontrola_predkalkulace", FolderNumberFolder, true);
                     CowleyObject.Initialize(_Zakazky[i], this);
                     CowleyObject.Run();
                 }
@@ -301,7 +301,7 @@ AND e.zakazka = " + Format.ToSql(zakazkaNum);
             }
             catch (NrsException)
             {
-                if (DbTransaction.Current.IsNested) throw;
+                throw;
             }
             finally
             {

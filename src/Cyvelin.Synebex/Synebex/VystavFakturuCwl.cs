@@ -142,7 +142,7 @@ AND z.cislo_subjektu not in (" + Format.ToSql(RecordNumbers) + ")";
             try
             {
                 DbTransaction.Current.Begin();
-                IPvdInst fv = VytvorHlavicku(RecordNumbers[0]);
+                using IPvdInst fv = VytvorHlavicku(RecordNumbers[0]);
 
                 foreach (int zakazka in RecordNumbers)
                 {

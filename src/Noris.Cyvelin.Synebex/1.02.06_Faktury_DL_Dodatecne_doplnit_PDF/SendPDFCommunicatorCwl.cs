@@ -97,13 +97,16 @@ namespace Noris.Cyvelin.Synebex
                             int idx = fileName.IndexOf("~");
                             fileName = fileName.Substring(0, idx);
                             string tempFile2 = Path.Combine(Path.GetDirectoryName(tempFile), fileName + Path.GetExtension(tempFile));
-                            if (File.Exists(tempFile2))
+                            if (!this._Files.Contains(tempFile2)) // dokument stejného jména už je přiložen: tento si nechá své jméno
                             {
-                                File.SetAttributes(tempFile2, FileAttributes.Normal);
-                                File.Delete(tempFile2);
+                                if (File.Exists(tempFile2))
+                                {
+                                    File.SetAttributes(tempFile2, FileAttributes.Normal);
+                                    File.Delete(tempFile2);
+                                }
+                                File.Move(tempFile, tempFile2);
+                                tempFile = tempFile2;
                             }
-                            File.Move(tempFile, tempFile2);
-                            tempFile = tempFile2;
                         }
                         this._Files.Add(tempFile);
                     }

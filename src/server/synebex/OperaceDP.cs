@@ -226,7 +226,7 @@ WHERE oo.zakazka = " + Format.ToSql(zakazka);
         /// <param name="expozitura"></param>
         private void _FiltrujZamestnanceDleExpozitury(BigFilter bigFilter, int expozitura)
         {
-            bigFilter.AddFilterExpression(0, "lcs.zamestnanci.pobocka", "lcs.zamestnanci.pobocka is not null");
+            bigFilter.AddFilterExpression(0, "lcs.zamestnanci.pobocka", "lcs.zamestnanci.pobocka = " + Format.ToSql(expozitura));
             bigFilter.AddFilterExpression(0, "lcs.zamestnanci.je_zamestnanec", "lcs.zamestnanci.je_zamestnanec = 'A'");
         }
 
@@ -575,7 +575,7 @@ WHERE oo.zakazka = " + Format.ToSql(zakazka);
             {
                 OdvedeniOperaceInst.StaticRelationChangedAfter(e);
                 string focusPocet = _ColumnToFocus(e.ActualRow);
-                if (focusPocet.Length > 0) _Polozky.Form.ItemFocus(0, focusPocet);
+                if (focusPocet.Length > 0) _Polozky.Form.ItemFocus(e.ActualRow, focusPocet);
             }
         }
         

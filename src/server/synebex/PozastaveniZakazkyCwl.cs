@@ -30,8 +30,8 @@ namespace Noris.Cyvelin.Synebex
                 instZakazky.Retrieve(zakazka);
                 ZakazkyInst.KontrolaPovolenychStavu(zakladniStavy, zakazka, instZakazky.Master.GetItemString(0, "stav_zakazky", String.Empty));
                 instZakazky.SetStavZakazky(StavZakazky.Pozastaveno);
-                Message.InfoWithContext(ClassNumber, FolderNumber, zakazka, "Zakázka %0 pozastavena.", instZakazky.Master.GetItemString(0, "reference_subjektu", String.Empty));
                 instZakazky.Update();
+                Message.InfoWithContext(ClassNumber, FolderNumber, zakazka, "Zakázka %0 pozastavena.", instZakazky.Master.GetItemString(0, "reference_subjektu", String.Empty));
             }
             catch (NrsException)
             { }

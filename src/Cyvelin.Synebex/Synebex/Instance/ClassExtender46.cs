@@ -49,7 +49,7 @@ namespace Noris.Cyvelin.Synebex
             if (udatId > 0)
             {
               string name, type;
-              SqlSelect.GetRefName(udatId, parentClass, out name, out type);
+              SqlSelect.GetRefName(udatId, out name, out type);
               e.ActualDs.SetItem<int>(e.ActualRow, "utvar", udatId);
               e.ActualDs.SetItem<string>(e.ActualRow, "utvar_refer", name);
             }

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Synebex.Tests
 {
-    /// <summary>Costing and accounting (issue 9).</summary>
+    /// <summary>Costing and accounting.</summary>
     public class CostingTests
     {
         [Fact]

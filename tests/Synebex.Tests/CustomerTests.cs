@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Synebex.Tests
 {
-    /// <summary>Customers, their numbers and the orders' configuration (issue 2).</summary>
+    /// <summary>Customers, their numbers and the orders' configuration.</summary>
     public class CustomerTests
     {
         const string Organizace =

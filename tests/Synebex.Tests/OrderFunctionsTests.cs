@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Synebex.Tests
 {
-    /// <summary>The order's documents, premiums, discount credit notes and the print counter (issue 3).</summary>
+    /// <summary>The order's documents, premiums, discount credit notes and the print counter.</summary>
     public class OrderFunctionsTests
     {
         const string Zakazky = "insert into subjekty values (30,22017,22017,'Z001','Zakázka 1'),(31,22017,22017,'Z002','Zakázka 2'); insert into zakazky (cislo_subjektu,stav_zakazky) values (30,'20'),(31,'20');";

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Synebex.Tests
 {
-    /// <summary>Scheduling (issue 6): the planning calendar, taking over, finishing and replanning orders.</summary>
+    /// <summary>Scheduling: the planning calendar, taking over, finishing and replanning orders.</summary>
     public class PlanningTests
     {
         const string Kalendar = "insert into subjekty values (70,22043,22042,'K1','Kalendář 1'); insert into planovaci_kalendar values (70);";

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Synebex.Tests
 {
-    /// <summary>Work recording and pricing (issue 4): postings, price lists, pre-calculations.</summary>
+    /// <summary>Work recording and pricing: postings, price lists, pre-calculations.</summary>
     public class PricingTests
     {
         /// <summary>Order 30 "ve výrobě" of customer ACME (5) with operation 1 (workplace P1), items DESKA (area), MONTAZ (pieces),

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Synebex.Tests
 {
-    /// <summary>Products and prepress (issue 7): product forms, separations, artwork, successors, trimming, RIP XML.</summary>
+    /// <summary>Products and prepress: product forms, separations, artwork, successors, trimming, RIP XML.</summary>
     public class ProductTests
     {
         const string Data = @"

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Synebex.Tests
 {
-    /// <summary>Orders through production (issue 3): procedure, release, moving between operations, checks.</summary>
+    /// <summary>Orders through production: procedure, release, moving between operations, checks.</summary>
     public class ProductionTests
     {
         /// <summary>Order 30 "na příjmu" with two stages (PRE 10, TISK 20) and three active workplaces (P1, P2 in PRE, T1 in TISK).</summary>

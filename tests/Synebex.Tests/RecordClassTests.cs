@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Synebex.Tests
 {
-    /// <summary>The record classes of issue 2: defaults, checks, code tables and relation handlers in a form.</summary>
+    /// <summary>The record classes: defaults, checks, code tables and relation handlers in a form.</summary>
     public class RecordClassTests
     {
         [Fact]

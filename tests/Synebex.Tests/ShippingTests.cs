@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Synebex.Tests
 {
-    /// <summary>Shipping, invoicing and documents (issue 5).</summary>
+    /// <summary>Shipping, invoicing and documents.</summary>
     public class ShippingTests
     {
         /// <summary>Order 30 of ACME "ve výrobě", purchase order OBJ1, its flat rate posted, VAT 21 %, the orders' configuration.</summary>

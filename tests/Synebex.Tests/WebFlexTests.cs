@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Synebex.Tests
 {
-    /// <summary>WebFlex proofing (issue 8): the functions of orders against the replacement server started here.</summary>
+    /// <summary>WebFlex proofing: the functions of orders against the replacement server started here.</summary>
     public class WebFlexTests : IDisposable
     {
         readonly string _projects = Path.GetTempFileName();

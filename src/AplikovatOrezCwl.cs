@@ -2,7 +2,6 @@ using Noris.LCS.Base.WorkClasses;
 using Noris.Srv;
 using Noris.Cyvelin.VD;
 using System;
-using System.Collections.Generic;
 
 namespace Noris.Cyvelin.Synebex
 {
@@ -15,7 +14,7 @@ namespace Noris.Cyvelin.Synebex
 
     public void AplikovatOrez()
     {
-      foreach (int recordNumber in (List<int>)RecordNumbers)
+      foreach (int recordNumber in RecordNumbers)
       {
         try
         {
@@ -23,27 +22,27 @@ namespace Noris.Cyvelin.Synebex
           using (ProduktInst produkt = (ProduktInst)NrsInstance.GetInstance(ProduktInst.CisloTridy))
           {
             produkt.Retrieve(recordNumber);
-            int attributeInt32 = produkt.Master.GetItemInt32(0, "parametry_stroje", 0);
-            if (attributeInt32 > 0)
+            int parametryStroje = produkt.Master.GetItemInt32(0, "parametry_stroje", 0);
+            if (parametryStroje > 0)
             {
-              string sql = "select ps.orez, ps.orez_vlevo, ps.orez_vpravo, ps.orez_nahore, ps.orez_dole\r\nfrom lcs.parametry_stroje_22 ps where ps.cislo_nonsubjektu = " + Format.ToSql(attributeInt32);
+              string sql = "select ps.orez, ps.orez_vlevo, ps.orez_vpravo, ps.orez_nahore, ps.orez_dole\r\nfrom lcs.parametry_stroje_22 ps where ps.cislo_nonsubjektu = " + Format.ToSql(parametryStroje);
               Datastore ds = VD.VD.SqlSelect_RetrieveDatastore(sql);
-              string itemString = ds.GetItemString(0, "orez", "");
-              if (itemString.ToUpper() == "BOX" || itemString.ToUpper() == "AUTOFIT" || itemString.ToUpper() == "MONTAZ")
+              string orez = ds.GetItemString(0, "orez", "");
+              if (orez.ToUpper() == "BOX" || orez.ToUpper() == "AUTOFIT" || orez.ToUpper() == "MONTAZ")
               {
                 for (int index = 1; index <= 10; ++index)
                 {
-                  int attributeInt321 = produkt.Master.GetItemInt32(0, "separace_" + index.ToString(), 0);
-                  if (attributeInt321 != 0)
+                  int separace = produkt.Master.GetItemInt32(0, "separace_" + index.ToString(), 0);
+                  if (separace != 0)
                   {
                     using (INrsInstance instance = NrsInstance.GetInstance(SeparaceInst.CisloTridy))
                     {
-                      instance.Retrieve(attributeInt321);
-                      instance.Master.SetItem<string>(0, "orez", itemString);
-                      instance.DataContainer.SetItem(instance.Master, 0, "orez_vlevo", (object) ds.GetItem<Decimal?>(0, "orez_vlevo"));
-                      instance.DataContainer.SetItem(instance.Master, 0, "orez_vpravo", (object) ds.GetItem<Decimal?>(0, "orez_vpravo"));
-                      instance.DataContainer.SetItem(instance.Master, 0, "orez_nahore", (object) ds.GetItem<Decimal?>(0, "orez_nahore"));
-                      instance.DataContainer.SetItem(instance.Master, 0, "orez_dole", (object) ds.GetItem<Decimal?>(0, "orez_dole"));
+                      instance.Retrieve(separace);
+                      instance.Master.SetItem<string>(0, "orez", orez);
+                      instance.DataContainer.SetItem(instance.Master, 0, "orez_vlevo", ds.GetItem<Decimal?>(0, "orez_vlevo"));
+                      instance.DataContainer.SetItem(instance.Master, 0, "orez_vpravo", ds.GetItem<Decimal?>(0, "orez_vpravo"));
+                      instance.DataContainer.SetItem(instance.Master, 0, "orez_nahore", ds.GetItem<Decimal?>(0, "orez_nahore"));
+                      instance.DataContainer.SetItem(instance.Master, 0, "orez_dole", ds.GetItem<Decimal?>(0, "orez_dole"));
                       instance.Update();
                     }
                   }

@@ -17,7 +17,7 @@ namespace Noris.Cyvelin.Synebex
 		private decimal GetDecimal(string s)
 		{
 			decimal m;
-			m = new decimal();
+			m = 0;
 			try
 			{
 				s = s.Replace(",", ".");
@@ -26,7 +26,7 @@ namespace Noris.Cyvelin.Synebex
 			}
 			catch (Exception)
 			{
-				m = new decimal();
+				m = 0;
 			}
 			
 			return m;

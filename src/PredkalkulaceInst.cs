@@ -564,7 +564,7 @@ namespace Noris.Cyvelin.Synebex
 		}
 		public void f_prepocet_ceny_celkem()
 		{
-			decimal cena = default(decimal);
+			decimal cena = 0;
 			for (int i = 0; i < Entries.Rows.Count; i++)
 			{
 				cena += Entries.GetItemDecimal(i, "cena");

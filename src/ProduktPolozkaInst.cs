@@ -92,7 +92,7 @@ namespace Noris.Cyvelin.Synebex
 
 		protected override void RelationFill(RelationFillEventArgs e)
 		{
-			if(((DataTable)e.ActualDs).TableName == "EntriesTable")
+			if(e.ActualDs.TableName == "EntriesTable")
 			{
 				switch(e.RelationData.RelationColumnName)
 				{
@@ -117,7 +117,7 @@ namespace Noris.Cyvelin.Synebex
 
 		protected override void RelationData(RelationDataEventArgs e)
 		{
-			if(((DataTable)e.ActualDs).TableName == "EntriesTable")
+			if(e.ActualDs.TableName == "EntriesTable")
 			{
 				switch(e.RelationColumnName)
 				{
@@ -131,7 +131,7 @@ namespace Noris.Cyvelin.Synebex
 
 		protected override void RelationChangedAfter(RelationChangedEventArgs e)
 		{
-			if(((DataTable)e.ActualDs).TableName == "EntriesTable")
+			if(e.ActualDs.TableName == "EntriesTable")
 			{
 				switch(e.RelationData.RelationColumnName)
 				{

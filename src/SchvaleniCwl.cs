@@ -56,14 +56,14 @@ namespace Noris.Cyvelin.Synebex
     protected override void CheckParams(NrsCowley.CheckParamsEventArgs e)
     {
       if (this.Params.IsNull(0, "datum_schvaleni"))
-        Message.Error("GatSynebex000001", new object[1]
+        Message.Error("GatSynebex000001", new object[]
         {
-          (object) Attributes.GetName(22228, "lcs.artwork.datum_schvaleni")
+          Attributes.GetName(22228, "lcs.artwork.datum_schvaleni")
         });
       if (this.Params.IsNull(0, "schvalil"))
-        Message.Error("GatSynebex000002", new object[1]
+        Message.Error("GatSynebex000002", new object[]
         {
-          (object) Relations.GetName(22228, "lcs.artwork.schvalil")
+          Relations.GetName(22228, "lcs.artwork.schvalil")
         });
     }
 

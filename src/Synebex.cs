@@ -622,9 +622,9 @@ ORDER BY 1,2";
   					int p = _DobropisInst.NewEntry();
  					_DobropisInst.DataContainer.SetItem(_DobropisInst.Entries, p, "nazev", "Sleva za stabilnost odběru ...");
 					_DobropisInst.DataContainer.SetItem(_DobropisInst.Entries, p, "obchodni_pripad", Datastore.GetItem<int?>(row, "zakazka"));
-					_DobropisInst.DataContainer.SetItem(_DobropisInst.Entries, p, "pocet", sleva / new decimal(100) );
-   					_DobropisInst.DataContainer.SetItem(_DobropisInst.Entries, p, "cena_jedn", decimal.MinusOne * castka);
-					_DobropisInst.DataContainer.SetItem(_DobropisInst.Entries, p, "cena_zaklad", decimal.MinusOne * castka * sleva / new decimal(100));
+					_DobropisInst.DataContainer.SetItem(_DobropisInst.Entries, p, "pocet", sleva / 100);
+   					_DobropisInst.DataContainer.SetItem(_DobropisInst.Entries, p, "cena_jedn", -castka);
+					_DobropisInst.DataContainer.SetItem(_DobropisInst.Entries, p, "cena_zaklad", -castka * sleva / 100);
 					_DobropisInst.Entries.SetNull(p, "kod_dph");
 					_DobropisInst.DataContainer.SetItem(_DobropisInst.Entries, p, "sazba_dph", decimal.Zero);
 

@@ -185,7 +185,7 @@ AND z.cislo_subjektu not in (" + Format.ToSql(RecordNumbers) + ")";
                 Message.Error("V konfiguraci zakázek není zadán pořadač předfaktur.");
 
             string mena = SystemConfig.CurrentInfo.MainCurrencyCode;
-            int organizace = ((INrsInstance)zakazka_inst).Master.GetItemInt32(0, "fakturovat_na", 0);
+            int organizace = zakazka_inst.Master.GetItemInt32(0, "fakturovat_na", 0);
             if (organizace > 0)
             {
                 mena = Noris.Cyvelin.Srv.Globals.GetKodMenyZakaznika(organizace);
@@ -195,7 +195,7 @@ AND z.cislo_subjektu not in (" + Format.ToSql(RecordNumbers) + ")";
                 }
             }
             else
-                Message.ErrorWithContext(((INrsInstance)zakazka_inst).ClassNumber, ((INrsInstance)zakazka_inst).FolderNumber, zakazka_inst.RecordNumber, "Není vyplněn vztah 'Fakturovat na'.");
+                Message.ErrorWithContext(zakazka_inst.ClassNumber, zakazka_inst.FolderNumber, zakazka_inst.RecordNumber, "Není vyplněn vztah 'Fakturovat na'.");
 
             int poradac_this;
             if (_Predfaktura)
@@ -217,7 +217,7 @@ AND z.cislo_subjektu not in (" + Format.ToSql(RecordNumbers) + ")";
             {
                 ((INrsInstance)fv).Master.SetItem<string>(0, "switch_mena", "A");
                 ((INrsInstance)fv).Master.SetItem<string>(0, "kod_meny", mena);
-                ((INrsInstance)fv).DataContainer.SetItem(((INrsInstance)fv).Master, 0, "datum_kurzu", (object)Globals.GetDate());
+                ((INrsInstance)fv).DataContainer.SetItem(((INrsInstance)fv).Master, 0, "datum_kurzu", Globals.GetDate());
             }
 
             ((INrsInstance)fv).Master.SetRelation(0, "obchodni_pripad", cislo_subjektu);
@@ -240,10 +240,10 @@ AND z.cislo_subjektu not in (" + Format.ToSql(RecordNumbers) + ")";
                 Message.Error("Různé fakturační adresy na zakázkách!");
 
             if (!z.Je_k_fakturaci())
-                Message.ErrorWithContext(((INrsInstance)z).ClassNumber, ((INrsInstance)z).FolderNumber, zakazka, "Zakázka není v povoleném Stavu fakturace.");
+                Message.ErrorWithContext(z.ClassNumber, z.FolderNumber, zakazka, "Zakázka není v povoleném Stavu fakturace.");
 
             if (!ZakazkyInst.Zkontrolovano(zakazka))
-                Message.ErrorWithContext(((INrsInstance)z).ClassNumber, ((INrsInstance)z).FolderNumber, zakazka, "Zakázka neprošla kontrolou s předkalkulací a není možné ji fakturovat.");
+                Message.ErrorWithContext(z.ClassNumber, z.FolderNumber, zakazka, "Zakázka neprošla kontrolou s předkalkulací a není možné ji fakturovat.");
 
             if (!z.Master.IsNull(0, "dodaci_list"))
                 ((INrsInstance)fv).MasterRelations.AddRelation(23678, z.Master.GetItemInt32(0, "dodaci_list"), RelationSide.Plus);
@@ -254,7 +254,7 @@ AND z.cislo_subjektu not in (" + Format.ToSql(RecordNumbers) + ")";
             int polozek = ds_polozky.Retrieve();
 
             DateTime duzp = ((INrsInstance)fv).Master.GetItemDateTime(0, "datum_duzp");
-            decimal zakladTotal = new decimal(0);
+            decimal zakladTotal = 0;
             int polozkaId, polozkaKodDph;
             string polozkaKodDphValue, cenaJednotkovaDphAtribut;
             cenaJednotkovaDphAtribut = _CiziMena ? ("cena_jedn_mena") : ("cena_jedn");
@@ -279,8 +279,8 @@ AND z.cislo_subjektu not in (" + Format.ToSql(RecordNumbers) + ")";
                 polozkaKodDph = ds_polozky.GetItemInt32(i, "kod_dph");
                 polozkaKodDphValue = SqlSelect.GetAttributeString(SqlSelect.GetClassNumber(polozkaKodDph), polozkaKodDph, "kod_dph", false);
 
-                ((INrsInstance)fv).DataContainer.SetItem(((INrsInstance)fv).Entries, polozkaId, "kod_dph", (object)polozkaKodDphValue);
-                ((INrsInstance)fv).DataContainer.SetItem(((INrsInstance)fv).Entries, polozkaId, "sazba_dph", (object)this._GetSazbaDPH(polozkaKodDphValue, duzp));
+                ((INrsInstance)fv).DataContainer.SetItem(((INrsInstance)fv).Entries, polozkaId, "kod_dph", polozkaKodDphValue);
+                ((INrsInstance)fv).DataContainer.SetItem(((INrsInstance)fv).Entries, polozkaId, "sazba_dph", this._GetSazbaDPH(polozkaKodDphValue, duzp));
                 ((INrsInstance)fv).Entries.SetItem<decimal>(polozkaId, cenaJednotkovaDphAtribut, ds_polozky.GetItemDecimal(i, "cena_zaklad", 0) / ks);
 
                 ((INrsInstance)fv).DataContainer.SetRelation(((INrsInstance)fv).Entries, polozkaId, "kontace", ds_polozky.GetItem<int?>(i, "kontace"));
@@ -295,37 +295,36 @@ AND z.cislo_subjektu not in (" + Format.ToSql(RecordNumbers) + ")";
                 {
                     decimal netto = SqlSelect.GetAttributeDecimal(22017, zakazka, "hmotnost", false, 0);
                     if (netto > 0)
-                        ((INrsInstance)fv).DataContainer.SetItem(((INrsInstance)fv).Entries, polozkaId, "netto", (object)netto);
+                        ((INrsInstance)fv).DataContainer.SetItem(((INrsInstance)fv).Entries, polozkaId, "netto", netto);
                 }
             }
             if (zakladTotal == 0)
-                Message.ErrorWithContext(((INrsInstance)z).ClassNumber, ((INrsInstance)z).FolderNumber, zakazka, "Fakturovaná cena zakázky je nulová!");
+                Message.ErrorWithContext(z.ClassNumber, z.FolderNumber, zakazka, "Fakturovaná cena zakázky je nulová!");
 
-            decimal sleva = ((INrsInstance)z).Master.GetItemDecimal(0, "sleva", 0);
+            decimal sleva = z.Master.GetItemDecimal(0, "sleva", 0);
             if (sleva != 0 && !Dobropisovat_slevy.Equals("A"))
             {
                 polozkaId = ((INrsInstance)fv).NewEntry();
-                string str = this.fg_list_vztah_zleva(org, 22201, "N");
-                if (string.IsNullOrEmpty(str))
-                    str = "Sleva za stabilnost odběru";
-                ((INrsInstance)fv).Entries.SetItem<string>(polozkaId, "nazev", str + ": " + sleva.ToString("#0.00") + "%");
+                string nazevSlevy = this.fg_list_vztah_zleva(org, 22201, "N");
+                if (string.IsNullOrEmpty(nazevSlevy))
+                    nazevSlevy = "Sleva za stabilnost odběru";
+                ((INrsInstance)fv).Entries.SetItem<string>(polozkaId, "nazev", nazevSlevy + ": " + sleva.ToString("#0.00") + "%");
                 ((INrsInstance)fv).Entries.SetItem<int>(polozkaId, "pocet", 1);
-                polozkaKodDph = ((INrsInstance)z).Configuration.GetItem<int>("dph_pro_slevu", 0);
+                polozkaKodDph = z.Configuration.GetItem<int>("dph_pro_slevu", 0);
                 if (polozkaKodDph > 0)
                 {
                     polozkaKodDphValue = SqlSelect.GetAttributeString(SqlSelect.GetClassNumber(polozkaKodDph), polozkaKodDph, "kod_dph", false);
-                    ((INrsInstance)fv).DataContainer.SetItem(((INrsInstance)fv).Entries, polozkaId, "kod_dph", (object)polozkaKodDphValue);
-                    ((INrsInstance)fv).DataContainer.SetItem(((INrsInstance)fv).Entries, polozkaId, "sazba_dph", (object)this._GetSazbaDPH(polozkaKodDphValue, duzp));
+                    ((INrsInstance)fv).DataContainer.SetItem(((INrsInstance)fv).Entries, polozkaId, "kod_dph", polozkaKodDphValue);
+                    ((INrsInstance)fv).DataContainer.SetItem(((INrsInstance)fv).Entries, polozkaId, "sazba_dph", this._GetSazbaDPH(polozkaKodDphValue, duzp));
                 }
                 else
                 {
                     ((INrsInstance)fv).Entries.SetNull(polozkaId, "kod_dph");
                     ((INrsInstance)fv).Entries.SetItem<int>(polozkaId, "sazba_dph", 0);
                 }
-                decimal num3 = (decimal.MinusOne * sleva) / new decimal(100) * zakladTotal;
-                ((INrsInstance)fv).Entries.SetItem<decimal>(polozkaId, cenaJednotkovaDphAtribut, num3);
-                ((INrsInstance)fv).DataContainer.SetRelation(((INrsInstance)fv).Entries, polozkaId, "kontace", ((INrsInstance)z).Configuration.GetItem<int>("ucet_pro_slevu"));
-                ((INrsInstance)fv).DataContainer.SetRelation(((INrsInstance)fv).Entries, polozkaId, "utvar", ((INrsInstance)z).Configuration.GetItem<int>("utvar_pro_slevu"));
+                ((INrsInstance)fv).Entries.SetItem<decimal>(polozkaId, cenaJednotkovaDphAtribut, -sleva / 100 * zakladTotal);
+                ((INrsInstance)fv).DataContainer.SetRelation(((INrsInstance)fv).Entries, polozkaId, "kontace", z.Configuration.GetItem<int>("ucet_pro_slevu"));
+                ((INrsInstance)fv).DataContainer.SetRelation(((INrsInstance)fv).Entries, polozkaId, "utvar", z.Configuration.GetItem<int>("utvar_pro_slevu"));
                 ((INrsInstance)fv).EntriesRelations.AddRelation(22320, zakazka, polozkaId);
             }
 
@@ -333,15 +332,15 @@ AND z.cislo_subjektu not in (" + Format.ToSql(RecordNumbers) + ")";
             ((INrsInstance)fv).Update();
 
             //přidat zaloáky na fakturu(PP)
-            int poradac_zaloh_id = ((INrsInstance)z).Configuration.GetItem<int>("poradac_zaloh_faktur");
+            int poradac_zaloh_id = z.Configuration.GetItem<int>("poradac_zaloh_faktur");
             sql = "select cislo_subjektu from lcs.faktura_vydana_hlavicka where obchodni_pripad =" + Format.ToSql(zakazka) + " and cislo_poradace =" + Format.ToSql(poradac_zaloh_id);
             Int32Array pp;
             polozek = SqlSelect.GetInt32Array(sql, out pp);
             for (int i = 0; i < polozek; i++)
                 ((INrsInstance)fv).MasterRelations.AddRelation(1261, pp[i], RelationSide.Minus);
 
-            ((INrsInstance)z).Master.SetItem<string>(0, "stav_fakturace", "2");
-            ((INrsInstance)z).Master.SetItem<DateTime>(0, "datum_fak", Globals.GetDate());
+            z.Master.SetItem<string>(0, "stav_fakturace", "2");
+            z.Master.SetItem<DateTime>(0, "datum_fak", Globals.GetDate());
             z.SetStavZakazky(StavZakazky.Ukonceno);
             z.Update();
 
@@ -392,7 +391,7 @@ AND z.cislo_subjektu not in (" + Format.ToSql(RecordNumbers) + ")";
             int rows = ds_sazbadph.Retrieve(new object[] { kod_dph, duzp });
             if (rows == 1)
             {
-                s_dph = Datastore.GetItemDecimal(((DataTable)ds_sazbadph).Rows[0], "sazba_dph", 0);
+                s_dph = Datastore.GetItemDecimal(ds_sazbadph.Rows[0], "sazba_dph", 0);
             }
             return s_dph;
         }
@@ -435,7 +434,7 @@ AND z.cislo_subjektu not in (" + Format.ToSql(RecordNumbers) + ")";
             if (splatnost > 0)
             {
                 DateTime porizeni = ((INrsInstance)fv).Master.GetItemDateTime(0, "datum_porizeni");
-                ((INrsInstance)fv).Master.SetItem<DateTime>(0, "datum_splatnosti", porizeni.AddDays((double)splatnost));
+                ((INrsInstance)fv).Master.SetItem<DateTime>(0, "datum_splatnosti", porizeni.AddDays(splatnost));
             }
 
             int skonto_fce = SqlSelect.GetInt32("select max(skonto_fce) from lcs.zakaznik where organizace =" + Format.ToSql(zakaznik), 0);
@@ -451,7 +450,7 @@ AND z.cislo_subjektu not in (" + Format.ToSql(RecordNumbers) + ")";
             }
             else
             {
-                ((INrsInstance)fv).DataContainer.SetRelation(((INrsInstance)fv).Master, 0, "cislo_penal_fce", new int?());
+                ((INrsInstance)fv).DataContainer.SetRelation(((INrsInstance)fv).Master, 0, "cislo_penal_fce", null);
             }
         }
     }

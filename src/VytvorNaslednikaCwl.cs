@@ -11,11 +11,11 @@ namespace Noris.Cyvelin.Synebex
             if (!(RecordNumbers.Count == 1)) DataContainer.Message.Error("Musí být vybrán právě jeden záznam.");
             if (ClassNumber == 22228)
             {
-                Kernel.OpenBrowseData params22 = new Kernel.OpenBrowseData();
-                params22.ClassNumber = 9;
-                params22.BigFilter.AddFilterExpression(0, "lcs.poradace.cislo_tridy", "lcs.poradace.cislo_tridy =" + Format.ToSql(22019));
-                params22.MultiSelect = false;
-                Int32Array aSelected = ModalWindows.OpenBrowse(params22);
+                Kernel.OpenBrowseData browseData = new Kernel.OpenBrowseData();
+                browseData.ClassNumber = 9;
+                browseData.BigFilter.AddFilterExpression(0, "lcs.poradace.cislo_tridy", "lcs.poradace.cislo_tridy =" + Format.ToSql(22019));
+                browseData.MultiSelect = false;
+                Int32Array aSelected = ModalWindows.OpenBrowse(browseData);
                 if (!(aSelected.Count == 1)) DataContainer.Message.Error("GatSynebex000025");
                 UserData.Add("DestFolderNumber", aSelected[0]);
             }
@@ -32,9 +32,9 @@ namespace Noris.Cyvelin.Synebex
             int senVztahu;
             if (ClassNumber == 22228)
             {
-                TransformInstanceParams params1 = new TransformInstanceParams(TransformInstanceMode.CopyAll, new StringArray("pachatel"), null, null, null);
+                TransformInstanceParams transformParams = new TransformInstanceParams(TransformInstanceMode.CopyAll, new StringArray("pachatel"), null, null, null);
                 inst.Reset();
-                instance.TransformInstance(inst, params1);
+                instance.TransformInstance(inst, transformParams);
                 inst.Name = instance.Name;
                 senVztahu = ((TelnevexInst)instance).GetVztahNaslednika();
             }
@@ -48,9 +48,9 @@ namespace Noris.Cyvelin.Synebex
             if (ClassNumber == 22228)
             {
                 object dynamicPage = Current.Session.GetDynamicPage(ParentPageID);
-                ((NrsDynamicPage)((FormPageDP)dynamicPage)).Close();
+                ((FormPageDP)dynamicPage).Close();
                 dynamicPage = FormPageDP.GetFormPageDP(inst.ClassNumber, inst.FolderNumber, inst.RecordNumber, -1);
-                ((NrsDynamicPage)((FormPageDP)dynamicPage)).Open();
+                ((FormPageDP)dynamicPage).Open();
             }
             else instance.Retrieve(inst.RecordNumber);
             ResultSet.Add(inst.RecordNumber);

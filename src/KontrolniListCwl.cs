@@ -102,7 +102,7 @@ namespace Noris.Cyvelin.Synebex
         {
             e.OnCloseQuery = false;
 
-            _Kontrolni_List = (KontrolniListInst)NrsInstance.GetInstance(22299, 22229);
+            _Kontrolni_List = (KontrolniListInst)NrsInstance.GetInstance(ClassNumbers.KONTROLNI_LIST_22, 22229);
             
             _Browse = DataContainer.Datastores["myDataForm"];
             _LoadBrowse(KontrolniListCwl.GetKontrolyOperace(_Operace_postupu));
@@ -113,11 +113,11 @@ namespace Noris.Cyvelin.Synebex
 
         public override string GetTitle()
         {   
-            int zakazka = Noris.Srv.SqlSelect.GetAttributeInt32(22296, _Operace_postupu, "zakazka", false);
+            int zakazka = Noris.Srv.SqlSelect.GetAttributeInt32(ClassNumbers.OPERACE_POSTUPU_22, _Operace_postupu, "zakazka", false);
             String cisloZakazky,nazevZakazky;
             Noris.Srv.SqlSelect.GetRefName(zakazka, out cisloZakazky, out nazevZakazky);
             
-            return "Kontrolní list pro zakázku " + cisloZakazky + " " +  nazevZakazky + " a operaci " + Noris.Srv.SqlSelect.GetName(_Operace_postupu, 22296);
+            return "Kontrolní list pro zakázku " + cisloZakazky + " " +  nazevZakazky + " a operaci " + Noris.Srv.SqlSelect.GetName(_Operace_postupu, ClassNumbers.OPERACE_POSTUPU_22);
         }
 
         protected override void RelationData(RelationDataEventArgs e)

@@ -390,7 +390,7 @@ namespace Noris.Cyvelin.Synebex
                 int zakazka = ds.GetItemInt32(row, "zakazka", 0);
                 if (zakazka > 0)
                 {
-                    int zakaznik = SqlSelect.GetAttributeInt32(22017, zakazka, "zakaznik", false, 0);
+                    int zakaznik = SqlSelect.GetAttributeInt32(VD.CislaTrid.Zakazky, zakazka, "zakaznik", false, 0);
                     if (zakaznik > 0)
                     {
 

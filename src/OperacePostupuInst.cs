@@ -200,7 +200,7 @@ namespace Noris.Cyvelin.Synebex
     #region public methods
     public static void RunFunctionKontrolniList(int operace_postupu)
     {
-      INrsCowley cow = NrsCowley.GetCowley(22296, "kontrolni_list", Repo.Classes.GetClassFirstFolder(22296), false);
+      INrsCowley cow = NrsCowley.GetCowley(CisloTridy, "kontrolni_list", Repo.Classes.GetClassFirstFolder(CisloTridy), false);
       cow.Initialize(operace_postupu, null);
       cow.RunDialog();
     }

@@ -70,7 +70,7 @@ namespace Noris.Cyvelin.Synebex
 						int pracoviste = args.ActualDs.GetItemInt32(args.ActualRow, "pracoviste");
 						int odberatel = this.Master.GetItemInt32(0, "zakaznik");
 
-						int br = args.Omd.BrowseData.BigFilter.NewRelation(22301, 22949, "lcs.zakazkovy_cenik_hlavicka_22.polozka", RelationSide.Right);
+						int br = args.Omd.BrowseData.BigFilter.NewRelation(ZakazkovyCenikInst.CisloTridy, 22949, "lcs.zakazkovy_cenik_hlavicka_22.polozka", RelationSide.Right);
 						args.Omd.BrowseData.BigFilter.AddFilterRelation(br, 22948, "lcs.zakazkovy_cenik_hlavicka_22.zakaznik", "=", odberatel);
 						args.Omd.BrowseData.BigFilter.AddFilterRelation(0, 22041, "lcs.vztahysubjektu.cislo_vztaz_subjektu", "=", pracoviste);
 						//filtrovat jenom polozky, ktere jsou stavu A

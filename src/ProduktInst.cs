@@ -651,7 +651,7 @@ namespace Noris.Cyvelin.Synebex
 						{
 							//najdi k danemu stroji parametry stroje
 							BigFilter filtr = new BigFilter();
-							filtr.Reset(22284);
+							filtr.Reset(ParametryStrojeInst.CisloTridy);
 							filtr.AddFilterRelation(0,
 								22838,
 								"lcs.parametry_stroje_22.stroj",
@@ -659,7 +659,7 @@ namespace Noris.Cyvelin.Synebex
 								e.NewValue);
 							filtr.AddFilterAttribute(0, "lcs.parametry_stroje_22.stav", "=", "A");
 							string sql = "SELECT cislo_nonsubjektu FROM lcs.parametry_stroje_22";
-							SqlParser pars = new SqlParser(sql, 22284, 22205);
+							SqlParser pars = new SqlParser(sql, ParametryStrojeInst.CisloTridy, 22205);
 							pars.Apply(filtr);
 							Int32Array cisla;
 							SqlSelect.GetInt32Array(pars.BuildSql(), out cisla);
@@ -674,7 +674,7 @@ namespace Noris.Cyvelin.Synebex
 									if (e.IsCalledFromClient)
 									{
 										OpenBrowseData otd = new OpenBrowseData();
-										otd.ClassNumber = 22284;
+										otd.ClassNumber = ParametryStrojeInst.CisloTridy;
 										otd.MultiSelect = false;
 										otd.BigFilter = filtr;
 										cisla = ModalWindows.OpenBrowse(otd);
@@ -698,7 +698,7 @@ namespace Noris.Cyvelin.Synebex
 					if (e.InsertMode)
 					{
 						//doplnit zkraceni polymeru 1..2 v zavislosti na typu produktu
-						using NrsInstance psinst = (NrsInstance)NrsInstance.GetInstance(22284);
+						using NrsInstance psinst = (NrsInstance)NrsInstance.GetInstance(ParametryStrojeInst.CisloTridy);
 						psinst.Retrieve(e.NewValue);
 						psinst.TransformInstance(this);
 						switch (this.FolderNumber)
@@ -852,7 +852,7 @@ namespace Noris.Cyvelin.Synebex
 				if (String.IsNullOrWhiteSpace(Master.GetItemString(0, "nazev_barvy_" + i)))
 					Message.Error("Barva separace %0 musí být zadána.", i.ToString());
 				if (Master.IsNull(0, "uhel_separace_" + i))
-					Message.Error("GatSynebex000001", Attributes.GetName(22280, "lcs.separace_22.uhel_separace"));
+					Message.Error("GatSynebex000001", Attributes.GetName(SeparaceInst.CisloTridy, "lcs.separace_22.uhel_separace"));
 
 			}
 			if (IsForm && Master.IsNull(0, "zakaznik")) Message.Error("GatSynebex000002", Relations.GetName(ClassNumber, "lcs.produkt_hlavicka.zakaznik"));
@@ -1325,9 +1325,9 @@ from lcs.parametry_stroje_22 ps where ps.cislo_nonsubjektu = " + Format.ToSql(pa
 							if (polymer > 0)
 							{
 								int parametryStroje = this.Master.GetItemInt32(0, "parametry_stroje", 0);
-								if (parametryStroje > 0 && "A" == SqlSelect.GetAttributeString(22284, parametryStroje, "pouzit_tabulkove_zkraceni", false, "N"))
+								if (parametryStroje > 0 && "A" == SqlSelect.GetAttributeString(ParametryStrojeInst.CisloTridy, parametryStroje, "pouzit_tabulkove_zkraceni", false, "N"))
 								{
-									int stroj = SqlSelect.GetAttributeInt32(22284, parametryStroje, "stroj", false, 0);
+									int stroj = SqlSelect.GetAttributeInt32(ParametryStrojeInst.CisloTridy, parametryStroje, "stroj", false, 0);
 									//nelezt - podivat se se do tabulkovych zkraceni
 									string sql = "select zkraceni from lcs.tabulkove_zkraceni_22 where stroj = " + Format.ToSql(stroj) + " and raportni_delka = " + Format.ToSql(raportniDelka);
 									Decimal tabZkraceni = SqlSelect.GetDecimal(sql, -1);
@@ -1362,7 +1362,7 @@ from lcs.parametry_stroje_22 ps where ps.cislo_nonsubjektu = " + Format.ToSql(pa
 		Int32Array _SaveSeparace()
 		{
 			Int32Array deleteSep = new Int32Array();
-			using INrsInstance sepInst = NrsInstance.GetInstance(22280, Classes.GetClassFirstFolder(22280));
+			using INrsInstance sepInst = NrsInstance.GetInstance(SeparaceInst.CisloTridy, Classes.GetClassFirstFolder(SeparaceInst.CisloTridy));
 			Int32 sepInt;
 			for (int i = 1; i <= 10; i++)
 			{
@@ -1431,14 +1431,14 @@ from lcs.parametry_stroje_22 ps where ps.cislo_nonsubjektu = " + Format.ToSql(pa
 
 		void _DeleteSeparace(Int32Array separaceToDelete)
 		{
-			foreach (int sepInt in separaceToDelete) NrsInstance.Delete(22280, sepInt);
+			foreach (int sepInt in separaceToDelete) NrsInstance.Delete(SeparaceInst.CisloTridy, sepInt);
 		}
 
 
 		void _DuplicateSeparace(DuplicateEventArgs e)
 		{
 			using INrsInstance prodInst = NrsInstance.GetInstance(ClassNumber);
-			using INrsInstance sepInst = NrsInstance.GetInstance(22280);
+			using INrsInstance sepInst = NrsInstance.GetInstance(SeparaceInst.CisloTridy);
 			prodInst.Retrieve(e.SourceRecordNumber);
 			Int32 sepInt;
 			for (int i = 1; i <= _PocetBarev; i++)

@@ -13,7 +13,7 @@ namespace Noris.Cyvelin.Synebex
             {
                 Kernel.OpenBrowseData browseData = new Kernel.OpenBrowseData();
                 browseData.ClassNumber = 9;
-                browseData.BigFilter.AddFilterExpression(0, "lcs.poradace.cislo_tridy", "lcs.poradace.cislo_tridy =" + Format.ToSql(22019));
+                browseData.BigFilter.AddFilterExpression(0, "lcs.poradace.cislo_tridy", "lcs.poradace.cislo_tridy =" + Format.ToSql(ProduktInst.CisloTridy));
                 browseData.MultiSelect = false;
                 Int32Array aSelected = ModalWindows.OpenBrowse(browseData);
                 if (!(aSelected.Count == 1)) DataContainer.Message.Error("GatSynebex000025");
@@ -28,7 +28,7 @@ namespace Noris.Cyvelin.Synebex
                 instance = NrsInstance.GetInstance(ProduktInst.CisloTridy);
                 instance.Retrieve(RecordNumbers[0]);
             }
-            INrsInstance inst = NrsInstance.GetInstance(22019, UserData.GetInt32("DestFolderNumber", base.FolderNumber));
+            INrsInstance inst = NrsInstance.GetInstance(ProduktInst.CisloTridy, UserData.GetInt32("DestFolderNumber", base.FolderNumber));
             int senVztahu;
             if (ClassNumber == 22228)
             {

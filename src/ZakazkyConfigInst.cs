@@ -3,7 +3,6 @@ using Noris.Srv;
 using Noris.LCS.Base.Managers;
 using Noris.LCS.Base.WorkTypes;
 using H = Noris.LCS.Base.WorkTypes.HelpParams;
-using c = Noris.Srv.c;
 
 namespace Noris.Cyvelin.Synebex {
     public class ZakazkyConfigInst : NrsInstance {

@@ -3,7 +3,6 @@ using Noris.LCS.Base.WorkTypes;
 using System;
 using System.Linq;
 using Noris.Srv;
-using c = Noris.Srv.c;
 using System.Text.RegularExpressions;
 using H = Noris.LCS.Base.WorkTypes.HelpParams;
 

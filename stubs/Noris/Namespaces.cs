@@ -21,7 +21,6 @@ namespace Noris.Srv.Subjekt { internal static class NamespaceMarker { } }
 namespace Noris.Srv.Application { internal static class NamespaceMarker { } }
 namespace Noris.Schedule { internal static class NamespaceMarker { } }
 namespace Noris.LCS.Base.WorkTypes { public class HelpParams { } }
-namespace Noris.Srv { public class c { } }
 namespace Noris.Clients.Win { internal static class NamespaceMarker { } }
 namespace Noris.Clients.Win.Components.AppForms { internal static class NamespaceMarker { } }
 namespace Noris.UI.DynPage { internal static class NamespaceMarker { } }
